@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// <summary>
+/// Penalises sudden changes in chest velocity between observations.
+/// </summary>
+public class AbruptMovementReward : RewardModule
+{
+    [Header("Rewards")]
+    [SerializeField] private float rewardAbruptMovement = -.001f;
+
+    protected override void RewardObservation(GALVOTIAAgentController a)
+    {
+        var ChestHandler = a.GetHandlerOfType<ChestHandler>();
+        AddReward(a, ChestHandler.ChestVelocityDifference * rewardAbruptMovement);
+    }
+}

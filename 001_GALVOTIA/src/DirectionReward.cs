@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty reward module.
+/// </summary>
+public class DirectionReward : RewardModule
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Empty reward module.
+/// </summary>
+public class FeetSwapReward : RewardModule
+{
+}

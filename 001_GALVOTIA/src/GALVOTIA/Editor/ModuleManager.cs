@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace GALVOTIA.Editor
+{
+    /// <summary>
+    /// Component with no members of its own.
+    /// </summary>
+    public class ModuleManager : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Receives the attempt number each time it is given out.
+/// </summary>
+public interface IAttemptNumberListener
+{
+    public void OnAttemptNumber(int num);
+}
