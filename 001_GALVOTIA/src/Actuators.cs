@@ -1,5 +1,4 @@
 using Drawing;
-using Plugins;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -63,7 +63,7 @@ public class ChestHandler : AgentHandler
         ChestRotation = rotation;
     }
 
-    public override void HandleObservation(GALVOTIAAgentController.ObsData obsData)
+    public override void HandleObservation(ObsData obsData)
     {
         // Velocity is in the chest's local frame, so the observation does not depend on world
         // heading.

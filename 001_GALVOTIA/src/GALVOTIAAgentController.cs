@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using GALVOTIA.Agent;
 using GALVOTIA.Agent.Abilities;
-using GALVOTIA.Agent.Abilities.Types;
 using GALVOTIA.Agent.Helpers;
 using GALVOTIA.Agent.Humanoid;
-using GALVOTIA.Agent.Materials;
 using GALVOTIA.Modules;
 using GALVOTIA.Recording.Replay.Types;
 using GALVOTIA.Scene;
@@ -67,9 +65,7 @@ public class GALVOTIAAgentController : Agent
     /// </summary>
     public bool Randomized
     {
-        // Always returns false whatever _randomized holds, so Heuristic and ActionBufferData never
-        // see a randomized agent.
-        get => false;
+        get => _randomized;
         set => _randomized = value;
     }
 
@@ -368,8 +364,6 @@ public class GALVOTIAAgentController : Agent
 
         _rewardProfile = rewardManager.GetRewardProfile(AgentName);
 
-        // Reads RewardManager.Instance, not the local manager, so this throws if only the scene
-        // search found one.
         if (!_rewardProfile && !RewardManager.Instance.BypassRewardsForDebug)
             Debug.LogError("No reward profile found for " + gameObject.name, gameObject);
 
@@ -480,12 +474,15 @@ public class GALVOTIAAgentController : Agent
         if (!!agentReplayableEntity && agentReplayableEntity.IsReplaying())
             return;
 
-        // Actions arriving before initialization finishes, while disabled or after death, are
-        // ignored.
-        if (Disabled || isDead || !HasInitialized)
+        // Actions arriving before initialization finishes, while disabled, after death or while
+        // incoming actions are bypassed, are ignored.
+        if (Disabled || isDead || !HasInitialized || BypassIncomingActions)
             return;
         var actionBufferData = new ActionBufferData(Disabled, Randomized);
+        var actionData = new ActionData();
+        DoHandleActionPres(actionData);
         AbilitiesController.ProcessIncomingActionBuffers(actionBuffers, actionBufferData);
+        DoHandleActionPosts(actionData);
     }
 
     #endregion

@@ -2,7 +2,6 @@ using System;
 using GALVOTIA.Physic;
 using GALVOTIA.Agent.Humanoid;
 using GALVOTIA.Modules;
-using GALVOTIA.Scene.Arena;
 using GALVOTIA.Video.V012;
 using UnityEngine;
 

@@ -12,7 +12,7 @@ public class MinJointsReward : RewardModule
     [SerializeField] private float minStrength = 0.01f;
     [SerializeField] private float maxStrength = 0.9f;
 
-    protected override void RewardSegmentAction(GALVOTIAAgentController a, GALVOTIAAgentController.ActionData actionData)
+    protected override void RewardSegmentAction(GALVOTIAAgentController a, ActionData actionData)
     {
         // Strength between min and max gives nothing; both checks use the absolute value.
         if (Mathf.Abs(actionData.strengthPred) <= minStrength)

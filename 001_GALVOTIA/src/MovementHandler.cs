@@ -41,7 +41,7 @@ public class MovementHandler : AgentHandler
         AgentDirectionVector = mainLimbMovement;
     }
 
-    public override void HandleObservation(GALVOTIAAgentController.ObsData obsData)
+    public override void HandleObservation(ObsData obsData)
     {
         base.HandleObservation(obsData);
     }

@@ -13,6 +13,10 @@ public static class PhasePublisher
     /// </summary>
     private static Queue<string> eventLogQueue = new Queue<string>(10);
     private static readonly Dictionary<Phases, Action<RoomEventArgs>> eventHandlers = new();
+    /// <summary>
+    /// The filtering wrappers stored for each subscribed handler, so Unsubscribe can remove them.
+    /// </summary>
+    private static readonly Dictionary<(Phases, Delegate), List<Action<RoomEventArgs>>> filteredHandlers = new();
 
     /// <summary>
     /// Raises an event with a specified Phase and RoomEventArgs, and adds the event to the log.
@@ -79,7 +83,7 @@ public static class PhasePublisher
                 {
                     handler(args);
                 }
-            });
+            }, handler);
         }
         else if (autoCompare)
         {
@@ -91,12 +95,12 @@ public static class PhasePublisher
                 {
                     handler(args);
                 }
-            });
+            }, handler);
         }
         else
         {
-            // Only this branch registers the handler itself, so only subscriptions made without
-            // filtering can be removed through Unsubscribe.
+            // Only this branch registers the handler itself; the filtered branches register a
+            // wrapper and remember it under the handler.
             AddHandler(phase, handler);
         }
     }
@@ -118,8 +122,15 @@ public static class PhasePublisher
         return roomController;
     }
 
-    private static void AddHandler(Phases phase, Action<RoomEventArgs> handler)
+    private static void AddHandler(Phases phase, Action<RoomEventArgs> handler, Delegate subscribedHandler = null)
     {
+        if (subscribedHandler != null)
+        {
+            if (!filteredHandlers.TryGetValue((phase, subscribedHandler), out var wrappers))
+                filteredHandlers[(phase, subscribedHandler)] = wrappers = new List<Action<RoomEventArgs>>();
+            wrappers.Add(handler);
+        }
+
         // The first handler for a phase is stored directly; later handlers are combined into the
         // same multicast delegate.
         if (!eventHandlers.ContainsKey(phase))
@@ -133,13 +144,20 @@ public static class PhasePublisher
     }
 
     /// <summary>
-    /// Removal only matches the same delegate that was added, so filtered wrappers stay registered.
+    /// Removes the handler from the phase, whether it was subscribed with filtering (its wrappers
+    /// are removed) or without.
     /// </summary>
     public static void Unsubscribe(Phases phase, Action<RoomEventArgs> handler)
     {
         if (eventHandlers.ContainsKey(phase))
         {
             eventHandlers[phase] -= handler;
+
+            if (filteredHandlers.Remove((phase, handler), out var wrappers))
+            {
+                foreach (var wrapper in wrappers)
+                    eventHandlers[phase] -= wrapper;
+            }
         }
     }
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using GALVOTIA.Modules.RayCaster;
 using GALVOTIA.Recording.Replay;
 using GALVOTIA.Recording.Replay.Types;
 using GALVOTIA.Scene;

@@ -13,7 +13,6 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using GALVOTIA.Recording.Replay;
 using System.Collections;
-using GALVOTIA.Scene.Helpers.RoomControllerHelpers;
 
 /// <summary>
 /// Helper and PhaseController are fetched lazily through GetComponent, so these required components
@@ -154,7 +153,7 @@ public abstract class RoomController : MonoBehaviour
         // attempts and never reaches RoomEnd.
         if(SessionType.IsRecording && (EndAfterOneAttempt || CheckIfRoomOver()))
         {
-            Helper.EndRoom();
+            Helper.EndRoom(RoomControllerHelper.EndType.AfterAttempt);
         }
     }
 
@@ -412,7 +411,7 @@ public abstract class RoomController : MonoBehaviour
         {
             // Agents initialize one at a time; each must report HasInitialized before the next
             // starts.
-            Timing.RunCoroutine(agent._Initialize());
+            Timing.RunCoroutine(agent._Initialize(this));
             while (!agent.HasInitialized)
             {
                 yield return Single.NegativeInfinity;
@@ -882,6 +881,9 @@ public abstract class RoomController : MonoBehaviour
         {
             (thisEvent as Action<T>)?.Invoke(eventData);
         }
+
+        if (eventData is TargetEventData)
+            OnTargetHit?.Invoke();
     }
     #endregion
 }

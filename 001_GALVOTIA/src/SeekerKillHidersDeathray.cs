@@ -2,7 +2,6 @@ using System.Linq;
 using GALVOTIA.Modules;
 using UnityEngine;
 using GALVOTIA.Scene;
-using GALVOTIA.Assets.Scripts.Utils;
 using Drawing;
 
 /// <summary>

@@ -54,7 +54,7 @@ public class TargetHandler : AgentHandler
         UpdateClosestTargetAndDirectionVector(Agent);
     }
 
-    public override void HandleObservation(GALVOTIAAgentController.ObsData obsData)
+    public override void HandleObservation(ObsData obsData)
     {
         CurTargetDistance = MathUtils.GetXZDistance(closestTarget.transform.position, rig.MainTransform.position);
         // Positive when the agent got closer, for example a distance going from 5 to 4.5 gives

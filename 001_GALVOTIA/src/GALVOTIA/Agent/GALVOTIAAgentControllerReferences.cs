@@ -1,8 +1,5 @@
 using GALVOTIA.Agent;
 using GALVOTIA.Agent.Cube;
-using GALVOTIA.Agent.Puppet.AdvPuppetKit;
-using GALVOTIA.Agent.Puppet;
-using GALVOTIA.CimsHelpers;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using Unity.MLAgents.Policies;

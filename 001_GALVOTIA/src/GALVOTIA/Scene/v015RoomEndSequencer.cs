@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using GALVOTIA;
 using GALVOTIA.Agent.Humanoid;
-using GALVOTIA.Utilities;
 using GALVOTIA.Video.V015;
 using DG.Tweening;
 using MEC;

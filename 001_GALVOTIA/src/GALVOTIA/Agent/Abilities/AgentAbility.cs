@@ -2,8 +2,6 @@ using System;
 using GALVOTIA;
 using GALVOTIA.Agent;
 using GALVOTIA.Agent.Abilities;
-using GALVOTIA.Agent.Attacks;
-using GALVOTIA.Agent.Movement;
 using Sirenix.OdinInspector;
 using Unity.MLAgents.Actuators;
 using UnityEngine;

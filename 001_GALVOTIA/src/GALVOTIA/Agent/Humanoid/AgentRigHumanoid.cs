@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using GALVOTIA.Recording.Replay.Types;
-using GALVOTIA.Utils.ExtendMethods;
 using GALVOTIA.Utils.Math;
 using Drawing;
 using MEC;

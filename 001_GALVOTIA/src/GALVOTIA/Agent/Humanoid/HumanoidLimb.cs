@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GALVOTIA.Agent.Humanoid;
-using GALVOTIA.FatigueMuscle;
 using GALVOTIA.Physic;
 using GALVOTIA.Utils.Debugging;
 using Drawing;

@@ -2,15 +2,12 @@ using System;
 using System.Linq;
 using GALVOTIA.Agent;
 using GALVOTIA.Agent.Humanoid;
-using GALVOTIA.Games.SentientSpecimenSequencer;
 using GALVOTIA.Scene;
-using GALVOTIA.VariableSystem;
 using Drawing;
 using Unity.MLAgents.Actuators;
 using Unity.MLAgents.Sensors;
 using UnityEngine;
 using UnityEngine.Rendering;
-using VariableSystem.VariableControllers;
 
 namespace GALVOTIA.Video.ObnozoTesting
 {

@@ -1,11 +1,6 @@
 using System.Diagnostics;
-using GALVOTIA.Games.SentientSpecimenSequencer;
-using GALVOTIA.PCG;
 using GALVOTIA.Scene;
-using GALVOTIA.Utilities;
-using NumericalParameter = GALVOTIA.PCG.NumericalParameter;
 using Stopwatch = System.Diagnostics.Stopwatch;
-using GALVOTIA.TrainingServer;
 using GALVOTIA.Video.ObnozoTesting;
 using Sirenix.OdinInspector;
 using UnityEngine;

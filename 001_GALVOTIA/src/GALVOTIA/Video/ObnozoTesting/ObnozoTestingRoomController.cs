@@ -1,4 +1,3 @@
-using GALVOTIA.DR;
 using GALVOTIA.Scene;
 using GALVOTIA.TrainingServer;
 using UnityEngine;

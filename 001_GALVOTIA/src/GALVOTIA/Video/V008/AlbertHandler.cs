@@ -1,5 +1,3 @@
-using GALVOTIA.Escape;
-using GALVOTIA.SCPF_Video1.Stats;
 using System.Linq;
 using GALVOTIA.Video.V008;
 using Unity.MLAgents.Sensors;

@@ -9,7 +9,6 @@ using UnityEngine.InputSystem;
 using Physics = UnityEngine.Physics;
 using GALVOTIA.Recording.Replay;
 using GALVOTIA.Scene;
-using GALVOTIA.Portal;
 using GALVOTIA.Agent;
 using Unity.Mathematics;
 

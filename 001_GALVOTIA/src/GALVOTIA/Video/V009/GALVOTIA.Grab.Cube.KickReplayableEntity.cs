@@ -1,7 +1,6 @@
 using UnityEngine;
 using GALVOTIA.Recording.Replay;
 using GALVOTIA.Scene;
-using GALVOTIA.Portal.EntriesAndPortals;
 
 using GALVOTIA.Agent;
 

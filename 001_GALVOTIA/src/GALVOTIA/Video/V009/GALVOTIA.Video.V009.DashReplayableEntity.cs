@@ -3,7 +3,6 @@ using UnityEngine;
 using GALVOTIA.Agent;
 using GALVOTIA.Recording.Replay;
 using GALVOTIA.Scene;
-using GALVOTIA.Portal.EntriesAndPortals;
 
 
 namespace GALVOTIA.Video.V009

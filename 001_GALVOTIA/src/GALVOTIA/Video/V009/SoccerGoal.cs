@@ -3,7 +3,6 @@ using GALVOTIA.Recording.Replay.Types;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Rendering;
-using UnityEngine.Rendering.Universal;
 
 namespace GALVOTIA.Video.V009
 {

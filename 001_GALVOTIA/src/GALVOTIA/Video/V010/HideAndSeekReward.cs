@@ -3,13 +3,11 @@ using System.Linq;
 using GALVOTIA.Agent;
 using GALVOTIA.Agent.Abilities;
 using GALVOTIA.Scene;
-using GALVOTIA.Utils.Colors;
 using MoreMountains.Tools;
 using Sirenix.OdinInspector;
 using Unity.MLAgents.Sensors;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using static GALVOTIA.Utils.Extensions.MathUtils;
 
 namespace GALVOTIA.Video.V010
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Unity.MLAgents.Sensors;
-using GALVOTIA.Utils.Observations;
 
 namespace GALVOTIA.Video.V010
 {

@@ -1,6 +1,5 @@
 using GALVOTIA.Agent;
 using GALVOTIA.Agent.Humanoid;
-using GALVOTIA.Utils.Colors;
 using GALVOTIA.Video.V012;
 using MoreMountains.Tools;
 using Sirenix.OdinInspector;

@@ -2,7 +2,6 @@ using System;
 using GALVOTIA.Agent.Abilities;
 using GALVOTIA.Agent.Humanoid;
 using GALVOTIA.Scene;
-using GALVOTIA.Settings;
 using Sirenix.Utilities;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Unity.Mathematics;
-using GALVOTIA.Scene.Recorder;
 using GALVOTIA.Agent.Humanoid;
 using GALVOTIA.Physic;
 

@@ -1,7 +1,6 @@
 using System.Linq;
 using GALVOTIA.Agent.Abilities;
 using GALVOTIA.Agent.Humanoid;
-using GALVOTIA.Data;
 using UnityEngine;
 
 namespace GALVOTIA.Video.V013

@@ -1,5 +1,4 @@
 using UnityEngine;
-using GALVOTIA.Ghost;
 using UnityEngine.InputSystem;
 
 namespace GALVOTIA.Video.V014{
