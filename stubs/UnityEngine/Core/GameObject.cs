@@ -104,6 +104,7 @@ namespace UnityEngine
                     if (needed != null && GetComponent(needed) == null) AddComponent(needed);
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
+            FillSerializedDefaults(c);
             if (c is Transform rect)
             {
                 // A RectTransform takes the place of the plain Transform, as in Unity.

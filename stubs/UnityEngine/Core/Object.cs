@@ -8,6 +8,7 @@ using System.Reflection;
 namespace UnityEngine
 {
     public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsInactive { Exclude, Include }
     public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
     public enum Space { World, Self }
@@ -143,6 +144,23 @@ namespace UnityEngine
             return SerializedFieldCache[type] = list.ToArray();
         }
 
+        /// <summary>Fills null serialized fields as Unity's serializer does: empty strings, arrays and lists, new [Serializable] objects.</summary>
+        internal static void FillSerializedDefaults(object target)
+        {
+            foreach (var f in SerializedFields(target.GetType()))
+            {
+                if (f.GetValue(target) != null) continue;
+                Type t = f.FieldType;
+                if (t == typeof(string)) f.SetValue(target, "");
+                else if (t.IsArray && t.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
+                else if (typeof(Object).IsAssignableFrom(t) || t.IsAbstract || t.IsInterface || typeof(Delegate).IsAssignableFrom(t)) continue;
+                else if ((t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) || (t.IsSerializable && !t.FullName.StartsWith("System.")))
+                {
+                    if (t.GetConstructor(Type.EmptyTypes) != null) f.SetValue(target, Activator.CreateInstance(t));
+                }
+            }
+        }
+
         internal static void CopySerializedFields(object from, object to, Dictionary<object, object> map)
         {
             foreach (var f in SerializedFields(from.GetType()))
@@ -199,6 +217,8 @@ namespace UnityEngine
         public static T FindFirstObjectByType<T>() where T : Object => FindAll<T>(false).FirstOrDefault();
         public static T FindAnyObjectByType<T>() where T : Object => FindAll<T>(false).FirstOrDefault();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindAll<T>(false).ToArray();
+        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object =>
+            FindAll<T>(findObjectsInactive == FindObjectsInactive.Include).ToArray();
 
         private static IEnumerable<T> FindAll<T>(bool includeInactive) where T : Object
         {
@@ -221,6 +241,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            FillSerializedDefaults(so);
             so.name = "";
             EngineLoop.Send(so, "Awake");
             EngineLoop.Send(so, "OnEnable");
