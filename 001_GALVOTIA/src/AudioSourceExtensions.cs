@@ -2,7 +2,7 @@ using UnityEngine;
 
 public static class AudioSourceExtensions
 {
-    public static void PlayWithPitch(this AudioSource audioSource, float minPitch, float maxPitch)
+    public static void PlayWithPitch(this AudioSource audioSource, float minPitch = 0.8f, float maxPitch = 1f)
     {
         // Play the audio source with random pitch
         audioSource.pitch = UnityEngine.Random.Range(minPitch, maxPitch);

@@ -23,10 +23,10 @@ public class BodySegmentData
     [SerializeField] private SN<float> maxJointForceLimitNullable;
     [SerializeField] private SN<float> k_MaxAngularVelocityNullable;
 
-    private bool isRandomized;
+    [SerializeField] private bool isRandomized;
 
     // Determines if this bodySegment should be randomized in its starting joint direction or not
-    [SerializeField] public bool IsRandomized => isRandomized;
+    public bool IsRandomized => isRandomized;
     
     public bool isChest => this.segmentType == SegmentType.CHEST;
     public bool isHand => this.segmentType == SegmentType.HAND;

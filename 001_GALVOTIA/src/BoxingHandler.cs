@@ -20,6 +20,26 @@ public class BoxingHandler : AgentHandler
     public override void Initialize(GALVOTIAAgentController a)
     {
         base.Initialize(a);
+        opponentRig = Opponent.Rig as GALVOTIA.Agent.Humanoid.AgentRigHumanoid;
+        if (a.Rig is GALVOTIA.Agent.Humanoid.AgentRigHumanoid ownRig)
+            ownRig.OnHumanoidCollisionEnter += OnLimbHit;
+    }
+
+    /// <summary>
+    /// A limb striking the opponent adds the force that stops it within one physics step:
+    /// limb mass times the speed relative to the struck body over fixedDeltaTime, e.g. 2 kg at
+    /// 5 m/s gives 500.
+    /// </summary>
+    private void OnLimbHit(GALVOTIA.Agent.Humanoid.AgentRigHumanoid rig, GALVOTIA.Agent.Humanoid.HumanoidLimb limb, Collision other)
+    {
+        if (!other.transform || other.transform.GetComponentInParent<GALVOTIAAgentController>() != Opponent)
+            return;
+        Rigidbody limbBody = limb.GetComponent<Rigidbody>();
+        if (!limbBody)
+            return;
+        opponentRigidbody = other.gameObject.GetComponent<Rigidbody>();
+        Vector3 otherVelocity = opponentRigidbody ? opponentRigidbody.linearVelocity : Vector3.zero;
+        currentHitForce += limbBody.mass * (limbBody.linearVelocity - otherVelocity).magnitude / Time.fixedDeltaTime;
     }
 
     public override void AddObservation(VectorSensor sensor)

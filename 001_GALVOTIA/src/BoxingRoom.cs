@@ -93,6 +93,11 @@ public class BoxingRoom : RoomController
             firstReset = false;
             return;
         }
+
+        // The agent that dealt more hit force this round wins it; a tie is no entry.
+        if (albertBH.cumulativeReward != kaiBH.cumulativeReward)
+            scoreboard.Add(albertBH.cumulativeReward > kaiBH.cumulativeReward ? 1 : 0);
+        albertBH.cumulativeReward = kaiBH.cumulativeReward = 0f;
     
         // Keeps at most 16 entries by dropping the oldest.
         if (scoreboard.Count > 15)

@@ -11,6 +11,17 @@ public class ButtonPressReward : RewardModule
     /// </summary>
     [SerializeField] private float rewardButtonPress = 10;
 
+    private readonly System.Collections.Generic.HashSet<GALVOTIAAgentController> subscribedAgents = new();
+
+    /// <summary>
+    /// Listens to the agent's room for target hits from its first attempt on, once per agent.
+    /// </summary>
+    protected override void RewardAttemptStart(GALVOTIAAgentController a)
+    {
+        if (subscribedAgents.Add(a))
+            a.roomController.AgentEventSubscribe<TargetEventData>(data => OnTargetHit(a, data));
+    }
+
     private void OnTargetHit(GALVOTIAAgentController a, AgentEventData data)
     {
         var targetData = data as TargetEventData;

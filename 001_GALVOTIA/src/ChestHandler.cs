@@ -36,7 +36,10 @@ public class ChestHandler : AgentHandler
     public override void Initialize(GALVOTIAAgentController a)
     {
         base.Initialize(a);
-        chestRb = myRig.MainTransform.GetComponent<Rigidbody>();
+        myRig = a.Rig as GALVOTIA.Agent.Humanoid.AgentRigHumanoid;
+        // MainTransform is a bare orientation object with no body, so the chest is the first
+        // Body limb.
+        chestRb = myRig.GetLimbOfType(GALVOTIA.Agent.Humanoid.LimbType.Body).Rigidbody;
     }
 
     public override void HandleAttemptStart()
@@ -47,6 +50,9 @@ public class ChestHandler : AgentHandler
 
     public override void HandleFixedUpdate()
     {
+        // Height above the rig's root, which ResetRig puts on the spawn point.
+        ChestHeight = chestRb.position.y - myRig.transform.position.y;
+
         if (!IsStable && !Agent.roomController.RoomDisabled && !RoomManager.Instance.GlobalRecordingSettings.FallFromSky)
         {
             // Ground time only builds up in an active room with fall-from-sky off; rooms reset

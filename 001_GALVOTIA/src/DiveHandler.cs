@@ -21,6 +21,15 @@ public class DiveHandler : AgentHandler
         isDiving = false;
     }
 
+    /// <summary>
+    /// A dive starts when the agent leaves the ground and lasts until the next attempt.
+    /// </summary>
+    public override void HandleFixedUpdate()
+    {
+        if (!Agent.isGrounded)
+            EnableDive();
+    }
+
     public void EnableDive()
     {
         isDiving = true;

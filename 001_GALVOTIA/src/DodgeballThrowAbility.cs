@@ -25,12 +25,24 @@ public class DodgeballThrowAbility : AgentAbility
 
     private Renderer ballRenderer; // Компонент Renderer шара для изменения цвета
 
+    /// <summary>
+    /// 1 picks up the ball (ballPrefab) when none is held, 2 throws the held ball, 0 does nothing.
+    /// </summary>
     protected override void Execute(float value)
     {
+        if (value == 1 && !hasBall && ballPrefab != null)
+        {
+            PickUpBall(ballPrefab);
+        }
+        else if (value == 2)
+        {
+            ThrowBall();
+        }
     }
 
     protected override void OnDiscreteActivate(int value)
     {
+        Execute(value);
     }
 
     // Метод для подбора шара
@@ -71,6 +83,7 @@ public class DodgeballThrowAbility : AgentAbility
             {
                 // Направление теперь основано только на повороте игрока
                 Vector3 throwDirection = (transform.forward + transform.up * 0.1f).normalized;
+                ballRigidbody.AddForce(throwDirection * throwForce, ForceMode.Impulse);
 
                 // Восстанавливаем цвет шара
                 if (ballRenderer != null)

@@ -118,7 +118,7 @@ public abstract class FallFromSkyController : MonoBehaviour
         currentCallback = null;
     }
 
-    protected virtual GameObject SpawnAndThrow(GameObject proto, ObjectThrower thrower)
+    protected virtual GameObject SpawnAndThrow(GameObject proto, NewObjectThrower thrower)
     {
         // Clones are parented under this controller, so they move and are destroyed with it.
         GameObject spawnedProto = Instantiate(proto, thrower.gameObject.transform.position, Quaternion.identity, transform);
@@ -167,7 +167,7 @@ public abstract class FallFromSkyController : MonoBehaviour
         public float ThrowDelay;
 
         [FallDataStep.Boxed] [Tooltip("The Object Thrower to throw the agents from")]
-        public ObjectThrower ObjectThrower;
+        public NewObjectThrower ObjectThrower;
 
         [FallDataStep.Boxed] [Tooltip("The number of agents that will be thrown")] [Range(1, 1000)]
         public int NumberOfThrows = 1;

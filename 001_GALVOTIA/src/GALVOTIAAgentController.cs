@@ -194,7 +194,7 @@ public class GALVOTIAAgentController : Agent
     /// Determines whether the agent should add rewards during training.
     /// </summary>
     [GroupAgent] public bool addingRewards = true;
-    private AgentSimpleReplayableEntity agentReplayableEntity;
+    private GALVOTIA.Recording.Replay.ReplayableEntity agentReplayableEntity;
     
     public float moveSpeed = 1f;
     public float turnSpeed = 500f;
@@ -282,6 +282,11 @@ public class GALVOTIAAgentController : Agent
         if(SessionType.IsRecording && Rig is AgentRigSimple && GetComponent<AgentSimpleReplayableEntity>() == null)
         {
             agentReplayableEntity = gameObject.AddComponent<AgentSimpleReplayableEntity>();
+            agentReplayableEntity.Initialize();
+        }
+        else if (SessionType.IsRecording && Rig is AgentRigHumanoid && GetComponent<AgentHumanoidReplayableEntity>() == null)
+        {
+            agentReplayableEntity = gameObject.AddComponent<AgentHumanoidReplayableEntity>();
             agentReplayableEntity.Initialize();
         }
     }
@@ -838,6 +843,10 @@ public class GALVOTIAAgentController : Agent
                 }
             }
         }
+
+        // Hand-made inputs (e.g. DodgeballHeuristics) write their own slots last.
+        foreach (var customHeuristics in GetComponentsInChildren<CustomHeuristics>())
+            customHeuristics.ApplyHeuristics(actionsOut);
     }
 
     #endregion

@@ -21,6 +21,7 @@ public class HumanoidRigLimbPersister : Module
         base.Initialize();
 
         rig = Agent.Rig as AgentRigHumanoid;
+        fightingRoom = Agent.roomController as FightingRoomController;
         // The handler is added once per Initialize and never removed, so initializing twice would
         // duplicate limbs twice per death.
         Agent.OnAgentKilled += () => { DuplicateLimbs(); };
@@ -40,8 +41,8 @@ public class HumanoidRigLimbPersister : Module
 
     private void DuplicateLimbs()
     {
-        // fightingRoom is never assigned in this class, so this line needs it set before any
-        // death.
+        // fightingRoom is the agent's room, so the persister needs a FightingRoomController as
+        // its room.
         if (fightingRoom.AgentOnAStreak == Agent)
             return;
 

@@ -10,12 +10,24 @@ public class MazeRewards : RewardModule
     [SerializeField] private float rewardTargetHit = 10f;
     [SerializeField] private float rewardExploration = 0.1f;
     [SerializeField] private float rewardCloseToTarget = 20f;
+    private readonly System.Collections.Generic.HashSet<GALVOTIAAgentController> subscribedAgents = new();
 
     private void OnTargetHit(GALVOTIAAgentController a, AgentEventData data)
     {
         Debug.Log("Target reward: " + rewardTargetHit.ToString());
         a.AddReward(rewardTargetHit);
     }
+
+    /// <summary>
+    /// Listens to the agent's room for target hits from its first attempt on, once per agent.
+    /// </summary>
+    protected override void RewardAttemptStart(GALVOTIAAgentController a)
+    {
+        if (subscribedAgents.Add(a))
+            a.roomController.AgentEventSubscribe<TargetEventData>(data => OnTargetHit(a, data));
+    }
+
+    protected override void RewardAttemptEnd(GALVOTIAAgentController a) => EpisodeEndReward(a);
 
     public void EpisodeEndReward(GALVOTIAAgentController a)
     {

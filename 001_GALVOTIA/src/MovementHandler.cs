@@ -22,6 +22,7 @@ public class MovementHandler : AgentHandler
     public override void Initialize(GALVOTIAAgentController a)
     {
         base.Initialize(a);
+        myRig = a.Rig as AgentRigHumanoid;
     }
 
     public override void HandleAttemptStart()

@@ -47,6 +47,9 @@ public class PressurePlateExample : PressurePlateBase
 			bool alreadyHit = TargetHit;
 
 			ReachTarget();
+			foreach (var target in roomController.Targets)
+				if (target.pressurePlateExample == this)
+					target.isHit = true;
 
 			// Assumes every "bodypart" sits under an GALVOTIAAgentController; one without it
 			// throws here.

@@ -66,6 +66,19 @@ public class TagCatcherHandler : AgentHandler
         }
     }
 
+    /// <summary>
+    /// The catcher tags when it closes its hands while its interaction trigger touches a runner;
+    /// once per attempt, as the tag stops adding rewards until the next attempt start.
+    /// </summary>
+    public override void HandleFixedUpdate()
+    {
+        if (!Agent.addingRewards || !Agent.Abilities.TryGetAbility<GrabAbility>(out GrabAbility grab) || !grab.IsClosingHands)
+            return;
+        var touched = Agent.GetComponentInChildren<AgentInteractionTrigger>()?.GetFirstTouchedObjectOfType<GALVOTIAAgentController>();
+        if (touched && runners.Contains(touched))
+            (Agent.roomController as TagRoom)?.TagHappened();
+    }
+
     public override void HandleObservation(ObsData obsData)
     {
         if (!runners.Any()) return;

@@ -32,6 +32,8 @@ public class TagRoom : RoomController
 
         m_RunnerGroup = new SimpleMultiAgentGroup();
         m_CatcherGroup = new SimpleMultiAgentGroup();
+        foreach (var agent in Agents)
+            (agent.AgentName == "Kai" ? m_CatcherGroup : m_RunnerGroup).RegisterAgent(agent);
 
         //Runner, synonymous with Albert
         //Catcher, synonymous with Kai
@@ -61,6 +63,7 @@ public class TagRoom : RoomController
     protected override void OnPhaseAttemptStart()
     {
         base.OnPhaseAttemptStart();
+        ResetTagScene();
 
         // Cleared each attempt so cooldown can tell whether this attempt ended in a tag.
         didTagHappen = false;

@@ -28,6 +28,7 @@ public class TargetHandler : AgentHandler
     public override void Initialize(GALVOTIAAgentController a)
     {
         base.Initialize(a);
+        rig = a.Rig as AgentRigHumanoid;
         // Needs the room to hold at least one target; closestTarget is re-picked every physics
         // step.
         closestTarget = a.roomController.Targets[0].transform;

@@ -23,9 +23,9 @@ public class TestHumanoidHandler : AgentHandler
         if (humanoid == null) return;
 
         Debug.Log($"Agent rig grounded? {humanoid.IsGrounded}");
-        System.Collections.Generic.List<HumanoidLimb> foot = humanoid.GetLimbsOfType(LimbType.Foot);
-        System.Collections.Generic.List<HumanoidLimb> hand = humanoid.GetLimbsOfType(LimbType.Hand);
-        System.Collections.Generic.List<HumanoidLimb> mainLimbs = humanoid.GetMainLimbs();
+        HumanoidLimb[] foot = humanoid.GetLimbsOfType(LimbType.Foot);
+        HumanoidLimb[] hand = humanoid.GetLimbsOfType(LimbType.Hand);
+        HumanoidLimb[] mainLimbs = humanoid.GetMainLimbs();
     }
 
     /// <summary>

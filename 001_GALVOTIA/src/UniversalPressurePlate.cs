@@ -84,8 +84,8 @@ public class UniversalPressurePlate : MonoBehaviour
 			isPressed = true;
 
 			InvokeActivatedEvents();
-			// Every press ends the room at once, whatever endRoomOnPress is set to.
-			GetComponentInParent<RoomController>().Helper.EndRoom(RoomControllerHelper.EndType.Immediately);
+			if (endRoomOnPress)
+				GetComponentInParent<RoomController>().Helper.EndRoom(RoomControllerHelper.EndType.Immediately);
 
 
 			if (plateRenderer != null)

@@ -26,7 +26,7 @@ namespace UnityEngine
     public static class Application
     {
         public static bool isPlaying => true;
-        public static bool isEditor => false;
+        public static bool isEditor { get; set; } // Test hook: false (a built player) unless a caller sets it.
         public static int targetFrameRate { get; set; } = -1;
         public static string persistentDataPath => Path.Combine(Path.GetTempPath(), "GALVOTIA");
         public static void Quit() { }
@@ -120,6 +120,7 @@ namespace UnityEngine
 
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
         public static object FromJson(string json, Type type) => JsonConvert.DeserializeObject(json, type, Settings);
+        public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, Settings);
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

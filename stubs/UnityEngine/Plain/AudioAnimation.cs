@@ -16,6 +16,7 @@ namespace UnityEngine
 
         public void Play() => PlayCount++;
         public void PlayOneShot(AudioClip clip) => PlayCount++;
+        public void Stop() { }
     }
 
     public class RuntimeAnimatorController : Object { }

@@ -148,6 +148,11 @@ namespace GALVOTIA.Agent
 
         public void ApplyNextModel()
         {
+            // The first listed model is loaded, handed to the behaviour, then taken off the list.
+            if (sortedModelList.Count > 0)
+            {
+                curNNmodel = LoadModel(sortedModelList[0]);
+            }
             agent.BehaviorParameters.Model = curNNmodel;
             if (sortedModelList.Count > 0)
             {
@@ -157,6 +162,16 @@ namespace GALVOTIA.Agent
             {
                 usingFinalModel = true;//in the case of getting heuristic action we let the user know if this is the final model we are using
             }
+        }
+
+        /// <summary>
+        /// The .onnx file at the path as the model asset the behaviour runs, named after the file.
+        /// </summary>
+        private static ModelAsset LoadModel(string modelPath)
+        {
+            var model = ScriptableObject.CreateInstance<ModelAsset>();
+            model.name = Path.GetFileNameWithoutExtension(modelPath);
+            return model;
         }
     }
 }

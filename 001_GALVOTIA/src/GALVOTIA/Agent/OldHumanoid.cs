@@ -21,6 +21,8 @@ namespace GALVOTIA.Agent
         [field: SerializeField] public  bool ObserveWallCollisions { get; private set; } =true;
         [field: SerializeField] public  bool ObserveObstacleCollisions { get; private set; } =true;
 
+        [SerializeField] private GALVOTIAAgentBodySegmentSO agentBodySegmentSo;
+
         public Transform MainSegment { get; set; }
         public Transform RandomizedSegment { get; private set; }
 
@@ -39,6 +41,7 @@ namespace GALVOTIA.Agent
         public override void Initialize()
         {
             InitializeSegmentTransforms();
+            Initialized = true;
         }
 
         public override void ResetRig(AgentSpawnData spawnData)
@@ -89,9 +92,35 @@ namespace GALVOTIA.Agent
             return -1f;
         }
 
+        /// <summary>
+        /// Hands the asset to its segment datas, then gives each child BodySegment the data whose
+        /// segmentName is its object's name (a segment with no such data is left out) and sorts it
+        /// into hands and feet; MainSegment and RandomizedSegment are the segments the asset names.
+        /// </summary>
         private void InitializeSegmentTransforms()
         {
+            agentBodySegmentSo.Initialize();
 
+            segments.Clear();
+            hands.Clear();
+            feet.Clear();
+            foreach (var segment in GetComponentsInChildren<BodySegment>())
+            {
+                var data = System.Array.Find(agentBodySegmentSo.segmentDatas, d => d.segmentName == segment.name);
+                if (data == null)
+                {
+                    Debug.LogError($"OldHumanoid: no segment data named {segment.name}", segment);
+                    continue;
+                }
+
+                segment.SetData(data, Agent);
+                segments.Add(segment);
+                if (data.isHand) hands.Add(segment);
+                if (data.isFoot) feet.Add(segment);
+
+                if (segment.name == agentBodySegmentSo.mainSegmentName) MainSegment = segment.transform;
+                if (segment.name == agentBodySegmentSo.randomizedSegmentName) RandomizedSegment = segment.transform;
+            }
         }
     }
 }

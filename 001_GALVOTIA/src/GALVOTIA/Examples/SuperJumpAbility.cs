@@ -11,9 +11,9 @@ namespace GALVOTIA.Examples
         /// Three discrete values: 0 does nothing, 1 jumps and 2 jumps with twice the speed.
         /// </summary>
         public sealed override AbilityInfo AbilityInfo { get; } = new(
-            actionBufferType: ActionBufferType.Discrete,
-            abilityName: "Super Jump",
-            abilityNumberOfValuesNeeded: 3 // we have three choices : nothing (0), jump (1), jump high (2)
+            bufferType: ActionBufferType.Discrete,
+            friendlyName: "Super Jump",
+            branchSize: 3 // we have three choices : nothing (0), jump (1), jump high (2)
         );
         
         /// <summary>

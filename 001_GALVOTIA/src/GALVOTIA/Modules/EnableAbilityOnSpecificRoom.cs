@@ -23,12 +23,12 @@ namespace GALVOTIA.Modules
         {
             // Subscribing in OnEnable and unsubscribing in OnDisable means a disabled or destroyed
             // module stops reacting.
-            PhasePublisher.Subscribe<RoomEventArgs>(Phases.RoomStart, EnableAbility);
+            PhasePublisher.Subscribe(Phases.RoomStart, EnableAbility);
         }
 
         private void OnDisable()
         {
-            PhasePublisher.Unsubscribe<RoomEventArgs>(Phases.RoomStart, EnableAbility);
+            PhasePublisher.Unsubscribe(Phases.RoomStart, EnableAbility);
         }
 
         private void EnableAbility(RoomEventArgs args)

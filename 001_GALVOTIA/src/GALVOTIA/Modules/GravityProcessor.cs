@@ -14,7 +14,7 @@ namespace GALVOTIA.Modules
     
         protected override ModuleType GetModuleType() => ModuleType.Agent;
 
-        private void Awake()
+        protected override void Initialize()
         {
             agent = GetComponentInParent<GALVOTIAAgentController>();
             // The rig must be an AgentRigSimple. For any other rig type the cast yields null.

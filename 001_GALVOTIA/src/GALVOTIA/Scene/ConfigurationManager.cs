@@ -89,6 +89,14 @@ namespace GALVOTIA.Scene
             _configs[groupName].Add(configData);
         }
 
+        /// <summary>
+        /// Collects the [VideoConfig] fields once every object of the scene has woken.
+        /// </summary>
+        private void Start()
+        {
+            RegisterAllVideoConfigs();
+        }
+
         public void RegisterAllVideoConfigs()
         {
             // The registry is rebuilt from scratch, so entries from components that no longer

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using GALVOTIA;
-using GALVOTIA.Scene.Rooms;
 using Drawing;
 using MEC;
 using Sirenix.OdinInspector;
@@ -143,7 +142,7 @@ namespace GALVOTIA.Scene
 
         private void DisableAgentToAgentCollisions(RoomEventArgs args)
         {
-            RecordingRoom room = RoomManager.Instance.CurrentRecordingRoom;
+            RoomController room = RoomManager.Instance.CurrentRecordingRoom;
             foreach (GALVOTIAAgentController agentController in room.Agents)
             {
                 agentController.gameObject.layer = LayerMask.NameToLayer("Agent (No Agent Collisions)");

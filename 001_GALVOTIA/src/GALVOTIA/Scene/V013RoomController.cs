@@ -1,3 +1,4 @@
+using GALVOTIA.Agent.Humanoid;
 using GALVOTIA.Agent;
 using MEC;
 using GALVOTIA.Agent.Abilities;
@@ -53,6 +54,12 @@ namespace GALVOTIA.Scene
 
         private void ExplodeAgents()
         {
+            // As a bomb does: each agent is killed and a humanoid's limbs are blown off.
+            foreach (var agent in Agents)
+            {
+                agent.KillAgent();
+                (agent.Rig as AgentRigHumanoid)?.ExplodeAllLimbs();
+            }
         }
     }
 }

@@ -54,6 +54,9 @@ namespace GALVOTIA.Agent.Abilities {
             soundProfile = SoundProfile.Instance;
         }
 
+        protected override void Execute(float value) {
+        }
+
         public void Throw() {
             if (grabbedObject == null) return;
 

@@ -67,6 +67,9 @@ namespace GALVOTIA.Agent.Abilities {
             }
         }
 
+        protected override void Execute(float value) {
+        }
+
         private void ApplyRotationIfExists() {
             // Runs every SpinOnJumpAbility linked in the parent controller; if there are none, no
             // rotation is applied.

@@ -70,5 +70,8 @@ namespace GALVOTIA.Agent.Abilities {
             // Remember this value so a change can be detected next time
             lastValue = value;
         }
+
+        protected override void Execute(float value) {
+        }
     }
 }

@@ -31,6 +31,9 @@ namespace GALVOTIA.Agent.Abilities {
             Value = value;
         }
 
+        protected override void Execute(float value) {
+        }
+
         public void ApplyRotation() {
             var torqueX = 0f;
             var torqueY = 0f;

@@ -518,8 +518,54 @@ namespace GALVOTIA.Agent.Humanoid
             return total;
         }
 
+        /// <summary>
+        /// Mean position and velocity of the limbs, their mass-weighted centre of mass, and the
+        /// head's height over the first heightLayerMask hit straight below it (maxHeight and no
+        /// hit point when nothing is within maxHeight). With step false (gizmos) the previous
+        /// values are kept, so AvgPositionChange and AvgVelocityChange still span one physics step.
+        /// </summary>
         void UpdateLimbAverages(bool step = true)
         {
+            if (step)
+            {
+                PrevAvgPosition = AvgPosition;
+                PrevAvgVelocity = AvgVelocity;
+            }
+
+            var limbs = Limbs;
+            if (limbs.Length == 0) return;
+
+            Vector3 positionSum = Vector3.zero;
+            Vector3 velocitySum = Vector3.zero;
+            Vector3 weightedCenterSum = Vector3.zero;
+            float massSum = 0f;
+            foreach (var limb in limbs)
+            {
+                positionSum += limb.transform.position;
+
+                var rb = limb.Rigidbody;
+                if (rb == null) continue;
+                velocitySum += rb.linearVelocity;
+                weightedCenterSum += rb.worldCenterOfMass * rb.mass;
+                massSum += rb.mass;
+            }
+
+            AvgPosition = positionSum / limbs.Length;
+            AvgVelocity = velocitySum / limbs.Length;
+            CenterOfMass = massSum > 0f ? weightedCenterSum / massSum : AvgPosition;
+
+            if (!headObject) return;
+            var headPosition = headObject.transform.position;
+            if (Physics.Raycast(headPosition, Vector3.down, out var hit, maxHeight, heightLayerMask))
+            {
+                HeightCheckHitPoint = hit.point;
+                CurrentHeight = headPosition.y - hit.point.y;
+            }
+            else
+            {
+                HeightCheckHitPoint = null;
+                CurrentHeight = maxHeight;
+            }
         }
 
         public Transform MainTransform

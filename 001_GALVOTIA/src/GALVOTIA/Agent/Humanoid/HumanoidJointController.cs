@@ -23,12 +23,12 @@ namespace GALVOTIA.Agent.Humanoid
         protected override MultiAbilityInfo CreateMultiAbilityInfo()
         {
             Rig?.ValidateLimbs();
-            return new MultiAbilityInfo(continuousActions: GetContinuousActionCountBasedOnLimbs(), debug_name: "Humanoid Joint Controller");
+            return new MultiAbilityInfo(null, GetContinuousActionCountBasedOnLimbs(), "Humanoid Joint Controller");
         }
 
         private void Debug_NewAbilityInfo()
         {
-            _multiAbilityInfo = new MultiAbilityInfo(continuousActions: GetContinuousActionCountBasedOnLimbs(), debug_name: "Humanoid Joint Controller");
+            _multiAbilityInfo = new MultiAbilityInfo(null, GetContinuousActionCountBasedOnLimbs(), "Humanoid Joint Controller");
         }
 
         /// <summary>

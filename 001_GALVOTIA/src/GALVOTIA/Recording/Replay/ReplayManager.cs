@@ -364,7 +364,8 @@ namespace GALVOTIA.Recording.Replay
         public void LoadReplayData(string filePath)
         {
             Debug.Log($"[ReplayManager] Loading replay data from {filePath}");
-            var session = (ReplaySessionDataSO)null;
+            var session = File.Exists(filePath) ? ScriptableObject.CreateInstance<ReplaySessionDataSO>() : null;
+            if (session != null) JsonUtility.FromJsonOverwrite(File.ReadAllText(filePath), session);
             if (session == null)
             {
                 Debug.LogError($"[ReplayManager] Failed to load replay data from {filePath}");

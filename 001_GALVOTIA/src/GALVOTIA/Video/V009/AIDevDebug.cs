@@ -57,6 +57,15 @@ namespace GALVOTIA.Video.V009
         private void Update() {
 
             var bypassDebugReward = RewardManager.Instance.BypassRewardsForDebug;
+
+            // The panels wait startTimer seconds, so the room has paired its agents first.
+            if (startTimer > 0) {
+                startTimer -= Time.deltaTime;
+                return;
+            }
+            soccerObservationDebug.UpdateDebugText(agentIndex, showObservationDebug);
+            soccerCustomDataDebug.UpdateDebugText(agentIndex, showCustomDataDebug);
+            soccerRewardDebug.UpdateDebugText(agentIndex, showRewardsDebug);
         }
 
         ////////////////////////////////////////

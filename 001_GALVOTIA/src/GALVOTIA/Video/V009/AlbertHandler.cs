@@ -120,7 +120,7 @@ namespace GALVOTIA.Video.V009
         public override void HandleObservation(ObsData obsData)
         {
             // No observation data is kept outside a soccer room.
-            if (soccerHandler.room == SoccerHandler.SoccerRoom.None)
+            if (soccerHandler.soccerRoom == null)
                 return;
 
             // Find Albert Data //

@@ -62,7 +62,7 @@ namespace GALVOTIA.Video.V009
 
         public override void HandleObservation(ObsData obsData)
         {
-            if (soccerHandler.room == SoccerHandler.SoccerRoom.None)
+            if (soccerHandler.soccerRoom == null)
                 return;
                         
             // Find Albert Data //

@@ -19,7 +19,7 @@ namespace GALVOTIA.Video.V009
         public Type type;
 
         public override AbilityInfo AbilityInfo { get; } =
-            new(Agent.ActionBufferType.Continuous, "Kick Value");
+            new(GALVOTIA.Agent.ActionBufferType.Continuous, "Kick Value");
 
         /// <summary>
         /// The raw continuous action is kept unchanged in Value, with no clamping or scaling.

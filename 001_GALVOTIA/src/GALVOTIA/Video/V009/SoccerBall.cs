@@ -145,6 +145,17 @@ namespace GALVOTIA.Video.V009
                 LastAgentToInteract = agent;
             }
 
+            // A post hit is credited to the team of the agent that touched the ball last, for
+            // SoccerRewards to pay at the attempt end.
+            if (other.gameObject.tag == "goalpost" && LastAgentToInteract != null &&
+                GetComponentInParent<SoccerRoom>() is SoccerRoom soccerRoom)
+            {
+                if (LastAgentToInteract.AgentName == "Albert")
+                    soccerRoom.albertAlreadyHitGoalPost = true;
+                else if (LastAgentToInteract.AgentName == "Kai")
+                    soccerRoom.kaiAlreadyHitGoalPost = true;
+            }
+
             // Impact sounds play only in recording sessions.
             if (SessionType.IsRecording)
             {

@@ -133,6 +133,8 @@ namespace GALVOTIA.Video.V009
             
             if (soccerRoom != null)
             {
+                // The room's version decides the observation layout.
+                room = (Room)soccerRoom.room;
                 soccerBallData = new();
                 soccerBallData.InitializeBallData(a, soccerRoom.SoccerBall.transform);
 

@@ -278,6 +278,9 @@ namespace GALVOTIA.Video.V009
             //Cache components for exceptions
             if(HaveNullReferenceException()) return;
             
+            // The room's version decides the ROOM_4 goal-post rule.
+            room = (Room)soccerRoom.room;
+            
             // Reward keys are registered before any rewards are added, so every enabled reward is
             // listed.
             TrackAllRewards(a);

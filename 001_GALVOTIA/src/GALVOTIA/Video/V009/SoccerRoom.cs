@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using GALVOTIA.Scene;
 using MEC;
 using Drawing;
@@ -103,7 +104,7 @@ namespace GALVOTIA.Video.V009
         public bool kaiAlreadyHitGoalPost = false;
         
         public SoccerBall SoccerBall { get; private set; }
-        [Header("Soccer Goals")]
+        [field: Header("Soccer Goals")]
         public SoccerGoal albertTargetGoal { get; private set; }
         public SoccerGoal kaiTargetGoal { get; private set; }
         public SoccerGoal albertDefendGoal { get; private set; }
@@ -147,6 +148,8 @@ namespace GALVOTIA.Video.V009
             soccerEnvironmentCustomDataTracker.SetUp();
             
             SoccerBall = GetComponentInChildren<SoccerBall>();
+            // The ball counts passes and steals into the tracker this room sends.
+            if (SoccerBall) SoccerBall.soccerEnvironmentCustomDataTracker = soccerEnvironmentCustomDataTracker;
             m_ResetParams = Academy.Instance.EnvironmentParameters;
         }
 
@@ -184,6 +187,24 @@ namespace GALVOTIA.Video.V009
             kais.RemoveAll(a => a == null);
             
             base.LateInitialize();
+        }
+
+        protected override void FixedUpdate()
+        {
+            base.FixedUpdate();
+
+            // The agent nearest the ball, read by every SoccerHandler as the one in control of it.
+            if (!SoccerBall) return;
+            float closestDistance = float.MaxValue;
+            foreach (var agent in alberts.Concat(kais))
+            {
+                float distance = Vector3.Distance(agent.Rig.transform.position, SoccerBall.transform.position);
+                if (distance < closestDistance)
+                {
+                    closestDistance = distance;
+                    closestAgentToBall = agent;
+                }
+            }
         }
 
         protected override void Start()

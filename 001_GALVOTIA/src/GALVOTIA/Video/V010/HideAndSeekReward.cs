@@ -165,6 +165,9 @@ namespace GALVOTIA.Video.V010
                 return;
             }
 
+            RewardJump(a);
+            RewardMovementChange();
+
             if (role == Role.SEEKER) //seekers are rewarded for chasing last hider, which helps incentivize hide and seek
             {
                 if (seekerHandler)

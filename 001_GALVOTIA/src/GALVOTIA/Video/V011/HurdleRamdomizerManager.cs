@@ -82,6 +82,10 @@ namespace GALVOTIA.Video.V011
         public void ToggleRandomization()
         {
             _shouldRandomize = !_shouldRandomize;
+            foreach (var hurdle in _hurdleRandomizers)
+            {
+                hurdle.shouldRandomize = _shouldRandomize;
+            }
         }
 
         private Color32 Odin_GetRecBtnColorRandomize()
@@ -92,19 +96,17 @@ namespace GALVOTIA.Video.V011
         // Start is called before the first frame update
         void Start()
         {
-            // A list filled in the inspector skips discovery, and then hurdleDatas is never
-            // assigned.
+            hurdleDatas = GetComponentsInChildren<HurdleRowData>();
+            // A list filled in the inspector skips discovery.
             if (_hurdleRandomizers.Count > 0)
                 return;
             var hurdleRandomizers = transform.GetComponentsInChildren<HurdleRandomizer>();
             foreach (var hurdle in hurdleRandomizers)
             {
                 _hurdleRandomizers.Add(hurdle);
-                // Copies the flag once here; toggling later does not reach the randomizers.
+                // Copies the flag here; ToggleRandomization passes later changes on.
                 hurdle.shouldRandomize = _shouldRandomize;
             }
-
-            hurdleDatas = GetComponentsInChildren<HurdleRowData>();
         }
     }
 }

@@ -135,6 +135,17 @@ namespace GALVOTIA.Video.V012
         private void Update()
         {
             _ = RewardManager.Instance.BypassRewardsForDebug;
+
+            // The panels show the agent at agentIndex once the room has its teams (the panels
+            // divide by the agent count), each as its toggle says.
+            if (!specificRoomController || NumAlberts() + NumKais() == 0)
+                return;
+
+            if (actionsDebug) actionsDebug.UpdateDebugText(agentIndex, showActionDebug);
+            if (observationDebug) observationDebug.UpdateDebugText(agentIndex, showObservationDebug);
+            if (customDataDebug) customDataDebug.UpdateDebugText(agentIndex, showCustomDataDebug);
+            if (rewardDebug) rewardDebug.UpdateDebugText(agentIndex, showRewardsDebug);
+            if (OnDrawGizmosDebug) OnDrawGizmosDebug.UpdateDebugText(agentIndex, showOnDrawGizmosDebug);
         }
     }
 }

@@ -305,9 +305,41 @@ namespace GALVOTIA.Video.V012
 						}
 					}
 				}
+
+				public string GetObservationsAsString()
+				{
+					string r = "";
+					r += $"<b>{limb.name}</b>\n";
+					r += $"Limb Touching Ground: {LimbTouchingGround} \n";
+					r += $"Limb Distance From Ground: {LimbDistanceFromGround} \n";
+					r += $"\n";
+					r += $"Velocity In Cube World Space: {VelocityInCubeWorldSpace} \n";
+					r += $"Angular Velocity In Cube World Space: {AngularVelocityInCubeWorldSpace} \n";
+					r += $"\n";
+					r += $"Position To Hip In Cube World Space: {PositionToHipInCubeWorldSpace} \n";
+					r += $"Limb Up Alignment With Cube Up: {LimbUpAlignmentWithCubeUp} \n";
+					r += $"\n";
+
+					if (limb.name != agentHandler.Hips.name && limb.name != "Hand_L" && limb.name != "Hand_R")
+					{
+						r += $"Rotation Local To Parent Limb: {RotationLocalToParentLimb} \n";
+						r += $"Current Strength: {CurrentStrength}\n";
+						r += $"\n";
+					}
+
+					return r;
+				}
 			}
 
 		public LimbData[] AllLimbData { get; private set; }
+
+		/// <summary>
+		/// The entry of AllLimbData that tracks the given limb, or null.
+		/// </summary>
+		public LimbData GetLimbData(HumanoidLimb limb)
+		{
+			return AllLimbData?.FirstOrDefault(data => data.limb == limb);
+		}
 
 
 		#endregion
@@ -791,8 +823,18 @@ namespace GALVOTIA.Video.V012
 
 		}
 
+		/// <summary>
+		/// A muscle works as hard as the joint of the limb it moves: its ratio is that limb's
+		/// share of its maximum joint strength (0..1), and its strength that share of MaxStrength.
+		/// </summary>
 		public void HandleMuscleFixedUpdate()
 		{
+			foreach (var muscle in Muscles)
+			{
+				var limb = muscle.LimbToApplyForce;
+				muscle.StrengthRatio = limb.MaxStrength > 0 ? Mathf.Clamp01(limb.Strength / limb.MaxStrength) : 0;
+				muscle.Strength = muscle.StrengthRatio * muscle.MaxStrength;
+			}
 		}
 
 		public void AddMuscleObservations(VectorSensor sensor)
@@ -1037,6 +1079,9 @@ namespace GALVOTIA.Video.V012
 		/// </summary>
 		void HandleFootFrictionFixedUpdate()
 		{
+			// --- Each foot grips as hard as its joint is tensed (0..1 of its maximum strength)
+			LeftFootFrictionRatio = Left_Foot.MaxStrength > 0 ? Mathf.Clamp01(Left_Foot.Strength / Left_Foot.MaxStrength) : 0;
+			RightFootFrictionRatio = Right_Foot.MaxStrength > 0 ? Mathf.Clamp01(Right_Foot.Strength / Right_Foot.MaxStrength) : 0;
 			// --- Update Foot Friction Ratio
 			LeftFootFriction = Mathf.Lerp(minFootFriction, maxFootFriction, LeftFootFrictionRatio);
 			LeftFootFrictionPhysicsMaterial.staticFriction = LeftFootFriction;

@@ -108,47 +108,47 @@ namespace GALVOTIA.Video.V012
 
             #region Upper Body
             if (Head)
-                text.text += agentHandler.Head.LimbData.GetObservationsAsString();
+                text.text += agentHandler.GetLimbData(agentHandler.Head).GetObservationsAsString();
             if (Chest)
-                text.text += agentHandler.Chest.LimbData.GetObservationsAsString();
+                text.text += agentHandler.GetLimbData(agentHandler.Chest).GetObservationsAsString();
             if (Waist)
-                text.text += agentHandler.Waist.LimbData.GetObservationsAsString();
+                text.text += agentHandler.GetLimbData(agentHandler.Waist).GetObservationsAsString();
             if (Hips)
-                text.text += agentHandler.Hips.LimbData.GetObservationsAsString();
+                text.text += agentHandler.GetLimbData(agentHandler.Hips).GetObservationsAsString();
             #endregion
 
             #region Arms
             if (Left_UpperArm)
-                text.text += agentHandler.Left_UpperArm.LimbData.GetObservationsAsString();
+                text.text += agentHandler.GetLimbData(agentHandler.Left_UpperArm).GetObservationsAsString();
             if (Right_UpperArm)
-                text.text += agentHandler.Right_UpperArm.LimbData.GetObservationsAsString();
+                text.text += agentHandler.GetLimbData(agentHandler.Right_UpperArm).GetObservationsAsString();
 
             if (Left_LowerArm)
-                text.text += agentHandler.Left_LowerArm.LimbData.GetObservationsAsString();
+                text.text += agentHandler.GetLimbData(agentHandler.Left_LowerArm).GetObservationsAsString();
             if (Right_LowerArm)
-                text.text += agentHandler.Right_LowerArm.LimbData.GetObservationsAsString();
+                text.text += agentHandler.GetLimbData(agentHandler.Right_LowerArm).GetObservationsAsString();
 
             if (Left_Hand)
-                text.text += agentHandler.Left_Hand.LimbData.GetObservationsAsString();
+                text.text += agentHandler.GetLimbData(agentHandler.Left_Hand).GetObservationsAsString();
             if (Right_Hand)
-                text.text += agentHandler.Right_Hand.LimbData.GetObservationsAsString();
+                text.text += agentHandler.GetLimbData(agentHandler.Right_Hand).GetObservationsAsString();
             #endregion
 
             #region Legs
             if (Left_UpperLeg)
-                text.text += agentHandler.Left_UpperLeg.LimbData.GetObservationsAsString();
+                text.text += agentHandler.GetLimbData(agentHandler.Left_UpperLeg).GetObservationsAsString();
             if (Right_UpperLeg)
-                text.text += agentHandler.Right_UpperLeg.LimbData.GetObservationsAsString();
+                text.text += agentHandler.GetLimbData(agentHandler.Right_UpperLeg).GetObservationsAsString();
 
             if (Left_LowerLeg)
-                text.text += agentHandler.Left_LowerLeg.LimbData.GetObservationsAsString();
+                text.text += agentHandler.GetLimbData(agentHandler.Left_LowerLeg).GetObservationsAsString();
             if (Right_LowerLeg)
-                text.text += agentHandler.Right_LowerLeg.LimbData.GetObservationsAsString();
+                text.text += agentHandler.GetLimbData(agentHandler.Right_LowerLeg).GetObservationsAsString();
 
             if (Left_Foot)
-                text.text += agentHandler.Left_Foot.LimbData.GetObservationsAsString();
+                text.text += agentHandler.GetLimbData(agentHandler.Left_Foot).GetObservationsAsString();
             if (Right_Foot)
-                text.text += agentHandler.Right_Foot.LimbData.GetObservationsAsString();
+                text.text += agentHandler.GetLimbData(agentHandler.Right_Foot).GetObservationsAsString();
             #endregion
 
             // These groups come from the handler itself rather than from a single limb.

@@ -10,6 +10,15 @@ namespace GALVOTIA.Video.V012
         private const int RELEASE = 0;
         private const int GRAB = 1;
 
+        /// <summary>
+        /// The discrete action values Execute takes.
+        /// </summary>
+        public enum GrabAction
+        {
+            Release = RELEASE,
+            Grab = GRAB
+        }
+
         public Rigidbody GrabbedObject { get; private set; }
 
         private bool isClosingHand;

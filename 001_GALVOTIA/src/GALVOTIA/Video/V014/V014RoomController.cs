@@ -1,3 +1,4 @@
+using GALVOTIA.Agent.Humanoid;
 using GALVOTIA.Scene;
 using GALVOTIA.Scene.Entities;
 using UnityEngine;
@@ -45,6 +46,12 @@ namespace GALVOTIA.Video.V014
 
         private void ExplodeAgents()
         {
+            // As a bomb does: each agent is killed and a humanoid's limbs are blown off.
+            foreach (var agent in Agents)
+            {
+                agent.KillAgent();
+                (agent.Rig as AgentRigHumanoid)?.ExplodeAllLimbs();
+            }
         }
     }
 }

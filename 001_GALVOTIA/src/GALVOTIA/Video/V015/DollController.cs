@@ -352,6 +352,8 @@ namespace GALVOTIA.Video.V015
                         // detector.
                         if (controller.GetComponentInChildren<MovementThresholdDetector>().DetectionLevel > detectionThreshold)
                         {
+                            // The laser fires once, at the agent's first fatal hit.
+                            if (blast && !controller.isDead) blast.FireAt(hit.collider.transform);
                             controller.KillAgent();
                         }
                     }

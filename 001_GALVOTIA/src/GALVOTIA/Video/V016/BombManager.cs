@@ -57,9 +57,9 @@ namespace GALVOTIA.Video.V016
 
         private void OnRigCollisionEnter(AgentRigHumanoid rig, HumanoidLimb limb, Collision other)
         {
-            // The bomb is looked up on the colliding agent itself, so only the current holder's
+            // The bomb is the one held by the colliding agent, so only the current holder's
             // collisions pass it on.
-            Bomb bomb = rig.Agent.GetComponentInChildren<Bomb>();
+            Bomb bomb = bombs.FirstOrDefault(b => b.AgentCurrentlyAttachedTo && b.AgentCurrentlyAttachedTo.agent == rig.Agent);
             
             AgentRigHumanoid otherRig = other.gameObject.GetComponentInParent<AgentRigHumanoid>();
             
@@ -70,7 +70,7 @@ namespace GALVOTIA.Video.V016
                 
             {
                 Debug.Log("other hit");
-                Bomb thisBomb = rig.GetComponentInChildren<Bomb>();
+                Bomb thisBomb = bomb;
                 if (thisBomb == null)
                 {
                     Debug.Log("aaaaaaaa");

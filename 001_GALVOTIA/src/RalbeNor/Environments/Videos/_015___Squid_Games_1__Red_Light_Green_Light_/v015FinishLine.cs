@@ -51,7 +51,8 @@ namespace RalbeNor.Environments.Videos._015___Squid_Games_1__Red_Light_Green_Lig
                     counterObj.GetComponent<RectTransform>().DOAnchorPos(new Vector2(counterObj.GetComponent<RectTransform>().anchoredPosition.x, counterObjFinalPos.y), counterObjFinalMoveTime).SetEase(Ease.InOutCubic);
                     wonAgentsText.enabled = false;
                 }
-                if (RoomManager.Instance.IsRecording)
+            }
+            if (RoomManager.Instance.IsRecording)
                 {
                     // Add returns false for an agent already counted, so later limbs of that agent
                     // are ignored.
@@ -75,7 +76,6 @@ namespace RalbeNor.Environments.Videos._015___Squid_Games_1__Red_Light_Green_Lig
                     controller.AgentReachFinishLine(agent);
                     Debug.Log($"Agent {agent.AgentName} reached finish line");
                 }
-            }
 
 
         }

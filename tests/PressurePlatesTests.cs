@@ -1,0 +1,171 @@
+using System.Reflection;
+using GALVOTIA.Agent.Humanoid;
+using GALVOTIA.Scene;
+using GALVOTIA.Video.V013;
+using GALVOTIA.Video.V014;
+using UnityEngine;
+using Xunit;
+
+namespace GALVOTIA.Tests
+{
+    /// <summary>Issue 12: pressure plates, ball and wheel abilities, mines, thrusters and bombs.</summary>
+    public class PressurePlatesTests : SceneTest
+    {
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance)
+                .SetValue(target, value);
+
+        [Fact]
+        public void AMineKillsTheAgentThatTouchesIt()
+        {
+            FightPlatesBuild.Managers();
+            var agent = FightPlatesBuild.Humanoid("Albert", null, Vector3.zero, out var rig);
+            agent.gameObject.SetActive(true);
+            EngineLoop.Step(2);
+            Assert.True(agent.HasInitialized);
+
+            var mine = new GameObject("Mine");
+            mine.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
+            mine.transform.position = rig.Limbs[0].transform.position;
+            mine.AddComponent<Mine>();
+
+            EngineLoop.Step(2);
+
+            Assert.True(agent.isDead);
+            Assert.False(rig.gameObject.activeSelf); // in training the dead rig is switched off
+        }
+    
+        /// <summary>A training room of the given type under a RoomManager, with one humanoid agent.</summary>
+        private static T Room<T>(out GALVOTIAAgentController agent, out AgentRigHumanoid rig) where T : RoomController
+        {
+            var manager = FightPlatesBuild.Managers();
+            manager.gameObject.SetActive(false);
+            var roomGo = new GameObject("Room");
+            roomGo.transform.SetParent(manager.transform, false);
+            var room = roomGo.AddComponent<T>();
+            agent = FightPlatesBuild.Humanoid("Albert", roomGo.transform, Vector3.zero, out rig);
+            agent.gameObject.SetActive(true);
+            manager.gameObject.SetActive(true);
+            return room;
+        }
+
+        [Fact]
+        public void V013RoomEndsTheAttemptWhenEveryAgentIsDead()
+        {
+            var room = Room<V013RoomController>(out var agent, out _);
+            EngineLoop.Step(20);
+            Assert.Equal(Phases.AttemptStart, room.CurrentPhase);
+            int attempts = room.AttemptCount;
+
+            agent.KillAgent();
+            EngineLoop.Step(100);
+
+            Assert.True(room.AttemptCount > attempts);
+            Assert.False(agent.isDead); // the next attempt brought the agent back
+        }
+    
+        /// <summary>A free humanoid agent with the given ability on its ability controller, initialised.</summary>
+        private static T AgentWithAbility<T>(out AgentRigHumanoid rig, System.Action<T> configure = null) where T : Component
+        {
+            FightPlatesBuild.Managers();
+            var agent = FightPlatesBuild.Humanoid("Albert", null, Vector3.zero, out rig);
+            var ability = agent.GetComponentInChildren<GALVOTIA.Agent.AgentAbilityController>(true).gameObject.AddComponent<T>();
+            configure?.Invoke(ability);
+            agent.gameObject.SetActive(true);
+            EngineLoop.Step(1);
+            return ability;
+        }
+
+        [Fact]
+        public void BallRollPushesTheBallSidewaysByTheActions()
+        {
+            var roll = AgentWithAbility<BallRollAbility>(out var rig);
+            var ball = rig.Limbs[0].Rigidbody;
+
+            roll.ActivateContinuous(new[] { 1f, -0.5f });
+            EngineLoop.Step(1);
+
+            // strengthMultiplier 10: a force of (10, 0, -5) on a 1 kg body for one 0.02 s step
+            Assert.Equal(0.2f, ball.linearVelocity.x, 3);
+            Assert.Equal(0f, ball.linearVelocity.y, 3);
+            Assert.Equal(-0.1f, ball.linearVelocity.z, 3);
+        }
+
+        [Fact]
+        public void BallJumpOnlyJumpsFromTheGround()
+        {
+            var jump = AgentWithAbility<BallJumpAbility>(out var rig);
+            var ball = rig.Limbs[0].Rigidbody;
+
+            jump.Activate(1);
+            EngineLoop.Step(1);
+            Assert.Equal(0f, ball.linearVelocity.y, 3); // in the air: no jump
+
+            var ground = new GameObject("Ground") { tag = "ground" };
+            ground.layer = LayerMask.NameToLayer("Ground");
+            ground.AddComponent<BoxCollider>().size = new Vector3(5, 0.1f, 5);
+            ground.transform.position = rig.Limbs[0].transform.position;
+            EngineLoop.Step(2);
+            Assert.True(rig.Limbs[0].IsGrounded);
+
+            jump.Activate(1);
+            EngineLoop.Step(1);
+            Assert.True(ball.linearVelocity.y > 0);
+        }
+
+        [Fact]
+        public void WheelFeetDriveTheFeetJointsOnTheChosenAxis()
+        {
+            var wheels = AgentWithAbility<WheelFeetAbility>(out var rig, w =>
+            {
+                Set(w, "axisToSpinOn", System.Enum.Parse(w.GetType().GetNestedType("Axis", BindingFlags.NonPublic), "Y"));
+                foreach (var limb in w.GetComponentInParent<GALVOTIAAgentController>(true).GetComponentsInChildren<HumanoidLimb>(true))
+                    if (limb.LimbType == LimbType.Foot) limb.DisableLimbFromJointControllerControl = true;
+            });
+
+            wheels.ActivateContinuous(new[] { 0.5f, -1f });
+
+            // Feet in name order: Foot_L then Foot_R; allStrengthMultiplier 10
+            var left = rig.Limbs[14].GetComponent<WheelFoot>();
+            var right = rig.Limbs[15].GetComponent<WheelFoot>();
+            Assert.Equal(new Vector3(0, 5, 0), left.Joint.targetAngularVelocity);
+            Assert.Equal(new Vector3(0, -10, 0), right.Joint.targetAngularVelocity);
+            Assert.Equal(50000f, left.Joint.angularYZDrive.positionSpring);
+        }
+
+        [Fact]
+        public void ThrustersPushAgainstTheirDirectionByTheMappedAction()
+        {
+            var body = new GameObject("Body").AddComponent<Rigidbody>();
+            var thrusterGo = new GameObject("Thruster");
+            thrusterGo.transform.SetParent(body.transform, false);
+            var thruster = thrusterGo.AddComponent<ThrusterEntity>();
+            Set(thruster, "forceDirection", Vector3.down);
+            var controllerGo = new GameObject("Thrusters");
+            controllerGo.SetActive(false);
+            var controller = controllerGo.AddComponent<ThrusterController>();
+            Set(controller, "thrusters", new[] { thruster });
+            controllerGo.SetActive(true);
+
+            controller.ActivateContinuous(new[] { 0f }); // maps to 0.5: 50 of maxForce 100
+            EngineLoop.Step(1);
+
+            Assert.Equal(1f, body.linearVelocity.y, 3); // pushed up, against the downward thruster
+        }
+
+        [Fact]
+        public void PistonLegsSetEachJointsDriveAndTargetFromTwoActions()
+        {
+            var piston = new GameObject("Piston").AddComponent<ConfigurableJoint>();
+            piston.linearLimit = new SoftJointLimit { limit = 0.4f };
+            var legsGo = new GameObject("Legs");
+            var legs = legsGo.AddComponent<PistonLegsAbility>();
+            Set(legs, "pistonJoints", new[] { piston });
+
+            legs.ActivateContinuous(new[] { 1f, 0f });
+
+            Assert.Equal(0.4f, piston.targetPosition.y, 4); // full extension: the linear limit
+            Assert.Equal(10000f, piston.yDrive.maximumForce, 1); // half of maxStrength 20000
+        }
+    }
+}

@@ -1,0 +1,341 @@
+using System.Linq;
+using GALVOTIA.Agent;
+using GALVOTIA.Agent.Abilities;
+using GALVOTIA.Video.V009;
+using Unity.MLAgents;
+using Unity.MLAgents.Sensors;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+using static GALVOTIA.Tests.CubeBuild;
+
+namespace GALVOTIA.Tests
+{
+    public class SoccerTests : SceneTest
+    {
+        private readonly GALVOTIAAgentInfo albertInfo = Info("Albert");
+        private readonly GALVOTIAAgentInfo kaiInfo = Info("Kai");
+        private SoccerRoom room;
+        private SoccerBall ball;
+        private SoccerGoal albertGoal;
+        private SoccerGoal kaiGoal;
+        private GALVOTIAAgentController albert;
+        private GALVOTIAAgentController kai;
+
+        /// <summary>
+        /// A soccer field as the scene holds it: the room with its score texts, a ball, the goal
+        /// each team shoots at (with its scoring trigger cube), one Albert and one Kai cube agent
+        /// with their spawn points. Optional parts go on the agents before the room is activated.
+        /// </summary>
+        private void BuildField(System.Action<GALVOTIAAgentController, GameObject> equip = null, RewardProfile profile = null)
+        {
+            profile ??= ScriptableObject.CreateInstance<RewardProfile>();
+            var manager = FightPlatesBuild.Managers(false, null, ("Albert", profile), ("Kai", profile));
+            room = Room<SoccerRoom>(manager);
+            room.MaxTimerTime = 30;
+            room.totalGoalsToWin = 2;
+            room.albertStreakScoreText = Text(room.transform);
+            room.kaiStreakScoreText = Text(room.transform);
+
+            var ballGo = Child("Ball", room.transform, new Vector3(0, 0.5f, 0));
+            ballGo.AddComponent<Rigidbody>();
+            ballGo.AddComponent<SphereCollider>().radius = 0.25f;
+            ball = ballGo.AddComponent<SoccerBall>();
+            ballGo.AddComponent<Kickable>();
+            Set(ball, "maxLinearVelocity", 20f);
+
+            albertGoal = Goal("Albert Goal", albertInfo, kaiInfo);
+            kaiGoal = Goal("Kai Goal", kaiInfo, albertInfo);
+
+            Spawn(albertInfo, room.transform, new Vector3(-2, 0.5f, 0));
+            Spawn(kaiInfo, room.transform, new Vector3(2, 0.5f, 0));
+            albert = Cube(albertInfo, room.transform, Vector3.zero, out var albertAbilities);
+            kai = Cube(kaiInfo, room.transform, Vector3.zero, out var kaiAbilities);
+            equip?.Invoke(albert, albertAbilities);
+            equip?.Invoke(kai, kaiAbilities);
+
+            room.gameObject.SetActive(true);
+            EngineLoop.Step(10);
+        }
+
+        private SoccerGoal Goal(string name, GALVOTIAAgentInfo team, GALVOTIAAgentInfo defending)
+        {
+            var go = Child(name, room.transform, Vector3.zero);
+            go.AddComponent<Rigidbody>().isKinematic = true;
+            var goal = go.AddComponent<SoccerGoal>();
+            Set(goal, "Team", team);
+            Set(goal, "DefendingTeam", defending);
+            var cube = Child("Scored Detection Cube", go.transform, Vector3.zero);
+            cube.AddComponent<BoxCollider>().isTrigger = true;
+            cube.AddComponent<GoalCheckIfBallIsInChild>();
+            goal.ScoredDetectionCube = cube.transform;
+            return goal;
+        }
+
+        /// <summary>Puts the ball in the goal's trigger cube, then past its back (against the cube's forward).</summary>
+        private void ShootThrough(SoccerGoal goal)
+        {
+            var cube = goal.ScoredDetectionCube;
+            ball.transform.position = cube.position;
+            EngineLoop.Step(2);
+            ball.transform.position = cube.position - cube.forward * 2f;
+            EngineLoop.Step(2);
+        }
+
+        [Fact]
+        public void ABallLeavingThroughTheBackOfAGoalScoresAndTheMatchResultIsRecorded()
+        {
+            BuildField();
+            Assert.Equal(new[] { albert }, room.alberts);
+            Assert.Equal(new[] { kai }, room.kais);
+            // The goals follow the room: room one, large, against the wall, Albert's on the right.
+            Assert.Equal(new Vector3(4, 1, 1), albertGoal.transform.localScale);
+            Assert.Equal(4.1f, albertGoal.transform.localPosition.x, 3);
+            Assert.Equal(-4.1f, kaiGoal.transform.localPosition.x, 3);
+
+            ShootThrough(albertGoal);
+
+            Assert.Equal("1", room.albertStreakScoreText.text);
+            Assert.Equal("0", room.kaiStreakScoreText.text);
+            Assert.True(kai.isDead || room.PhaseController.CurrentPhase != Phases.AttemptStart);
+            Assert.Equal(SoccerEnvironmentCustomDataTracker.MatchResult.AlbertWin, room.soccerEnvironmentCustomDataTracker.matchResult);
+            Assert.Equal(1f, Academy.Instance.StatsRecorder.Stats["Soccer Environment/Match Result"][0]);
+        }
+    
+        /// <summary>
+        /// What a soccer cube carries: the soccer and team handlers, a grounded detector and a kick
+        /// trigger on the rig, and the move, rotate, dash, kick (with its three values) and
+        /// communicate abilities.
+        /// </summary>
+        private static void Soccer(GALVOTIAAgentController agent, GameObject abilities)
+        {
+            agent.gameObject.AddComponent<SoccerHandler>();
+            if (agent.AgentName == "Albert") agent.gameObject.AddComponent<AlbertHandler>();
+            else agent.gameObject.AddComponent<KaiHandler>();
+
+            var rig = agent.GetComponentInChildren<AgentRigSimple>().transform;
+            var feet = Child("Feet", rig, new Vector3(0, -0.5f, 0));
+            feet.AddComponent<BoxCollider>().isTrigger = true;
+            feet.AddComponent<DetectGroundedController>();
+            var kickBox = Child("Kick Box", rig, new Vector3(0, 0, 0.75f));
+            kickBox.AddComponent<BoxCollider>().isTrigger = true;
+            kickBox.AddComponent<AgentInteractionTrigger>();
+
+            abilities.AddComponent<CubeMovementSoccer>();
+            abilities.AddComponent<CubeRotateAbility>();
+            var dash = abilities.AddComponent<Dash>();
+            Set(dash, "dashForce", 10f);
+            Set(dash, "sideDashForce", 5f);
+            abilities.AddComponent<Kick>();
+            foreach (var type in new[] { KickValues.Type.x, KickValues.Type.y, KickValues.Type.strength })
+                Child("Kick " + type, abilities.transform, Vector3.zero).AddComponent<KickValues>().type = type;
+            var communicate = abilities.AddComponent<SoccerCommunicate>();
+            communicate.communicationColliderGameObject = Child("Communication", rig, Vector3.zero);
+        }
+
+        private void BuildEquippedField(RewardProfile profile = null)
+        {
+            Keyboard.current = new Keyboard();
+            BuildField(Soccer, profile);
+        }
+
+        [Fact]
+        public void SoccerHandlerObservesFortyValuesInRoomOneAndOneMoreInRoomTwo()
+        {
+            BuildEquippedField();
+            var handler = albert.GetComponent<SoccerHandler>();
+            var sensor = new VectorSensor(64);
+            handler.AddObservation(sensor);
+            Assert.Equal(40, sensor.Observations.Count);
+            // Albert stands at x -2 and the ball at the centre: 2 m of the 15 m clamp.
+            Assert.Equal(2f / 15f, handler.soccerBallData.AgentDistanceToBall, 2);
+            Assert.Same(albert, room.closestAgentToBall == albert ? albert : room.closestAgentToBall);
+
+            // The handler takes its room version from the room it plays in.
+            room.room = SoccerRoom.Room.ROOM_2;
+            handler.Initialize(albert);
+            EngineLoop.Step(1);
+            sensor = new VectorSensor(64);
+            handler.AddObservation(sensor);
+            Assert.Equal(SoccerHandler.Room.ROOM_2, handler.room);
+            Assert.Equal(41, sensor.Observations.Count);
+        }
+
+        [Fact]
+        public void TeamHandlersSortTheOtherAgentsByDistance()
+        {
+            BuildEquippedField();
+            var albertHandler = albert.GetComponent<AlbertHandler>();
+            var kaiHandler = kai.GetComponent<KaiHandler>();
+
+            albertHandler.HandleObservation(new ObsData());
+            kaiHandler.HandleObservation(new ObsData());
+
+            Assert.Single(albertHandler.ClosestKaiData);
+            Assert.Equal(4f, albertHandler.ClosestKaiData[0].OtherAgentDistance, 2);
+            Assert.Single(kaiHandler.AllAlbertData);
+            Assert.Equal(4f, kaiHandler.ClosestAlbertData[0].OtherAgentDistance, 2);
+        }
+
+        [Fact]
+        public void ScoringPaysScoredRemainingTimeAndPostRewardsAndTracksThem()
+        {
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile.rewardModules.Add(ScriptableObject.CreateInstance<SoccerRewards>());
+            BuildEquippedField(profile);
+
+            // Albert touches the ball, which then strikes a post, and goes in Albert's target goal.
+            ball.OnInteracted(albert);
+            var post = Child("Post", albertGoal.transform, new Vector3(0, 5, 0));
+            post.tag = "goalpost";
+            post.AddComponent<BoxCollider>();
+            ball.transform.position = post.transform.position;
+            EngineLoop.Step(2);
+            Assert.True(room.albertAlreadyHitGoalPost);
+            ball.transform.position = new Vector3(0, 20, 0);
+            EngineLoop.Step(1);
+
+            float timeLeft = room.timerTimeRemaining;
+            ShootThrough(albertGoal);
+
+            var albertHandler = albert.GetComponent<SoccerHandler>();
+            var kaiHandler = kai.GetComponent<SoccerHandler>();
+            // The attempt's totals were sent and kept for the debug panel.
+            Assert.Contains("rewardScored: 1", albertHandler.lastEpisodeTotalRewards);
+            Assert.Contains("rewardHittingGoalPost: 2", albertHandler.lastEpisodeTotalRewards);
+            Assert.Contains("rewardOpponentTeamScored: -1", kaiHandler.lastEpisodeTotalRewards);
+            var stats = Academy.Instance.StatsRecorder.Stats;
+            Assert.Equal(1f, stats["Albert/rewardScored"].Last());
+            Assert.InRange(stats["Albert/rewardForRemainingTime"].Last(), timeLeft - 0.2f, timeLeft);
+            Assert.True(stats.ContainsKey("Albert/Average Agent Distance From Ball"));
+        }
+
+        [Fact]
+        public void DashKickAndCommunicateActOnTheAgentAndTheBall()
+        {
+            BuildEquippedField();
+            var abilities = albert.GetComponentInChildren<AgentAbilityController>();
+            var rb = albert.GetComponentInChildren<AgentRigSimple>().Rb;
+            var dash = abilities.GetComponent<Dash>();
+            EngineLoop.Run(3.1f); // the dash starts on cooldown
+
+            dash.Activate(2);
+            EngineLoop.Step(1);
+            Assert.True(dash.IsInDash);
+            Assert.True(Vector3.Dot(rb.linearVelocity, albert.Rig.transform.forward) > 1f);
+            Assert.True(dash.IsOnCoolDown);
+            EngineLoop.Run(0.5f);
+            Assert.False(dash.IsInDash);
+            // A second dash within the cooldown is refused.
+            var before = rb.linearVelocity;
+            dash.Activate(2);
+            EngineLoop.Step(1);
+            Assert.False(dash.IsInDash);
+
+            // The ball in the kick box is kicked along the agent's forward, then the kick cools down.
+            var kick = abilities.GetComponent<Kick>();
+            var ballRb = ball.GetComponent<Rigidbody>();
+            ball.transform.position = albert.Rig.transform.position + albert.Rig.transform.forward * 0.75f;
+            ballRb.linearVelocity = Vector3.zero;
+            EngineLoop.Step(2);
+            Assert.True(kick.BallInKickBox());
+            kick.Activate(1);
+            Assert.True(kick.onCooldown);
+            Assert.True(Vector3.Dot(ballRb.linearVelocity, albert.Rig.transform.forward) > 0f);
+            EngineLoop.Run(0.6f);
+            Assert.False(kick.onCooldown);
+
+            var communicate = abilities.GetComponent<SoccerCommunicate>();
+            communicate.Activate(0);
+            Assert.True(communicate.communicationColliderGameObject.activeSelf);
+            communicate.Activate(1);
+            Assert.False(communicate.communicationColliderGameObject.activeSelf);
+        }
+
+        [Fact]
+        public void BallCountsPassesAndStealsIntoTheRoomsTracker()
+        {
+            BuildField();
+            var second = Cube(albertInfo, room.transform, Vector3.zero, out _);
+
+            ball.OnInteracted(albert);
+            ball.OnInteracted(kai);     // Kai steals
+            ball.OnInteracted(albert);  // Albert steals back
+            ball.OnInteracted(second);  // Albert passes
+
+            var tracker = room.soccerEnvironmentCustomDataTracker;
+            Assert.Same(tracker, ball.soccerEnvironmentCustomDataTracker);
+            Assert.Equal(1, tracker.totalKaiSteals);
+            Assert.Equal(1, tracker.totalAlbertSteals);
+            Assert.Equal(1, tracker.totalAlbertPasses);
+            Assert.Same(second, ball.LastAgentToInteract);
+        }
+
+        private class CollisionCounter : MonoBehaviour
+        {
+            public int count;
+            private void OnCollisionEnter(Collision other) => count++;
+        }
+
+        [Fact]
+        public void HoleLetsObjectsThroughItsWallWhileInside()
+        {
+            var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+            var hole = new GameObject("Hole");
+            hole.transform.position = new Vector3(0, 0, 3);
+            hole.SetActive(false);
+            hole.AddComponent<BoxCollider>().isTrigger = true;
+            Set(hole.AddComponent<HoleHandler>(), "wallCollider", wall);
+            hole.SetActive(true);
+            var thing = new GameObject("Thing");
+            thing.transform.position = new Vector3(0, 0, 3);
+            thing.AddComponent<SphereCollider>().radius = 0.2f;
+            thing.AddComponent<Rigidbody>();
+            var counter = thing.AddComponent<CollisionCounter>();
+            EngineLoop.Step(1);
+
+            // Inside the hole the wall lets it through; once out of the hole it collides again.
+            thing.transform.position = Vector3.zero;
+            EngineLoop.Step(1);
+            Assert.Equal(0, counter.count);
+            thing.transform.position = new Vector3(0, 0, 3);
+            EngineLoop.Step(1);
+            thing.transform.position = new Vector3(0, 0, -10);
+            EngineLoop.Step(1);
+            thing.transform.position = Vector3.zero;
+            EngineLoop.Step(1);
+            Assert.Equal(1, counter.count);
+        }
+
+        [Fact]
+        public void DevOverlayShowsTheSelectedAgentsPanels()
+        {
+            BuildEquippedField();
+            var overlay = new GameObject("AI Dev Debug");
+            overlay.SetActive(false);
+            overlay.AddComponent<AIDevDebug>().roomController = room;
+            var observations = Child("Observations", overlay.transform, Vector3.zero);
+            var observationText = observations.AddComponent<TMPro.TextMeshProUGUI>();
+            observations.AddComponent<SoccerObservationDebug>();
+            var customData = Child("Custom Data", overlay.transform, Vector3.zero);
+            var customDataText = customData.AddComponent<TMPro.TextMeshProUGUI>();
+            customData.AddComponent<SoccerCustomDataDebug>();
+            var rewards = Child("Rewards", overlay.transform, Vector3.zero);
+            var rewardText = rewards.AddComponent<TMPro.TextMeshProUGUI>();
+            rewards.AddComponent<SoccerRewardDebug>();
+            overlay.SetActive(true);
+
+            EngineLoop.Run(0.6f);
+            Assert.Contains("Albert 0's Observations", observationText.text);
+            Assert.Contains("Remaining Time", observationText.text);
+            Assert.Contains("Soccer Environment Custom Data", customDataText.text);
+            Assert.Contains("Albert 0's Custom Data", customDataText.text);
+            Assert.Contains("Albert 0's Reward", rewardText.text);
+
+            overlay.GetComponent<AIDevDebug>().ClickedNextAgentButton();
+            EngineLoop.Step(1);
+            Assert.Contains("Kai 0's Observations", observationText.text);
+            Assert.Contains("Kai 0's Custom Data", customDataText.text);
+        }
+    }
+}
