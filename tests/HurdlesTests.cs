@@ -23,7 +23,8 @@ namespace GALVOTIA.Tests
         /// <summary>A hurdles room under a RoomManager with two humanoid runners, Albert ahead of Bailey.</summary>
         private static HurdlesRoomController Room(bool recording, out GALVOTIAAgentController albert, out GALVOTIAAgentController bailey)
         {
-            var manager = FightPlatesBuild.Managers(recording);
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            var manager = FightPlatesBuild.Managers(recording, null, ("Albert", profile), ("Bailey", profile));
             var roomGo = new GameObject("HurdlesRoom");
             roomGo.SetActive(false);
             roomGo.transform.SetParent(manager.transform, false);
@@ -37,6 +38,8 @@ namespace GALVOTIA.Tests
             Set(helper, "roomEndCameraContainer", new GameObject("End"));
             albert = FightPlatesBuild.Humanoid("Albert", roomGo.transform, new Vector3(3, 0, 0), out _);
             bailey = FightPlatesBuild.Humanoid("Bailey", roomGo.transform, new Vector3(0, 0, 2), out _);
+            albert.gameObject.SetActive(true);
+            bailey.gameObject.SetActive(true);
             roomGo.SetActive(true);
             return room;
         }
@@ -51,7 +54,6 @@ namespace GALVOTIA.Tests
             finish.AddComponent<BoxCollider>().isTrigger = true;
             finish.AddComponent<HurdlesTriggerRoomEnd>();
             EngineLoop.Step(5);
-            System.Console.WriteLine($"DBG agents={room.Agents?.Count} phase={room.CurrentPhase} init={room.HasInitialized} a={albert.HasInitialized} rigx={albert.Rig?.transform.position.x}");
             Assert.Equal(Phases.AttemptStart, room.CurrentPhase);
             Assert.Same(albert, room.GetAgentInLead());
             Assert.Same(bailey, room.GetAgentInLastPosition());
@@ -60,7 +62,7 @@ namespace GALVOTIA.Tests
             var hips = albert.Rig.transform.GetChild(0);
             hips.gameObject.tag = "Agent";
             hips.position = finish.transform.position;
-            EngineLoop.Step(2);
+            EngineLoop.Run(3f); // the attempt ends, then its cooldown, then the room
 
             Assert.Equal(Phases.RoomEnd, room.CurrentPhase);
             Assert.Same(albert, room.winningAgent);

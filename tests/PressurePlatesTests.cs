@@ -3,6 +3,7 @@ using GALVOTIA.Agent.Humanoid;
 using GALVOTIA.Scene;
 using GALVOTIA.Video.V013;
 using GALVOTIA.Video.V014;
+using GALVOTIA.Video.V016;
 using UnityEngine;
 using Xunit;
 
@@ -37,6 +38,11 @@ namespace GALVOTIA.Tests
     
         /// <summary>A training room of the given type under a RoomManager, with one humanoid agent.</summary>
         private static T Room<T>(out GALVOTIAAgentController agent, out AgentRigHumanoid rig) where T : RoomController
+            => Room<T>(out agent, out rig, out _, out _);
+
+        /// <summary>The same with a second agent, Kai, three units along x.</summary>
+        private static T Room<T>(out GALVOTIAAgentController agent, out AgentRigHumanoid rig,
+            out GALVOTIAAgentController kai, out AgentRigHumanoid kaiRig, System.Action<GameObject> addToRoom = null) where T : RoomController
         {
             var manager = FightPlatesBuild.Managers();
             manager.gameObject.SetActive(false);
@@ -44,7 +50,16 @@ namespace GALVOTIA.Tests
             roomGo.transform.SetParent(manager.transform, false);
             var room = roomGo.AddComponent<T>();
             agent = FightPlatesBuild.Humanoid("Albert", roomGo.transform, Vector3.zero, out rig);
+            kai = FightPlatesBuild.Humanoid("Kai", roomGo.transform, new Vector3(3, 0, 0), out kaiRig);
+            foreach (var a in new[] { agent, kai })
+            {
+                var bombHolder = new GameObject("BombHandler");
+                bombHolder.transform.SetParent(a.transform, false);
+                bombHolder.AddComponent<BombAgentHandler>();
+            }
+            addToRoom?.Invoke(roomGo);
             agent.gameObject.SetActive(true);
+            if (addToRoom != null) kai.gameObject.SetActive(true);
             manager.gameObject.SetActive(true);
             return room;
         }
@@ -166,6 +181,94 @@ namespace GALVOTIA.Tests
 
             Assert.Equal(0.4f, piston.targetPosition.y, 4); // full extension: the linear limit
             Assert.Equal(10000f, piston.yDrive.maximumForce, 1); // half of maxStrength 20000
+        }
+    
+        [Fact]
+        public void PressingTheDefaultPlateEndsTheRoom()
+        {
+            var room = Room<V013RoomController>(out var agent, out var rig);
+            var plate = new GameObject("Plate");
+            plate.transform.SetParent(room.transform, false);
+            plate.transform.position = new Vector3(10, 0, 0);
+            plate.AddComponent<BoxCollider>();
+            plate.AddComponent<PressurePlateDefault>();
+            EngineLoop.Step(20);
+            Assert.False(room.PhaseController.IsEndingRoom);
+
+            plate.transform.position = rig.Limbs[0].transform.position;
+            EngineLoop.Step(2);
+
+            Assert.True(room.PhaseController.IsEndingRoom);
+        }
+
+        [Fact]
+        public void BombIsHandedOutCountsDownAndKillsItsHolder()
+        {
+            Bomb bomb = null;
+            var room = Room<V013RoomController>(out var albert, out var albertRig, out var kai, out _, roomGo =>
+            {
+                var managerGo = new GameObject("Bombs");
+                managerGo.transform.SetParent(roomGo.transform, false);
+                Set(managerGo.AddComponent<BombManager>(), "initialTime", 3f);
+                var bombGo = new GameObject("Bomb");
+                bombGo.transform.SetParent(managerGo.transform, false);
+                bombGo.transform.position = new Vector3(0.5f, 0, 0); // nearer Albert
+                bomb = bombGo.AddComponent<Bomb>();
+            });
+
+            // 5 s hold at the attempt start, then the 0.3 s hand-over
+            EngineLoop.Run(5.5f);
+            Assert.Equal(albert, bomb.AgentCurrentlyAttachedTo.agent);
+            Assert.False(albert.isDead);
+
+            EngineLoop.Run(2f);
+            Assert.False(albert.isDead);
+            EngineLoop.Run(1f); // initialTime (3 s) runs out within the 10 s attempt
+            Assert.True(albert.isDead);
+            Assert.False(kai.isDead);
+        }
+
+        [Fact]
+        public void TheBombHolderPassesTheBombToTheHumanoidItTouches()
+        {
+            Bomb bomb = null;
+            var room = Room<V013RoomController>(out var albert, out var albertRig, out var kai, out var kaiRig, roomGo =>
+            {
+                var managerGo = new GameObject("Bombs");
+                managerGo.transform.SetParent(roomGo.transform, false);
+                managerGo.AddComponent<BombManager>();
+                var bombGo = new GameObject("Bomb");
+                bombGo.transform.SetParent(managerGo.transform, false);
+                bomb = bombGo.AddComponent<Bomb>();
+            });
+            EngineLoop.Run(5.5f);
+            Assert.Equal(albert, bomb.AgentCurrentlyAttachedTo.agent);
+
+            kaiRig.transform.position = albertRig.transform.position; // Kai walks into Albert
+            EngineLoop.Run(0.5f);
+
+            Assert.Equal(kai, bomb.AgentCurrentlyAttachedTo.agent);
+        }
+    
+        [Fact]
+        public void ThrustersIgnoreAnActionArrayOfTheWrongLength()
+        {
+            var body = new GameObject("Body").AddComponent<Rigidbody>();
+            var thruster = body.gameObject.AddComponent<ThrusterEntity>();
+            Set(thruster, "forceDirection", Vector3.down);
+            var controller = new GameObject("Thrusters").AddComponent<ThrusterController>();
+            Set(controller, "thrusters", new[] { thruster });
+
+            controller.ActivateContinuous(new[] { 1f, 1f });
+            EngineLoop.Step(1);
+
+            Assert.Equal(Vector3.zero, body.linearVelocity);
+        }
+
+        [Fact]
+        public void AnAbsentTrainingParameterReadsAsNull()
+        {
+            Assert.Null(GALVOTIA.TrainingServer.TrainingParams.GetEnvironmentParameter("--pressure_plate_side"));
         }
     }
 }

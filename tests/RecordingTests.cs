@@ -2,11 +2,14 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using GALVOTIA.Agent;
+using GALVOTIA.Agent.Abilities;
 using GALVOTIA.Recording.Replay;
 using GALVOTIA.Recording.Replay.Types;
 using TMPro;
+using Unity.MLAgents.Actuators;
 using Unity.MLAgents.Policies;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace GALVOTIA.Tests
@@ -15,6 +18,17 @@ namespace GALVOTIA.Tests
     public class RecordingTests : SceneTest
     {
         private readonly string replaysFolder = Path.Combine(Path.GetTempPath(), "galvotia-replays-" + System.Guid.NewGuid().ToString("N"));
+
+        /// <summary>
+        /// A new scene starts with no phase subscribers: those of the last test's destroyed rooms
+        /// would otherwise run when this test's room starts.
+        /// </summary>
+        public RecordingTests()
+        {
+            foreach (var name in new[] { "eventHandlers", "filteredHandlers" })
+                ((System.Collections.IDictionary)typeof(PhasePublisher)
+                    .GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        }
 
         public override void Dispose()
         {
@@ -47,13 +61,14 @@ namespace GALVOTIA.Tests
         private Scene BuildRecordingScene(bool record = true)
         {
             var s = new Scene();
+            Keyboard.current = new Keyboard();
             var managers = new GameObject("Managers");
             managers.SetActive(false);
             s.Manager = managers.AddComponent<RoomManager>();
             s.Manager.GlobalRecordingSettings.Recording = true;
             var rewards = new GameObject("RewardManager").AddComponent<RewardManager>();
             rewards.rewardProfiles.Add(new RewardManager.AgentRewardProfile
-                { agentName = "Cube", rewardProfile = ScriptableObject.CreateInstance<RewardProfile>() });
+                { agentName = "Albert", rewardProfile = ScriptableObject.CreateInstance<RewardProfile>() });
 
             var roomGo = new GameObject("Room 1");
             roomGo.transform.SetParent(managers.transform, false);
@@ -61,12 +76,12 @@ namespace GALVOTIA.Tests
             s.Room.MaxTimerTime = 100;
             Set(s.Manager, "currentRecordingRoom", s.Room);
 
-            var agentGo = new GameObject("Cube");
+            var agentGo = new GameObject("Albert");
             agentGo.transform.SetParent(roomGo.transform, false);
-            agentGo.AddComponent<BehaviorParameters>();
+            agentGo.AddComponent<BehaviorParameters>().BrainParameters.ActionSpec = new ActionSpec(0, new[] { 3 });
             s.Agent = agentGo.AddComponent<GALVOTIAAgentController>();
             var info = ScriptableObject.CreateInstance<GALVOTIAAgentInfo>();
-            info.AgentName = "Cube";
+            info.AgentName = "Albert";
             info.RigType = RigType.Cube;
             s.Agent.AgentInfo = info;
             var rigGo = new GameObject("Rig");
@@ -77,6 +92,7 @@ namespace GALVOTIA.Tests
             var abilities = new GameObject("Abilities");
             abilities.transform.SetParent(agentGo.transform, false);
             abilities.AddComponent<AgentAbilityController>();
+            abilities.AddComponent<CubeRotateAbility>();
 
             var crate = new GameObject("Crate");
             crate.transform.SetParent(roomGo.transform, false);
@@ -117,10 +133,8 @@ namespace GALVOTIA.Tests
         [Fact]
         public void RecordingSavesEveryEntityOfTheAttemptAsJson()
         {
-            Debug.unityLogger.logEnabled = true;
             var s = BuildRecordingScene();
             EngineLoop.Step(10);
-            System.Console.WriteLine($"DBG init={s.Room.HasInitialized} agent={s.Agent.HasInitialized} phase={s.Room.CurrentPhase}");
             Assert.Equal(Phases.AttemptStart, s.Room.CurrentPhase);
 
             s.Crate.linearVelocity = Vector3.forward;
@@ -136,15 +150,125 @@ namespace GALVOTIA.Tests
             JsonUtility.FromJsonOverwrite(File.ReadAllText(file), session);
             Assert.Equal("Room 1", session.roomName);
             var byName = session.replayObjectsData.ToDictionary(d => d.objectName);
-            Assert.Equal(new[] { "Ball", "Crate", "Cube", "Lamp", "Score" }, byName.Keys.OrderBy(k => k));
-            Assert.Equal(typeof(AgentSimpleReplayableEntity.AgentSimpleFrame).FullName, byName["Cube"].frameTypeFullName);
+            Assert.Equal(new[] { "Albert", "Ball", "Crate", "Lamp", "Score" }, byName.Keys.OrderBy(k => k));
+            Assert.Equal(typeof(AgentSimpleReplayableEntity.AgentSimpleFrame).FullName, byName["Albert"].frameTypeFullName);
             Assert.True(byName["Crate"].serializedFrames.Count >= 20);   // it moved every step
-            Assert.True(byName["Cube"].serializedFrames.Count >= 20);
+            Assert.True(byName["Albert"].serializedFrames.Count >= 20);
             Assert.Single(byName["Ball"].serializedFrames);                // still: only the first frame
             Assert.Equal(2, byName["Lamp"].serializedFrames.Count);       // on, then off
             Assert.Equal(2, byName["Score"].serializedFrames.Count);      // "0", then "1"
             var lastText = (TextFrame)JsonUtility.FromJson(byName["Score"].serializedFrames[1], typeof(TextFrame));
             Assert.Equal("1", lastText.Text);
+        }
+
+        [Fact]
+        public void ReplayPlaysTheSavedAttemptBackAndTheAgentIgnoresItsActions()
+        {
+            var s = BuildRecordingScene();
+            EngineLoop.Step(10);
+            var rig = (AgentRigSimple)s.Agent.Rig;
+            var start = rig.transform.position;
+            s.Crate.linearVelocity = Vector3.forward;
+            rig.Rb.linearVelocity = Vector3.right;
+            s.Score.text = "1";
+            EngineLoop.Step(25);
+            s.Room.Helper.ResetAttempt(true);     // saves the attempt
+            var file = Assert.Single(SavedFiles());
+            s.Replay.StopAll();
+            Assert.Equal(start, rig.transform.position);
+            Assert.Equal("1", s.Score.text);
+
+            Keyboard.current.dKey.SetPressed(true); // Albert turns right unless replaying
+            s.Agent.isGrounded = true;
+            EngineLoop.Step(1);
+            Assert.True(rig.Rb.angularVelocity.y > 0);
+            Set(s.Replay, "fileToPlay", file);
+            s.Replay.StartReplay();
+            s.Agent.isGrounded = true;
+            Assert.Equal(Phases.AttemptStart, s.Room.CurrentPhase);
+
+            EngineLoop.Step(1);                    // frame 0: the state as recording started
+            Assert.Equal("0", s.Score.text);
+            EngineLoop.Step(20);
+            Assert.True(s.Agent.GetComponent<AgentSimpleReplayableEntity>().IsReplaying());
+            Assert.True(rig.Rb.isKinematic);
+            Assert.Equal(0f, rig.Rb.angularVelocity.y);
+            Assert.True(rig.transform.position.x > start.x + 0.1f);
+            Assert.True(s.Crate.transform.position.z > 0.1f);
+            Assert.Equal("1", s.Score.text);
+        }
+
+        [Fact]
+        public void RecordingAndReplayCoverTheLimbsOfAHumanoidAgent()
+        {
+            var s = BuildRecordingScene();
+            s.Manager.gameObject.SetActive(false);
+            RewardManager.Instance.rewardProfiles.Add(new RewardManager.AgentRewardProfile
+                { agentName = "Kai", rewardProfile = ScriptableObject.CreateInstance<RewardProfile>() });
+            var kai = FightPlatesBuild.Humanoid("Kai", s.Room.transform, new Vector3(0, 0, 3), out var rig);
+            kai.gameObject.SetActive(true);
+            s.Manager.gameObject.SetActive(true);
+            EngineLoop.Step(10);
+
+            var entity = kai.GetComponent<AgentHumanoidReplayableEntity>();
+            Assert.NotNull(entity);
+            var head = rig.Limbs.First(l => l.name == "Head").GetComponent<Rigidbody>();
+            var headStart = head.position;
+            head.linearVelocity = Vector3.up;            // recording frees the limbs
+            EngineLoop.Step(20);
+            var headEnd = head.position;
+            Assert.True(headEnd.y > headStart.y + 0.3f);
+            s.Room.Helper.ResetAttempt(true);
+            var file = Assert.Single(SavedFiles());
+            s.Replay.StopAll();
+            head.linearVelocity = Vector3.zero;
+            head.transform.position = headStart;
+
+            Set(s.Replay, "fileToPlay", file);
+            s.Replay.StartReplay();
+            EngineLoop.Step(40);
+
+            Assert.True(entity.IsReplaying());
+            Assert.True(head.isKinematic);
+            Assert.Equal(headEnd.y, head.position.y, 3);
+            Assert.Equal(rig.Limbs.Count(), ((AgentHumanoidReplayableEntity.AgentHumanoidFrame)entity.GetReplayData()[0]).LimbTransforms.Count);
+        }
+
+        /// <summary>Counts the collisions its body has with other bodies.</summary>
+        private class CollisionProbe : MonoBehaviour
+        {
+            public int Collisions;
+            private void OnCollisionEnter(Collision other) => Collisions++;
+        }
+
+        [Fact]
+        public void GhostVisualizationFillsTheRoomWithCopiesThatDoNotCollide()
+        {
+            var s = BuildRecordingScene(record: false);
+            s.Manager.gameObject.SetActive(false);
+            s.Manager.GlobalRecordingSettings.ShouldRunGhostVisualization = true;
+            s.Manager.GlobalRecordingSettings.NumOfGhostInstances = 3;
+            var prototype = s.Agent.gameObject.AddComponent<GALVOTIA.Scene.GhostVisualizationEntity>();
+            s.Agent.Rig.gameObject.AddComponent<CollisionProbe>();
+            var ghosts = new GameObject("Ghosts");
+            ghosts.transform.SetParent(s.Room.transform, false);
+            var controller = ghosts.AddComponent<GALVOTIA.Scene.GhostVisualizationController>();
+            Set(controller, "prototypeEntitiesDataToInstance", new[]
+                { new GALVOTIA.Scene.EntityToInstanceData { DisablePrototypeOnStart = true, Entity = prototype } });
+            s.Manager.gameObject.SetActive(true);
+
+            EngineLoop.Step(20);
+
+            Assert.Equal(Phases.AttemptStart, s.Room.CurrentPhase);
+            Assert.Equal(3, s.Room.Agents.Count);
+            Assert.DoesNotContain(s.Agent, s.Room.Agents);
+            Assert.False(s.Agent.gameObject.activeSelf);
+            Assert.Equal(new[] { 0, 1, 2 },
+                s.Room.Agents.Select(a => a.GetComponent<GALVOTIA.Scene.GhostVisualizationEntity>().InstanceID));
+            Assert.All(s.Room.Agents, a => Assert.True(a.gameObject.activeInHierarchy && a.HasInitialized));
+            // The copies stand on one another, yet no contact is reported.
+            Assert.Equal(s.Room.Agents[0].Rig.transform.position, s.Room.Agents[2].Rig.transform.position);
+            Assert.All(s.Room.Agents, a => Assert.Equal(0, a.Rig.GetComponent<CollisionProbe>().Collisions));
         }
     }
 }

@@ -113,7 +113,7 @@ namespace GALVOTIA.Tests
             if (agent.AgentName == "Albert") agent.gameObject.AddComponent<AlbertHandler>();
             else agent.gameObject.AddComponent<KaiHandler>();
 
-            var rig = agent.GetComponentInChildren<AgentRigSimple>().transform;
+            var rig = agent.GetComponentInChildren<AgentRigSimple>(true).transform;
             var feet = Child("Feet", rig, new Vector3(0, -0.5f, 0));
             feet.AddComponent<BoxCollider>().isTrigger = true;
             feet.AddComponent<DetectGroundedController>();
@@ -144,18 +144,22 @@ namespace GALVOTIA.Tests
         {
             BuildEquippedField();
             var handler = albert.GetComponent<SoccerHandler>();
-            var sensor = new VectorSensor(64);
+            var sensor = new VectorSensor();
             handler.AddObservation(sensor);
             Assert.Equal(40, sensor.Observations.Count);
             // Albert stands at x -2 and the ball at the centre: 2 m of the 15 m clamp.
             Assert.Equal(2f / 15f, handler.soccerBallData.AgentDistanceToBall, 2);
-            Assert.Same(albert, room.closestAgentToBall == albert ? albert : room.closestAgentToBall);
+            // The room marks the agent nearest the ball; its team then controls the ball.
+            ball.transform.position = albert.Rig.transform.position + new Vector3(1, 0, 0);
+            EngineLoop.Step(1);
+            Assert.Same(albert, room.closestAgentToBall);
+            Assert.True(handler.soccerBallData.AllyTeamControlsBall);
 
             // The handler takes its room version from the room it plays in.
             room.room = SoccerRoom.Room.ROOM_2;
             handler.Initialize(albert);
             EngineLoop.Step(1);
-            sensor = new VectorSensor(64);
+            sensor = new VectorSensor();
             handler.AddObservation(sensor);
             Assert.Equal(SoccerHandler.Room.ROOM_2, handler.room);
             Assert.Equal(41, sensor.Observations.Count);
@@ -186,7 +190,7 @@ namespace GALVOTIA.Tests
 
             // Albert touches the ball, which then strikes a post, and goes in Albert's target goal.
             ball.OnInteracted(albert);
-            var post = Child("Post", albertGoal.transform, new Vector3(0, 5, 0));
+            var post = Child("Post", room.transform, new Vector3(0, 5, 0));
             post.tag = "goalpost";
             post.AddComponent<BoxCollider>();
             ball.transform.position = post.transform.position;
@@ -256,7 +260,9 @@ namespace GALVOTIA.Tests
         public void BallCountsPassesAndStealsIntoTheRoomsTracker()
         {
             BuildField();
-            var second = Cube(albertInfo, room.transform, Vector3.zero, out _);
+            var second = Cube(albertInfo, room.transform, new Vector3(0, 0, 8), out _);
+            ball.OnReset();
+            room.soccerEnvironmentCustomDataTracker.ResetCustomData();
 
             ball.OnInteracted(albert);
             ball.OnInteracted(kai);     // Kai steals

@@ -71,11 +71,53 @@ namespace GALVOTIA.Tests
 
             EngineLoop.Run(3f);
 
-            Assert.True(room.AttemptCount >= 1, $"{room.HasInitialized} {room.CurrentPhase} {albert.HasInitialized} {room.Agents.Count} {room.timerTimeRemaining}");
+            Assert.True(room.AttemptCount >= 1);
             Assert.Equal("1.00", albertText.text);
             Assert.Equal("-1.00", kaiText.text);
             Assert.False(kai.GetHandlerOfType<TagRewardHandler>().isRunner);
             Assert.True(albert.GetHandlerOfType<TagRewardHandler>().isRunner);
+        }
+    
+        [Fact]
+        public void ATagRewardsTheCatcherAndEndsTheAttemptEarly()
+        {
+            var (room, albert, kai, albertText, kaiText) = TagScene();
+            room.MaxTimerTime = 100f;
+            EngineLoop.Run(0.5f);
+            int attempt = room.AttemptCount;
+
+            room.TagHappened();
+
+            Assert.Equal("-1.00", albertText.text);
+            Assert.Equal("1.00", kaiText.text);
+            EngineLoop.Run(5f); // cooldown: no reversal after a tag
+            Assert.Equal("-1.00", albertText.text);
+            Assert.True(room.AttemptCount > attempt);
+        }
+
+        [Fact]
+        public void MazeRewardsPaysOncePerNewTile()
+        {
+            var maze = ScriptableObject.CreateInstance<MazeRewards>();
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile.rewardModules.Add(maze);
+            var managers = FightPlatesBuild.Managers(false, null, ("Albert", profile));
+            var roomGo = new GameObject("Maze");
+            roomGo.SetActive(false);
+            roomGo.transform.SetParent(managers.transform, false);
+            roomGo.AddComponent<OneCubeRoom>().MaxTimerTime = 100f;
+            var albert = Cube("Albert", roomGo.transform, new Vector3(0.5f, 0, 0.5f));
+            albert.gameObject.AddComponent<MazeHandler>();
+            albert.gameObject.SetActive(true);
+            roomGo.SetActive(true);
+
+            EngineLoop.Run(0.5f);
+            Assert.Equal(0.1f, albert.GetTotalRewardValue(maze, "Default"), 4);
+
+            albert.transform.position = new Vector3(2.5f, 0, -0.5f); // tile (2, -1)
+            EngineLoop.Run(0.5f);
+            Assert.Equal(0.2f, albert.GetTotalRewardValue(maze, "Default"), 4);
+            Assert.True(albert.GetHandlerOfType<MazeHandler>().tilesExplored.ContainsKey(new Vector2Int(2, -1)));
         }
     }
 }

@@ -14,11 +14,12 @@ public class ButtonPressReward : RewardModule
     private readonly System.Collections.Generic.HashSet<GALVOTIAAgentController> subscribedAgents = new();
 
     /// <summary>
-    /// Listens to the agent's room for target hits from its first attempt on, once per agent.
+    /// Listens to the agent's room for target hits from its first attempt in a room on, once per
+    /// agent.
     /// </summary>
     protected override void RewardAttemptStart(GALVOTIAAgentController a)
     {
-        if (subscribedAgents.Add(a))
+        if (a.roomController && subscribedAgents.Add(a))
             a.roomController.AgentEventSubscribe<TargetEventData>(data => OnTargetHit(a, data));
     }
 

@@ -389,10 +389,10 @@ public class GALVOTIAAgentController : Agent
 
     public override void OnEpisodeBegin()
     {
-        // MimicLearning is created in _Initialize; an episode starting before that would throw
-        // here.
+        // MimicLearning is created in _Initialize; an episode starting before that (the first
+        // Academy step can come before the room initializes its agents) is not counted.
         if(RoomManager.Instance.GlobalMimicLearningSettings.EnableMimicLearning)
-            MimicLearning.UpdateAttempt();
+            MimicLearning?.UpdateAttempt();
 
         if (RewardManager.Instance.BypassRewardsForDebug)
             return;

@@ -19,11 +19,12 @@ public class MazeRewards : RewardModule
     }
 
     /// <summary>
-    /// Listens to the agent's room for target hits from its first attempt on, once per agent.
+    /// Listens to the agent's room for target hits from its first attempt in a room on, once per
+    /// agent.
     /// </summary>
     protected override void RewardAttemptStart(GALVOTIAAgentController a)
     {
-        if (subscribedAgents.Add(a))
+        if (a.roomController && subscribedAgents.Add(a))
             a.roomController.AgentEventSubscribe<TargetEventData>(data => OnTargetHit(a, data));
     }
 

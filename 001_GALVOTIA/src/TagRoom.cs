@@ -87,9 +87,10 @@ public class TagRoom : RoomController
 
         foreach (var agent in Agents)
         {
-            // Agents named "Kai" are catchers; every other name counts as a runner.
+            // Agents named "Kai" are catchers; every other name counts as a runner and is the one
+            // caught, so a tag scores the catcher up and the runner down, as the group rewards do.
             var TR = agent.GetHandlerOfType<TagRewardHandler>();
-            if (agent.AgentName != "Kai")
+            if (agent.AgentName == "Kai")
             {
                 TR.curRewards++;
             }

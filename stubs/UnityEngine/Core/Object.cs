@@ -98,7 +98,7 @@ namespace UnityEngine
             try
             {
                 clone = source.CloneHierarchy(map);
-                foreach (var pair in map)
+                foreach (var pair in map.ToArray())
                     if (pair.Value is Component c && !(c is Transform)) CopySerializedFields(pair.Key, c, map);
             }
             finally { GameObject.Cloning--; }

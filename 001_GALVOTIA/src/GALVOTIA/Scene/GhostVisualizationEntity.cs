@@ -61,7 +61,8 @@ namespace GALVOTIA.Scene
         {
             InstanceID = instanceID;
             // Colliders are captured once, so ones added later are not ignored by other instances.
-            AllColliders = GetComponentsInChildren<Collider>();
+            // Inactive ones count too: a copy of a prototype disabled on start is itself inactive.
+            AllColliders = GetComponentsInChildren<Collider>(true);
             gameObject.SetActive(false);
             prepared = true;
         }

@@ -483,7 +483,7 @@ namespace GALVOTIA.Agent.Humanoid
 
 
             orientationObject.transform.position = averagePosition;
-            orientationObject.transform.up = averageRotation.eulerAngles;
+            orientationObject.transform.rotation = averageRotation;
 
             // The orientation object is re-parented to the root on every step.
             orientationObject.transform.parent = transform;

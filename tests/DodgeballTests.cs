@@ -1,0 +1,208 @@
+using System.Linq;
+using GALVOTIA.Agent;
+using GALVOTIA.Agent.Abilities;
+using GALVOTIA.Video.V008;
+using Unity.MLAgents.Sensors;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+using static GALVOTIA.Tests.CubeBuild;
+
+namespace GALVOTIA.Tests
+{
+    public class DodgeballTests : SceneTest
+    {
+        private DodgeballRoom room;
+        private GALVOTIAAgentController albert;
+        private GALVOTIAAgentController kai;
+        private Dodgeball ball;
+        private TMPro.TextMeshProUGUI albertWins;
+        private TMPro.TextMeshProUGUI kaiWins;
+
+        /// <summary>
+        /// A dodgeball court as the scene holds it: the room with both win displays, one ball,
+        /// and an Albert and a Kai cube (rig on the root) with the dodgeball handler, movement and
+        /// a grab-and-throw hand in front.
+        /// </summary>
+        private void BuildCourt(RewardProfile profile = null)
+        {
+            Keyboard.current = new Keyboard();
+            profile ??= ScriptableObject.CreateInstance<RewardProfile>();
+            var manager = FightPlatesBuild.Managers(false, null, ("Albert", profile), ("Kai", profile));
+            room = Room<DodgeballRoom>(manager);
+            room.MaxTimerTime = 30;
+            room.albertWinPercentageDisplay = Display(out albertWins);
+            room.kaiWinPercentageDisplay = Display(out kaiWins);
+
+            var ballGo = Child("Ball", room.transform, new Vector3(0, 3, 8));
+            ballGo.AddComponent<Rigidbody>();
+            ballGo.AddComponent<SphereCollider>().radius = 0.25f;
+            ballGo.AddComponent<Grabbable>();
+            ball = ballGo.AddComponent<Dodgeball>();
+
+            var albertInfo = Info("Albert");
+            var kaiInfo = Info("Kai");
+            Spawn(albertInfo, room.transform, new Vector3(-3, 0.5f, 0));
+            Spawn(kaiInfo, room.transform, new Vector3(3, 0.5f, 0));
+            albert = Equip(Cube(albertInfo, room.transform, Vector3.zero, out var a, true), a);
+            kai = Equip(Cube(kaiInfo, room.transform, Vector3.zero, out var k, true), k);
+
+            room.gameObject.SetActive(true);
+            EngineLoop.Step(10);
+        }
+
+        private WinPercentageDisplay Display(out TMPro.TextMeshProUGUI text)
+        {
+            var go = Child("Win Percentage", room.transform, Vector3.zero);
+            text = go.AddComponent<TMPro.TextMeshProUGUI>();
+            var display = go.AddComponent<WinPercentageDisplay>();
+            Set(display, "tmp", text);
+            return display;
+        }
+
+        private static GALVOTIAAgentController Equip(GALVOTIAAgentController agent, GameObject abilities)
+        {
+            agent.gameObject.AddComponent<DodgeballHandler>();
+            abilities.AddComponent<CubeMovementAbility>();
+            var hand = Child("Hand", abilities.transform, new Vector3(0, 0, 0.75f));
+            hand.AddComponent<BoxCollider>().isTrigger = true;
+            hand.AddComponent<AgentInteractionTrigger>();
+            hand.AddComponent<DodgeballGrabAndThrowAbility>();
+            return agent;
+        }
+
+        [Fact]
+        public void ALethalBallKillsItsTargetEndsTheAttemptAndUpdatesTheWinPercentages()
+        {
+            BuildCourt();
+            var grabbable = ball.GetComponent<Grabbable>();
+            grabbable.Grab(albert);
+            grabbable.Release();
+            Assert.True(ball.isLethal);
+
+            ball.transform.position = kai.transform.position;
+            EngineLoop.Step(2);
+
+            // Kai died, so the attempt ended with Albert the winner (and the next one began).
+            Assert.Equal("100%", albertWins.text);
+            Assert.Equal("0%", kaiWins.text);
+            // The balls are back at a start point and safe.
+            Assert.False(ball.isLethal);
+            Assert.Null(ball.LastAgentController);
+            Assert.Equal(8f, ball.transform.localPosition.z, 3);
+        }
+
+        [Fact]
+        public void CatchingAThrownBallKillsTheThrower()
+        {
+            BuildCourt();
+            var grabbable = ball.GetComponent<Grabbable>();
+            grabbable.Grab(kai);
+            grabbable.Release();
+            grabbable.Grab(albert); // Albert catches Kai's throw: Kai dies, Albert wins
+            Assert.Equal("100%", albertWins.text);
+            Assert.Equal("0%", kaiWins.text);
+        }
+
+        [Fact]
+        public void BallRulesSidesRandomizerAndGround()
+        {
+            BuildCourt();
+            var side = Child("Kai Side", room.transform, new Vector3(0, 20, 0));
+            side.AddComponent<BoxCollider>().isTrigger = true;
+            side.AddComponent<DodgeballSide>().albertSide = false;
+            ball.side = Dodgeball.Side.ALBERT;
+            ball.transform.position = side.transform.position;
+            EngineLoop.Step(1);
+            Assert.Equal(Dodgeball.Side.KAI, ball.side);
+
+            // A free lethal ball touching the ground is safe again.
+            ball.SetLethal(true);
+            var ground = Child("Ground", room.transform, new Vector3(0, -30, 0));
+            ground.tag = "ground";
+            ground.AddComponent<BoxCollider>();
+            ball.transform.position = ground.transform.position;
+            EngineLoop.Step(1);
+            Assert.False(ball.isLethal);
+
+            var randomizer = Child("Balls", room.transform, Vector3.zero).AddComponent<DodgeballRandomizer>();
+            for (int i = 0; i < 5; i++)
+                Child("Ball " + i, randomizer.transform, Vector3.zero).AddComponent<Dodgeball>();
+            randomizer.sampleCount = 2;
+            randomizer.ResetDodgeballs();
+            Assert.Equal(2, randomizer.GetComponentsInChildren<Dodgeball>().Length);
+        }
+
+        [Fact]
+        public void HandlerObservesTheClosestBallsAndRewardsPayAHit()
+        {
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile.rewardModules.Add(ScriptableObject.CreateInstance<DodgeballRewards>());
+            BuildCourt(profile);
+            var handler = albert.GetHandlerOfType<DodgeballHandler>();
+            var sensor = new VectorSensor();
+            handler.AddObservation(sensor);
+            // Three own values, then the one ball observed directly: 3 + 11.
+            Assert.Equal(14, sensor.Observations.Count);
+            Assert.Equal(Mathf.Min(8f, Vector3.Distance(albert.transform.position, ball.transform.position)), handler.ClosestDodgeballs[0].DistanceToBall, 3);
+
+            // A hit pays the thrower the hit reward plus the unused air-throw bonus: 1 + 2 x 0.1.
+            handler.agentsHit = 1;
+            EngineLoop.Step(1);
+            Assert.Equal(0, handler.agentsHit);
+            Assert.Equal(1.2f, albert.GetCumulativeReward() - 0f, 1);
+        }
+
+        [Fact]
+        public void GrabAndThrowPicksUpTheBallInReachAndThrowsItLethal()
+        {
+            BuildCourt();
+            var hand = albert.GetComponentInChildren<DodgeballGrabAndThrowAbility>();
+            ball.transform.position = hand.transform.position;
+            EngineLoop.Step(1);
+
+            hand.Activate(1);
+            Assert.Same(ball.GetComponent<Grabbable>(), hand.grabbedObject);
+            Assert.True(albert.isHolding);
+            Assert.True(ball.isLethal);
+
+            hand.Activate(2);
+            Assert.Null(hand.grabbedObject);
+            Assert.False(ball.GetComponent<Grabbable>().isGrabbed);
+            Assert.True(Vector3.Dot(ball.GetComponent<Rigidbody>().linearVelocity, albert.transform.forward) > 1f);
+        }
+
+        [Fact]
+        public void ThrowAbilityCarriesItsBallAndThrowsItForward()
+        {
+            var agent = new GameObject("Albert");
+            var throwAbility = agent.AddComponent<DodgeballThrowAbility>();
+            var thrown = new GameObject("Ball");
+            var rb = thrown.AddComponent<Rigidbody>();
+            throwAbility.ballPrefab = thrown.transform;
+
+            throwAbility.Activate(1);
+            Assert.Same(agent.transform, thrown.transform.parent);
+            throwAbility.Activate(2);
+            Assert.Null(thrown.transform.parent);
+            Assert.Equal(throwAbility.throwForce, Vector3.Dot(rb.linearVelocity, (Vector3.forward + Vector3.up * 0.1f).normalized), 2);
+        }
+
+        [Fact]
+        public void DodgeballHeuristicsWriteTheSliderValueIntoTheActionBuffers()
+        {
+            var go = new GameObject("Heuristics");
+            go.SetActive(false);
+            var heuristics = go.AddComponent<DodgeballHeuristics>();
+            var slider = go.AddComponent<UnityEngine.UI.Slider>();
+            Set(heuristics, "xSlider", slider);
+            Set(heuristics, "xContinuousIndex", 1);
+            go.SetActive(true);
+
+            slider.value = 0.5f;
+            var buffers = new Unity.MLAgents.Actuators.ActionBuffers(new float[2], new int[1]);
+            heuristics.ApplyHeuristics(buffers);
+            Assert.Equal(0.5f, buffers.ContinuousActions[1]);
+        }
+    }
+}
