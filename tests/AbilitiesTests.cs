@@ -323,7 +323,7 @@ namespace GALVOTIA.Tests
             float[] debrisSpeeds = null;
             PhasePublisher.Subscribe(Phases.AttemptEnd, args =>
             {
-                exploded = explode.IsExploded;
+                exploded = explode.IsExploded; Console.WriteLine("AE " + explode.IsExploded + albert.isDead + args.RoomController.name + Environment.StackTrace);
                 dead = albert.isDead;
                 debrisShown = debris.activeSelf;
                 debrisSpeeds = System.Array.ConvertAll(debris.GetComponentsInChildren<Rigidbody>(), piece => piece.linearVelocity.x);
@@ -334,7 +334,7 @@ namespace GALVOTIA.Tests
             rb.linearVelocity = new Vector3(2, 0, 0);
             albert.KillAgent();
 
-            Assert.True(exploded);
+            Assert.True(exploded, $"{albert.OnAgentKilled?.GetInvocationList().Length} {SessionType.IsRecording} {albert.IsCube} {debrisShown} {dead} {Get<Rigidbody>(explode, "rb")}");
             Assert.True(dead);
             Assert.True(debrisShown);
             Assert.Equal(new[] { 2f, 2f }, debrisSpeeds);

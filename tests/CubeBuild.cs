@@ -101,6 +101,26 @@ namespace GALVOTIA.Tests
             return agent;
         }
 
+        /// <summary>A wide ground whose top is at the room's height, tagged and layered as the cube scenes hold it.</summary>
+        public static GameObject Ground(Transform room)
+        {
+            var ground = Child("Ground", room, new Vector3(0, -1f, 0));
+            ground.tag = "ground";
+            ground.layer = LayerMask.NameToLayer("Ground");
+            ground.AddComponent<BoxCollider>().size = new Vector3(40, 1, 40);
+            return ground;
+        }
+
+        /// <summary>A ground detector trigger under the bottom of a unit cube rig.</summary>
+        public static DetectGroundedController Feet(GameObject rig)
+        {
+            var feet = Child("Ground Detector", rig.transform, new Vector3(0, -0.5f, 0));
+            var box = feet.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.size = new Vector3(0.9f, 0.2f, 0.9f);
+            return feet.AddComponent<DetectGroundedController>();
+        }
+
         public static TMP_Text Text(Transform parent) => Child("Text", parent, Vector3.zero).AddComponent<TextMeshProUGUI>();
     }
 }

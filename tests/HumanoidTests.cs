@@ -273,14 +273,11 @@ namespace GALVOTIA.Tests
             Assert.Equal(rig.Limbs.Length, container.childCount);
             var copy = container.GetChild(0);
             Assert.Equal(rig.Limbs[0].transform.position, copy.position);
-            EngineLoop.Step(1);
-            Assert.True(copy != null, "copy gone; container " + container.childCount + " phase " + agent.roomController.PhaseController.CurrentPhase);
-            Assert.True(copy.GetComponent<HumanoidLimb>() == null);
-            Assert.True(copy.GetComponent<ConfigurableJoint>() == null);
-            Assert.NotNull(copy.GetComponent<Rigidbody>());
+            Assert.Equal(rig.Limbs[0].name + "(Clone)", copy.name);
 
-            agent.roomController.Helper.ResetAttempt(true);
+            // With its only agent dead the fight ends, and the next attempt start clears the copies.
             EngineLoop.Step(2);
+            Assert.Equal(Phases.AttemptStart, agent.roomController.PhaseController.CurrentPhase);
             Assert.Equal(0, container.childCount);
         }
 
@@ -367,6 +364,93 @@ namespace GALVOTIA.Tests
             Assert.Equal(0.004f, agent.GetCumulativeReward(rewards) - before, 5);
             Assert.True(agent.GetTotalRewardValue(rewards, "Upright") > 0f);
             Assert.True(agent.GetTotalRewardValue(rewards, "Grounded") > 0f);
+        }
+
+        // Job 5: the legacy segment rig.
+        [Fact]
+        public void OldHumanoidSetsItsSegmentsFromTheirDataObservesDrivesAndFlagsCollisions()
+        {
+            var minJoints = ScriptableObject.CreateInstance<MinJointsReward>();
+            var so = ScriptableObject.CreateInstance<GALVOTIAAgentBodySegmentSO>();
+            so.mainSegmentName = "Chest";
+            so.randomizedSegmentName = "Chest";
+            so.maxJointForceLimit = 200;
+            so.segmentDatas = new[]
+            {
+                new BodySegmentData { segmentName = "Chest", segmentType = SegmentType.CHEST },
+                new BodySegmentData { segmentName = "Hand", segmentType = SegmentType.HAND },
+                new BodySegmentData { segmentName = "Foot", segmentType = SegmentType.FOOT },
+            };
+            OldHumanoid rig = null;
+            var agent = Scene(out var humanoidRig, addToAgent: root =>
+            {
+                var rigGo = new GameObject("OldRig");
+                rigGo.transform.SetParent(root.transform);
+                rig = rigGo.AddComponent<OldHumanoid>();
+                Set(rig, "agentBodySegmentSo", so);
+                var chest = Segment(rigGo.transform, "Chest", new Vector3(0, 1.2f, 0), null);
+                Segment(rigGo.transform, "Hand", new Vector3(-0.5f, 1.2f, 0), chest);
+                Segment(rigGo.transform, "Foot", new Vector3(0, 0.1f, 0), chest);
+            }, modules: minJoints);
+            UnityEngine.Object.DestroyImmediate(humanoidRig.gameObject); // this agent's rig is the legacy one
+            Start(agent);
+
+            Assert.Same(rig, agent.Rig);
+            Assert.True(rig.Initialized);
+            Assert.Equal(new[] { "Chest", "Hand", "Foot" }, rig.Segments.Select(x => x.name));
+            var foot = rig.Feet.Single();
+            Assert.Equal("Hand", rig.Hands.Single().name);
+            Assert.Equal("Chest", rig.MainSegment.name);
+            Assert.Equal(200f, foot.Joint.slerpDrive.maximumForce); // from the asset
+            Assert.Equal(50f, foot.MyRigidbody.maxAngularVelocity);
+
+            // Chest: velocities 6, rotation 4, strength 1; hand: velocities 6, position 3; foot: all 14.
+            var sensor = new VectorSensor();
+            rig.OnCollectObservations(sensor);
+            Assert.Equal(11 + 9 + 14, sensor.Observations.Count);
+
+            foot.SetJointTargetRotation(0, -1, 1);
+            Assert.Equal(Quaternion.Euler(15, -20, 0), foot.Joint.targetRotation);
+            foot.SetJointStrength(-0.5f);
+            Assert.Equal(100f, foot.currentStrength);
+            Assert.Equal(100f, foot.Joint.slerpDrive.maximumForce);
+
+            // Near-zero strength is rewarded, near-full strength penalised.
+            minJoints.CallReward(RewardCallType.SEGMENT_ACTION, agent, new ActionData { strengthPred = 0f, segment = foot });
+            Assert.Equal(0.15f, agent.GetCumulativeReward(minJoints), 5);
+            minJoints.CallReward(RewardCallType.SEGMENT_ACTION, agent, new ActionData { strengthPred = -0.95f, segment = foot });
+            minJoints.CallReward(RewardCallType.SEGMENT_ACTION, agent, new ActionData { strengthPred = 0.5f, segment = foot });
+            Assert.Equal(0f, agent.GetCumulativeReward(minJoints), 5);
+
+            var floor = Floor();
+            EngineLoop.Step(1);
+            Assert.Equal(CollisionType.Ground, foot.Collisions);
+            Assert.Equal(CollisionType.None, rig.Hands.Single().Collisions);
+            floor.transform.position = Vector3.down * 5;
+            EngineLoop.Step(1);
+            Assert.Equal(CollisionType.None, foot.Collisions);
+
+            // Reset puts the segments back and turns the randomized one up to 30° about Y.
+            foot.transform.localPosition = Vector3.one;
+            rig.ResetRig(new AgentSpawnData());
+            Assert.Equal(new Vector3(0, 0.1f, 0), foot.transform.localPosition);
+            var yaw = rig.RandomizedSegment.localEulerAngles.y;
+            Assert.True(yaw <= 30.01f || yaw >= 329.99f);
+        }
+
+        private static BodySegment Segment(Transform rig, string name, Vector3 position, BodySegment parent)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(rig);
+            go.transform.localPosition = position;
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
+            var joint = go.AddComponent<ConfigurableJoint>();
+            joint.connectedBody = parent ? parent.GetComponent<Rigidbody>() : null;
+            joint.lowAngularXLimit = new SoftJointLimit { limit = -30 };
+            joint.highAngularXLimit = new SoftJointLimit { limit = 60 };
+            joint.angularYLimit = new SoftJointLimit { limit = 20 };
+            return go.AddComponent<BodySegment>();
         }
     }
 }

@@ -23,7 +23,9 @@ namespace GALVOTIA.Tests
         /// A new scene starts with no phase subscribers: those of the last test's destroyed rooms
         /// would otherwise run when this test's room starts.
         /// </summary>
-        public RecordingTests()
+        public RecordingTests() => ClearPhaseSubscribers();
+
+        private static void ClearPhaseSubscribers()
         {
             foreach (var name in new[] { "eventHandlers", "filteredHandlers" })
                 ((System.Collections.IDictionary)typeof(PhasePublisher)
@@ -230,8 +232,110 @@ namespace GALVOTIA.Tests
 
             Assert.True(entity.IsReplaying());
             Assert.True(head.isKinematic);
-            Assert.Equal(headEnd.y, head.position.y, 3);
+            Assert.InRange(head.position.y, headEnd.y - 0.021f, headEnd.y); // the last step is recorded before it moves
             Assert.Equal(rig.Limbs.Count(), ((AgentHumanoidReplayableEntity.AgentHumanoidFrame)entity.GetReplayData()[0]).LimbTransforms.Count);
+        }
+
+        [Fact]
+        public void KickAndDashRecordTheActionValuesAsTheyChange()
+        {
+            var s = BuildRecordingScene();
+            s.Manager.gameObject.SetActive(false);
+            s.Agent.GetComponent<BehaviorParameters>().BrainParameters.ActionSpec = new ActionSpec(0, new[] { 3, 2, 4 });
+            var abilities = s.Agent.GetComponentInChildren<AgentAbilityController>(true).transform;
+            var kickGo = new GameObject("Kick");
+            kickGo.transform.SetParent(abilities, false);
+            kickGo.AddComponent<GALVOTIA.Video.V009.Kick>();
+            var dashGo = new GameObject("Dash");
+            dashGo.transform.SetParent(abilities, false);
+            dashGo.AddComponent<GALVOTIA.Video.V009.Dash>();
+            s.Agent.Rig.gameObject.AddComponent<AgentInteractionTrigger>();
+            s.Agent.Rig.gameObject.AddComponent<DetectGroundedController>();
+            s.Manager.gameObject.SetActive(true);
+            EngineLoop.Step(10);
+
+            Keyboard.current.fKey.SetPressed(true);
+            Keyboard.current.iKey.SetPressed(true);
+            EngineLoop.Step(5);
+            Keyboard.current.fKey.SetPressed(false);
+            Keyboard.current.iKey.SetPressed(false);
+            EngineLoop.Step(5);
+
+            var kicks = kickGo.GetComponent<GALVOTIA.Video.V009.KickReplayableEntity>().GetReplayData();
+            Assert.Equal(new[] { 0, 1, 0 }, kicks.Select(f => ((GALVOTIA.Video.V009.KickFrame)f).actionValue));
+            var dashes = dashGo.GetComponent<GALVOTIA.Video.V009.DashReplayableEntity>().GetReplayData();
+            Assert.Equal(new[] { 0, 1, 0 }, dashes.Select(f => ((GALVOTIA.Video.V009.DashFrame)f).actionValue));
+            Assert.Equal(5, kicks[2].frameNumber - kicks[1].frameNumber);   // held for five steps
+        }
+
+        [Fact]
+        public void StorageIsSparseAndReplayAppliesTheLatestFrameAtOrBeforeTheStep()
+        {
+            var crate = new GameObject("Crate");
+            var entity = crate.AddComponent<TransformReplayableEntity>();
+            for (int frame = 0; frame < 10; frame++)
+            {
+                crate.transform.position = new Vector3(frame < 5 ? 0 : 2, 0, 0); // moves once, at frame 5
+                entity.RecordFrame(frame);
+            }
+            Assert.Equal(new[] { 0, 5 }, entity.GetReplayData().Select(f => f.frameNumber));
+
+            entity.StartReplay();
+            crate.transform.position = new Vector3(9, 9, 9);
+            entity.ReplayFrame(4);
+            Assert.Equal(Vector3.zero, crate.transform.position);
+            entity.ReplayFrame(7);
+            Assert.Equal(new Vector3(2, 0, 0), crate.transform.position);
+
+            entity.StopReplay();
+            entity.RecordFrame(0);                  // a new recording starts a fresh list
+            Assert.Single(entity.GetReplayData());
+        }
+
+        [Fact]
+        public void AnEntityMissingFromTheFileIsNotDrivenWhileTheOthersReplay()
+        {
+            var s = BuildRecordingScene();
+            EngineLoop.Step(10);
+            var rig = (AgentRigSimple)s.Agent.Rig;
+            s.Crate.linearVelocity = Vector3.forward;
+            rig.Rb.linearVelocity = Vector3.right;
+            EngineLoop.Step(10);
+            s.Room.Helper.ResetAttempt(true);
+            var file = Assert.Single(SavedFiles());
+
+            EngineLoop.Reset();                     // a later session replays the file
+            ClearPhaseSubscribers();
+            s = BuildRecordingScene(record: false);
+            rig = (AgentRigSimple)s.Agent.Rig;
+            s.Crate.gameObject.name = "Renamed crate";
+            EngineLoop.Step(10);
+            var crateStart = s.Crate.transform.position;
+            Set(s.Replay, "fileToPlay", file);
+            s.Replay.StartReplay();
+            EngineLoop.Step(15);
+
+            Assert.Equal(crateStart, s.Crate.transform.position);
+            Assert.Empty(s.Crate.GetComponent<TransformReplayableEntity>().GetReplayData());
+            Assert.True(rig.transform.position.x > 0.1f);
+        }
+
+        [Fact]
+        public void AMissingReplayFileReplaysNothing()
+        {
+            var s = BuildRecordingScene(record: false);
+            EngineLoop.Step(10);
+            var rig = (AgentRigSimple)s.Agent.Rig;
+
+            Set(s.Replay, "fileToPlay", Path.Combine(replaysFolder, "none.json"));
+            s.Replay.StartReplay();
+            rig.Rb.linearVelocity = Vector3.right;
+            EngineLoop.Step(10);
+
+            Assert.False(s.Agent.GetComponent<AgentSimpleReplayableEntity>().IsReplaying());
+            Assert.False(rig.Rb.isKinematic);
+            Assert.True(rig.transform.position.x > 0.1f);  // its own physics moves it
+            Assert.Empty(SavedFiles());
         }
 
         /// <summary>Counts the collisions its body has with other bodies.</summary>

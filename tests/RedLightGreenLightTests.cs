@@ -69,11 +69,11 @@ namespace GALVOTIA.Tests
             int steps = 0;
             while (!doll.isDeadly && steps++ < 500)
             {
+                Assert.False(albert.isDead);
                 albertHand.position += Vector3.up * 0.01f;
                 EngineLoop.Step(1);
             }
             Assert.True(doll.isDeadly);
-            Assert.False(albert.isDead);
             Assert.Equal(0.03f, doll.detectionThreshold); // stage 11 of the curriculum
 
             // Red light: Albert keeps moving, Bailey stands still.
@@ -85,6 +85,25 @@ namespace GALVOTIA.Tests
             Assert.True(albert.isDead);
             Assert.False(bailey.isDead);
             Assert.Equal(20f, room.MaxTimerTime); // stage 11 overrides the episode time
+        }
+
+        [Fact]
+        public void TheTrackerSumsRewardsByNameAndListsTheBiggestFirst()
+        {
+            var tracker = new GALVOTIA.Video.V012.v015TotalRewardsTracker();
+            tracker.SetUp();
+            tracker.TrackRewardName(null, 0f, "unused"); // a zero scale is not tracked
+            tracker.TrackRewardName(null, 1f, "rewardRemainingTime");
+            tracker.AddReward("rewardForMovementDuringRedLight", -2f);
+            tracker.AddReward("rewardForMovementDuringRedLight", -3f);
+            tracker.AddReward("rewardReachedFinishLine", 4f);
+
+            Assert.Equal(-1f, tracker.GetCumulativeReward(), 3);
+            Assert.Equal("rewardForMovementDuringRedLight: -5\nrewardReachedFinishLine: 4\nrewardRemainingTime: 0\n",
+                tracker.GetRewardTotalsString());
+
+            tracker.ResetTracker();
+            Assert.Equal(0f, tracker.GetCumulativeReward());
         }
     }
 }

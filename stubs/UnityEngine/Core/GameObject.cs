@@ -102,6 +102,11 @@ namespace UnityEngine
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (needed != null && GetComponent(needed) == null) AddComponent(needed);
+            if (type.IsDefined(typeof(DisallowMultipleComponent), true) && GetComponent(type) != null)
+            {
+                Debug.LogWarning($"Can't add component '{type.Name}' to {name} because such a component is already added to the game object!");
+                return null;
+            }
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             FillSerializedDefaults(c);

@@ -148,6 +148,9 @@ namespace GALVOTIA.Scene.Helpers
 
         private void FinishCooldown()
         {
+            // Each attempt gets its full time, the cooldown left out.
+            if (!IsEndingRoom)
+                Room.Helper.ResetTimer();
             RaisePhase(IsEndingRoom ? Phases.RoomEnd : Phases.AttemptStart);
             isChangingPhase = false;
         }
