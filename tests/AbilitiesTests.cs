@@ -61,6 +61,17 @@ namespace GALVOTIA.Tests
             EngineLoop.Step(10);
         }
 
+        /// <summary>
+        /// A new scene starts with no phase subscribers: those of the last test's destroyed rooms
+        /// would otherwise run when this test's room starts.
+        /// </summary>
+        public AbilitiesTests()
+        {
+            foreach (var name in new[] { "eventHandlers", "filteredHandlers" })
+                ((System.Collections.IDictionary)typeof(PhasePublisher)
+                    .GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
+        }
+
         public override void Dispose()
         {
             Keyboard.current = null;
@@ -321,20 +332,28 @@ namespace GALVOTIA.Tests
             // the burst is looked at when the attempt ends.
             bool exploded = false, dead = false, debrisShown = false, bodyShown = true, feetOn = true, kinematic = false;
             float[] debrisSpeeds = null;
-            PhasePublisher.Subscribe(Phases.AttemptEnd, args =>
+            Action<RoomEventArgs> onAttemptEnd = args =>
             {
-                exploded = explode.IsExploded; Console.WriteLine("AE " + explode.IsExploded + albert.isDead + args.RoomController.name + Environment.StackTrace);
+                exploded = explode.IsExploded;
                 dead = albert.isDead;
                 debrisShown = debris.activeSelf;
                 debrisSpeeds = System.Array.ConvertAll(debris.GetComponentsInChildren<Rigidbody>(), piece => piece.linearVelocity.x);
                 bodyShown = body.activeSelf;
                 feetOn = feet.GetComponent<BoxCollider>().enabled;
                 kinematic = rb.isKinematic;
-            }, false);
+            };
+            PhasePublisher.Subscribe(Phases.AttemptEnd, onAttemptEnd, true, room);
             rb.linearVelocity = new Vector3(2, 0, 0);
-            albert.KillAgent();
+            try
+            {
+                albert.KillAgent();
+            }
+            finally
+            {
+                PhasePublisher.Unsubscribe(Phases.AttemptEnd, onAttemptEnd);
+            }
 
-            Assert.True(exploded, $"{albert.OnAgentKilled?.GetInvocationList().Length} {SessionType.IsRecording} {albert.IsCube} {debrisShown} {dead} {Get<Rigidbody>(explode, "rb")}");
+            Assert.True(exploded);
             Assert.True(dead);
             Assert.True(debrisShown);
             Assert.Equal(new[] { 2f, 2f }, debrisSpeeds);

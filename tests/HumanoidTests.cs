@@ -452,5 +452,20 @@ namespace GALVOTIA.Tests
             joint.angularYLimit = new SoftJointLimit { limit = 20 };
             return go.AddComponent<BodySegment>();
         }
+
+        // Rule: an action array shorter than the limbs need is refused at the first limb it cannot fill.
+        [Fact]
+        public void TooFewActionsLeaveTheLimbsPastTheShortfallUntouched()
+        {
+            var agent = Scene(out var rig);
+            Start(agent);
+            var footL = rig.GetLimbOfType(LimbType.Foot, LimbSide.Left);
+            footL.Joint.targetRotation = Quaternion.Euler(5, 0, 0);
+
+            // In name order Chest takes none and Foot_L needs three.
+            agent.GetComponentInChildren<HumanoidJointController>().ActivateContinuous(new float[2] { 1f, 1f });
+
+            Assert.Equal(Quaternion.Euler(5, 0, 0), footL.Joint.targetRotation);
+        }
     }
 }

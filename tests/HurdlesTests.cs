@@ -53,7 +53,7 @@ namespace GALVOTIA.Tests
             finish.transform.position = new Vector3(20, 0, 0);
             finish.AddComponent<BoxCollider>().isTrigger = true;
             finish.AddComponent<HurdlesTriggerRoomEnd>();
-            EngineLoop.Step(5);
+            EngineLoop.Run(1f);
             Assert.Equal(Phases.AttemptStart, room.CurrentPhase);
             Assert.Same(albert, room.GetAgentInLead());
             Assert.Same(bailey, room.GetAgentInLastPosition());
