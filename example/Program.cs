@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using GALVOTIA.Agent;
@@ -11,7 +12,7 @@ using UnityEngine;
 /// <summary>
 /// Does what a scene holds for one cube room: a RoomManager, a RewardManager with the agent's reward
 /// profile, a OneCubeRoom with a floor, one target and a spawn, and one cube agent with its rig, ability
-/// controller, movement, rotation and jump abilities, a ground check and a handler. Then holds W, steps the loop
+/// controller, movement, rotation and jump abilities, a ground check, the body hidden on death and a handler. Then holds W, steps the loop
 /// through a few attempts and prints the phases, the attempt count, the position and the rewards.
 /// </summary>
 public static class Program
@@ -61,6 +62,9 @@ public static class Program
         groundCheck.transform.localScale = new Vector3(0.9f, 0.2f, 0.9f);
         groundCheck.AddComponent<BoxCollider>().isTrigger = true;
         groundCheck.AddComponent<DetectGroundedController>();
+        var explode = agentGo.AddComponent<ExplodeController>();
+        explode.agentPartsToHide = new List<GameObject> { groundCheck };
+        explode.allDebris = Child("Debris", agentGo.transform, Vector3.zero);
         var abilities = Child("Abilities", agentGo.transform, Vector3.zero);
         abilities.AddComponent<AgentAbilityController>();
         abilities.AddComponent<CubeMovementAbility>();

@@ -211,13 +211,12 @@ namespace GALVOTIA.Tests
             Assert.Equal(1.5f * Time.fixedDeltaTime, rb.linearVelocity.z, 3);
         }
 
-        // Job 3: grabbing.
-        [Fact]
-        public void FGrabsTheBallInFrontAndReleasingLetsGo()
+        /// <summary>The cube with a grab ability and an interaction trigger in front, a dodgeball just ahead.</summary>
+        private GrabAbility BuildGrab(out Grabbable grabbable, out GALVOTIA.Video.V008.Dodgeball dodgeball)
         {
             GrabAbility grab = null;
-            Grabbable grabbable = null;
-            GALVOTIA.Video.V008.Dodgeball dodgeball = null;
+            Grabbable ballGrabbable = null;
+            GALVOTIA.Video.V008.Dodgeball ballDodgeball = null;
             BuildRoom((rig, abilities) =>
             {
                 new GameObject("Sounds").AddComponent<SoundProfile>();
@@ -231,9 +230,19 @@ namespace GALVOTIA.Tests
                 var ball = Child("Ball", room.transform, new Vector3(0, 0.5f, 1.2f));
                 ball.AddComponent<Rigidbody>();
                 ball.AddComponent<SphereCollider>().radius = 0.25f;
-                grabbable = ball.AddComponent<Grabbable>();
-                dodgeball = ball.AddComponent<GALVOTIA.Video.V008.Dodgeball>();
+                ballGrabbable = ball.AddComponent<Grabbable>();
+                ballDodgeball = ball.AddComponent<GALVOTIA.Video.V008.Dodgeball>();
             }, new[] { 2 });
+            grabbable = ballGrabbable;
+            dodgeball = ballDodgeball;
+            return grab;
+        }
+
+        // Job 3: grabbing.
+        [Fact]
+        public void FGrabsTheBallInFrontAndReleasingLetsGo()
+        {
+            var grab = BuildGrab(out var grabbable, out var dodgeball);
 
             keyboard.fKey.SetPressed(true);
             EngineLoop.Step(1);
@@ -472,6 +481,67 @@ namespace GALVOTIA.Tests
             {
                 Application.isEditor = false;
                 System.IO.Directory.Delete(System.IO.Path.Combine(scenePath, folder), true);
+            }
+        }
+
+        // Rule: a held object refuses a second grab, and no joint is made.
+        [Fact]
+        public void AHeldBallCannotBeGrabbedAgain()
+        {
+            var grab = BuildGrab(out var grabbable, out _);
+            Assert.True(grabbable.Grab(albert));
+
+            keyboard.fKey.SetPressed(true);
+            EngineLoop.Step(1);
+
+            Assert.True(grab.IsClosingHands);
+            Assert.Null(grab.grabbedObject);
+            Assert.Null(rb.GetComponent<ConfigurableJoint>());
+        }
+
+        // Rule: the module only acts in the room of its name.
+        [Fact]
+        public void EnableAbilityOnSpecificRoomLeavesTheAbilityOffInAnotherRoom()
+        {
+            JumpAbility jump = null;
+            BuildRoom((rig, abilities) =>
+            {
+                jump = abilities.AddComponent<JumpAbility>();
+                jump.active = false;
+                var module = Child("Enable Jump", albert.transform, Vector3.zero).AddComponent<EnableAbilityOnSpecificRoom>();
+                Set(module, "roomGameObjectNameToEnableOn", "Soccer Room");
+                Set(module, "agentAbility", jump);
+            }, new[] { 2 });
+
+            Assert.False(jump.active);
+            keyboard.spaceKey.SetPressed(true);
+            EngineLoop.Step(1);
+            Assert.Equal(0f, rb.linearVelocity.y, 3);
+        }
+
+        // Error path: without a training folder there is no model, and the agent stays on its heuristic.
+        [Fact]
+        public void MimicLearningWithoutItsTrainingFolderLeavesTheAgentOnItsHeuristic()
+        {
+            Application.isEditor = true;
+            try
+            {
+                BuildRoom((rig, abilities) =>
+                {
+                    manager.GlobalMimicLearningSettings.EnableMimicLearning = true;
+                    manager.GlobalMimicLearningSettings.TrainingFolder = "NoSuchFolder_" + Guid.NewGuid().ToString("N");
+                    manager.GlobalMimicLearningSettings.AttemptsPerModel = 1;
+                }, new int[0]);
+                albert.KillAgent();
+                EngineLoop.Run(3f);
+
+                Assert.Null(albert.BehaviorParameters.Model);
+                Assert.True(albert.IsHeuristic);
+                Assert.True(albert.MimicLearning.usingFinalModel);
+            }
+            finally
+            {
+                Application.isEditor = false;
             }
         }
 

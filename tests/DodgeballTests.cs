@@ -24,7 +24,7 @@ namespace GALVOTIA.Tests
         /// and an Albert and a Kai cube (rig on the root) with the dodgeball handler, movement and
         /// a grab-and-throw hand in front.
         /// </summary>
-        private void BuildCourt(RewardProfile profile = null)
+        private void BuildCourt(RewardProfile profile = null, bool teamHandlers = false)
         {
             Keyboard.current = new Keyboard();
             profile ??= ScriptableObject.CreateInstance<RewardProfile>();
@@ -46,6 +46,11 @@ namespace GALVOTIA.Tests
             Spawn(kaiInfo, room.transform, new Vector3(3, 0.5f, 0));
             albert = Equip(Cube(albertInfo, room.transform, Vector3.zero, out var a, true), a);
             kai = Equip(Cube(kaiInfo, room.transform, Vector3.zero, out var k, true), k);
+            if (teamHandlers)
+            {
+                albert.gameObject.AddComponent<AlbertHandler>();
+                kai.gameObject.AddComponent<KaiHandler>();
+            }
 
             room.gameObject.SetActive(true);
             EngineLoop.Step(10);
@@ -203,6 +208,100 @@ namespace GALVOTIA.Tests
             var buffers = new Unity.MLAgents.Actuators.ActionBuffers(new float[2], new int[1]);
             heuristics.ApplyHeuristics(buffers);
             Assert.Equal(0.5f, buffers.ContinuousActions[1]);
+        }
+
+        [Fact]
+        public void TeamHandlersObserveTheOtherTeamsDistanceAndHold()
+        {
+            BuildCourt(teamHandlers: true);
+            var albertHandler = albert.GetHandlerOfType<AlbertHandler>();
+            var kaiHandler = kai.GetHandlerOfType<KaiHandler>();
+            albert.isHolding = true;
+            EngineLoop.Step(1);
+            albertHandler.HandleObservation(new ObsData());
+            kaiHandler.HandleObservation(new ObsData());
+
+            // Room one: direction, distance, can jump, holds a ball - and no ball values here.
+            var sensor = new VectorSensor();
+            albertHandler.AddObservation(sensor);
+            Assert.Equal(6, sensor.Observations.Count);
+            Assert.Equal(6f, albertHandler.ClosestKaiData[0].KaiDistance, 1);
+            Assert.True(kaiHandler.AlbertIsHoldingBall);
+            Assert.Equal(6f, kaiHandler.AlbertDistance, 1);
+
+            // A dead Albert reads as far away.
+            albert.isDead = true;
+            kaiHandler.HandleObservation(new ObsData());
+            Assert.Equal(9999f, kaiHandler.AlbertDistance);
+        }
+
+        [Fact]
+        public void RollingVisualTurnsTheModelTowardsWhereTheBallRolls()
+        {
+            var ballGo = new GameObject("Ball");
+            var rb = ballGo.AddComponent<Rigidbody>();
+            var model = Child("Model", ballGo.transform, Vector3.zero);
+            Set(ballGo.AddComponent<RollingBehavior>(), "soccerBallModel", model.transform);
+            EngineLoop.Step(1);
+
+            rb.linearVelocity = new Vector3(5, 0, 0);
+            EngineLoop.Step(10);
+            // Rolling towards +x tips the model's top towards +x.
+            Assert.True(model.transform.up.x > 0.1f);
+            Assert.Equal(0f, model.transform.up.z, 3);
+
+            // Without its model the behaviour turns itself off.
+            var bare = new GameObject("Bare").AddComponent<RollingBehavior>();
+            EngineLoop.Step(1);
+            Assert.False(bare.enabled);
+        }
+
+        [Fact]
+        public void DestroyDodgeballDropsABallThatHitsItFiveUnits()
+        {
+            BuildCourt();
+            var pit = Child("Pit", room.transform, new Vector3(0, 20, 0));
+            pit.AddComponent<BoxCollider>();
+            pit.AddComponent<DestroyDodgeball>();
+            ball.transform.position = pit.transform.position;
+            EngineLoop.Step(1);
+            Assert.Equal(pit.transform.position.y - 5f, ball.transform.position.y, 2);
+        }
+
+        [Fact]
+        public void HeuristicInputsReachTheAgentsActionBuffersAndGrabTheBall()
+        {
+            BuildCourt();
+            // Movement takes branch 0, grab & throw branch 1 (its own heuristic writes nothing).
+            albert.GetComponent<Unity.MLAgents.Policies.BehaviorParameters>().BrainParameters.ActionSpec =
+                new Unity.MLAgents.Actuators.ActionSpec(1, new[] { 3, 3, 2 });
+            var heuristics = albert.gameObject.AddComponent<DodgeballHeuristics>();
+            Set(heuristics, "xSlider", albert.gameObject.AddComponent<UnityEngine.UI.Slider>());
+            Set(heuristics, "grabDiscreteIndex", 1);
+            Set(heuristics, "throwIndex", 2);
+            var input = Get<HeuristicActions>(heuristics, "ha")._008Dodgeball;
+            var hand = albert.GetComponentInChildren<DodgeballGrabAndThrowAbility>();
+            ball.transform.position = hand.transform.position;
+            ball.GetComponent<Rigidbody>().linearVelocity = Vector3.zero;
+            EngineLoop.Step(1);
+
+            input.JumpX.Press(0.5f);
+            input.Grab.Press();
+            EngineLoop.Step(1);
+            Assert.Same(ball.GetComponent<Grabbable>(), hand.grabbedObject);
+
+            input.Release.Press();
+            var buffers = new Unity.MLAgents.Actuators.ActionBuffers(new float[1], new int[3]);
+            albert.Heuristic(buffers);
+            Assert.Equal(0.5f, buffers.ContinuousActions[0]);
+            Assert.Equal(1, buffers.DiscreteActions[1]);
+            Assert.Equal(1, buffers.DiscreteActions[2]);
+
+            input.Grab.Release();
+            input.Release.Release();
+            albert.Heuristic(buffers);
+            Assert.Equal(0, buffers.DiscreteActions[1]);
+            Assert.Equal(0, buffers.DiscreteActions[2]);
         }
     }
 }

@@ -1,8 +1,11 @@
 using System.Reflection;
+using DG.Tweening;
 using GALVOTIA.Agent;
 using GALVOTIA.Agent.Abilities;
 using GALVOTIA.Video.V010;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace GALVOTIA.Tests
@@ -13,6 +16,121 @@ namespace GALVOTIA.Tests
         private static void Set(object target, string field, object value) =>
             target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance)
                 .SetValue(target, value);
+
+        /// <summary>
+        /// A hide-and-seek room under the managers, as the V010 scene holds it: three cube hiders
+        /// (Albert, Bailey, Calvin) and the seeker Kai, whose rig has eyes and a vision cone, the
+        /// barrier, the win panels, and the given reward modules for every agent.
+        /// </summary>
+        private static HideAndSeekRoom Round(out GALVOTIAAgentController[] hiders, out GALVOTIAAgentController kai,
+            System.Action<GALVOTIAAgentController, GameObject> equip = null, params RewardModule[] modules)
+        {
+            string[] names = { "Albert", "Bailey", "Calvin", "Kai" };
+            var profiles = new (string, RewardProfile)[names.Length];
+            for (int i = 0; i < names.Length; i++)
+            {
+                profiles[i] = (names[i], ScriptableObject.CreateInstance<RewardProfile>());
+                if (i < modules.Length && modules[i]) profiles[i].Item2.rewardModules.Add(modules[i]);
+            }
+            var manager = FightPlatesBuild.Managers(false, null, profiles);
+            var room = CubeBuild.Room<HideAndSeekRoom>(manager);
+            room.MaxTimerTime = 3;
+            CubeBuild.Set(room, "seekerPauseOnStartTimeInSeconds", 1f);
+            CubeBuild.Set(room, "winsToWinGame", 2);
+            var barrier = CubeBuild.Child("ForceField", room.transform, new Vector3(0, 1, 3));
+            barrier.AddComponent<MeshRenderer>();
+            CubeBuild.Set(room, "forceFieldVFX", barrier);
+            CubeBuild.Set(room, "panelAnimator", CubeBuild.Child("Panel", room.transform, Vector3.zero).AddComponent<Animator>());
+            foreach (var who in new[] { "albert", "bailey", "calvin", "kai" })
+            {
+                CubeBuild.Set(room, who + "WinsText", CubeBuild.Text(room.transform));
+                CubeBuild.Set(room, who + "WinsImage", CubeBuild.Child("Bar", room.transform, Vector3.zero).AddComponent<Image>());
+            }
+
+            var agents = new GALVOTIAAgentController[names.Length];
+            for (int i = 0; i < names.Length; i++)
+            {
+                agents[i] = CubeBuild.Cube(CubeBuild.Info(names[i]), room.transform, new Vector3(3 * i - 4, 0.5f, 0), out var abilities);
+                equip?.Invoke(agents[i], abilities);
+            }
+            kai = agents[3];
+            var kaiRig = kai.GetComponentInChildren<AgentRigSimple>(true).gameObject;
+            var eyes = CubeBuild.Child("Eyes", kaiRig.transform, new Vector3(0, 0.2f, 0.5f));
+            eyes.AddComponent<Animator>();
+            eyes.AddComponent<GALVOTIAAgentBodyEyeController>();
+            var cone = CubeBuild.Child("Vision", kaiRig.transform, new Vector3(0, 0, 3));
+            var coneBox = cone.AddComponent<BoxCollider>();
+            coneBox.isTrigger = true;
+            coneBox.size = new Vector3(4, 1, 5);
+            cone.AddComponent<LineOfSightCone>();
+            cone.SetActive(false);
+
+            room.hiderInfos = new[] { agents[0].AgentInfo, agents[1].AgentInfo, agents[2].AgentInfo };
+            room.seekerInfos = new[] { kai.AgentInfo };
+            hiders = new[] { agents[0], agents[1], agents[2] };
+            room.gameObject.SetActive(true);
+            return room;
+        }
+
+        private static void KillHiders(GALVOTIAAgentController[] hiders)
+        {
+            foreach (var hider in hiders) hider.KillAgent();
+        }
+
+        // Job 1
+        [Fact]
+        public void ARoundPausesTheSeekerCountsStreaksAndEndsTheGame()
+        {
+            var room = Round(out var hiders, out var kai);
+            EngineLoop.Step(5);
+            var kaiRb = kai.GetComponentInChildren<AgentRigSimple>().Rb;
+            var eyes = kai.GetComponentInChildren<GALVOTIAAgentBodyEyeController>();
+            var cone = kai.GetComponentInChildren<LineOfSightCone>(true);
+            Assert.Equal(Phases.AttemptStart, room.CurrentPhase);
+
+            // The seeker waits blind and frozen behind the barrier, then looks.
+            Assert.Equal(RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezePositionZ
+                         | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY | RigidbodyConstraints.FreezeRotationZ,
+                kaiRb.constraints);
+            Assert.False(eyes.enabled);
+            Assert.False(cone.gameObject.activeSelf);
+            EngineLoop.Run(1.1f);
+            Assert.Equal(RigidbodyConstraints.None, kaiRb.constraints);
+            Assert.True(eyes.enabled);
+            Assert.True(cone.gameObject.activeSelf);
+
+            // Attempt 1: time runs out with Bailey caught after one second; the others survive.
+            int attempt = room.AttemptCount;
+            hiders[1].KillAgent();
+            EngineLoop.Run(2.5f);
+            Assert.Equal(attempt + 1, room.AttemptCount);
+            Assert.Equal(1, CubeBuild.Get<int>(room, "albertWins"));
+            Assert.Equal(0, CubeBuild.Get<int>(room, "baileyWins"));
+            Assert.Equal(1, CubeBuild.Get<int>(room, "calvinWins"));
+            Assert.InRange(CubeBuild.Get<float[]>(room, "agentSurviveTime")[1], 1.1f, 1.2f); // caught at 1.14 s
+            Assert.False(cone.gameObject.activeSelf); // hidden once the attempt is decided
+
+            // Attempts 2 and 3: every hider is caught before time is up; the seeker's streak wins the game.
+            EngineLoop.Run(1.5f);
+            Assert.False(hiders[0].isDead);
+            KillHiders(hiders);
+            EngineLoop.Step(2);
+            Assert.Equal(attempt + 2, room.AttemptCount);
+            Assert.Equal(1, CubeBuild.Get<int>(room, "kaiWins"));
+            Assert.Equal(0, CubeBuild.Get<int>(room, "albertWins")); // a seeker win resets every hider streak
+            EngineLoop.Run(1.5f);
+            KillHiders(hiders);
+            EngineLoop.Step(2);
+
+            Assert.True(CubeBuild.Get<bool>(room, "gameOver"));
+            Assert.Equal(2, CubeBuild.Get<int>(room, "kaiWins"));
+            Assert.Equal(attempt + 2, room.AttemptCount); // no new attempt once the game is over
+            Assert.Same(kai, CubeBuild.Get<GALVOTIAAgentController>(room, "winningAgent"));
+            Assert.True(CubeBuild.Get<Animator>(room, "panelAnimator").IsTriggerSet("_GameOver"));
+            EngineLoop.Run(8.5f); // the winner grows for show, then is removed
+            Assert.Equal(10f, kai.Rig.transform.localScale.x, 2);
+            Assert.True(kai.isDead);
+        }
 
         [Fact]
         public void TheSeekersConeHoldsWhatLiesWithinHalfItsWidth()

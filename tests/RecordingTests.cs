@@ -20,11 +20,9 @@ namespace GALVOTIA.Tests
         private readonly string replaysFolder = Path.Combine(Path.GetTempPath(), "galvotia-replays-" + System.Guid.NewGuid().ToString("N"));
 
         /// <summary>
-        /// A new scene starts with no phase subscribers: those of the last test's destroyed rooms
-        /// would otherwise run when this test's room starts.
+        /// For a second scene within one test: the destroyed rooms' phase subscribers would
+        /// otherwise run when the new room starts.
         /// </summary>
-        public RecordingTests() => ClearPhaseSubscribers();
-
         private static void ClearPhaseSubscribers()
         {
             foreach (var name in new[] { "eventHandlers", "filteredHandlers" })

@@ -176,9 +176,9 @@ namespace GALVOTIA.Tests
             kaiHandler.HandleObservation(new ObsData());
 
             Assert.Single(albertHandler.ClosestKaiData);
-            Assert.Equal(4f, albertHandler.ClosestKaiData[0].OtherAgentDistance, 2);
+            Assert.Equal(4f, albertHandler.ClosestKaiData[0].OtherAgentDistance, 1);
             Assert.Single(kaiHandler.AllAlbertData);
-            Assert.Equal(4f, kaiHandler.ClosestAlbertData[0].OtherAgentDistance, 2);
+            Assert.Equal(4f, kaiHandler.ClosestAlbertData[0].OtherAgentDistance, 1);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System.Reflection;
 using GALVOTIA.Agent;
+using GALVOTIA.Agent.Humanoid;
 using TMPro;
 using Unity.MLAgents.Policies;
 using UnityEngine;
@@ -93,6 +94,162 @@ namespace GALVOTIA.Tests
             EngineLoop.Run(5f); // cooldown: no reversal after a tag
             Assert.Equal("-1.00", albertText.text);
             Assert.True(room.AttemptCount > attempt);
+        }
+
+        /// <summary>A training boxing room with Albert and Kai, each with a BoxingHandler facing the other.</summary>
+        private static BoxingRoom Boxing(RewardProfile profile, out AgentRigHumanoid albertRig, out AgentRigHumanoid kaiRig)
+        {
+            var managers = FightPlatesBuild.Managers(false, null, ("Albert", profile), ("Kai", profile));
+            var roomGo = new GameObject("BoxingRoom");
+            roomGo.SetActive(false);
+            roomGo.transform.SetParent(managers.transform, false);
+            var room = roomGo.AddComponent<BoxingRoom>();
+            room.MaxTimerTime = 1f;
+            var albert = FightPlatesBuild.Humanoid("Albert", roomGo.transform, Vector3.zero, out albertRig);
+            var kai = FightPlatesBuild.Humanoid("Kai", roomGo.transform, new Vector3(3, 0, 0), out kaiRig);
+            foreach (var rig in new[] { albertRig, kaiRig })
+                rig.forwardSpawnAngleX = rig.backwardSpawnAngleX = rig.halfAngleY = rig.maxSpawnVelocity = 0f;
+            CubeBuild.Set(albert.gameObject.AddComponent<BoxingHandler>(), "Opponent", kai);
+            CubeBuild.Set(kai.gameObject.AddComponent<BoxingHandler>(), "Opponent", albert);
+            albert.gameObject.SetActive(true);
+            kai.gameObject.SetActive(true);
+            roomGo.SetActive(true);
+            return room;
+        }
+
+        [Fact]
+        public void ABoxingHitPaysItsForceAndWinsTheRoundOnTheScoreboard()
+        {
+            var hitForce = ScriptableObject.CreateInstance<HitForceReward>();
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile.rewardModules.Add(hitForce);
+            var room = Boxing(profile, out var albertRig, out var kaiRig);
+            var albert = albertRig.GetComponentInParent<GALVOTIAAgentController>();
+            EngineLoop.Run(1.5f); // past the first attempt end, which follows no round
+            int attempt = room.AttemptCount;
+
+            // Albert's right hand, 1 kg, strikes Kai's resting chest at 5 m/s.
+            var hand = albertRig.transform.Find("Hand_R").GetComponent<Rigidbody>();
+            var chest = kaiRig.transform.Find("Chest");
+            hand.position = chest.position - new Vector3(0.06f, 0, 0);
+            hand.linearVelocity = new Vector3(5, 0, 0);
+            EngineLoop.Step(2);
+
+            // Force 1 x 5 / 0.02 = 250, paid at 0.01 per 100.
+            Assert.Equal(0.025f, albert.GetCumulativeReward(hitForce), 4);
+            EngineLoop.Run(3f);
+            Assert.True(room.AttemptCount > attempt);
+            Assert.Equal(new[] { 1 }, room.scoreboard);
+            Assert.Equal(1f, CubeBuild.Get<float>(room, "albertWinRateValue"));
+            Assert.Equal(0f, CubeBuild.Get<float>(room, "kaiWinRateValue"));
+        }
+
+        [Fact]
+        public void BoxingRewardPaysTheStandingAgentWhileTheOpponentIsDown()
+        {
+            var boxing = ScriptableObject.CreateInstance<BoxingReward>();
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile.rewardModules.Add(boxing);
+            var room = Boxing(profile, out var albertRig, out var kaiRig);
+            foreach (var rig in new[] { albertRig, kaiRig })
+                rig.GetComponentInParent<GALVOTIAAgentController>().gameObject.AddComponent<ChestHandler>();
+            room.MaxTimerTime = 100f;
+            EngineLoop.Step(3);
+            var albert = albertRig.GetComponentInParent<GALVOTIAAgentController>();
+            var kai = kaiRig.GetComponentInParent<GALVOTIAAgentController>();
+
+            // Albert's chest 1 over his rig (standing), Kai's at its 0.3 (down).
+            albertRig.transform.Find("Chest").localPosition = new Vector3(0, 1f, 0);
+            float albertBefore = albert.GetCumulativeReward(boxing), kaiBefore = kai.GetCumulativeReward(boxing);
+            EngineLoop.Step(10);
+
+            Assert.Equal(0.1f, albert.GetCumulativeReward(boxing) - albertBefore, 3);
+            Assert.Equal(0f, kai.GetCumulativeReward(boxing) - kaiBefore);
+        }
+
+        [Fact]
+        public void ABoxingRoomWithOneAgentRefusesToStart()
+        {
+            var managers = FightPlatesBuild.Managers();
+            var roomGo = new GameObject("BoxingRoom");
+            roomGo.SetActive(false);
+            roomGo.transform.SetParent(managers.transform, false);
+            var room = roomGo.AddComponent<BoxingRoom>();
+            FightPlatesBuild.Humanoid("Albert", roomGo.transform, Vector3.zero, out _).gameObject.SetActive(true);
+            roomGo.SetActive(true);
+
+            // Start throws before the room's own start, so no attempt ever begins.
+            EngineLoop.Run(2f);
+            Assert.Equal(0, room.AttemptCount);
+        }
+
+        /// <summary>
+        /// A one-humanoid room of the given type: Albert at (0, 0, -5) with a still spawn and a
+        /// ChestHandler, and one pressure-plate target under a holder at (0, 0.3, 5), at chest height.
+        /// </summary>
+        private static T TargetRoom<T>(RewardProfile profile, out GALVOTIAAgentController albert, out AgentRigHumanoid rig,
+            out Transform holder, System.Action<GameObject> addToAgent = null) where T : RoomController
+        {
+            var managers = FightPlatesBuild.Managers(false, null, ("Albert", profile));
+            var roomGo = new GameObject(typeof(T).Name);
+            roomGo.SetActive(false);
+            roomGo.transform.SetParent(managers.transform, false);
+            var room = roomGo.AddComponent<T>();
+            room.MaxTimerTime = 60f;
+            holder = CubeBuild.Child("Target Holder", roomGo.transform, new Vector3(0, 0.3f, 5)).transform;
+            var plateGo = CubeBuild.Child("Plate", holder, Vector3.zero);
+            plateGo.AddComponent<BoxCollider>().isTrigger = true;
+            plateGo.AddComponent<MeshRenderer>();
+            plateGo.AddComponent<Animator>();
+            plateGo.AddComponent<PressurePlateExample>().roomController = room;
+            CubeBuild.Set(room, "targets", new System.Collections.Generic.List<Target> { new Target { transform = plateGo.transform } });
+
+            albert = FightPlatesBuild.Humanoid("Albert", roomGo.transform, new Vector3(0, 0, -5), out rig);
+            rig.forwardSpawnAngleX = rig.backwardSpawnAngleX = rig.halfAngleY = rig.maxSpawnVelocity = 0f;
+            rig.transform.Find("Chest").tag = "bodypart";
+            albert.gameObject.AddComponent<ChestHandler>();
+            addToAgent?.Invoke(albert.gameObject);
+            albert.gameObject.SetActive(true);
+            roomGo.SetActive(true);
+            return room;
+        }
+
+        [Fact]
+        public void MovementRoomRewardsProgressAndMovesTheTargetOnAHit()
+        {
+            var movement = ScriptableObject.CreateInstance<MovementReward>();
+            var button = ScriptableObject.CreateInstance<ButtonPressReward>();
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile.rewardModules.Add(movement);
+            profile.rewardModules.Add(button);
+            Debug.unityLogger.logEnabled = true;
+            var room = TargetRoom<MovementRoom>(profile, out var albert, out var rig, out var holder, agent =>
+            {
+                agent.AddComponent<TargetHandler>();
+                agent.AddComponent<MovementHandler>();
+            });
+            CubeBuild.Set(room, "timeToTurn", 2f);
+            EngineLoop.Step(5);
+            var targetHandler = albert.GetHandlerOfType<TargetHandler>();
+            Assert.Equal(Vector3.forward, targetHandler.TargetDirectionVector);
+
+            // One unit toward the target: MovementReward pays 2 per unit, MovementHandler heads forward.
+            float before = albert.GetCumulativeReward(movement);
+            albert.transform.position += Vector3.forward;
+            EngineLoop.Step(1);
+            Assert.Equal(2f, albert.GetCumulativeReward(movement) - before, 3);
+            Assert.Equal(Vector3.forward, albert.GetHandlerOfType<MovementHandler>().AgentDirectionVector);
+
+            // The chest reaches the plate: ButtonPressReward pays 10, the target moves to the origin
+            // and the timer is set from the distance left.
+            albert.transform.position = holder.position - new Vector3(0, 0.3f, 0);
+            EngineLoop.Step(1);
+            var plate = room.Targets[0].pressurePlateExample;
+            System.Console.WriteLine($"DBG hit={plate?.TargetHit} holder={holder.position} chest={rig.transform.Find("Chest").position} phase={room.CurrentPhase}");
+            Assert.Equal(10f, albert.GetCumulativeReward(button), 3);
+            Assert.Equal(Vector3.zero, holder.position);
+            Assert.False(room.Targets[0].isHit);
+            Assert.InRange(room.timerTimeRemaining, 31.9f, 32f); // 5 units at 60 / 10 per unit, plus 2 to turn
         }
 
         [Fact]

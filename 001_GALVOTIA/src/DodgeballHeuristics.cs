@@ -68,8 +68,7 @@ public class DodgeballHeuristics : CustomHeuristics
     }
 
     /// <summary>
-    /// Index fields must fall inside the agent's action spec; throwValue is tracked but not
-    /// written.
+    /// Index fields must fall inside the agent's action spec.
     /// </summary>
     public override void ApplyHeuristics(in ActionBuffers actionsOut)
     {
@@ -78,5 +77,6 @@ public class DodgeballHeuristics : CustomHeuristics
 
         var discreteActions = actionsOut.DiscreteActions;
         discreteActions[grabDiscreteIndex] = grabValue;
+        discreteActions[throwIndex] = throwValue;
     }
 }

@@ -59,7 +59,6 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(routine);
         public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
-        public void StopAllCoroutines() => Coroutines.StopAll(this);
     }
 
     #region Coroutines
@@ -83,7 +82,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
@@ -99,13 +97,6 @@ namespace UnityEngine
         private readonly Func<bool> _predicate;
         public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
         public override bool keepWaiting => !_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting => _predicate();
     }
 
     /// <summary>Runs Unity coroutines: a yielded null waits a frame, WaitForSeconds the scaled time, nested enumerators run inside.</summary>
@@ -161,7 +152,7 @@ namespace UnityEngine
         }
 
         /// <summary>Resumes the coroutines whose wait is over in this part of the frame.</summary>
-        internal static void Resume(bool fixedStep, bool endOfFrame)
+        internal static void Resume(bool endOfFrame)
         {
             foreach (var co in Running.ToArray())
             {
@@ -169,9 +160,8 @@ namespace UnityEngine
                 if (co.owner.destroyed || !co.owner.gameObject.activeInHierarchy) { co.done = true; continue; }
                 object w = co.waitFor;
                 bool due;
-                if (fixedStep) due = w is WaitForFixedUpdate;
-                else if (endOfFrame) due = w is WaitForEndOfFrame;
-                else if (w is WaitForFixedUpdate || w is WaitForEndOfFrame) due = false;
+                if (endOfFrame) due = w is WaitForEndOfFrame;
+                else if (w is WaitForEndOfFrame) due = false;
                 else if (w is WaitForSeconds) due = Time.time >= co.resumeAt;
                 else if (w is CustomYieldInstruction c) due = !c.keepWaiting;
                 else if (w is Coroutine other) due = other.done;

@@ -48,16 +48,15 @@ namespace UnityEngine
             MEC.Timing.UpdateInternal(MEC.Segment.FixedUpdate);
             DG.Tweening.DOTween.UpdateInternal(dt, true);
             Physics.StepInternal(dt);
-            Coroutines.Resume(true, false);
             Time.inFixedStep = false;
 
             RunStarts();
             Broadcast("Update");
-            Coroutines.Resume(false, false);
+            Coroutines.Resume(false);
             MEC.Timing.UpdateInternal(MEC.Segment.Update);
             DG.Tweening.DOTween.UpdateInternal(dt * Time.timeScale, false);
             Broadcast("LateUpdate");
-            Coroutines.Resume(false, true);
+            Coroutines.Resume(true);
             Input.EndFrameInternal();
             DestroyDue();
             Time.frameTime += Math.Round((double)dt, 6);

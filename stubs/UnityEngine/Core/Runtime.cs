@@ -20,7 +20,6 @@ namespace UnityEngine
         public static float deltaTime => inFixedStep ? fixedDeltaTime : fixedDeltaTime * timeScale;
         public static float unscaledDeltaTime => fixedDeltaTime;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup => (float)frameTime;
     }
 
     public static class Application
@@ -30,13 +29,9 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static string persistentDataPath => Path.Combine(Path.GetTempPath(), "GALVOTIA");
         public static void Quit() { }
-
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        public static event LogCallback logMessageReceived;
-        internal static void RaiseLog(string message, LogType type) => logMessageReceived?.Invoke(message, "", type);
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    internal enum LogType { Error, Assert, Warning, Log, Exception }
 
     public sealed class Logger
     {
@@ -52,7 +47,6 @@ namespace UnityEngine
             string text = message?.ToString() ?? "Null";
             if (unityLogger.logEnabled)
                 (type == LogType.Log ? Console.Out : Console.Error).WriteLine(type == LogType.Log ? text : $"{type}: {text}");
-            Application.RaiseLog(text, type);
         }
 
         public static void Log(object message) => Write(LogType.Log, message);
@@ -81,7 +75,6 @@ namespace UnityEngine
         public static implicit operator LayerMask(int value) => new LayerMask { value = value };
 
         public static int NameToLayer(string layerName) => Array.IndexOf(Names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < Names.Length ? Names[layer] : "";
 
         public static int GetMask(params string[] layerNames) =>
             layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (mask, l) => mask | (1 << l));
@@ -118,7 +111,6 @@ namespace UnityEngine
         public static string ToJson(object obj, bool prettyPrint = false) =>
             obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, Settings);
 
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
         public static object FromJson(string json, Type type) => JsonConvert.DeserializeObject(json, type, Settings);
         public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, Settings);
     }

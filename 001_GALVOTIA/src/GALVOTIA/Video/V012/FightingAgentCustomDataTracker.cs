@@ -499,7 +499,7 @@ namespace GALVOTIA.Video.V012 {
         /// exactly n.
         /// </summary>
         public void HandleFixedUpdateCustomDataCalculation() {
-            updateCounter += 1;
+            _updateCounter += 1;
             HandleFixedUpdate_Performance();
             HandleFixedUpdate_TouchingGround();
             HandleFixedUpdate_Upright();
