@@ -61,17 +61,6 @@ namespace GALVOTIA.Tests
             EngineLoop.Step(10);
         }
 
-        /// <summary>
-        /// A new scene starts with no phase subscribers: those of the last test's destroyed rooms
-        /// would otherwise run when this test's room starts.
-        /// </summary>
-        public AbilitiesTests()
-        {
-            foreach (var name in new[] { "eventHandlers", "filteredHandlers" })
-                ((System.Collections.IDictionary)typeof(PhasePublisher)
-                    .GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
-        }
-
         public override void Dispose()
         {
             Keyboard.current = null;
@@ -370,6 +359,7 @@ namespace GALVOTIA.Tests
             Assert.False(feetOn);
             Assert.True(kinematic);
 
+            EngineLoop.Run(0.6f); // the cooldown shows the debris, then the reset restores the cube
             Assert.Equal(attempts + 1, room.AttemptCount);
             Assert.False(explode.IsExploded);
             Assert.False(albert.isDead);
@@ -428,7 +418,9 @@ namespace GALVOTIA.Tests
                 manager.GlobalRecordingSettings.EnableEyes = true;
                 var eyesGo = Child("Eyes", rig.transform, new Vector3(0, 0.2f, 0.5f));
                 eyes = eyesGo.AddComponent<Animator>();
-                eyesGo.AddComponent<GALVOTIAAgentBodyEyeController>();
+                var eyeController = eyesGo.AddComponent<GALVOTIAAgentBodyEyeController>();
+                // The next blink comes after the wall is hit.
+                eyeController.MinBlinkTime = eyeController.MaxBlinkTime = 5f;
             }, new int[0]);
             Assert.Equal("EyeBlink", eyes.CurrentState);
 

@@ -69,7 +69,10 @@ namespace GALVOTIA.Tests
             EngineLoop.Step();
 
             Assert.Equal(new[] { Phases.RoomStart, Phases.AttemptStart, Phases.AttemptEnd, Phases.AttemptCooldown }, phases);
+            Assert.True(kai.isDead); // until the cooldown is over
+            EngineLoop.Run(0.5f);
             Assert.Equal(1, room.AttemptCount);
+            Assert.False(kai.isDead);
         }
 
         [Fact]
@@ -93,7 +96,8 @@ namespace GALVOTIA.Tests
             Cube(room, "Albert", Vector3.zero, out _);
             room.gameObject.SetActive(true);
 
-            EngineLoop.Run(0.8f);
+            // The timer stays out during the cooldown, asking for the end every step.
+            EngineLoop.Run(1.1f);
 
             Assert.Equal(1, phases.Count(p => p == Phases.AttemptEnd));
             Assert.Equal(1, room.AttemptCount);
@@ -162,8 +166,8 @@ namespace GALVOTIA.Tests
             albert.KillAgent();
 
             Assert.True(killed);
-            Assert.Contains(Phases.AttemptEnd, phases);
-            Assert.True(albert.AgentSignalHandler.IsSignalActive("died") || !albert.isDead);
+            Assert.Equal(Phases.AttemptCooldown, room.CurrentPhase);
+            Assert.True(albert.isDead);
             EngineLoop.Run(1f);
             Assert.False(albert.isDead);
             Assert.Equal(-3f, albert.transform.position.x, 0);

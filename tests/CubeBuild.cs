@@ -65,6 +65,18 @@ namespace GALVOTIA.Tests
             return go.AddComponent<T>();
         }
 
+        /// <summary>
+        /// An inactive 30-second Albert-versus-Kai room under fresh managers, both teams on one reward
+        /// profile (an empty one when none is given).
+        /// </summary>
+        public static T TeamRoom<T>(RewardProfile profile = null) where T : RoomController
+        {
+            profile ??= ScriptableObject.CreateInstance<RewardProfile>();
+            var room = Room<T>(FightPlatesBuild.Managers(false, null, ("Albert", profile), ("Kai", profile)));
+            room.MaxTimerTime = 30;
+            return room;
+        }
+
         /// <summary>A spawn chooser for one agent type with one small spawn area around the point.</summary>
         public static SpawnChooser Spawn(GALVOTIAAgentInfo info, Transform room, Vector3 localPosition)
         {
@@ -119,6 +131,15 @@ namespace GALVOTIA.Tests
             box.isTrigger = true;
             box.size = new Vector3(0.9f, 0.2f, 0.9f);
             return feet.AddComponent<DetectGroundedController>();
+        }
+
+        /// <summary>A ball of radius 0.25 with a rigid body, as the soccer and dodgeball rooms hold it.</summary>
+        public static GameObject Ball(Transform room, Vector3 localPosition)
+        {
+            var ball = Child("Ball", room, localPosition);
+            ball.AddComponent<Rigidbody>();
+            ball.AddComponent<SphereCollider>().radius = 0.25f;
+            return ball;
         }
 
         public static TMP_Text Text(Transform parent) => Child("Text", parent, Vector3.zero).AddComponent<TextMeshProUGUI>();

@@ -27,16 +27,11 @@ namespace GALVOTIA.Tests
         private void BuildCourt(RewardProfile profile = null, bool teamHandlers = false)
         {
             Keyboard.current = new Keyboard();
-            profile ??= ScriptableObject.CreateInstance<RewardProfile>();
-            var manager = FightPlatesBuild.Managers(false, null, ("Albert", profile), ("Kai", profile));
-            room = Room<DodgeballRoom>(manager);
-            room.MaxTimerTime = 30;
+            room = TeamRoom<DodgeballRoom>(profile);
             room.albertWinPercentageDisplay = Display(out albertWins);
             room.kaiWinPercentageDisplay = Display(out kaiWins);
 
-            var ballGo = Child("Ball", room.transform, new Vector3(0, 3, 8));
-            ballGo.AddComponent<Rigidbody>();
-            ballGo.AddComponent<SphereCollider>().radius = 0.25f;
+            var ballGo = Ball(room.transform, new Vector3(0, 3, 8));
             ballGo.AddComponent<Grabbable>();
             ball = ballGo.AddComponent<Dodgeball>();
 
@@ -123,9 +118,7 @@ namespace GALVOTIA.Tests
 
             // A free lethal ball touching the ground is safe again.
             ball.SetLethal(true);
-            var ground = Child("Ground", room.transform, new Vector3(0, -30, 0));
-            ground.tag = "ground";
-            ground.AddComponent<BoxCollider>();
+            var ground = Ground(room.transform);
             ball.transform.position = ground.transform.position;
             EngineLoop.Step(1);
             Assert.False(ball.isLethal);

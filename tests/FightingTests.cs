@@ -81,7 +81,9 @@ namespace GALVOTIA.Tests
             box.transform.position = chest.transform.position;
             EngineLoop.Step(2);
 
-            // Albert died, so the attempt ended with Kai's win (the agent is already reset)
+            // Albert died, so the attempt ended with Kai's win; the next one counts after the cooldown
+            box.transform.position = new Vector3(0, -100, 0);
+            EngineLoop.Run(0.6f);
             Assert.Equal(attempts + 1, room.AttemptCount);
             Assert.Equal("1", kaiStreak.text);
         }
@@ -270,7 +272,7 @@ namespace GALVOTIA.Tests
             Assert.Equal(-1f, stats["Rewards/Kai/rewardLose"][0]);
             Assert.True(stats["Rewards/Albert/rewardForUprightUpperBody"][0] > 0);
             Assert.Equal(0.8f, stats["Performance/Albert/Average Agent Chest Height"][0], 2);
-            Assert.Equal(0f, stats["Touching Ground/Albert/Average In Air"][0], 2 ); 
+            Assert.Equal(1f, stats["Touching Ground/Albert/Average In Air"][0], 2); // no ground under this arena
         }
 
         [Fact]

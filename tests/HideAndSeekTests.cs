@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using DG.Tweening;
 using GALVOTIA.Agent;
@@ -5,6 +6,7 @@ using GALVOTIA.Agent.Abilities;
 using GALVOTIA.Video.V010;
 using TMPro;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
@@ -33,6 +35,7 @@ namespace GALVOTIA.Tests
                 if (i < modules.Length && modules[i]) profiles[i].Item2.rewardModules.Add(modules[i]);
             }
             var manager = FightPlatesBuild.Managers(false, null, profiles);
+            Keyboard.current = new Keyboard(); // the movement heuristics read it
             var room = CubeBuild.Room<HideAndSeekRoom>(manager);
             room.MaxTimerTime = 3;
             CubeBuild.Set(room, "seekerPauseOnStartTimeInSeconds", 1f);
@@ -114,22 +117,109 @@ namespace GALVOTIA.Tests
             EngineLoop.Run(1.5f);
             Assert.False(hiders[0].isDead);
             KillHiders(hiders);
-            EngineLoop.Step(2);
+            EngineLoop.Run(0.6f); // the cooldown, then the next attempt
             Assert.Equal(attempt + 2, room.AttemptCount);
             Assert.Equal(1, CubeBuild.Get<int>(room, "kaiWins"));
             Assert.Equal(0, CubeBuild.Get<int>(room, "albertWins")); // a seeker win resets every hider streak
             EngineLoop.Run(1.5f);
             KillHiders(hiders);
-            EngineLoop.Step(2);
+            EngineLoop.Run(0.6f);
 
             Assert.True(CubeBuild.Get<bool>(room, "gameOver"));
             Assert.Equal(2, CubeBuild.Get<int>(room, "kaiWins"));
             Assert.Equal(attempt + 2, room.AttemptCount); // no new attempt once the game is over
             Assert.Same(kai, CubeBuild.Get<GALVOTIAAgentController>(room, "winningAgent"));
             Assert.True(CubeBuild.Get<Animator>(room, "panelAnimator").IsTriggerSet("_GameOver"));
-            EngineLoop.Run(8.5f); // the winner grows for show, then is removed
+            EngineLoop.Run(8f); // the winner grows for show, then is removed
             Assert.Equal(10f, kai.Rig.transform.localScale.x, 2);
             Assert.True(kai.isDead);
+        }
+
+        /// <summary>What each V010 agent carries: movement and grab, its handlers and its noise module.</summary>
+        private static void Equip(GALVOTIAAgentController agent, GameObject abilities)
+        {
+            abilities.AddComponent<CubeMovementAbility>();
+            abilities.AddComponent<GrabAbility>();
+            agent.gameObject.AddComponent<HideAndSeekHandler>();
+            var rig = agent.GetComponentInChildren<AgentRigSimple>(true).transform;
+            if (agent.AgentName == "Kai")
+            {
+                agent.gameObject.AddComponent<SeekerHandler>();
+                CubeBuild.Child("Ears", rig, Vector3.zero).AddComponent<MovementDetector>();
+                return;
+            }
+            agent.gameObject.AddComponent<HiderHandler>();
+            CubeBuild.Child("Noise", rig, Vector3.zero).AddComponent<MovementLevelCalculator>();
+            CubeBuild.Child("RayPoints", rig, Vector3.zero).AddComponent<RayPointHandler>();
+        }
+
+        // Job 2
+        [Fact]
+        public void HidersSeeTheSeekerThroughTheirRaysAndTheSeekerSeesWhoIsCaught()
+        {
+            var room = Round(out var hiders, out var kai, Equip);
+            EngineLoop.Run(1.2f);
+            var albert = hiders[0];
+            // Kai stands four units straight ahead of Albert, facing away from him.
+            kai.Rig.transform.position = albert.Rig.transform.position + Vector3.forward * 4;
+            hiders[1].KillAgent(); // Bailey
+            EngineLoop.Step(1);
+
+            var obs = albert.LastObservations.Observations;
+            Assert.Equal(9 + 11 + 7 + 3 + 1 + 1, obs.Count); // room state, Kai, Kai's bearing, who, noise, one ray
+            Assert.Equal(new[] { 0f, 0f, 1f }, new[] { obs[15], obs[16], obs[17] }); // Kai straight ahead
+            Assert.Equal(4f, obs[18], 3); // distance
+            Assert.Equal(-1f, obs[19], 3); // behind Kai: no danger
+            Assert.Equal(new[] { 0f, 0.5f, 0.5f, 0f }, new[] { obs[21], obs[22], obs[23], obs[24] }.Select(v => (float)System.Math.Round(v, 3))); // 0 degrees lies between slots 2 and 3
+            Assert.Equal(new[] { 1f, 0f, 0f }, new[] { obs[27], obs[28], obs[29] }); // Albert
+            Assert.Equal(1f, obs[31]); // a clear ray to Kai
+
+            var seen = kai.LastObservations.Observations;
+            Assert.Equal(9 + 3, seen.Count);
+            Assert.Equal(new[] { 0f, 0f, 1f }, new[] { seen[9], seen[10], seen[11] }); // Albert, Calvin alive; Bailey caught
+
+            // A wall between them blocks the ray.
+            var wall = CubeBuild.Child("Wall", room.transform, albert.Rig.transform.position + Vector3.forward * 2);
+            wall.AddComponent<BoxCollider>().size = new Vector3(3, 3, 0.2f);
+            EngineLoop.Step(1);
+            Assert.Equal(0f, albert.LastObservations.Observations[31]);
+            Assert.False(albert.GetHandlerOfType<HiderHandler>().bools[0]);
+        }
+
+        private static HideAndSeekReward Reward(string role)
+        {
+            var module = ScriptableObject.CreateInstance<HideAndSeekReward>();
+            var field = typeof(HideAndSeekReward).GetField("role", BindingFlags.NonPublic | BindingFlags.Instance);
+            field.SetValue(module, System.Enum.Parse(field.FieldType, role));
+            return module;
+        }
+
+        // Job 3
+        [Fact]
+        public void ASpottedHiderLosesWhatTheSeekerGainsAndAJumpCosts()
+        {
+            var rewards = new[] { Reward("ALBERT"), Reward("BAILEY"), Reward("CALVIN"), Reward("SEEKER") };
+            Round(out var hiders, out var kai, (agent, abilities) =>
+            {
+                Equip(agent, abilities);
+                abilities.AddComponent<JumpAbility>();
+            }, rewards);
+            EngineLoop.Run(1.2f); // the seeker's cone opens after its pause
+            var albert = hiders[0];
+
+            // Albert stands inside Kai's cone, in plain sight; Bailey and Calvin stay outside it.
+            albert.Rig.transform.position = kai.Rig.transform.position + Vector3.forward * 3;
+            EngineLoop.Step(4); // entering, then seen at the end of each step and rewarded at the next
+            Assert.Contains("total Spotted: -4\n", albert.GetRewardTotalsString(rewards[0]));
+            Assert.Contains("total Spotted: 4\n", kai.GetRewardTotalsString(rewards[3]));
+            Assert.DoesNotContain("Spotted", hiders[1].GetRewardTotalsString(rewards[1]));
+
+            // A jump is paid once, on the step after it.
+            var jump = albert.GetComponentInChildren<JumpAbility>();
+            albert.isGrounded = true;
+            jump.Activate(1);
+            EngineLoop.Step(2);
+            Assert.Contains("total Jumped: -4\n", albert.GetRewardTotalsString(rewards[0]));
         }
 
         [Fact]

@@ -21,9 +21,10 @@ namespace GALVOTIA.Tests
                 .GetValue(target);
 
         /// <summary>A hurdles room under a RoomManager with two humanoid runners, Albert ahead of Bailey.</summary>
-        private static HurdlesRoomController Room(bool recording, out GALVOTIAAgentController albert, out GALVOTIAAgentController bailey)
+        private static HurdlesRoomController Room(bool recording, out GALVOTIAAgentController albert, out GALVOTIAAgentController bailey,
+            System.Action<HurdlesRoomController, GALVOTIAAgentController> equip = null, RewardProfile profile = null)
         {
-            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile ??= ScriptableObject.CreateInstance<RewardProfile>();
             var manager = FightPlatesBuild.Managers(recording, null, ("Albert", profile), ("Bailey", profile));
             var roomGo = new GameObject("HurdlesRoom");
             roomGo.SetActive(false);
@@ -38,10 +39,137 @@ namespace GALVOTIA.Tests
             Set(helper, "roomEndCameraContainer", new GameObject("End"));
             albert = FightPlatesBuild.Humanoid("Albert", roomGo.transform, new Vector3(3, 0, 0), out _);
             bailey = FightPlatesBuild.Humanoid("Bailey", roomGo.transform, new Vector3(0, 0, 2), out _);
+            equip?.Invoke(room, albert);
+            equip?.Invoke(room, bailey);
             albert.gameObject.SetActive(true);
             bailey.gameObject.SetActive(true);
             roomGo.SetActive(true);
             return room;
+        }
+
+        /// <summary>
+        /// A hurdle manager on the (inactive) course object with three rows at x = 5, 10, 15 of rising
+        /// difficulty, each holding three hurdles, listed in the inspector as a scene may have them.
+        /// </summary>
+        private static HurdleRamdomizerManager Course(GameObject course, out List<HurdleRandomizer> rows)
+        {
+            var manager = course.AddComponent<HurdleRamdomizerManager>();
+            rows = new List<HurdleRandomizer>();
+            for (int i = 0; i < 3; i++)
+            {
+                var row = new GameObject("Row" + i);
+                row.transform.SetParent(course.transform, false);
+                row.transform.position = new Vector3(5 * (i + 1), 0, 0);
+                row.AddComponent<HurdleRowData>().difficulty = (HurdleRowData.HurdleDifficulty)i;
+                var hurdles = new List<GameObject>();
+                for (int h = 0; h < 3; h++)
+                {
+                    var hurdle = new GameObject("Hurdle" + h);
+                    hurdle.transform.SetParent(row.transform, false);
+                    hurdles.Add(hurdle);
+                }
+                var randomizer = row.AddComponent<HurdleRandomizer>();
+                Set(randomizer, "_hurdles", hurdles);
+                Set(randomizer, "hurdleDifficulty", Get<object>(randomizer, "hurdleDifficulty").GetType().GetEnumValues().GetValue(i));
+                rows.Add(randomizer);
+            }
+            Set(manager, "_hurdleRandomizers", new List<HurdleRandomizer>(rows));
+            return manager;
+        }
+
+        private static void Runner(HurdlesRoomController room, GALVOTIAAgentController agent) =>
+            agent.gameObject.AddComponent<HurdlesTestHandler>();
+
+        // Job 1
+        [Fact]
+        public void TheAttemptResetsWhenTheLeaderStopsProgressing()
+        {
+            var room = Room(false, out var albert, out _, Runner);
+            EngineLoop.Run(1f);
+            int attempt = room.AttemptCount;
+
+            // Albert leads, walking +x at 0.5 per second: past 4 s he keeps the attempt going.
+            for (int i = 0; i < 250; i++)
+            {
+                albert.Rig.transform.position += Vector3.right * 0.01f;
+                EngineLoop.Step(1);
+            }
+            Assert.Equal(attempt, room.AttemptCount);
+
+            // He stops: once the 2.4 s history holds less than 0.3 of progress, the attempt resets.
+            EngineLoop.Run(2f);
+            Assert.Equal(attempt, room.AttemptCount);
+            EngineLoop.Run(1.5f);
+            Assert.Equal(attempt + 1, room.AttemptCount);
+        }
+
+        // Job 3
+        [Fact]
+        public void TheRunnerSeesTheNextRowAndIsPaidForForwardMovementWhileUpright()
+        {
+            var rewards = ScriptableObject.CreateInstance<HurdlesRewards>();
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile.rewardModules.Add(rewards);
+            var room = Room(false, out var albert, out _, (r, a) =>
+            {
+                Runner(r, a);
+                if (r.HurdleManager == null) Course(r.gameObject, out _);
+            }, profile);
+            EngineLoop.Run(1f);
+
+            // Albert's limbs average (3, 0.85, 0): the next row is the easy one at (5, 0, 0).
+            var obs = albert.LastObservations.Observations;
+            Assert.Equal(System.MathF.Sqrt(4f + 0.85f * 0.85f), obs[0], 3);
+            Assert.Equal(new[] { 1f, 0f, 0f }, new[] { obs[1], obs[2], obs[3] });
+
+            // Upright and facing +z, a step of 0.1 along +x pays 0.1 × 0.5 (the head looks sideways).
+            float before = albert.TotalReward;
+            albert.Rig.transform.position += Vector3.right * 0.1f;
+            EngineLoop.Step(1);
+            Assert.Equal(0.05f, albert.TotalReward - before, 3);
+
+            // Lying on its side, the same step pays nothing.
+            albert.Rig.transform.rotation = Quaternion.Euler(0, 0, 90);
+            EngineLoop.Step(1);
+            before = albert.TotalReward;
+            albert.Rig.transform.position += Vector3.right * 0.1f;
+            EngineLoop.Step(1);
+            Assert.Equal(0f, albert.TotalReward - before, 4);
+        }
+
+        // Job 4
+        [Fact]
+        public void TheCopycatRigTakesTheTargetLimbsDriveTargets()
+        {
+            var room = Room(false, out var albert, out _);
+            var copycat = new GameObject("Copycat");
+            copycat.SetActive(false);
+            copycat.transform.SetParent(room.transform, false);
+            var rigCopycat = copycat.AddComponent<AgentHumanoidRigCopycat>();
+            Set(rigCopycat, "targetAgentInfo", albert.AgentInfo);
+            foreach (var name in new[] { "Hips", "Head" })
+            {
+                var limb = new GameObject(name);
+                limb.transform.SetParent(copycat.transform, false);
+                limb.AddComponent<Rigidbody>();
+                limb.AddComponent<ConfigurableJoint>();
+                limb.AddComponent<GALVOTIA.Video.V012.AgentHumanoidRigCopycatLimb>().shouldShowColors = false;
+            }
+            copycat.SetActive(true);
+            EngineLoop.Run(1f);
+
+            var head = albert.Rig.transform.Find("Head").GetComponent<ConfigurableJoint>();
+            head.targetRotation = Quaternion.Euler(30, 0, 0);
+            head.angularXMotion = ConfigurableJointMotion.Limited;
+            EngineLoop.Step(1);
+
+            var copyHead = copycat.transform.Find("Head").GetComponent<ConfigurableJoint>();
+            Assert.Equal(30f, copyHead.targetRotation.eulerAngles.x, 2);
+            Assert.Equal(ConfigurableJointMotion.Free, copyHead.angularXMotion); // limits are not matched
+
+            rigCopycat.matchLimits = true;
+            EngineLoop.Step(1);
+            Assert.Equal(ConfigurableJointMotion.Limited, copyHead.angularXMotion);
         }
 
         [Fact]
@@ -73,29 +201,7 @@ namespace GALVOTIA.Tests
         {
             var course = new GameObject("Course");
             course.SetActive(false);
-            var manager = course.AddComponent<HurdleRamdomizerManager>();
-            var rows = new List<HurdleRandomizer>();
-            for (int i = 0; i < 3; i++)
-            {
-                var row = new GameObject("Row" + i);
-                row.transform.SetParent(course.transform, false);
-                row.transform.position = new Vector3(5 * (i + 1), 0, 0);
-                row.AddComponent<HurdleRowData>().difficulty = (HurdleRowData.HurdleDifficulty)i;
-                var hurdles = new List<GameObject>();
-                for (int h = 0; h < 3; h++)
-                {
-                    var hurdle = new GameObject("Hurdle" + h);
-                    hurdle.transform.SetParent(row.transform, false);
-                    hurdles.Add(hurdle);
-                }
-                course.SetActive(false);
-                var randomizer = row.AddComponent<HurdleRandomizer>();
-                Set(randomizer, "_hurdles", hurdles);
-                Set(randomizer, "hurdleDifficulty", Get<object>(randomizer, "hurdleDifficulty").GetType().GetEnumValues().GetValue(i));
-                rows.Add(randomizer);
-            }
-            // Rows listed in the inspector, as a scene may have them.
-            Set(manager, "_hurdleRandomizers", new List<HurdleRandomizer>(rows));
+            var manager = Course(course, out var rows);
             course.SetActive(true);
             EngineLoop.Step(1);
 

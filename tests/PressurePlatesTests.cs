@@ -1,6 +1,10 @@
 using System.Reflection;
 using GALVOTIA.Agent.Humanoid;
 using GALVOTIA.Scene;
+using GALVOTIA.Scene.Helpers;
+using GALVOTIA.Video.ObnozoTesting;
+using TMPro;
+using Unity.MLAgents;
 using GALVOTIA.Video.V013;
 using GALVOTIA.Video.V014;
 using GALVOTIA.Video.V016;
@@ -42,9 +46,11 @@ namespace GALVOTIA.Tests
 
         /// <summary>The same with a second agent, Kai, three units along x.</summary>
         private static T Room<T>(out GALVOTIAAgentController agent, out AgentRigHumanoid rig,
-            out GALVOTIAAgentController kai, out AgentRigHumanoid kaiRig, System.Action<GameObject> addToRoom = null) where T : RoomController
+            out GALVOTIAAgentController kai, out AgentRigHumanoid kaiRig, System.Action<GameObject> addToRoom = null,
+            bool recording = false, RewardProfile profile = null) where T : RoomController
         {
-            var manager = FightPlatesBuild.Managers();
+            var manager = profile == null ? FightPlatesBuild.Managers(recording)
+                : FightPlatesBuild.Managers(recording, null, ("Albert", profile), ("Kai", profile));
             manager.gameObject.SetActive(false);
             var roomGo = new GameObject("Room");
             roomGo.transform.SetParent(manager.transform, false);
@@ -269,6 +275,180 @@ namespace GALVOTIA.Tests
         public void AnAbsentTrainingParameterReadsAsNull()
         {
             Assert.Null(GALVOTIA.TrainingServer.TrainingParams.GetEnvironmentParameter("--pressure_plate_side"));
+        }
+    
+        [Fact]
+        public void EachAttemptStartReshapesThePressurePlateRooms()
+        {
+            GameObject left = null, right = null, bridge = null, wall = null, floor = null;
+            Room<V013RoomController>(out _, out _, out _, out _, roomGo =>
+            {
+                GameObject Piece(string name, Vector3 position)
+                {
+                    var go = new GameObject(name);
+                    go.transform.SetParent(roomGo.transform, false);
+                    go.transform.position = position;
+                    return go;
+                }
+                left = Piece("Left", new Vector3(-2, 0, 0));
+                right = Piece("Right", new Vector3(2, 0, 0));
+                bridge = Piece("Bridge", Vector3.zero);
+                wall = Piece("Wall", new Vector3(0, 1, 5));
+                floor = Piece("Floor", new Vector3(0, -1, 0));
+                var room1 = roomGo.AddComponent<Room1TrainingModifiers>();
+                Set(room1, "leftObject", left);
+                Set(room1, "rightObject", right);
+                room1.maxOuterAmount = 1f;
+                var room2 = roomGo.AddComponent<Room2TrainingModifiers>();
+                Set(room2, "bridge", bridge);
+                room2.minWidth = 2f;
+                room2.maxWidth = 3f;
+                var room3 = roomGo.AddComponent<Room3TrainingModifiers>();
+                Set(room3, "wall", wall);
+                room3.minHeight = 0.5f;
+                room3.maxHeight = 1f;
+                var room4 = roomGo.AddComponent<Room4TrainingModifiers>();
+                Set(room4, "floor", floor);
+                room4.maxHeightToMoveUp = 0.5f;
+                roomGo.AddComponent<Room5TrainingModifiers>();
+            });
+            EngineLoop.Step(20);
+
+            // The two sides move apart by the same amount, 0 to 1 outwards.
+            float spread = right.transform.position.x - 2f;
+            Assert.InRange(spread, 0f, 1f);
+            Assert.Equal(-2f - spread, left.transform.position.x, 4);
+            Assert.InRange(bridge.transform.localScale.z, 2f, 3f);
+            Assert.InRange(wall.transform.localScale.x, 0.5f, 1.5f);
+            Assert.InRange(wall.transform.position.y, 1.5f, 2f);
+            Assert.InRange(floor.transform.position.y, -1f, -0.5f);
+
+            // The next attempt draws again from the first placement.
+            float bridgeWidth = bridge.transform.localScale.z;
+            EngineLoop.Run(12f);
+            Assert.NotEqual(bridgeWidth, bridge.transform.localScale.z);
+            Assert.InRange(wall.transform.position.y, 1.5f, 2f);
+        }
+
+        [Fact]
+        public void InRecordingTheV014RoomExplodesItsAgentsOnItsAttemptAndRunsItsEndCameras()
+        {
+            GameObject startCams = null, endCams = null;
+            var room = Room<V014RoomController>(out var albert, out var rig, out _, out _, roomGo =>
+            {
+                new GameObject("SoundProfile").AddComponent<SoundProfile>();
+                foreach (var humanoid in roomGo.GetComponentsInChildren<AgentRigHumanoid>(true))
+                {
+                    humanoid.gameObject.AddComponent<HumanoidExplodeController>();
+                    foreach (var limb in humanoid.GetComponentsInChildren<HumanoidLimb>(true))
+                    {
+                        limb.gameObject.AddComponent<MeshFilter>().mesh = new Mesh { bounds = new Bounds(Vector3.zero, Vector3.one * 0.1f) };
+                        limb.gameObject.AddComponent<MeshRenderer>();
+                    }
+                }
+                var room = roomGo.GetComponent<V014RoomController>();
+                room.MaxTimerTime = 1f;
+                Set(room, "AttemptNumberAgentsExplodeOn", 1);
+                roomGo.AddComponent<V014RoomEndSequencer>();
+                var cameras = new GameObject("Cameras");
+                cameras.transform.SetParent(roomGo.transform, false);
+                startCams = new GameObject("Start Cameras");
+                endCams = new GameObject("End Cameras");
+                var helper = cameras.AddComponent<RoomCameraHelper>();
+                Set(helper, "roomStartCameraContainer", startCams);
+                Set(helper, "roomEndCameraContainer", endCams);
+            }, recording: true);
+            var head = System.Array.Find(rig.Limbs, l => l.name == "Head");
+
+            // The timer kills both agents each attempt; the cooldown with attempt count 1 blows them up.
+            for (int i = 0; i < 1000 && head.GetComponent<Collider>().enabled; i++) EngineLoop.Step(1);
+            Assert.Equal(1, room.AttemptCount);
+            Assert.True(albert.isDead);
+            Assert.False(head.GetComponent<Collider>().enabled);
+            Assert.True(rig.transform.Find("Exploded_Head").gameObject.activeSelf);
+
+            room.Helper.EndRoom(RoomControllerHelper.EndType.AfterAttempt);
+            for (int i = 0; i < 1000 && room.CurrentPhase != Phases.RoomEnd; i++) EngineLoop.Step(1);
+            EngineLoop.Step(1);
+            Assert.False(startCams.activeSelf);
+            Assert.True(endCams.activeSelf);
+
+            EngineLoop.Run(room.ExtraTime * 0.4f + 0.1f);
+            Assert.True(startCams.activeSelf);
+            Assert.False(endCams.activeSelf);
+        }
+
+        [Fact]
+        public void AMineIgnoringALimbsColliderLeavesThatLimbAlive()
+        {
+            FightPlatesBuild.Managers();
+            var agent = FightPlatesBuild.Humanoid("Albert", null, Vector3.zero, out var rig);
+            agent.gameObject.SetActive(true);
+            EngineLoop.Step(2);
+            var hips = rig.Limbs[0];
+
+            var mine = new GameObject("Mine");
+            mine.SetActive(false);
+            mine.AddComponent<BoxCollider>().size = Vector3.one * 0.05f;
+            mine.transform.position = hips.transform.position;
+            mine.AddComponent<Mine>();
+            mine.AddComponent<IgnoreOtherCollider>().other = hips.GetComponent<Collider>();
+            mine.SetActive(true);
+            EngineLoop.Step(2);
+            Assert.False(agent.isDead);
+
+            mine.transform.position = rig.Limbs[3].transform.position; // another limb
+            EngineLoop.Step(2);
+            Assert.True(agent.isDead);
+        }
+
+        [Fact]
+        public void TheObnozoRoomShowsItsArgumentsObservesThePlateAndRewardsItsPress()
+        {
+            GameObject plate = null;
+            TextMeshProUGUI debugText = null;
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile.rewardModules.Add(ScriptableObject.CreateInstance<ObnozoTestingRewards>());
+            var room = Room<ObnozoTestingRoomController>(out var albert, out var rig, out _, out _, roomGo =>
+            {
+                var room = roomGo.GetComponent<ObnozoTestingRoomController>();
+                plate = new GameObject("Pressure Plate");
+                plate.transform.SetParent(roomGo.transform, false);
+                plate.AddComponent<BoxCollider>().isTrigger = true;
+                plate.AddComponent<HumanoidPP>().rc = room;
+                var plateTop = new GameObject("Top");
+                plateTop.transform.SetParent(plate.transform, false);
+                plateTop.AddComponent<MeshRenderer>();
+                room.pressurePlate = plate;
+                var debug = new GameObject("Debug");
+                debugText = debug.AddComponent<TextMeshProUGUI>();
+                room.debugScreenTest = debug.AddComponent<TestingDebug>();
+                foreach (var agentGo in roomGo.GetComponentsInChildren<GALVOTIAAgentController>(true))
+                {
+                    if (agentGo.AgentName == "Kai") agentGo.transform.position = new Vector3(0, 0, -3); // off the plate
+                    agentGo.gameObject.AddComponent<ObnozoTestingHandler>();
+                    foreach (var limb in agentGo.GetComponentsInChildren<HumanoidLimb>(true))
+                        limb.tag = "bodypart";
+                }
+            }, profile: profile);
+            EngineLoop.Step(20);
+
+            // No training arguments: the default text, and the plate on the right.
+            Assert.Equal("dafaultdebuginput", debugText.text);
+            Assert.Equal(new Vector3(3.5f, 1.5f, 0), plate.transform.localPosition);
+            var handler = albert.GetHandlerOfType<ObnozoTestingHandler>();
+            Assert.Equal(Vector3.Distance(plate.transform.position, rig.AvgPosition), handler.currentDistToTarget, 3);
+            Assert.Equal(Vector3.Distance(room.transform.position, rig.MainTransform.position), albert.LastObservations.Observations[3], 3);
+
+            int attempts = room.AttemptCount;
+            var plateColor = plate.GetComponentInChildren<MeshRenderer>().material.color;
+            plate.transform.position = rig.Limbs[0].transform.position;
+            EngineLoop.Step(2);
+            Assert.NotEqual(plateColor, plate.GetComponentInChildren<MeshRenderer>().material.color); // pressed
+            EngineLoop.Step(100);
+
+            Assert.Equal(attempts + 1, room.AttemptCount);
+            Assert.Contains("total Button Press: 1\n", albert.GetRewardTotalsString());
         }
     }
 }

@@ -29,17 +29,12 @@ namespace GALVOTIA.Tests
         /// </summary>
         private void BuildField(System.Action<GALVOTIAAgentController, GameObject> equip = null, RewardProfile profile = null)
         {
-            profile ??= ScriptableObject.CreateInstance<RewardProfile>();
-            var manager = FightPlatesBuild.Managers(false, null, ("Albert", profile), ("Kai", profile));
-            room = Room<SoccerRoom>(manager);
-            room.MaxTimerTime = 30;
+            room = TeamRoom<SoccerRoom>(profile);
             room.totalGoalsToWin = 2;
             room.albertStreakScoreText = Text(room.transform);
             room.kaiStreakScoreText = Text(room.transform);
 
-            var ballGo = Child("Ball", room.transform, new Vector3(0, 0.5f, 0));
-            ballGo.AddComponent<Rigidbody>();
-            ballGo.AddComponent<SphereCollider>().radius = 0.25f;
+            var ballGo = Ball(room.transform, new Vector3(0, 0.5f, 0));
             ball = ballGo.AddComponent<SoccerBall>();
             ballGo.AddComponent<Kickable>();
             Set(ball, "maxLinearVelocity", 20f);
@@ -114,9 +109,7 @@ namespace GALVOTIA.Tests
             else agent.gameObject.AddComponent<KaiHandler>();
 
             var rig = agent.GetComponentInChildren<AgentRigSimple>(true).transform;
-            var feet = Child("Feet", rig, new Vector3(0, -0.5f, 0));
-            feet.AddComponent<BoxCollider>().isTrigger = true;
-            feet.AddComponent<DetectGroundedController>();
+            Feet(rig.gameObject);
             var kickBox = Child("Kick Box", rig, new Vector3(0, 0, 0.75f));
             kickBox.AddComponent<BoxCollider>().isTrigger = true;
             kickBox.AddComponent<AgentInteractionTrigger>();
@@ -200,7 +193,11 @@ namespace GALVOTIA.Tests
             EngineLoop.Step(1);
 
             float timeLeft = room.timerTimeRemaining;
+            ball.GetComponent<Rigidbody>().linearVelocity = new Vector3(5, 0, 0);
             ShootThrough(albertGoal);
+            // Style rewards: a tenth of the ball's speed, five times its height over the scorer plus one.
+            float height = 5 * albert.Rig.transform.InverseTransformPoint(ball.transform.position).y + 1;
+            EngineLoop.Run(0.6f); // past the cooldown, the reset sends and keeps the totals
 
             var albertHandler = albert.GetComponent<SoccerHandler>();
             var kaiHandler = kai.GetComponent<SoccerHandler>();
@@ -211,6 +208,8 @@ namespace GALVOTIA.Tests
             var stats = Academy.Instance.StatsRecorder.Stats;
             Assert.Equal(1f, stats["Albert/rewardScored"].Last());
             Assert.InRange(stats["Albert/rewardForRemainingTime"].Last(), timeLeft - 0.2f, timeLeft);
+            Assert.Equal(0.5f, stats["Albert/rewardHittingGoalBallSpeed"].Last(), 2);
+            Assert.Equal(height, stats["Albert/rewardHittingGoalBallHeight"].Last(), 2);
             Assert.True(stats.ContainsKey("Albert/Average Agent Distance From Ball"));
         }
 
@@ -342,6 +341,208 @@ namespace GALVOTIA.Tests
             EngineLoop.Step(1);
             Assert.Contains("Kai 0's Observations", observationText.text);
             Assert.Contains("Kai 0's Custom Data", customDataText.text);
+        }
+
+        [Fact]
+        public void TrainingParametersSizeTheGoalsAndScoringStopsAtTheGoalsToWin()
+        {
+            BuildField();
+            float albertGroupBefore = SoccerRoom.totalAlbertGroupReward;
+            float kaiGroupBefore = SoccerRoom.totalKaiGroupReward;
+            Academy.Instance.EnvironmentParameters.SetParameter("GoalSize", (float)SoccerGoal.GOAL_SIZE.SMALL);
+
+            ShootThrough(albertGoal);
+            // The winning team's group gets 1 and a tenth of the time left, the other -1.
+            Assert.InRange(SoccerRoom.totalAlbertGroupReward - albertGroupBefore, 1f, 1f + 0.1f * room.MaxTimerTime);
+            Assert.Equal(-1f, SoccerRoom.totalKaiGroupReward - kaiGroupBefore, 3);
+            EngineLoop.Run(1f);
+            Assert.Equal(new Vector3(0.5f, 1, 1), albertGoal.transform.localScale);
+
+            ShootThrough(albertGoal);
+            EngineLoop.Run(1f);
+            ShootThrough(albertGoal); // two goals won the match: a third is not counted
+            Assert.Equal("2", room.albertStreakScoreText.text);
+        }
+
+        [Fact]
+        public void RoomOneEndSequenceOpensTheFloorSwitchesCamerasAndHandsOverToRoomTwo()
+        {
+            BuildField();
+            var floor = Child("Floor", room.transform, Vector3.zero);
+            room.floorOpener = floor.AddComponent<FloorOpener>();
+            Set(room.floorOpener, "moveAmount", new Vector3(0, -10, 0));
+            Set(room.floorOpener, "duration", 0.5f);
+            var darkness = Child("Room 2 Darkness", room.transform, Vector3.zero);
+            darkness.SetActive(false);
+            var volume = darkness.AddComponent<UnityEngine.Rendering.Volume>();
+            darkness.AddComponent<HandleVolume>();
+            room.boxVolumeRoom2Darkness = darkness;
+            var room1Camera = Child("Room 1 Camera", room.transform, Vector3.zero);
+            var room2Camera = Child("Room 2 Camera", room.transform, Vector3.zero);
+            room2Camera.SetActive(false);
+            Set(room, "room1Camera", room1Camera);
+            Set(room, "room2Camera", room2Camera);
+            room.transitionStackedCamera = new GameObject("Stacked Camera").AddComponent<Camera>();
+            room.room2Ceiling = new GameObject("Room 2 Ceiling");
+            room.secondRoom = new GameObject("Room 2").AddComponent<SoccerRoom>();
+            room.timeToWaitToMoveCamera = 0.5f;
+            room.timeInDarkness = 0.5f;
+            room.lightTurnOnDuration = 0.5f;
+
+            room.InitiateRoomOneEndSequence();
+            EngineLoop.Run(0.6f);
+            Assert.True(darkness.activeSelf);
+            Assert.Equal(-10f, floor.transform.localPosition.y, 2);
+            Assert.True(room2Camera.activeSelf);
+            Assert.False(room1Camera.activeSelf);
+            Assert.Null(albert.transform.parent);
+            Assert.Null(ball.transform.parent);
+
+            EngineLoop.Run(0.6f);
+            Assert.False(room.gameObject.activeSelf);
+            Assert.False(ball.gameObject.activeSelf);
+            Assert.False(albertGoal.gameObject.activeSelf);
+            Assert.False(room.room2Ceiling.activeSelf);
+            EngineLoop.Run(0.6f);
+            Assert.Equal(0f, volume.weight);
+            Assert.False(darkness.activeSelf);
+            Assert.False(room.transitionStackedCamera.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void RoomTwoDoesNotStartTheRoomOneEndSequence()
+        {
+            BuildField();
+            room.room = SoccerRoom.Room.ROOM_2;
+            room.InitiateRoomOneEndSequence();
+            EngineLoop.Run(1f);
+            Assert.True(room.gameObject.activeSelf);
+            Assert.Same(room.transform, ball.transform.parent);
+        }
+
+        [Fact]
+        public void DecalFollowsTheGroundBelowIt()
+        {
+            var field = new GameObject("Field");
+            var ground = Ground(field.transform);
+            var decal = new GameObject("Decal");
+            decal.transform.position = new Vector3(3, 5, 2);
+            var canvas = Child("Canvas", decal.transform, Vector3.zero).AddComponent<Canvas>();
+            Set(decal.AddComponent<ProjectDecalOntoFloor>(), "canvas", canvas);
+            EngineLoop.Step(1);
+            Assert.Equal(ground.transform.position, canvas.transform.position);
+        }
+
+        [Fact]
+        public void BallBoundaryOpensAtAttemptStartAndClosesOnceTheBallIsOut()
+        {
+            BuildField();
+            var box = Child("Ball Boundary", room.transform, Vector3.zero).AddComponent<BoxCollider>();
+            box.size = new Vector3(10, 10, 10);
+            box.gameObject.AddComponent<EnableSoccerballBoundary>();
+
+            ShootThrough(albertGoal); // the next attempt starts
+            EngineLoop.Run(1f);
+            Assert.True(box.isTrigger);
+            ball.transform.position = new Vector3(0, 0.5f, 0);
+            EngineLoop.Step(1);
+            ball.transform.position = new Vector3(0, 0.5f, 20);
+            EngineLoop.Step(1);
+            Assert.False(box.isTrigger);
+        }
+
+        [Fact]
+        public void SoccerMovementRunsForwardOnTheGroundAndKeepsItsValueInTheAir()
+        {
+            BuildEquippedField();
+            Ground(room.transform).transform.localPosition = new Vector3(0, -0.5f, 0);
+            EngineLoop.Step(2);
+            var move = albert.GetComponentInChildren<CubeMovementSoccer>();
+            var rb = albert.GetComponentInChildren<AgentRigSimple>().Rb;
+
+            move.Activate(CubeMovementSoccer.FORWARD);
+            Assert.Equal(albert.moveSpeed, Vector3.Dot(rb.linearVelocity, albert.Rig.transform.forward), 2);
+            move.Activate(CubeMovementSoccer.NONE);
+            Assert.Equal(0f, rb.linearVelocity.magnitude, 2);
+
+            // Off the ground the last grounded value is repeated, whatever is asked.
+            move.Activate(CubeMovementSoccer.FORWARD);
+            rb.position += Vector3.up * 5;
+            albert.Rig.transform.position = rb.position;
+            EngineLoop.Step(1);
+            Assert.False(albert.isGrounded);
+            move.Activate(CubeMovementSoccer.NONE);
+            Assert.Equal(albert.moveSpeed, Vector3.Dot(rb.linearVelocity, albert.Rig.transform.forward), 2);
+        }
+
+        [Fact]
+        public void KickValuesAimAndScaleTheKick()
+        {
+            BuildEquippedField();
+            var abilities = albert.GetComponentInChildren<AgentAbilityController>();
+            var kick = abilities.GetComponent<Kick>();
+            Set(kick, "kickArcRadiusX", 30f);
+            foreach (var value in abilities.GetComponentsInChildren<KickValues>())
+                value.HeuristicsSetValue(value.type == KickValues.Type.y ? 0f : 1f);
+            var ballRb = ball.GetComponent<Rigidbody>();
+            ball.transform.position = albert.Rig.transform.position + albert.Rig.transform.forward * 0.75f;
+            ballRb.linearVelocity = Vector3.zero;
+            EngineLoop.Step(2);
+
+            kick.Activate(1);
+            // Full strength is the whole multiplier of 100; x 1 turns the kick 30 degrees to the right.
+            var forward = albert.Rig.transform.forward;
+            Assert.Equal(100f / ballRb.mass, ballRb.linearVelocity.magnitude, 1);
+            Assert.Equal(30f, Vector3.Angle(forward, ballRb.linearVelocity), 1);
+            Assert.True(Vector3.Dot(ballRb.linearVelocity, albert.Rig.transform.right) > 0f);
+        }
+
+        [Fact]
+        public void MoveTargetStepsItsObjectAlongItsAxisAndResetsIt()
+        {
+            var target = new GameObject("Target");
+            MoveTargetAbility mover = null;
+            BuildField((agent, abilities) =>
+            {
+                if (agent.AgentName != "Albert") return;
+                mover = abilities.AddComponent<MoveTargetAbility>();
+                mover.objectToMove = target;
+                mover.axis = MoveTargetAbility.Axis.X;
+                Child("Canvas", abilities.transform, Vector3.one).AddComponent<Canvas>();
+            });
+
+            mover.Activate(2);
+            mover.Activate(2);
+            mover.Activate(1);
+            Assert.Equal(0.25f, target.transform.position.x, 3);
+            mover.OnReset();
+            Assert.Equal(Vector3.zero, target.transform.position);
+            Assert.Equal(Vector3.zero, mover.GetComponentInChildren<Canvas>().transform.localPosition);
+        }
+
+        [Fact]
+        public void OnlyOneDashPerAirborneStretchUntilTheAgentLands()
+        {
+            BuildEquippedField(); // no ground: the agents are airborne
+            var dash = albert.GetComponentInChildren<Dash>();
+            EngineLoop.Run(3.1f);
+            dash.Activate(2);
+            Assert.True(dash.HasAirDashed);
+
+            EngineLoop.Run(3.1f); // the cooldown is over, but the air dash is spent
+            dash.Activate(2);
+            EngineLoop.Step(1);
+            Assert.False(dash.IsInDash);
+
+            // Landing gives the air dash back.
+            var ground = Ground(room.transform);
+            ground.transform.position = albert.Rig.transform.position + Vector3.down;
+            EngineLoop.Step(2);
+            Assert.True(albert.isGrounded);
+            Assert.False(dash.HasAirDashed);
+            dash.Activate(2);
+            EngineLoop.Step(1);
+            Assert.True(dash.IsInDash);
         }
     }
 }

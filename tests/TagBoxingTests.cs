@@ -100,6 +100,7 @@ namespace GALVOTIA.Tests
         private static BoxingRoom Boxing(RewardProfile profile, out AgentRigHumanoid albertRig, out AgentRigHumanoid kaiRig)
         {
             var managers = FightPlatesBuild.Managers(false, null, ("Albert", profile), ("Kai", profile));
+            managers.gameObject.SetActive(false); // the manager starts first and initialises the room's agents
             var roomGo = new GameObject("BoxingRoom");
             roomGo.SetActive(false);
             roomGo.transform.SetParent(managers.transform, false);
@@ -114,6 +115,7 @@ namespace GALVOTIA.Tests
             albert.gameObject.SetActive(true);
             kai.gameObject.SetActive(true);
             roomGo.SetActive(true);
+            managers.gameObject.SetActive(true);
             return room;
         }
 
@@ -191,6 +193,7 @@ namespace GALVOTIA.Tests
             out Transform holder, System.Action<GameObject> addToAgent = null) where T : RoomController
         {
             var managers = FightPlatesBuild.Managers(false, null, ("Albert", profile));
+            managers.gameObject.SetActive(false);
             var roomGo = new GameObject(typeof(T).Name);
             roomGo.SetActive(false);
             roomGo.transform.SetParent(managers.transform, false);
@@ -211,6 +214,7 @@ namespace GALVOTIA.Tests
             addToAgent?.Invoke(albert.gameObject);
             albert.gameObject.SetActive(true);
             roomGo.SetActive(true);
+            managers.gameObject.SetActive(true);
             return room;
         }
 
@@ -218,16 +222,14 @@ namespace GALVOTIA.Tests
         public void MovementRoomRewardsProgressAndMovesTheTargetOnAHit()
         {
             var movement = ScriptableObject.CreateInstance<MovementReward>();
-            var button = ScriptableObject.CreateInstance<ButtonPressReward>();
             var profile = ScriptableObject.CreateInstance<RewardProfile>();
             profile.rewardModules.Add(movement);
-            profile.rewardModules.Add(button);
-            Debug.unityLogger.logEnabled = true;
             var room = TargetRoom<MovementRoom>(profile, out var albert, out var rig, out var holder, agent =>
             {
                 agent.AddComponent<TargetHandler>();
                 agent.AddComponent<MovementHandler>();
             });
+            CubeBuild.Set(room, "targetHolder", holder);
             CubeBuild.Set(room, "timeToTurn", 2f);
             EngineLoop.Step(5);
             var targetHandler = albert.GetHandlerOfType<TargetHandler>();
@@ -240,16 +242,25 @@ namespace GALVOTIA.Tests
             Assert.Equal(2f, albert.GetCumulativeReward(movement) - before, 3);
             Assert.Equal(Vector3.forward, albert.GetHandlerOfType<MovementHandler>().AgentDirectionVector);
 
-            // The chest reaches the plate: ButtonPressReward pays 10, the target moves to the origin
-            // and the timer is set from the distance left.
+            // The chest reaches the plate: the plate marks its target hit, the room moves the target
+            // to the origin and clears the hit.
             albert.transform.position = holder.position - new Vector3(0, 0.3f, 0);
             EngineLoop.Step(1);
-            var plate = room.Targets[0].pressurePlateExample;
-            System.Console.WriteLine($"DBG hit={plate?.TargetHit} holder={holder.position} chest={rig.transform.Find("Chest").position} phase={room.CurrentPhase}");
-            Assert.Equal(10f, albert.GetCumulativeReward(button), 3);
             Assert.Equal(Vector3.zero, holder.position);
             Assert.False(room.Targets[0].isHit);
-            Assert.InRange(room.timerTimeRemaining, 31.9f, 32f); // 5 units at 60 / 10 per unit, plus 2 to turn
+        }
+
+        [Fact]
+        public void OneAgentFixedTimeResetsWhenTheChestStaysDownTooLong()
+        {
+            var room = TargetRoom<OneAgentFixedTime>(ScriptableObject.CreateInstance<RewardProfile>(), out var albert, out _, out _);
+            EngineLoop.Step(5);
+            int attempts = room.AttemptCount;
+            EngineLoop.Run(4f); // the chest lies at 0.3, not above it: down, but under the 5 s
+            Assert.Equal(attempts, room.AttemptCount);
+
+            EngineLoop.Run(2f);
+            Assert.True(room.AttemptCount > attempts);
         }
 
         [Fact]

@@ -39,6 +39,10 @@ public class BoxingHandler : AgentHandler
             return;
         opponentRigidbody = other.gameObject.GetComponent<Rigidbody>();
         Vector3 otherVelocity = opponentRigidbody ? opponentRigidbody.linearVelocity : Vector3.zero;
+        // Both limbs of a contact report it; the faster one is the striker, so the struck agent
+        // gains nothing.
+        if (limbBody.linearVelocity.sqrMagnitude <= otherVelocity.sqrMagnitude)
+            return;
         currentHitForce += limbBody.mass * (limbBody.linearVelocity - otherVelocity).magnitude / Time.fixedDeltaTime;
     }
 

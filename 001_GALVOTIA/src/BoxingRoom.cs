@@ -53,11 +53,19 @@ public class BoxingRoom : RoomController
 
         albert = Helper.GetAgentsByName("Albert")[0];
         kai = Helper.GetAgentsByName("Kai")[0];
+
+        base.Start();
+    }
+
+    /// <summary>
+    /// Handlers register as the agents initialize, which ends after Start, so they are looked up
+    /// here.
+    /// </summary>
+    protected override void LateInitialize()
+    {
         albertBH = albert.GetHandlerOfType<BoxingHandler>();
         kaiBH = kai.GetHandlerOfType<BoxingHandler>();
-
-        // Base start runs last, after the handler references are set.
-        base.Start();
+        base.LateInitialize();
     }
 
     public void UpdateWinRateDisplay()

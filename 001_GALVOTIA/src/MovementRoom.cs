@@ -45,10 +45,18 @@ public class MovementRoom : RoomController
             throw new Exception("WalkingRoom is designed for one Agent!");
         }
 
+        base.Start();
+    }
+
+    /// <summary>
+    /// Handlers register as the agents initialize, which ends after Start, so they are looked up
+    /// here.
+    /// </summary>
+    protected override void LateInitialize()
+    {
         agent = Agents[0];
         chestHandler = agent.GetHandlerOfType<ChestHandler>();
-
-        base.Start();
+        base.LateInitialize();
     }
 
     protected override void FixedUpdate()
@@ -56,7 +64,7 @@ public class MovementRoom : RoomController
         base.FixedUpdate();
 
         // Check if can reset
-        if (chestHandler.TimeOnGround > chestHandler.TimeGroundedToReset)
+        if (HasInitialized && chestHandler.TimeOnGround > chestHandler.TimeGroundedToReset)
         {
             Helper.ResetAttempt();
         }

@@ -15,7 +15,16 @@ public class OneAgentFixedTime : RoomController
         {
             throw new Exception("OneAgentFixedTime is designed for one Agent!");
         }
+    }
+
+    /// <summary>
+    /// Handlers register as the agents initialize, which ends after Start, so they are looked up
+    /// here.
+    /// </summary>
+    protected override void LateInitialize()
+    {
         chestHandler = Agents[0].GetHandlerOfType<ChestHandler>();
+        base.LateInitialize();
     }
 
     protected override void FixedUpdate()
@@ -23,7 +32,7 @@ public class OneAgentFixedTime : RoomController
         base.FixedUpdate();
 
         // Check if can reset
-        if (chestHandler.TimeOnGround > chestHandler.TimeGroundedToReset)
+        if (HasInitialized && chestHandler.TimeOnGround > chestHandler.TimeGroundedToReset)
         {
             Helper.ResetAttempt();
         }

@@ -25,7 +25,16 @@ public class OneAgentVariableTime : RoomController
         {
             throw new Exception("OneAgentVariableTime is designed for one Agent!");
         }
+    }
+
+    /// <summary>
+    /// Handlers register as the agents initialize, which ends after Start, so they are looked up
+    /// here.
+    /// </summary>
+    protected override void LateInitialize()
+    {
         chestHandler = Agents[0].GetHandlerOfType<ChestHandler>();
+        base.LateInitialize();
     }
 
     protected override void FixedUpdate()
@@ -33,7 +42,7 @@ public class OneAgentVariableTime : RoomController
         base.FixedUpdate();
 
         // Check if can reset
-        if (chestHandler.TimeOnGround > chestHandler.TimeGroundedToReset)
+        if (HasInitialized && chestHandler.TimeOnGround > chestHandler.TimeGroundedToReset)
         {
             Helper.ResetAttempt();
         }

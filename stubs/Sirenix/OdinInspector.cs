@@ -97,8 +97,6 @@ namespace Sirenix.OdinInspector
 
         private readonly List<ResultItem> _items = new List<ResultItem>();
 
-        public IReadOnlyList<ResultItem> Items => _items;
-
         public ResultItem AddError(string error) => Add(ResultType.Error, error);
         public ResultItem AddWarning(string warning) => Add(ResultType.Warning, warning);
 

@@ -53,9 +53,6 @@ namespace Unity.MLAgents
 
         public EnvironmentParameters EnvironmentParameters { get; } = new EnvironmentParameters();
 
-        /// Academy steps taken so far.
-        public int StepCount { get; private set; }
-
         internal void RegisterAgent(Agent agent)
         {
             if (!m_Agents.Contains(agent))
@@ -65,11 +62,10 @@ namespace Unity.MLAgents
         internal void UnregisterAgent(Agent agent) => m_Agents.Remove(agent);
 
         /// One environment step: every enabled agent on an active object begins its episode if needed,
-        /// decides when due, acts, and counts the step.
+        /// observes, decides through Heuristic and acts.
         internal static void StepInternal()
         {
             var academy = Instance;
-            var stepIndex = academy.StepCount++;
             // As in Unity, an exception aborts the rest of this step and is logged.
             try
             {
@@ -81,7 +77,7 @@ namespace Unity.MLAgents
                         continue;
                     }
                     if (agent.isActiveAndEnabled)
-                        agent.StepInternal(stepIndex);
+                        agent.StepInternal();
                 }
             }
             catch (Exception e)

@@ -10,9 +10,6 @@ namespace Unity.MLAgents
         /// The group reward of the running group episode.
         public float GroupReward { get; private set; }
 
-        /// The group reward the last ended (or interrupted) group episode closed with.
-        public float LastEpisodeGroupReward { get; private set; }
-
         public void RegisterAgent(Agent agent)
         {
             if (agent == null || m_Agents.Contains(agent))
@@ -30,8 +27,6 @@ namespace Unity.MLAgents
                 agent.Group = null;
         }
 
-        public IReadOnlyCollection<Agent> GetRegisteredAgents() => m_Agents.AsReadOnly();
-
         public void AddGroupReward(float reward) => GroupReward += reward;
 
         public void SetGroupReward(float reward) => GroupReward = reward;
@@ -40,19 +35,13 @@ namespace Unity.MLAgents
         {
             foreach (var agent in m_Agents.ToArray())
                 agent.EndEpisode();
-            CloseEpisode();
+            GroupReward = 0f;
         }
 
         public void GroupEpisodeInterrupted()
         {
             foreach (var agent in m_Agents.ToArray())
                 agent.EpisodeInterrupted();
-            CloseEpisode();
-        }
-
-        void CloseEpisode()
-        {
-            LastEpisodeGroupReward = GroupReward;
             GroupReward = 0f;
         }
     }

@@ -26,8 +26,5 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => new Scene(_activeSceneName);
 
         public static void MoveGameObjectToScene(GameObject go, Scene scene) { }
-
-        // Test hook: names the active scene (null or no argument restores the default "SampleScene").
-        public static void SetActiveSceneName(string name = null) { _activeSceneName = name ?? DefaultSceneName; }
     }
 }

@@ -15,8 +15,12 @@ namespace UnityEngine
 
     public class Object
     {
+        private static int s_lastInstanceId;
+        private readonly int _instanceId = ++s_lastInstanceId;
         private string _name;
         internal bool destroyed;
+
+        public int GetInstanceID() => _instanceId;
 
         public string name
         {

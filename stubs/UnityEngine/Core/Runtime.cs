@@ -98,9 +98,37 @@ namespace UnityEngine
                 {
                     var p = CreateProperty(f, memberSerialization);
                     p.Readable = p.Writable = true;
+                    Type element = f.FieldType.IsArray ? f.FieldType.GetElementType()
+                        : f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : null;
+                    if (typeof(Object).IsAssignableFrom(f.FieldType)) p.Converter = References;
+                    else if (element != null && typeof(Object).IsAssignableFrom(element)) p.ItemConverter = References;
                     return p;
                 }).ToList();
         }
+
+        /// <summary>A field that holds a Unity object is written as its instance id, and read back as the live object with that id.</summary>
+        private sealed class ObjectReferenceConverter : JsonConverter
+        {
+            public override bool CanConvert(Type objectType) => typeof(Object).IsAssignableFrom(objectType);
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                writer.WriteStartObject();
+                writer.WritePropertyName("instanceID");
+                writer.WriteValue(Object.IsNull((Object)value) ? 0 : ((Object)value).GetInstanceID());
+                writer.WriteEndObject();
+            }
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                if (reader.TokenType == JsonToken.Null) return null;
+                int id = Newtonsoft.Json.Linq.JObject.Load(reader).Value<int>("instanceID");
+                return GameObject.All.SelectMany(g => g.ComponentList.Cast<Object>().Prepend(g))
+                    .FirstOrDefault(o => !o.destroyed && o.GetInstanceID() == id && objectType.IsInstanceOfType(o));
+            }
+        }
+
+        private static readonly ObjectReferenceConverter References = new ObjectReferenceConverter();
 
         private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
         {

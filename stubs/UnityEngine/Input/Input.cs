@@ -13,7 +13,6 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> Up = new HashSet<KeyCode>();
         private static readonly HashSet<int> MouseHeld = new HashSet<int>();
         private static readonly HashSet<int> MouseDown = new HashSet<int>();
-        private static readonly Dictionary<string, float> Axes = new Dictionary<string, float>();
         private static readonly StringBuilder Typed = new StringBuilder();
         private static Vector3 _mousePosition;
 
@@ -29,10 +28,9 @@ namespace UnityEngine
         // Characters typed this frame (letters, digits and space from keys that went down).
         public static string inputString => Typed.ToString();
 
-        // "Horizontal" and "Vertical" follow A/D, W/S and the arrow keys unless set by SetAxis; other axes are 0 unless set.
+        // "Horizontal" and "Vertical" follow A/D, W/S and the arrow keys; other axes are 0.
         public static float GetAxis(string axisName)
         {
-            if (Axes.TryGetValue(axisName, out var value)) return value;
             switch (axisName)
             {
                 case "Horizontal": return KeyAxis(KeyCode.D, KeyCode.RightArrow, KeyCode.A, KeyCode.LeftArrow);
@@ -76,23 +74,6 @@ namespace UnityEngine
             control?.SetPressed(down);
         }
 
-        // Test hook: presses or releases a mouse button (0 left, 1 right, 2 middle).
-        public static void SetMouseButton(int button, bool down)
-        {
-            if (down) { if (MouseHeld.Add(button)) MouseDown.Add(button); }
-            else MouseHeld.Remove(button);
-        }
-
-        // Test hook: places the mouse in screen pixels.
-        public static void SetMousePosition(Vector3 position) { _mousePosition = position; }
-
-        // Test hook: forces an axis value ("Horizontal", "Mouse X"...); null clears the override.
-        public static void SetAxis(string axisName, float? value)
-        {
-            if (value.HasValue) Axes[axisName] = value.Value;
-            else Axes.Remove(axisName);
-        }
-
         // Called by the loop driver at the end of each frame: presses and releases stop being new.
         internal static void EndFrameInternal()
         {
@@ -111,7 +92,6 @@ namespace UnityEngine
             Up.Clear();
             MouseHeld.Clear();
             MouseDown.Clear();
-            Axes.Clear();
             Typed.Clear();
             _mousePosition = Vector3.zero;
             Keyboard.current = null;

@@ -29,7 +29,6 @@ namespace UnityEngine
         [field: SerializeField] public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
         public void SetBool(string name, bool value) => _bools[name] = value;
-        public bool GetBool(string name) => _bools.TryGetValue(name, out var b) && b;
 
         // With no controller to consume them, triggers stay set.
         public void SetTrigger(string name) => _triggers.Add(name);

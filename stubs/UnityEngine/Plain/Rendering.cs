@@ -114,9 +114,7 @@ namespace UnityEngine
         public float GetFloat(string name) => _floats != null && _floats.TryGetValue(name, out var f) ? f : 0f;
 
         public void SetTextureOffset(string name, Vector2 value) => (_offsets ??= new Dictionary<string, Vector2>())[name] = value;
-        public Vector2 GetTextureOffset(string name) => _offsets != null && _offsets.TryGetValue(name, out var v) ? v : Vector2.zero;
         public void SetTextureScale(string name, Vector2 value) => (_scales ??= new Dictionary<string, Vector2>())[name] = value;
-        public Vector2 GetTextureScale(string name) => _scales != null && _scales.TryGetValue(name, out var v) ? v : new Vector2(1f, 1f);
 
         // Without a real shader, a material has the properties that were set on it.
         public bool HasProperty(string name) =>
@@ -124,7 +122,6 @@ namespace UnityEngine
             (_offsets?.ContainsKey(name) ?? false) || (_scales?.ContainsKey(name) ?? false);
 
         public void EnableKeyword(string keyword) => (_keywords ??= new HashSet<string>()).Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords?.Contains(keyword) ?? false;
     }
 
     public class Mesh : Object

@@ -82,10 +82,12 @@ namespace GALVOTIA.Scene.Helpers
         }
 
         /// <summary>
-        /// Ends the running attempt: raises AttemptEnd, ends every agent's episode, resets the room,
-        /// its resettables and its agents, and raises AttemptCooldown. After the cooldown wait (none
-        /// when resetImmediately) the next AttemptStart follows, or RoomEnd when the room is marked
-        /// as ending. Ignored outside an attempt and while an earlier request is still under way.
+        /// Ends the running attempt: raises AttemptEnd and ends every agent's episode, then raises
+        /// AttemptCooldown, during which the agents stay where the attempt left them (debris, kills
+        /// made by the timer). After the cooldown wait (none when resetImmediately) the room, its
+        /// resettables and its agents are reset for the next AttemptStart, or RoomEnd follows when
+        /// the room is marked as ending. Ignored outside an attempt and while an earlier request is
+        /// still under way.
         /// </summary>
         public void RequestEndAttempt(bool resetImmediately)
         {
@@ -94,7 +96,10 @@ namespace GALVOTIA.Scene.Helpers
 
             isChangingPhase = true;
             RaisePhase(Phases.AttemptEnd);
-            ResetRoomForNextAttempt();
+            // Episodes end while the timer still holds the time left in the attempt (reward
+            // modules read it).
+            foreach (var agent in Room.Agents)
+                agent.EndAgentEpisode();
             RaisePhase(Phases.AttemptCooldown);
 
             if (resetImmediately)
@@ -114,24 +119,18 @@ namespace GALVOTIA.Scene.Helpers
         }
 
         /// <summary>
-        /// Episodes end first, while the timer still holds the time left in the attempt (reward
-        /// modules read it); then the room resets (attempt count, timer), then its resettables
-        /// (spawn choosers among them), and the agents are put at new spawn points last.
+        /// The room resets first (attempt count, timer), then its resettables (spawn choosers among
+        /// them), and the agents are put at new spawn points last.
         /// </summary>
         private void ResetRoomForNextAttempt()
         {
             var room = Room;
-            var agents = room.Agents;
-
-            foreach (var agent in agents)
-                agent.EndAgentEpisode();
-
             room.ResetRoom();
 
             foreach (var resettable in room.GetComponentsInChildren<IResettable>())
                 resettable.OnReset();
 
-            foreach (var agent in agents)
+            foreach (var agent in room.Agents)
                 agent.ResetAgent(room.GetNewAgentSpawnpoint(agent));
         }
 
@@ -148,9 +147,8 @@ namespace GALVOTIA.Scene.Helpers
 
         private void FinishCooldown()
         {
-            // Each attempt gets its full time, the cooldown left out.
             if (!IsEndingRoom)
-                Room.Helper.ResetTimer();
+                ResetRoomForNextAttempt();
             RaisePhase(IsEndingRoom ? Phases.RoomEnd : Phases.AttemptStart);
             isChangingPhase = false;
         }

@@ -16,14 +16,26 @@ namespace GALVOTIA.Video.ObnozoTesting
         /// <summary>
         /// The button reward is paid once and then cleared, so a press is counted only one time.
         /// </summary>
-        protected override void RewardFixedUpdate(GALVOTIAAgentController a){
-            var agentHandler = a.GetHandlerOfType<ObnozoTestingHandler>();
-            
+        private void RewardButtonPress(GALVOTIAAgentController a, ObnozoTestingHandler agentHandler)
+        {
             if (agentHandler.rewardForButton)
             {
                 AddReward(a, rewardButtonHit, "Button Press");
                 agentHandler.rewardForButton = false;
             }
+        }
+
+        /// <summary>
+        /// A press ends the attempt at once, and the handler's reset clears it before the next
+        /// step, so the press is paid here, within the attempt that made it.
+        /// </summary>
+        protected override void RewardAttemptEnd(GALVOTIAAgentController a) =>
+            RewardButtonPress(a, a.GetHandlerOfType<ObnozoTestingHandler>());
+
+        protected override void RewardFixedUpdate(GALVOTIAAgentController a){
+            var agentHandler = a.GetHandlerOfType<ObnozoTestingHandler>();
+            
+            RewardButtonPress(a, agentHandler);
 
             var humanoidRig = a.Rig as GALVOTIA.Agent.Humanoid.AgentRigHumanoid;
             if (humanoidRig == null)

@@ -139,7 +139,9 @@ namespace GALVOTIA.Video.V010
             public void InitializeKaiData(GALVOTIAAgentController kaiToInitialize)
             {
                 kai = kaiToInitialize;
-                hideAndSeekRoom = kai.roomController as HideAndSeekRoom;
+                // Found from the hierarchy: the seeker may initialize after this hider, before its
+                // roomController is set.
+                hideAndSeekRoom = kai.GetComponentInParent<HideAndSeekRoom>();
 
             }
 
