@@ -31,9 +31,7 @@ namespace GALVOTIA.Tests
             room.albertWinPercentageDisplay = Display(out albertWins);
             room.kaiWinPercentageDisplay = Display(out kaiWins);
 
-            var ballGo = Ball(room.transform, new Vector3(0, 3, 8));
-            ballGo.AddComponent<Grabbable>();
-            ball = ballGo.AddComponent<Dodgeball>();
+            ball = CourtBall(room.transform, new Vector3(0, 3, 8));
 
             var albertInfo = Info("Albert");
             var kaiInfo = Info("Kai");
@@ -49,6 +47,13 @@ namespace GALVOTIA.Tests
 
             room.gameObject.SetActive(true);
             EngineLoop.Step(10);
+        }
+
+        private static Dodgeball CourtBall(Transform parent, Vector3 localPosition)
+        {
+            var ballGo = Ball(parent, localPosition);
+            ballGo.AddComponent<Grabbable>();
+            return ballGo.AddComponent<Dodgeball>();
         }
 
         private WinPercentageDisplay Display(out TMPro.TextMeshProUGUI text)
@@ -125,9 +130,14 @@ namespace GALVOTIA.Tests
 
             var randomizer = Child("Balls", room.transform, Vector3.zero).AddComponent<DodgeballRandomizer>();
             for (int i = 0; i < 5; i++)
-                Child("Ball " + i, randomizer.transform, Vector3.zero).AddComponent<Dodgeball>();
+                CourtBall(randomizer.transform, new Vector3(i, 3, 0));
             randomizer.sampleCount = 2;
-            randomizer.ResetDodgeballs();
+            EngineLoop.Step(1);
+            // The attempt's end (Kai's throw caught) randomizes which balls of the room play next.
+            var grabbable = ball.GetComponent<Grabbable>();
+            grabbable.Grab(kai);
+            grabbable.Release();
+            grabbable.Grab(albert);
             Assert.Equal(2, randomizer.GetComponentsInChildren<Dodgeball>().Length);
         }
 

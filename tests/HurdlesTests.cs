@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using Cinemachine;
+using GALVOTIA.Agent.Humanoid;
 using GALVOTIA.Scene;
 using GALVOTIA.Scene.Helpers;
 using GALVOTIA.Video.V011;
@@ -113,6 +114,7 @@ namespace GALVOTIA.Tests
             var room = Room(false, out var albert, out _, (r, a) =>
             {
                 Runner(r, a);
+                a.GetComponentInChildren<AgentRigHumanoid>(true).transform.Find("Head").GetComponent<HumanoidLimb>().LimbType = LimbType.Head;
                 if (r.HurdleManager == null) Course(r.gameObject, out _);
             }, profile);
             EngineLoop.Run(1f);
@@ -123,9 +125,10 @@ namespace GALVOTIA.Tests
             Assert.Equal(new[] { 1f, 0f, 0f }, new[] { obs[1], obs[2], obs[3] });
 
             // Upright and facing +z, a step of 0.1 along +x pays 0.1 × 0.5 (the head looks sideways).
+            while (room.CurrentPhase != Phases.AttemptStart) EngineLoop.Step(); // not in a cooldown
             float before = albert.TotalReward;
             albert.Rig.transform.position += Vector3.right * 0.1f;
-            EngineLoop.Step(1);
+            EngineLoop.Step(2); // the rig measures the step after the reward of that step
             Assert.Equal(0.05f, albert.TotalReward - before, 3);
 
             // Lying on its side, the same step pays nothing.
@@ -133,7 +136,7 @@ namespace GALVOTIA.Tests
             EngineLoop.Step(1);
             before = albert.TotalReward;
             albert.Rig.transform.position += Vector3.right * 0.1f;
-            EngineLoop.Step(1);
+            EngineLoop.Step(2);
             Assert.Equal(0f, albert.TotalReward - before, 4);
         }
 

@@ -128,6 +128,7 @@ namespace GALVOTIA.Tests
             var room = Boxing(profile, out var albertRig, out var kaiRig);
             var albert = albertRig.GetComponentInParent<GALVOTIAAgentController>();
             EngineLoop.Run(1.5f); // past the first attempt end, which follows no round
+            while (room.CurrentPhase != Phases.AttemptStart) EngineLoop.Step(); // and its cooldown
             int attempt = room.AttemptCount;
 
             // Albert's right hand, 1 kg, strikes Kai's resting chest at 5 m/s.
