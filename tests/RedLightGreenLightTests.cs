@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.Reflection;
+using GALVOTIA.Agent.Humanoid;
 using GALVOTIA.Scene;
 using GALVOTIA.Video.V015;
+using RalbeNor.Environments.Videos._015___Squid_Games_1__Red_Light_Green_Light_;
 using UnityEngine;
 using Xunit;
 
@@ -14,10 +17,11 @@ namespace GALVOTIA.Tests
                 .SetValue(target, value);
 
         /// <summary>A v015 room under a RoomManager with a doll at +x and two humanoid runners.</summary>
-        private static v015RoomController Room(out DollController doll, out GALVOTIAAgentController albert, out GALVOTIAAgentController bailey)
+        private static v015RoomController Room(out DollController doll, out GALVOTIAAgentController albert, out GALVOTIAAgentController bailey,
+            bool recording = false, System.Action<GALVOTIAAgentController> equip = null, RewardProfile profile = null)
         {
-            var profile = ScriptableObject.CreateInstance<RewardProfile>();
-            var manager = FightPlatesBuild.Managers(false, null, ("Albert", profile), ("Bailey", profile));
+            profile ??= ScriptableObject.CreateInstance<RewardProfile>();
+            var manager = FightPlatesBuild.Managers(recording, null, ("Albert", profile), ("Bailey", profile));
             var roomGo = new GameObject("SquidRoom");
             roomGo.SetActive(false);
             roomGo.transform.SetParent(manager.transform, false);
@@ -41,20 +45,26 @@ namespace GALVOTIA.Tests
             Set(doll, "laserVis", new GameObject("Laser"));
             room.DollController = doll;
 
+            room.FinishLine = new GameObject("FinishLine").transform;
+            room.FinishLine.SetParent(roomGo.transform, false);
+            room.FinishLine.position = new Vector3(6, 0, 0);
+
             int agentLayer = LayerMask.NameToLayer("Agent");
-            albert = Runner("Albert", roomGo.transform, new Vector3(0, 0, 0), agentLayer);
-            bailey = Runner("Bailey", roomGo.transform, new Vector3(0, 0, 3), agentLayer);
+            albert = Runner("Albert", roomGo.transform, new Vector3(0, 0, 0), agentLayer, equip);
+            bailey = Runner("Bailey", roomGo.transform, new Vector3(0, 0, 3), agentLayer, equip);
             roomGo.SetActive(true);
             return room;
         }
 
-        private static GALVOTIAAgentController Runner(string name, Transform room, Vector3 at, int layer)
+        private static GALVOTIAAgentController Runner(string name, Transform room, Vector3 at, int layer,
+            System.Action<GALVOTIAAgentController> equip = null)
         {
             var agent = FightPlatesBuild.Humanoid(name, room, at, out var rig);
             foreach (var t in rig.GetComponentsInChildren<Transform>(true)) t.gameObject.layer = layer;
             var detectorGo = new GameObject("MovementThresholdDetector");
             detectorGo.transform.SetParent(agent.transform, false);
             detectorGo.AddComponent<MovementThresholdDetector>();
+            equip?.Invoke(agent);
             agent.gameObject.SetActive(true);
             return agent;
         }
@@ -85,6 +95,111 @@ namespace GALVOTIA.Tests
             Assert.True(albert.isDead);
             Assert.False(bailey.isDead);
             Assert.Equal(20f, room.MaxTimerTime); // stage 11 overrides the episode time
+        }
+
+        /// <summary>The red-light handler as the V015 agents carry it: an orientation cube and the hips as main limb.</summary>
+        private static void Handler(GALVOTIAAgentController agent)
+        {
+            var handler = agent.gameObject.AddComponent<SquidGameHandler>();
+            handler.orientationCube = new GameObject("OrientationCube").transform;
+            handler.orientationCube.SetParent(agent.transform, false);
+            handler.MainLimbTransform = agent.GetComponentInChildren<AgentRigHumanoid>(true).transform.Find("Hips");
+        }
+
+        /// <summary>A trigger across the field at x = 6 holding the finish line.</summary>
+        private static v015FinishLine FinishLine(v015RoomController room, DollController doll)
+        {
+            var go = new GameObject("FinishTrigger");
+            go.SetActive(false);
+            go.transform.SetParent(room.transform, false);
+            go.transform.position = room.FinishLine.position;
+            var box = go.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.size = new Vector3(0.5f, 5, 20);
+            var line = go.AddComponent<v015FinishLine>();
+            Set(line, "controller", room);
+            Set(line, "doll", doll);
+            var counter = new GameObject("Counter");
+            counter.AddComponent<RectTransform>();
+            Set(line, "counterObj", counter);
+            Set(line, "wonAgentsText", CubeBuild.Text(go.transform));
+            go.SetActive(true);
+            return line;
+        }
+
+        private static void Cross(GALVOTIAAgentController agent, float x)
+        {
+            var rig = agent.Rig.transform;
+            rig.position += Vector3.right * (x - rig.position.x);
+        }
+
+        // Job 2
+        [Fact]
+        public void WhileRecordingTheFinishLineCountsEachAgentOnceAndTheLeaderIsWhoIsLeft()
+        {
+            var room = Room(out var doll, out var albert, out var bailey, recording: true);
+            var line = FinishLine(room, doll);
+            room.timeToHoldOnFinishLine = 1f;
+            EngineLoop.Run(1f);
+            Assert.Same(albert, room.GetAgentInLead()); // the hips furthest along +x (Albert is ahead by the spawn order)
+
+            Cross(albert, 6f);
+            EngineLoop.Step(3);
+
+            Assert.Equal("1 / 8", CubeBuild.Get<TMPro.TMP_Text>(line, "wonAgentsText").text);
+            Assert.Contains(albert, room.finishedAgents);
+            Assert.DoesNotContain(albert, room.Agents);
+            Assert.True(CubeBuild.Get<bool>(room, "agentFinished")); // the camera holds on the finish line
+            Assert.Same(bailey, room.GetAgentInLead());
+        }
+
+        // Job 2
+        [Fact]
+        public void TheEndSequenceLasersTheFirstTwoAgentsTintsThemAndOpensTheFloor()
+        {
+            var room = Room(out var doll, out var albert, out var bailey, recording: true, equip: a =>
+            {
+                foreach (var limb in a.GetComponentsInChildren<HumanoidLimb>(true)) limb.gameObject.AddComponent<MeshRenderer>();
+            });
+            var sequencer = room.gameObject.AddComponent<v015RoomEndSequencer>();
+            var camGo = new GameObject("Camera");
+            camGo.AddComponent<Camera>();
+            var cam = camGo.AddComponent<SimpleCameraFollow>();
+            Set(cam, "room", room);
+            Set(cam, "maxX", 12f);
+            var lasers = new List<GameObject> { new GameObject("Laser0"), new GameObject("Laser1") };
+            lasers.ForEach(l => l.SetActive(false));
+            var deadMat = new Material((Shader)null);
+            var floor = new GameObject("Floor");
+            var opener = floor.AddComponent<FloorOpener>();
+            Set(opener, "moveAmount", new Vector3(0, -5, 0));
+            Set(sequencer, "finaleLasers", lasers);
+            Set(sequencer, "deadMat", deadMat);
+            Set(sequencer, "sparklerEffect", new GameObject("Sparkler"));
+            Set(sequencer, "opener", opener);
+            Set(sequencer, "simpleCameraFollow", cam);
+            Set(sequencer, "_dollController", doll);
+            EngineLoop.Run(1f);
+
+            room.DebugEndRoomNow();
+            int steps = 0;
+            while (!cam.gameOver && steps++ < 100) EngineLoop.Step(1); // the sequence starts with RoomEnd
+            EngineLoop.Run(1.1f);
+            Assert.True(cam.gameOver);
+            Assert.True(room.TimerPaused);
+            Assert.False(doll.enabled);
+            Assert.Equal(12f, camGo.transform.position.x, 2); // pulled back to its furthest point
+
+            EngineLoop.Run(3.4f); // the lasers follow the heads for a second
+            Assert.True(lasers[0].activeSelf);
+            EngineLoop.Run(1f);
+            Assert.False(lasers[0].activeSelf);
+            Assert.True(albert.isDead);
+            Assert.True(bailey.isDead);
+            Assert.Same(deadMat, albert.Rig.transform.Find("Head").GetComponent<MeshRenderer>().materials[0]);
+
+            EngineLoop.Run(8.5f); // the camera turns back, then the floor opens over two seconds
+            Assert.Equal(-5f, floor.transform.position.y, 2);
         }
 
         [Fact]

@@ -31,7 +31,8 @@ namespace GALVOTIA.Tests
             foreach (var field in type.GetFields(flags).Where(f => !f.IsLiteral))
             {
                 object value = field.GetValue(null);
-                if (value is UnityEngine.Object && !field.IsInitOnly) field.SetValue(null, null);
+                bool gameObjectOrClass = value is UnityEngine.Object || (value != null && !value.GetType().IsValueType && value.GetType().Assembly == type.Assembly);
+                if (gameObjectOrClass && !field.IsInitOnly) field.SetValue(null, null);
                 else if (value is IDictionary || value is IList || value?.GetType().GetMethod("Clear", Type.EmptyTypes) != null && value is IEnumerable)
                     value.GetType().GetMethod("Clear", Type.EmptyTypes)?.Invoke(value, null);
             }

@@ -74,6 +74,13 @@ namespace UnityEngine
             control?.SetPressed(down);
         }
 
+        // Test hook: presses or releases a mouse button.
+        public static void SetMouseButton(int button, bool down)
+        {
+            if (!down) MouseHeld.Remove(button);
+            else if (MouseHeld.Add(button)) MouseDown.Add(button);
+        }
+
         // Called by the loop driver at the end of each frame: presses and releases stop being new.
         internal static void EndFrameInternal()
         {
