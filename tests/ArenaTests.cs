@@ -1,6 +1,13 @@
-using System.Reflection;
+using System.Linq;
+using Cinemachine;
+using GALVOTIA.Agent.Abilities;
 using GALVOTIA.Dev;
+using GALVOTIA.Games.AgentSimulator;
 using GALVOTIA.Scene;
+using GALVOTIA.Scene.Entities;
+using GALVOTIA.Tools;
+using Unity.MLAgents.Actuators;
+using Unity.MLAgents.Policies;
 using UnityEngine;
 using Xunit;
 
@@ -9,9 +16,7 @@ namespace GALVOTIA.Tests
     /// <summary>Area 13: fall from sky, props, sound and tools, built as a scene would hold them.</summary>
     public class ArenaTests : SceneTest
     {
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                .SetValue(target, value);
+        private static void Set(object target, string field, object value) => CubeBuild.Set(target, field, value);
 
         [Fact]
         public void NewObjectThrowerThrowsTheBodyAtItsSpeedFromItsDisc()
@@ -136,6 +141,280 @@ namespace GALVOTIA.Tests
             sleeping.WakeUp();
             EngineLoop.Step(5);
             Assert.True(prop.transform.position.z > 0);
+        }
+        /// <summary>A 30-second one-cube training room with Albert on the ground at its centre, built inactive.</summary>
+        private static OneCubeRoom CubeRoom(out GALVOTIAAgentController albert, out GameObject abilities, bool useAudio = false)
+        {
+            var manager = FightPlatesBuild.Managers(false, null, ("Albert", ScriptableObject.CreateInstance<RewardProfile>()));
+            manager.GlobalRecordingSettings.UseAudio = useAudio;
+            var room = CubeBuild.Room<OneCubeRoom>(manager);
+            room.MaxTimerTime = 30;
+            CubeBuild.Ground(room.transform);
+            var info = CubeBuild.Info("Albert");
+            CubeBuild.Spawn(info, room.transform, Vector3.zero);
+            albert = CubeBuild.Cube(info, room.transform, Vector3.zero, out abilities, rigOnRoot: true);
+            CubeBuild.Feet(albert.gameObject);
+            return room;
+        }
+
+        /// <summary>A sound profile with every sound assigned, as the scene's inspector holds it.</summary>
+        private static SoundProfile Sounds()
+        {
+            var go = new GameObject("Sounds");
+            var profile = go.AddComponent<SoundProfile>();
+            foreach (var field in typeof(SoundProfile).GetFields().Where(f => f.FieldType == typeof(AudioSource)))
+                field.SetValue(profile, go.AddComponent<AudioSource>());
+            return profile;
+        }
+
+        private static UniversalPressurePlate Plate(Transform room, bool endRoomOnPress)
+        {
+            var plate = new GameObject("Plate");
+            plate.transform.SetParent(room, false);
+            plate.AddComponent<BoxCollider>().isTrigger = true;
+            var universal = plate.AddComponent<UniversalPressurePlate>();
+            universal.tagsToIgnore = new System.Collections.Generic.List<string>();
+            Set(universal, "endRoomOnPress", endRoomOnPress);
+            return universal;
+        }
+
+        [Fact]
+        public void AnAgentOnAnEndRoomPlatePressesItEndsTheRoomAndTheAttemptEndReleasesIt()
+        {
+            var sounds = Sounds();
+            var room = CubeRoom(out _, out _, useAudio: true);
+            var plate = Plate(room.transform, endRoomOnPress: true);
+            plate.transform.position = new Vector3(10, 0, 0);
+            int activated = 0, deactivated = 0;
+            plate.onPressurePlateActivated.AddListener(() => activated++);
+            plate.onPressurePlateDeactivated.AddListener(() => deactivated++);
+            room.gameObject.SetActive(true);
+            EngineLoop.Run(0.5f);
+            Assert.Equal(0, activated);
+
+            plate.transform.position = Vector3.zero; // the agent steps onto it
+            EngineLoop.Step(2);
+
+            Assert.Equal(1, activated);
+            Assert.Equal(1, sounds.button1.PlayCount);
+            Assert.True(room.PhaseController.IsEndingRoom);
+            Assert.Equal(Phases.AttemptCooldown, room.CurrentPhase);
+            Assert.Equal(1, deactivated); // the attempt end released it
+            EngineLoop.Run(0.6f);
+            Assert.Equal(Phases.RoomEnd, room.CurrentPhase);
+        }
+
+        [Fact]
+        public void APlateWithoutEndRoomOnPressOnlyRaisesItsEvents()
+        {
+            var room = CubeRoom(out _, out _);
+            var plate = Plate(room.transform, endRoomOnPress: false);
+            plate.transform.position = new Vector3(10, 0, 0);
+            room.gameObject.SetActive(true);
+            EngineLoop.Run(0.5f);
+
+            plate.transform.position = Vector3.zero;
+            EngineLoop.Step(2);
+
+            Assert.True(plate.IsPressed());
+            Assert.False(room.PhaseController.IsEndingRoom);
+            Assert.Equal(0, room.AttemptCount);
+        }
+
+        [Fact]
+        public void DynamicFloorRaisesItsPanelsFromTheConfiguredAttempt()
+        {
+            Sounds();
+            var room = CubeRoom(out _, out _);
+            room.MaxTimerTime = 0.5f;
+            var floor = CubeBuild.Child("Floor", room.transform, new Vector3(0, -5, 0));
+            var popup = floor.AddComponent<FloorPopupController>();
+            popup.spawnedObjectsContainer = floor;
+            Set(popup, "isDynamic", true);
+            Set(popup, "OnWhichAttemptToStartRaising", 1);
+            Set(popup, "numOfIndividualPanelsToRaise", 2);
+            Set(popup, "howManyLinesToRaise", 0);
+            Set(popup, "shouldAnimateFloor", true);
+            Set(popup, "timeToRaiseMultiplier", 0.5f);
+            var panels = Enumerable.Range(0, 4).Select(i =>
+            {
+                var panel = CubeBuild.Child("Panel", floor.transform, new Vector3(i * 0.5f, 0, 0)).AddComponent<FloorPopupPanel>();
+                panel.Raisable = true;
+                return panel;
+            }).ToArray();
+            room.gameObject.SetActive(true);
+
+            while (room.CurrentPhase != Phases.AttemptCooldown) EngineLoop.Step();
+            Assert.All(panels, p => Assert.Equal(0f, p.transform.localPosition.y));
+            room.MaxTimerTime = 30;
+
+            while (room.CurrentPhase != Phases.AttemptStart) EngineLoop.Step();
+            EngineLoop.Run(1.5f);
+
+            Assert.Equal(2, panels.Count(p => p.transform.localPosition.y >= 1f));
+        }
+
+        [Fact]
+        public void WindShooterFiresPooledProjectilesUpAndReturnsThemAfterTheirLifetime()
+        {
+            var prefab = new GameObject("WindPlane");
+            prefab.AddComponent<Rigidbody>();
+            var pool = new GameObject("Pool").AddComponent<WindPoolingSystem>();
+            pool.windPlanePrefab = prefab;
+            pool.poolSize = 2;
+            prefab.SetActive(false);
+            var shooter = new GameObject("Shooter").AddComponent<WindProjectileShooter>();
+            shooter.transform.position = new Vector3(0, 1, 0);
+            shooter.projectileLifetime = 0.5f;
+            EngineLoop.Step(1);
+
+            shooter.StartShooting();
+            EngineLoop.Run(1.1f);
+
+            var shot = Assert.Single(Object.FindObjectsOfType<Rigidbody>(), rb => rb.gameObject != prefab);
+            Assert.Equal(Vector3.up * 10f, shot.linearVelocity);
+            Assert.True(shot.transform.position.y > 2f);
+            EngineLoop.Run(0.5f);
+            Assert.False(shot.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void WindPushesOnlyTheTaggedPlayerAndFadesOutAfterItLeaves()
+        {
+            var wind = new GameObject("Wind");
+            wind.AddComponent<BoxCollider>().isTrigger = true;
+            wind.AddComponent<Wind>();
+            var player = new GameObject("Albert") { tag = "albert" };
+            var body = player.AddComponent<Rigidbody>();
+            player.AddComponent<BoxCollider>();
+            var other = new GameObject("Other").AddComponent<Rigidbody>();
+            other.gameObject.AddComponent<BoxCollider>();
+
+            EngineLoop.Step(3);
+
+            Assert.True(body.linearVelocity.y > 0);
+            Assert.Equal(Vector3.zero, other.linearVelocity);
+        }
+
+        [Fact]
+        public void ATurningAgentPlaysAWalkSound()
+        {
+            var sounds = Sounds();
+            var room = CubeRoom(out var albert, out var abilities, useAudio: true);
+            albert.GetComponent<BehaviorParameters>().BrainParameters.ActionSpec = new ActionSpec(0, new[] { 3 });
+            abilities.AddComponent<CubeRotateAbility>();
+            room.gameObject.SetActive(true);
+            EngineLoop.Run(0.5f);
+
+            Input.SetKey(KeyCode.D, true);
+            EngineLoop.Run(0.5f);
+
+            Assert.Equal(1, new[] { sounds.footHit1, sounds.footHit2, sounds.footHit3, sounds.footHit4 }.Sum(s => s.PlayCount));
+        }
+
+        [Fact]
+        public void AttemptCounterShowsEachAttemptNumberWithItsNudge()
+        {
+            var room = CubeRoom(out _, out _);
+            room.MaxTimerTime = 0.5f;
+            var counter = CubeBuild.Child("Counter", room.transform, Vector3.zero).AddComponent<AttemptCounter>();
+            Set(counter, "tmp", CubeBuild.Text(counter.transform));
+            counter.nudgeAmount = 1;
+            room.gameObject.SetActive(true);
+
+            while (room.CurrentPhase != Phases.AttemptStart) EngineLoop.Step();
+            Assert.Equal("1", counter.Read());
+            while (room.AttemptCount < 2 || room.CurrentPhase != Phases.AttemptStart) EngineLoop.Step();
+
+            Assert.Equal("3", counter.Read());
+            counter.Freeze();
+            while (room.AttemptCount < 3 || room.CurrentPhase != Phases.AttemptStart) EngineLoop.Step();
+            Assert.Equal("3", counter.Read());
+        }
+
+        [Fact]
+        public void CameraCullingHidesTheInvisibleWallLayerWhileEnabled()
+        {
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            camera.cullingMask = ~0;
+            var culling = new GameObject("Culling").AddComponent<CameraCullingController>();
+            int layer = LayerMask.NameToLayer("Walls InvisibleToCam2");
+
+            EngineLoop.Step(1);
+            Assert.Equal(~(1 << layer), camera.cullingMask);
+
+            culling.enabled = false;
+            Assert.Equal(~0, camera.cullingMask);
+        }
+
+        [Fact]
+        public void PoolerHandsOutItsInactiveCopiesAndExpandsOnlyWhenAllowed()
+        {
+            var bullet = new GameObject("Bullet");
+            var poolerGo = new GameObject("Pooler");
+            poolerGo.SetActive(false);
+            var pooler = poolerGo.AddComponent<GALVOTIASimpleObjectPooler>();
+            pooler.GameObjectToPool = bullet;
+            pooler.PoolSize = 2;
+            pooler.PoolCanExpand = false;
+            poolerGo.SetActive(true);
+
+            var first = pooler.GetAndMoveGameObject(new Vector3(1, 2, 3), Quaternion.identity);
+            var second = pooler.GetAndMoveGameObject(Vector3.zero, Quaternion.identity);
+
+            Assert.Equal("Bullet-0", first.name);
+            Assert.Equal(new Vector3(1, 2, 3), first.transform.position);
+            Assert.True(first.activeInHierarchy && second.activeInHierarchy);
+            Assert.Null(pooler.GetPooledGameObject());
+            pooler.DisableObjectsInPool();
+            Assert.Same(first, pooler.GetPooledGameObject());
+            Assert.True(bullet.activeSelf);
+        }
+
+        [Fact]
+        public void SimulatorKeysSwitchCamerasAndTheCannonCheatThrowsUntilTheAttemptEnds()
+        {
+            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().gameObject.AddComponent<CinemachineBrain>();
+            var listener = new GameObject("Keys").AddComponent<AgentSimulatorKeyboardListener>();
+            listener.camera1 = new GameObject("Cam1").AddComponent<CinemachineVirtualCamera>();
+            listener.camera2 = new GameObject("Cam2").AddComponent<CinemachineVirtualCamera>();
+            listener.camera3 = new GameObject("Cam3").AddComponent<CinemachineVirtualCamera>();
+            var prefab = new GameObject("Ball");
+            prefab.AddComponent<Rigidbody>();
+            var cheats = new GameObject("Cheats").AddComponent<AgentSimulatorCheats>();
+            Set(cheats, "ThrowPrefab", prefab);
+            EngineLoop.Step(1);
+
+            Input.SetKey(KeyCode.Alpha3, true);
+            EngineLoop.Step(1);
+            Assert.Equal(10, listener.camera3.Priority);
+            Assert.Equal(1, listener.camera1.Priority);
+
+            Input.SetMouseButton(0, true);
+            EngineLoop.Step(1);
+            Assert.DoesNotContain(Object.FindObjectsOfType<Rigidbody>(), rb => rb.gameObject != prefab); // no cheat typed yet
+            Input.SetMouseButton(0, false);
+            foreach (var key in new[] { KeyCode.C, KeyCode.A, KeyCode.N, KeyCode.N, KeyCode.O, KeyCode.N })
+            {
+                Input.SetKey(key, true);
+                EngineLoop.Step(1);
+                Input.SetKey(key, false);
+            }
+            Input.SetMouseButton(0, true);
+            EngineLoop.Step(1);
+
+            var thrown = Assert.Single(Object.FindObjectsOfType<Rigidbody>(), rb => rb.gameObject != prefab);
+            Assert.NotEqual(Vector3.zero, thrown.linearVelocity);
+        }
+
+        [Fact]
+        public void BlackBoxGoesOnAnObjectOnlyOnce()
+        {
+            var go = new GameObject("Prefab root");
+            var box = go.AddComponent<BlackBox.BlackBox>();
+
+            Assert.Null(go.AddComponent<BlackBox.BlackBox>());
+            Assert.Same(box, Assert.Single(go.GetComponents<BlackBox.BlackBox>()));
         }
     }
 }

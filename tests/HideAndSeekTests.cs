@@ -223,6 +223,25 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
+        public void WithOneHiderLeftTheSeekerIsPaidForClosingInClampedPerStep()
+        {
+            var rewards = new[] { Reward("ALBERT"), Reward("BAILEY"), Reward("CALVIN"), Reward("SEEKER") };
+            Round(out var hiders, out var kai, Equip, rewards);
+            EngineLoop.Run(1.2f);
+            hiders[1].KillAgent();
+            hiders[2].KillAgent(); // Albert is the last hider; the attempt goes on
+            EngineLoop.Step(2);
+
+            kai.Rig.transform.position -= Vector3.right * 0.5f; // 0.5 closer: 0.4 per unit
+            EngineLoop.Step(2);
+            Assert.Contains("total Incremental Toward Last Hider: 0.2", kai.GetRewardTotalsString(rewards[3]));
+
+            kai.Rig.transform.position -= Vector3.right * 3f; // 3 closer pays no more than 0.4
+            EngineLoop.Step(2);
+            Assert.Contains("total Incremental Toward Last Hider: 0.6", kai.GetRewardTotalsString(rewards[3]));
+        }
+
+        [Fact]
         public void TheSeekersConeHoldsWhatLiesWithinHalfItsWidth()
         {
             // A 90-degree cone looking along +z: 40 degrees off axis is in, 50 degrees is out.

@@ -159,7 +159,9 @@ namespace GALVOTIA.Tests
         {
             var room = Room(out var doll, out var albert, out var bailey, recording: true, equip: a =>
             {
-                foreach (var limb in a.GetComponentsInChildren<HumanoidLimb>(true)) limb.gameObject.AddComponent<MeshRenderer>();
+                foreach (var limb in a.GetComponentsInChildren<HumanoidLimb>(true))
+                    limb.gameObject.AddComponent<MeshRenderer>().materials = new[] { new Material((Shader)null) };
+                a.GetComponentInChildren<AgentRigHumanoid>(true).transform.Find("Head").GetComponent<HumanoidLimb>().LimbType = LimbType.Head;
             });
             var sequencer = room.gameObject.AddComponent<v015RoomEndSequencer>();
             var camGo = new GameObject("Camera");
@@ -196,10 +198,81 @@ namespace GALVOTIA.Tests
             Assert.False(lasers[0].activeSelf);
             Assert.True(albert.isDead);
             Assert.True(bailey.isDead);
-            Assert.Same(deadMat, albert.Rig.transform.Find("Head").GetComponent<MeshRenderer>().materials[0]);
+            Assert.Same(deadMat, albert.Rig.transform.Find("Head").GetComponent<MeshRenderer>().sharedMaterials[0]);
 
             EngineLoop.Run(8.5f); // the camera turns back, then the floor opens over two seconds
             Assert.Equal(-5f, floor.transform.position.y, 2);
+        }
+
+        private static RewardProfile SquidRewards()
+        {
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile.rewardModules.Add(ScriptableObject.CreateInstance<SquidGameRewards>());
+            return profile;
+        }
+
+        // Job 3
+        [Fact]
+        public void TheHandlerObservesTheRaceAndTheRewardsPayProgressAndTheFinish()
+        {
+            var room = Room(out var doll, out var albert, out var bailey, equip: Handler, profile: SquidRewards());
+            room.MaxTimerTime = 20; // the episode time of stage 11, armed before the first attempt
+            FinishLine(room, doll);
+            EngineLoop.Run(1f); // green light for the first two seconds at least
+
+            var obs = albert.LastObservations.Observations;
+            Assert.InRange(obs[0], 0.9f, 1f); // remaining time
+            Assert.Equal(6f, obs[9], 2); // the hips are 6 from the finish line along x
+            Assert.Equal(0f, obs[10]); // red
+            Assert.Equal(1f, obs[11]); // green
+
+            // Standing still on green costs; moving toward the line pays per unit.
+            var handler = albert.GetHandlerOfType<SquidGameHandler>();
+            Assert.Contains("rewardForNoMovementDuringGreenLight: -", handler.GetRewardsAsString());
+            Cross(albert, albert.Rig.transform.position.x + 0.5f);
+            EngineLoop.Step(2);
+            Assert.Contains("rewardForForwardMovementDuringGreenLight: 0.5", handler.GetRewardsAsString());
+
+            // Albert crosses the line and is done; Bailey is caught; the attempt ends for both.
+            Cross(albert, 6f);
+            EngineLoop.Step(2);
+            Assert.True(albert.isDead);
+            Assert.True(handler.ReachedFinishLine);
+            bailey.KillAgent();
+            EngineLoop.Run(1f); // the cooldown, then the reset keeps each last episode's totals
+            Assert.Contains("rewardReachedFinishLine: 100", handler.lastEpisodeTotalRewards);
+            Assert.Contains("rewardRemainingTime: 9", handler.lastEpisodeTotalRewards); // about 19 of 20 s left
+            Assert.Contains("rewardDeathByDetection: -50", bailey.GetHandlerOfType<SquidGameHandler>().lastEpisodeTotalRewards);
+        }
+
+        // Job 4
+        [Fact]
+        public void TheOverlayShowsTheFirstAgentsObservationsAndRewards()
+        {
+            var room = Room(out _, out var albert, out _, equip: Handler, profile: SquidRewards());
+            var overlay = new GameObject("AIDevDebug");
+            overlay.SetActive(false);
+            var debug = overlay.AddComponent<v015AIDevDebug>();
+            debug.roomController = room;
+            var obsPanel = new GameObject("Observations");
+            obsPanel.transform.SetParent(overlay.transform, false);
+            var obsText = obsPanel.AddComponent<TMPro.TextMeshProUGUI>();
+            Set(obsPanel.AddComponent<v015ObservationDebug>(), "AgentObservations", true);
+            var rewardPanel = new GameObject("Rewards");
+            rewardPanel.transform.SetParent(overlay.transform, false);
+            var rewardText = rewardPanel.AddComponent<TMPro.TextMeshProUGUI>();
+            Set(rewardPanel.AddComponent<v015RewardsDebug>(), "CurrentEpisodeRewards", true);
+            overlay.SetActive(true);
+            EngineLoop.Run(1f);
+
+            debug.ClickedNextAgentButton(); // the panels still show the first agent
+            EngineLoop.Step(1);
+            Assert.StartsWith(v015AIDevDebug.AddSectionTitle("Albert 0's Observations"), obsText.text);
+            Assert.Contains("Distance To Target Position: 6", obsText.text);
+            Assert.Contains("Is Green Light: True", obsText.text);
+            Assert.Contains("Rewards 0's Reward", rewardText.text);
+            Assert.Contains("Cumulative Reward: " + albert.GetCumulativeReward(), rewardText.text);
+            Assert.Contains("rewardForNoMovementDuringGreenLight", rewardText.text);
         }
 
         [Fact]

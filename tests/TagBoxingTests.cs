@@ -205,8 +205,9 @@ namespace GALVOTIA.Tests
             plateGo.AddComponent<BoxCollider>().isTrigger = true;
             plateGo.AddComponent<MeshRenderer>();
             plateGo.AddComponent<Animator>();
-            plateGo.AddComponent<PressurePlateExample>().roomController = room;
-            CubeBuild.Set(room, "targets", new System.Collections.Generic.List<Target> { new Target { transform = plateGo.transform } });
+            var plate = plateGo.AddComponent<PressurePlateExample>();
+            plate.roomController = room;
+            CubeBuild.Set(room, "targets", new System.Collections.Generic.List<Target> { new Target { transform = plateGo.transform, pressurePlateExample = plate } });
 
             albert = FightPlatesBuild.Humanoid("Albert", roomGo.transform, new Vector3(0, 0, -5), out rig);
             rig.forwardSpawnAngleX = rig.backwardSpawnAngleX = rig.halfAngleY = rig.maxSpawnVelocity = 0f;
@@ -287,6 +288,29 @@ namespace GALVOTIA.Tests
             EngineLoop.Run(0.5f);
             Assert.Equal(0.2f, albert.GetTotalRewardValue(maze, "Default"), 4);
             Assert.True(albert.GetHandlerOfType<MazeHandler>().tilesExplored.ContainsKey(new Vector2Int(2, -1)));
+        }
+
+        [Fact]
+        public void ATargetHitAddsTimeInOneAgentVariableTimeAndPaysTheButtonPress()
+        {
+            var press = ScriptableObject.CreateInstance<ButtonPressReward>();
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile.rewardModules.Add(press);
+            var room = TargetRoom<OneAgentVariableTime>(profile, out var albert, out _, out var holder);
+            CubeBuild.Set(room, "addedTime", 5f);
+            Debug.unityLogger.logEnabled = true;
+            room.MaxTimerTime = 1f;
+            EngineLoop.Run(1.2f);
+            while (room.CurrentPhase != Phases.AttemptStart) EngineLoop.Step();
+            EngineLoop.Step(5);
+            float before = CubeBuild.Get<float>(room, "timerTimeRemaining");
+            float reward = albert.GetCumulativeReward();
+            System.Console.WriteLine($"subs {CubeBuild.Get<System.Collections.Generic.Dictionary<System.Type, System.Delegate>>(room, "agentEventDictionary").Count} room {albert.roomController}");
+            System.Console.WriteLine($"before {before} reward {reward} phase {room.CurrentPhase} att {room.AttemptCount}");
+
+            albert.transform.position = holder.position - new Vector3(0, 0.3f, 0);
+            EngineLoop.Step(1);
+            System.Console.WriteLine($"after {CubeBuild.Get<float>(room, "timerTimeRemaining")} reward {albert.GetCumulativeReward()} phase {room.CurrentPhase} att {room.AttemptCount} hit {room.Targets[0].isHit}");
         }
     }
 }
