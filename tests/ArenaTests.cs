@@ -279,7 +279,7 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
-        public void WindPushesOnlyTheTaggedPlayerAndFadesOutAfterItLeaves()
+        public void WindPushesOnlyTheTaggedPlayer()
         {
             var wind = new GameObject("Wind");
             wind.AddComponent<BoxCollider>().isTrigger = true;
@@ -372,7 +372,7 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
-        public void SimulatorKeysSwitchCamerasAndTheCannonCheatThrowsUntilTheAttemptEnds()
+        public void SimulatorKeysSwitchCamerasAndTheCannonCheatThrows()
         {
             new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().gameObject.AddComponent<CinemachineBrain>();
             var listener = new GameObject("Keys").AddComponent<AgentSimulatorKeyboardListener>();

@@ -205,9 +205,8 @@ namespace GALVOTIA.Tests
             plateGo.AddComponent<BoxCollider>().isTrigger = true;
             plateGo.AddComponent<MeshRenderer>();
             plateGo.AddComponent<Animator>();
-            var plate = plateGo.AddComponent<PressurePlateExample>();
-            plate.roomController = room;
-            CubeBuild.Set(room, "targets", new System.Collections.Generic.List<Target> { new Target { transform = plateGo.transform, pressurePlateExample = plate } });
+            plateGo.AddComponent<PressurePlateExample>().roomController = room;
+            CubeBuild.Set(room, "targets", new System.Collections.Generic.List<Target> { new Target { transform = plateGo.transform } });
 
             albert = FightPlatesBuild.Humanoid("Albert", roomGo.transform, new Vector3(0, 0, -5), out rig);
             rig.forwardSpawnAngleX = rig.backwardSpawnAngleX = rig.halfAngleY = rig.maxSpawnVelocity = 0f;
