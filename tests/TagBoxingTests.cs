@@ -1,9 +1,13 @@
+using System.Linq;
 using System.Reflection;
 using GALVOTIA.Agent;
+using GALVOTIA.Agent.Abilities;
 using GALVOTIA.Agent.Humanoid;
 using TMPro;
+using Unity.MLAgents.Actuators;
 using Unity.MLAgents.Policies;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace GALVOTIA.Tests
@@ -14,6 +18,15 @@ namespace GALVOTIA.Tests
         private static void Set(object target, string field, object value) =>
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
                 .SetValue(target, value);
+
+        public override void Dispose()
+        {
+            Keyboard.current = null;
+            base.Dispose();
+        }
+
+        /// <summary>Directions from a spawn a few millimetres off its point.</summary>
+        private static void Near(Vector3 expected, Vector3 actual) => Assert.Equal(0f, Vector3.Distance(expected, actual), 2);
 
         /// <summary>A cube agent below the room: controller, behaviour, a simple rig and an ability controller; inactive.</summary>
         private static GALVOTIAAgentController Cube(string agentName, Transform room, Vector3 position)
@@ -39,7 +52,8 @@ namespace GALVOTIA.Tests
             return agent;
         }
 
-        private static (TagRoom room, GALVOTIAAgentController albert, GALVOTIAAgentController kai, TextMeshProUGUI albertText, TextMeshProUGUI kaiText) TagScene()
+        private static (TagRoom room, GALVOTIAAgentController albert, GALVOTIAAgentController kai, TextMeshProUGUI albertText, TextMeshProUGUI kaiText) TagScene(
+            System.Action<Transform, GALVOTIAAgentController> equip = null)
         {
             var managers = FightPlatesBuild.Managers();
             var roomGo = new GameObject("TagRoom");
@@ -59,6 +73,7 @@ namespace GALVOTIA.Tests
             var kai = Cube("Kai", roomGo.transform, new Vector3(3, 0, 0));
             kai.gameObject.AddComponent<TagRewardHandler>();
             kai.gameObject.AddComponent<TagCatcherHandler>();
+            equip?.Invoke(roomGo.transform, kai);
             albert.gameObject.SetActive(true);
             kai.gameObject.SetActive(true);
             roomGo.SetActive(true);
@@ -94,6 +109,61 @@ namespace GALVOTIA.Tests
             EngineLoop.Run(5f); // cooldown: no reversal after a tag
             Assert.Equal("-1.00", albertText.text);
             Assert.True(room.AttemptCount > attempt);
+        }
+
+        [Fact]
+        public void KaiClosingHisHandsOnAlbertTagsHim()
+        {
+            var keyboard = new Keyboard();
+            Keyboard.current = keyboard;
+            var (room, albert, kai, albertText, kaiText) = TagScene((roomTransform, catcher) =>
+            {
+                new GameObject("Sounds").AddComponent<SoundProfile>();
+                var front = CubeBuild.Child("Interaction Trigger", catcher.transform.Find("Rig"), new Vector3(0, 0, 0.75f));
+                var box = front.AddComponent<BoxCollider>();
+                box.isTrigger = true;
+                box.size = new Vector3(1, 1, 0.5f);
+                front.AddComponent<AgentInteractionTrigger>();
+                catcher.transform.Find("Abilities").gameObject.AddComponent<GrabAbility>();
+                catcher.GetComponent<BehaviorParameters>().BrainParameters.ActionSpec = new ActionSpec(0, new[] { 2 });
+            });
+            room.MaxTimerTime = 100f;
+            EngineLoop.Run(0.5f);
+
+            // Albert just in front of Kai: touching alone is no tag, closing the hands is.
+            albert.transform.position = kai.transform.position + new Vector3(0, 0, 1.2f);
+            EngineLoop.Step(3);
+            Assert.Equal(Phases.AttemptStart, room.CurrentPhase);
+            keyboard.fKey.SetPressed(true);
+            EngineLoop.Step(2);
+
+            Assert.Equal(Phases.AttemptCooldown, room.CurrentPhase);
+            Assert.Equal("-1.00", albertText.text);
+            Assert.Equal("1.00", kaiText.text);
+        }
+
+        [Fact]
+        public void TagCatcherHandlerObservesTheNearestLiveRunner()
+        {
+            GALVOTIAAgentController near = null;
+            var (room, albert, kai, _, _) = TagScene((roomTransform, catcher) =>
+            {
+                near = Cube("Albert", roomTransform, new Vector3(3, 0, 4)); // 4 in front of Kai
+                near.gameObject.AddComponent<TagRewardHandler>();
+                near.gameObject.SetActive(true);
+            });
+            room.MaxTimerTime = 100f;
+            EngineLoop.Run(0.5f);
+            var catcher = kai.GetHandlerOfType<TagCatcherHandler>();
+
+            Assert.Same(near, catcher.runner);
+            Assert.Equal(new[] { 0f, 0f, 4f }, kai.LastObservations.Observations.Take(3));
+
+            // With the near runner dead, the other one, 6 to Kai's left, is observed.
+            near.KillAgent();
+            EngineLoop.Step(1);
+            Assert.Same(albert, catcher.runner);
+            Assert.Equal(new[] { -6f, 0f, 0f }, kai.LastObservations.Observations.Take(3));
         }
 
         /// <summary>A training boxing room with Albert and Kai, each with a BoxingHandler facing the other.</summary>
@@ -191,7 +261,7 @@ namespace GALVOTIA.Tests
         /// ChestHandler, and one pressure-plate target under a holder at (0, 0.3, 5), at chest height.
         /// </summary>
         private static T TargetRoom<T>(RewardProfile profile, out GALVOTIAAgentController albert, out AgentRigHumanoid rig,
-            out Transform holder, System.Action<GameObject> addToAgent = null) where T : RoomController
+            out Transform holder, System.Action<GameObject> addToAgent = null, params Vector3[] morePlates) where T : RoomController
         {
             var managers = FightPlatesBuild.Managers(false, null, ("Albert", profile));
             managers.gameObject.SetActive(false);
@@ -201,14 +271,20 @@ namespace GALVOTIA.Tests
             var room = roomGo.AddComponent<T>();
             room.MaxTimerTime = 60f;
             holder = CubeBuild.Child("Target Holder", roomGo.transform, new Vector3(0, 0.3f, 5)).transform;
-            var plateGo = CubeBuild.Child("Plate", holder, Vector3.zero);
-            plateGo.AddComponent<BoxCollider>().isTrigger = true;
-            plateGo.AddComponent<MeshRenderer>();
-            plateGo.AddComponent<Animator>();
-            plateGo.AddComponent<PressurePlateExample>().roomController = room;
-            CubeBuild.Set(room, "targets", new System.Collections.Generic.List<Target> { new Target { transform = plateGo.transform } });
+            var targets = new System.Collections.Generic.List<Target>();
+            foreach (var (parent, at) in new[] { (holder, Vector3.zero) }.Concat(morePlates.Select(p => (roomGo.transform, p))))
+            {
+                var plateGo = CubeBuild.Child("Plate", parent, at);
+                plateGo.AddComponent<BoxCollider>().isTrigger = true;
+                plateGo.AddComponent<MeshRenderer>();
+                plateGo.AddComponent<Animator>();
+                plateGo.AddComponent<PressurePlateExample>().roomController = room;
+                targets.Add(new Target { transform = plateGo.transform });
+            }
+            CubeBuild.Set(room, "targets", targets);
 
             albert = FightPlatesBuild.Humanoid("Albert", roomGo.transform, new Vector3(0, 0, -5), out rig);
+            CubeBuild.Spawn(albert.AgentInfo, roomGo.transform, new Vector3(0, 0, -5));
             rig.forwardSpawnAngleX = rig.backwardSpawnAngleX = rig.halfAngleY = rig.maxSpawnVelocity = 0f;
             rig.transform.Find("Chest").tag = "bodypart";
             albert.gameObject.AddComponent<ChestHandler>();
@@ -234,20 +310,22 @@ namespace GALVOTIA.Tests
             CubeBuild.Set(room, "timeToTurn", 2f);
             EngineLoop.Step(5);
             var targetHandler = albert.GetHandlerOfType<TargetHandler>();
-            Assert.Equal(Vector3.forward, targetHandler.TargetDirectionVector);
+            Near(Vector3.forward, targetHandler.TargetDirectionVector);
 
             // One unit toward the target: MovementReward pays 2 per unit, MovementHandler heads forward.
             float before = albert.GetCumulativeReward(movement);
             albert.transform.position += Vector3.forward;
             EngineLoop.Step(1);
             Assert.Equal(2f, albert.GetCumulativeReward(movement) - before, 3);
-            Assert.Equal(Vector3.forward, albert.GetHandlerOfType<MovementHandler>().AgentDirectionVector);
+            Near(Vector3.forward, albert.GetHandlerOfType<MovementHandler>().AgentDirectionVector);
 
             // The chest reaches the plate: the plate marks its target hit, the room moves the target
             // to the origin and clears the hit.
             albert.transform.position = holder.position - new Vector3(0, 0.3f, 0);
             EngineLoop.Step(1);
             Assert.Equal(Vector3.zero, holder.position);
+            // 5 units left at 60 s over the first 10 units, plus 2 s to turn: 32 s, from the first attempt on.
+            Assert.Equal(32f, CubeBuild.Get<float>(room, "timerTimeRemaining"), 2);
             Assert.False(room.Targets[0].isHit);
         }
 
@@ -297,19 +375,114 @@ namespace GALVOTIA.Tests
             profile.rewardModules.Add(press);
             var room = TargetRoom<OneAgentVariableTime>(profile, out var albert, out _, out var holder);
             CubeBuild.Set(room, "addedTime", 5f);
-            Debug.unityLogger.logEnabled = true;
-            room.MaxTimerTime = 1f;
-            EngineLoop.Run(1.2f);
-            while (room.CurrentPhase != Phases.AttemptStart) EngineLoop.Step();
             EngineLoop.Step(5);
             float before = CubeBuild.Get<float>(room, "timerTimeRemaining");
-            float reward = albert.GetCumulativeReward();
-            System.Console.WriteLine($"subs {CubeBuild.Get<System.Collections.Generic.Dictionary<System.Type, System.Delegate>>(room, "agentEventDictionary").Count} room {albert.roomController}");
-            System.Console.WriteLine($"before {before} reward {reward} phase {room.CurrentPhase} att {room.AttemptCount}");
 
+            // The chest reaches the plate in the first attempt: 5 s more, 10 to Albert.
             albert.transform.position = holder.position - new Vector3(0, 0.3f, 0);
             EngineLoop.Step(1);
-            System.Console.WriteLine($"after {CubeBuild.Get<float>(room, "timerTimeRemaining")} reward {albert.GetCumulativeReward()} phase {room.CurrentPhase} att {room.AttemptCount} hit {room.Targets[0].isHit}");
+
+            Assert.Equal(before - Time.fixedDeltaTime + 5f, CubeBuild.Get<float>(room, "timerTimeRemaining"), 3);
+            Assert.Equal(10f, albert.GetCumulativeReward());
+            Assert.Equal(Phases.AttemptStart, room.CurrentPhase);
+        }
+
+        [Fact]
+        public void AHitNamingAnotherAgentAddsTimeButPaysAlbertNothing()
+        {
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile.rewardModules.Add(ScriptableObject.CreateInstance<ButtonPressReward>());
+            var room = TargetRoom<OneAgentVariableTime>(profile, out var albert, out _, out _);
+            CubeBuild.Set(room, "addedTime", 5f);
+            EngineLoop.Step(5);
+            float before = CubeBuild.Get<float>(room, "timerTimeRemaining");
+
+            room.AgentEventPublish(new TargetEventData(1f, 0, "Kai"));
+
+            Assert.Equal(before + 5f, CubeBuild.Get<float>(room, "timerTimeRemaining"), 3);
+            Assert.Equal(0f, albert.GetCumulativeReward());
+        }
+
+        [Fact]
+        public void TargetHandlerSkipsAHitTargetUntilTheNextAttempt()
+        {
+            var room = TargetRoom<OneAgentFixedTime>(ScriptableObject.CreateInstance<RewardProfile>(), out var albert, out _,
+                out var holder, agent => agent.AddComponent<TargetHandler>(), new Vector3(6, 0.3f, 5));
+            EngineLoop.Step(5);
+            var handler = albert.GetHandlerOfType<TargetHandler>();
+            Near(Vector3.forward, handler.TargetDirectionVector); // the holder's plate, 10 away
+
+            // On the holder's plate: the other plate, 6 to the right, is the nearest not hit.
+            albert.transform.position = holder.position - new Vector3(0, 0.3f, 0);
+            EngineLoop.Step(2);
+            Assert.True(room.Targets[0].isHit);
+            Near(Vector3.right, handler.TargetDirectionVector);
+
+            // The next attempt start resets the plate and its target: back on the spawn the holder's plate is chosen again.
+            room.Helper.ResetAttempt();
+            while (room.CurrentPhase != Phases.AttemptStart) EngineLoop.Step();
+            EngineLoop.Step(1);
+            Assert.False(room.Targets[0].isHit);
+            Near(Vector3.forward, handler.TargetDirectionVector);
+        }
+
+        [Fact]
+        public void DiveRewardPaysHeightAndProgressOnceTheAgentLeavesTheGround()
+        {
+            var diveReward = ScriptableObject.CreateInstance<DiveReward>();
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile.rewardModules.Add(diveReward);
+            var room = TargetRoom<OneAgentFixedTime>(profile, out var albert, out var rig, out _, agent =>
+            {
+                agent.AddComponent<TargetHandler>();
+                agent.AddComponent<DiveHandler>();
+                var feet = CubeBuild.Child("Ground Detector", agent.transform.Find("Rig/Hips"), new Vector3(0, -0.1f, 0));
+                var box = feet.AddComponent<BoxCollider>();
+                box.isTrigger = true;
+                box.size = new Vector3(0.5f, 1.2f, 0.5f);
+                feet.AddComponent<DetectGroundedController>();
+            });
+            CubeBuild.Ground(room.transform);
+            EngineLoop.Step(5);
+            var dive = albert.GetHandlerOfType<DiveHandler>();
+            Assert.True(albert.isGrounded);
+            Assert.False(dive.IsDiving);
+
+            // Chest up (stable) and the agent 5 over the room: 1.5 above the 3.5 mark each step.
+            rig.transform.Find("Chest").localPosition = new Vector3(0, 1f, 0);
+            albert.transform.position += Vector3.up * 5;
+            EngineLoop.Step(2);
+            Assert.True(dive.IsDiving);
+            float before = albert.GetCumulativeReward(diveReward);
+
+            // One unit toward the target in the air: 10 per unit on top of the height.
+            albert.transform.position += Vector3.forward;
+            EngineLoop.Step(1);
+            Assert.Equal(1.5f + 10f, albert.GetCumulativeReward(diveReward) - before, 3);
+
+            // Back away: the retreat is not penalised, the height still pays.
+            before = albert.GetCumulativeReward(diveReward);
+            albert.transform.position -= Vector3.forward;
+            EngineLoop.Step(1);
+            Assert.Equal(1.5f, albert.GetCumulativeReward(diveReward) - before, 3);
+        }
+
+        [Fact]
+        public void PaddedObservationHandlerAddsItsZerosAfterTheOtherObservations()
+        {
+            var managers = FightPlatesBuild.Managers();
+            var roomGo = new GameObject("Room");
+            roomGo.SetActive(false);
+            roomGo.transform.SetParent(managers.transform, false);
+            roomGo.AddComponent<OneCubeRoom>().MaxTimerTime = 100f;
+            var albert = Cube("Albert", roomGo.transform, Vector3.zero);
+            albert.gameObject.AddComponent<PaddedObservationHandler>().paddedObservations = 3;
+            albert.gameObject.AddComponent<DiveHandler>(); // never grounded here: observes 1
+            albert.gameObject.SetActive(true);
+            roomGo.SetActive(true);
+
+            EngineLoop.Step(5);
+            Assert.Equal(new[] { 1f, 0f, 0f, 0f }, albert.LastObservations.Observations);
         }
     }
 }

@@ -14,10 +14,10 @@ public class ButtonPressReward : RewardModule
     private readonly System.Collections.Generic.HashSet<GALVOTIAAgentController> subscribedAgents = new();
 
     /// <summary>
-    /// Listens to the agent's room for target hits from its first attempt in a room on, once per
-    /// agent.
+    /// Listens to the agent's room for target hits from its first physics step in a room on, once
+    /// per agent (the first episode begins before the agent knows its room).
     /// </summary>
-    protected override void RewardAttemptStart(GALVOTIAAgentController a)
+    protected override void RewardFixedUpdate(GALVOTIAAgentController a)
     {
         if (a.roomController && subscribedAgents.Add(a))
             a.roomController.AgentEventSubscribe<TargetEventData>(data => OnTargetHit(a, data));

@@ -19,7 +19,8 @@ public class MovementRoom : RoomController
     protected override void OnEnable()
     {
         base.OnEnable();
-        PhasePublisher.Subscribe(Phases.AttemptEnd, OnRoomReset);
+        // At each attempt start, the first one included, once the agent stands on its spawn.
+        PhasePublisher.Subscribe(Phases.AttemptStart, OnRoomReset);
         // This handler is never removed in OnDisable, so a second enable adds it again.
         OnTargetHit += MoveTarget;
     }
@@ -27,7 +28,7 @@ public class MovementRoom : RoomController
     protected override void OnDisable()
     {
         base.OnDisable();
-        PhasePublisher.Unsubscribe(Phases.AttemptEnd, OnRoomReset);
+        PhasePublisher.Unsubscribe(Phases.AttemptStart, OnRoomReset);
     }
 
     private void OnRoomReset(RoomEventArgs args)

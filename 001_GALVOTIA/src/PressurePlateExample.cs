@@ -28,10 +28,12 @@ public class PressurePlateExample : PressurePlateBase
 
 	private void OnEnable()
 	{
-		PhasePublisher.Subscribe(Phases.AttemptEnd, OnAttemptEnd);
+		// Reset once the agents are back on their spawns: through the cooldown an agent still on the
+		// plate would press it again.
+		PhasePublisher.Subscribe(Phases.AttemptStart, OnAttemptStart);
 	}
 
-	private void OnAttemptEnd()
+	private void OnAttemptStart()
 	{
 		ResetPressurePlate();
 	}
@@ -90,6 +92,9 @@ public class PressurePlateExample : PressurePlateBase
 			GetComponent<Animator>().Play("UpPressurePlate");
 		}
 		TargetHit = false;
+		foreach (var target in roomController.Targets)
+			if (target.pressurePlateExample == this)
+				target.isHit = false;
 		GetComponent<Renderer>().material.color = startColor;
 		GetComponent<BoxCollider>().enabled = true;
 	}
