@@ -11,7 +11,7 @@ namespace GALVOTIA.Tests
 {
     /// <summary>
     /// Each test starts from an empty scene at time zero, as a freshly loaded Unity scene after a domain
-    /// reload: the game's static collections are emptied and its static object references cleared.
+    /// reload, with a fixed random seed: the game's static collections are emptied and its static object references cleared.
     /// </summary>
     public abstract class SceneTest : IDisposable
     {
@@ -19,6 +19,7 @@ namespace GALVOTIA.Tests
         {
             EngineLoop.Reset();
             ResetGameStatics();
+            UnityEngine.Random.InitState(1);
             Debug.unityLogger.logEnabled = false;
         }
 
