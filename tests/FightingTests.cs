@@ -16,9 +16,7 @@ namespace GALVOTIA.Tests
     /// <summary>Issue 11: fighting.</summary>
     public class FightingTests : SceneTest
     {
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance)
-                .SetValue(target, value);
+        private static void Set(object target, string field, object value) => CubeBuild.Set(target, field, value);
 
         /// <summary>A training fighting room under a RoomManager with Albert and Kai and their streak boxes.</summary>
         private static FightingRoomController Fight(out GALVOTIAAgentController albert, out GALVOTIAAgentController kai,

@@ -15,9 +15,7 @@ namespace GALVOTIA.Tests
     /// <summary>Issue 9: hide and seek (Video/V010, SeekerKillHidersDeathray).</summary>
     public class HideAndSeekTests : SceneTest
     {
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance)
-                .SetValue(target, value);
+        private static void Set(object target, string field, object value) => CubeBuild.Set(target, field, value);
 
         /// <summary>
         /// A hide-and-seek room under the managers, as the V010 scene holds it: three cube hiders

@@ -281,9 +281,7 @@ namespace GALVOTIA.Tests
             Assert.Equal(0, container.childCount);
         }
 
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public |
-                                             System.Reflection.BindingFlags.Instance).SetValue(target, value);
+        private static void Set(object target, string field, object value) => CubeBuild.Set(target, field, value);
 
         // Job 3
         [Fact]

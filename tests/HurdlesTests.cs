@@ -13,13 +13,9 @@ namespace GALVOTIA.Tests
     /// <summary>Issue 10: hurdles (Video/V011, HurdlesRewards, HurdlesRoomEndSequencer).</summary>
     public class HurdlesTests : SceneTest
     {
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance)
-                .SetValue(target, value);
+        private static void Set(object target, string field, object value) => CubeBuild.Set(target, field, value);
 
-        private static T Get<T>(object target, string field) =>
-            (T)target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance)
-                .GetValue(target);
+        private static T Get<T>(object target, string field) => CubeBuild.Get<T>(target, field);
 
         /// <summary>A hurdles room under a RoomManager with two humanoid runners, Albert ahead of Bailey.</summary>
         private static HurdlesRoomController Room(bool recording, out GALVOTIAAgentController albert, out GALVOTIAAgentController bailey,

@@ -16,9 +16,7 @@ namespace GALVOTIA.Tests
     /// <summary>Issue 12: pressure plates, ball and wheel abilities, mines, thrusters and bombs.</summary>
     public class PressurePlatesTests : SceneTest
     {
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance)
-                .SetValue(target, value);
+        private static void Set(object target, string field, object value) => CubeBuild.Set(target, field, value);
 
         [Fact]
         public void AMineKillsTheAgentThatTouchesIt()

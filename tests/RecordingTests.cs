@@ -36,9 +36,7 @@ namespace GALVOTIA.Tests
             if (Directory.Exists(replaysFolder)) Directory.Delete(replaysFolder, true);
         }
 
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                .SetValue(target, value);
+        private static void Set(object target, string field, object value) => CubeBuild.Set(target, field, value);
 
         /// <summary>What a recording scene holds.</summary>
         private class Scene

@@ -12,9 +12,7 @@ namespace GALVOTIA.Tests
     /// <summary>Issue 13: red light, green light (Video/V015, SquidGame*, v015*, MovementThresholdDetector).</summary>
     public class RedLightGreenLightTests : SceneTest
     {
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance)
-                .SetValue(target, value);
+        private static void Set(object target, string field, object value) => CubeBuild.Set(target, field, value);
 
         /// <summary>A v015 room under a RoomManager with a doll at +x and two humanoid runners.</summary>
         private static v015RoomController Room(out DollController doll, out GALVOTIAAgentController albert, out GALVOTIAAgentController bailey,

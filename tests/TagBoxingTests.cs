@@ -15,9 +15,7 @@ namespace GALVOTIA.Tests
     /// <summary>Area 12: tag, boxing, maze, movement and target rooms, built as a scene would hold them.</summary>
     public class TagBoxingTests : SceneTest
     {
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                .SetValue(target, value);
+        private static void Set(object target, string field, object value) => CubeBuild.Set(target, field, value);
 
         public override void Dispose()
         {
