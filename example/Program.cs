@@ -19,7 +19,6 @@ public static class Program
 {
     public static void Main()
     {
-        Debug.unityLogger.logEnabled = false;
         UnityEngine.Random.InitState(15);
 
         var managers = new GameObject("Managers");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -12,18 +13,38 @@ namespace GALVOTIA.Tests
     /// <summary>
     /// Each test starts from an empty scene at time zero, as a freshly loaded Unity scene after a domain
     /// reload, with a fixed random seed: the game's static collections are emptied and its static object references cleared.
+    /// The log is on: a test fails when the code logs an error or an exception that the test did not name with <see cref="ExpectError"/>.
     /// </summary>
     public abstract class SceneTest : IDisposable
     {
+        private readonly List<string> errors = new List<string>();
+        private readonly List<string> expectedErrors = new List<string>();
+
         protected SceneTest()
         {
             EngineLoop.Reset();
             ResetGameStatics();
             UnityEngine.Random.InitState(1);
-            Debug.unityLogger.logEnabled = false;
+            Debug.unityLogger.logEnabled = true;
+            Application.logMessageReceived += OnLog;
         }
 
-        public virtual void Dispose() => EngineLoop.Reset();
+        /// <summary>Names an error (a part of its text) that this test expects the code to log.</summary>
+        protected void ExpectError(string part) => expectedErrors.Add(part);
+
+        private void OnLog(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) errors.Add(condition);
+        }
+
+        public virtual void Dispose()
+        {
+            EngineLoop.Reset();
+            Application.logMessageReceived -= OnLog;
+            var unexpected = errors.Where(e => !expectedErrors.Any(e.Contains)).Distinct().ToList();
+            Assert.True(unexpected.Count == 0, "Logged: " + string.Join("\n", unexpected));
+            foreach (string part in expectedErrors) Assert.Contains(errors, e => e.Contains(part));
+        }
 
         private static void ResetGameStatics()
         {

@@ -393,9 +393,19 @@ public class GALVOTIAAgentController : Agent
         // Academy step can come before the room initializes its agents) is not counted.
         if(RoomManager.Instance.GlobalMimicLearningSettings.EnableMimicLearning)
             MimicLearning?.UpdateAttempt();
+    }
 
+    /// <summary>
+    /// Starts the agent's attempt: its room calls this at each AttemptStart, once the agent is
+    /// initialized, in its room and at its spawn.
+    /// </summary>
+    public void BeginAttempt()
+    {
         if (RewardManager.Instance.BypassRewardsForDebug)
             return;
+
+        // The last attempt's totals were sent at its end and read by the room's resets.
+        ClearTotalReward();
 
         // Retried here because the profile can be missing when the agent was initialized under the
         // debug bypass.
@@ -405,7 +415,7 @@ public class GALVOTIAAgentController : Agent
         DoHandleAttemptStarts();
         _rewardProfile?.RewardAttemptStart(this);
 
-        // FixedUpdate does nothing until the first episode has begun, so handlers and rewards get
+        // FixedUpdate does nothing until the first attempt has begun, so handlers and rewards get
         // no physics ticks before an attempt start.
         readyForFixedUpdate = true;
     }
@@ -812,10 +822,13 @@ public class GALVOTIAAgentController : Agent
             {
                 // Skip abilities that provide no heuristic value
                 var heuristicAction = abilityLink.Ability.Heuristics();
-                // -1 means the ability has no input; its slot is not written and the index does
-                // not advance, so later abilities move down a slot.
+                // -1 means the ability has no input; its slot is left unwritten and skipped.
                 if (Mathf.Approximately(heuristicAction, -1f))
+                {
+                    if (abilityLink.actionBufferType == ActionBufferType.Discrete) discreteBranchIndex++;
+                    else continuousIndex++;
                     continue;
+                }
 
                 // Distinguish branching by abilityLink.actionBufferType 
                 // (Discrete uses its own counter, Continuous uses its own counter)

@@ -62,7 +62,7 @@ namespace MEC
         public static float WaitUntilDone(CoroutineHandle otherCoroutine)
         {
             var other = Find(otherCoroutine);
-            if (other == null || current == null || other == current) return 0f;
+            if (other == null || current == null || other == current) return float.NaN; // not running: go on at once
             current.WaitingOn = other;
             return float.NaN;
         }
@@ -120,23 +120,25 @@ namespace MEC
             current = routine;
             try
             {
-                bool more;
-                try
+                do // NaN: go on at once, unless the routine now waits on another
                 {
-                    more = routine.Body.MoveNext();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                    more = false;
-                }
+                    bool more;
+                    try
+                    {
+                        more = routine.Body.MoveNext();
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                        more = false;
+                    }
 
-                if (routine.Done) return;
-                if (!more) { Finish(routine); return; }
-                if (routine.WaitingOn != null) return;
+                    if (routine.Done) return;
+                    if (!more) { Finish(routine); return; }
+                    if (routine.WaitingOn != null) return;
+                } while (float.IsNaN(routine.Body.Current));
 
-                float next = routine.Body.Current;
-                routine.ResumeAt = float.IsNaN(next) ? float.NegativeInfinity : next;
+                routine.ResumeAt = routine.Body.Current;
             }
             finally
             {
@@ -149,13 +151,12 @@ namespace MEC
             if (routine.Done) return;
             routine.Done = true;
             routine.WaitingOn = null;
-            foreach (var r in routines)
-            {
-                if (r.WaitingOn != routine) continue;
-                r.WaitingOn = null;
-                r.ResumeAt = float.NegativeInfinity;
-            }
             routines.Remove(routine);
+            foreach (var r in routines.FindAll(r => r.WaitingOn == routine))
+            {
+                r.WaitingOn = null;
+                Step(r); // a coroutine waiting on this one goes on right after it, in the same pass
+            }
         }
     }
 }

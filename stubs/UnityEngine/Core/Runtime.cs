@@ -29,9 +29,12 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static string persistentDataPath => Path.Combine(Path.GetTempPath(), "GALVOTIA");
         public static void Quit() { }
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        public static event LogCallback logMessageReceived;
+        internal static void RaiseLog(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
     }
 
-    internal enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public sealed class Logger
     {
@@ -45,8 +48,9 @@ namespace UnityEngine
         private static void Write(LogType type, object message)
         {
             string text = message?.ToString() ?? "Null";
-            if (unityLogger.logEnabled)
-                (type == LogType.Log ? Console.Out : Console.Error).WriteLine(type == LogType.Log ? text : $"{type}: {text}");
+            if (!unityLogger.logEnabled) return;
+            (type == LogType.Log ? Console.Out : Console.Error).WriteLine(type == LogType.Log ? text : $"{type}: {text}");
+            Application.RaiseLog(text, (message as Exception)?.StackTrace ?? "", type);
         }
 
         public static void Log(object message) => Write(LogType.Log, message);

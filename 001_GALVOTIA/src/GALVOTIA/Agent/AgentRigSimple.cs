@@ -71,7 +71,7 @@ namespace GALVOTIA.Agent {
             // 5) becomes (0, 90, 0).
             transform.rotation = Quaternion.Euler(0f, spawnData.SpawnRotation.y, 0f);
             // Grounding must be detected again after the teleport.
-            isGrounded = Agent.isGrounded = false;
+            isGrounded = false;
         }
     }
 }

@@ -114,6 +114,9 @@ namespace GALVOTIA.Scene.Helpers
 
         private void RaisePhase(Phases phase)
         {
+            if (phase == Phases.AttemptStart)
+                foreach (var agent in Room.Agents)
+                    agent.BeginAttempt();
             CurrentPhase = phase;
             PhasePublisher.RaiseEvent(phase, new RoomEventArgs(phase, Room));
         }
