@@ -473,7 +473,8 @@ public class GALVOTIAAgentController : Agent
 
         DoHandleAddObservations(sensor);
 
-        if (addingRewards)
+        // Like FixedUpdate, the profile waits for the agent's first attempt start.
+        if (addingRewards && readyForFixedUpdate)
             _rewardProfile.RewardObservation(this);
     }
 

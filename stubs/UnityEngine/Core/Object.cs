@@ -148,12 +148,27 @@ namespace UnityEngine
             return SerializedFieldCache[type] = list.ToArray();
         }
 
+        /// <summary>Whether Unity's serializer keeps a field of this type: primitives, enums, strings, Unity objects, Unity's structs,
+        /// [Serializable] types of the game's own, and one-level arrays and lists of those. Others (dictionaries, sets, delegates) it leaves alone.</summary>
+        private static bool UnitySerializes(Type t)
+        {
+            bool list = t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
+            if ((t.IsArray && t.GetArrayRank() == 1) || list)
+            {
+                Type e = list ? t.GetGenericArguments()[0] : t.GetElementType();
+                return !e.IsArray && !(e.IsGenericType && e.GetGenericTypeDefinition() == typeof(List<>)) && UnitySerializes(e);
+            }
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            if (t.IsArray || t.IsAbstract || t.IsInterface || typeof(Delegate).IsAssignableFrom(t) || t.FullName.StartsWith("System.")) return false;
+            return t.IsSerializable || (t.Namespace ?? "").StartsWith("UnityEngine");
+        }
+
         /// <summary>Fills null serialized fields as Unity's serializer does: empty strings, arrays and lists, new [Serializable] objects.</summary>
         internal static void FillSerializedDefaults(object target)
         {
             foreach (var f in SerializedFields(target.GetType()))
             {
-                if (f.GetValue(target) != null) continue;
+                if (f.GetValue(target) != null || !UnitySerializes(f.FieldType)) continue;
                 Type t = f.FieldType;
                 if (t == typeof(string)) f.SetValue(target, "");
                 else if (t.IsArray && t.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
@@ -168,7 +183,7 @@ namespace UnityEngine
         internal static void CopySerializedFields(object from, object to, Dictionary<object, object> map)
         {
             foreach (var f in SerializedFields(from.GetType()))
-                f.SetValue(to, CopyValue(f.GetValue(from), map));
+                if (UnitySerializes(f.FieldType)) f.SetValue(to, CopyValue(f.GetValue(from), map));
         }
 
         private static object CopyValue(object value, Dictionary<object, object> map)

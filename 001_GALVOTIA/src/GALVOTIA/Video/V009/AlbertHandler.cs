@@ -124,7 +124,7 @@ namespace GALVOTIA.Video.V009
                 return;
 
             // Find Albert Data //
-            if (AllAlbertData == null || AllAlbertData.Length == 0) { // empty while the room has not assigned its agents yet
+            if (AllAlbertData == null) {
                 FindAlberts();
             }
             if (AllAlbertData == null) return;
@@ -140,7 +140,7 @@ namespace GALVOTIA.Video.V009
 
             
             // Find Kai Data //
-            if (AllKaiData == null || AllKaiData.Length == 0) {
+            if (AllKaiData == null) {
                 FindKais();
             }
             if (AllKaiData == null) return;

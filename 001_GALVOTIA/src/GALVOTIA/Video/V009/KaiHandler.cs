@@ -66,7 +66,7 @@ namespace GALVOTIA.Video.V009
                 return;
                         
             // Find Albert Data //
-            if (AllAlbertData == null || AllAlbertData.Length == 0) {
+            if (AllAlbertData == null) {
                 FindAlberts();
             }
             if (AllAlbertData == null) return;
@@ -82,7 +82,7 @@ namespace GALVOTIA.Video.V009
 
             
             // Find Kai Data //
-            if (AllKaiData == null || AllKaiData.Length == 0) {
+            if (AllKaiData == null) {
                 FindKais();
             }
             if (AllKaiData == null) return;
