@@ -516,6 +516,7 @@ namespace GALVOTIA.Tests
         public void MimicLearningWithoutItsTrainingFolderLeavesTheAgentOnItsHeuristic()
         {
             Application.isEditor = true;
+            ExpectError("Training folder not found");
             try
             {
                 BuildRoom((rig, abilities) =>

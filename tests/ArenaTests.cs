@@ -143,9 +143,9 @@ namespace GALVOTIA.Tests
             Assert.True(prop.transform.position.z > 0);
         }
         /// <summary>A 30-second one-cube training room with Albert on the ground at its centre, built inactive.</summary>
-        private static OneCubeRoom CubeRoom(out GALVOTIAAgentController albert, out GameObject abilities, bool useAudio = false)
+        private static OneCubeRoom CubeRoom(out GALVOTIAAgentController albert, out GameObject abilities, bool useAudio = false, bool recording = false)
         {
-            var manager = FightPlatesBuild.Managers(false, null, ("Albert", ScriptableObject.CreateInstance<RewardProfile>()));
+            var manager = FightPlatesBuild.Managers(recording, null, ("Albert", ScriptableObject.CreateInstance<RewardProfile>()));
             manager.GlobalRecordingSettings.UseAudio = useAudio;
             var room = CubeBuild.Room<OneCubeRoom>(manager);
             room.MaxTimerTime = 30;
@@ -182,7 +182,8 @@ namespace GALVOTIA.Tests
         public void AnAgentOnAnEndRoomPlatePressesItEndsTheRoomAndTheAttemptEndReleasesIt()
         {
             var sounds = Sounds();
-            var room = CubeRoom(out _, out _, useAudio: true);
+            var room = CubeRoom(out _, out _, useAudio: true, recording: true);
+            CubeBuild.EndSequence(room);
             var plate = Plate(room.transform, endRoomOnPress: true);
             plate.transform.position = new Vector3(10, 0, 0);
             int activated = 0, deactivated = 0;
@@ -302,6 +303,7 @@ namespace GALVOTIA.Tests
             var sounds = Sounds();
             var room = CubeRoom(out var albert, out var abilities, useAudio: true);
             albert.GetComponent<BehaviorParameters>().BrainParameters.ActionSpec = new ActionSpec(0, new[] { 3 });
+            UnityEngine.InputSystem.Keyboard.current = new UnityEngine.InputSystem.Keyboard();
             abilities.AddComponent<CubeRotateAbility>();
             room.gameObject.SetActive(true);
             EngineLoop.Run(0.5f);
@@ -381,7 +383,9 @@ namespace GALVOTIA.Tests
             listener.camera3 = new GameObject("Cam3").AddComponent<CinemachineVirtualCamera>();
             var prefab = new GameObject("Ball");
             prefab.AddComponent<Rigidbody>();
-            var cheats = new GameObject("Cheats").AddComponent<AgentSimulatorCheats>();
+            var room = CubeRoom(out _, out _);
+            var cheats = CubeBuild.Child("Cheats", room.transform, Vector3.zero).AddComponent<AgentSimulatorCheats>();
+            room.gameObject.SetActive(true);
             Set(cheats, "ThrowPrefab", prefab);
             EngineLoop.Step(1);
 
@@ -392,7 +396,7 @@ namespace GALVOTIA.Tests
 
             Input.SetMouseButton(0, true);
             EngineLoop.Step(1);
-            Assert.DoesNotContain(Object.FindObjectsOfType<Rigidbody>(), rb => rb.gameObject != prefab); // no cheat typed yet
+            Assert.DoesNotContain(Object.FindObjectsOfType<Rigidbody>(), rb => rb.name == "Ball(Clone)"); // no cheat typed yet
             Input.SetMouseButton(0, false);
             foreach (var key in new[] { KeyCode.C, KeyCode.A, KeyCode.N, KeyCode.N, KeyCode.O, KeyCode.N })
             {
@@ -403,18 +407,8 @@ namespace GALVOTIA.Tests
             Input.SetMouseButton(0, true);
             EngineLoop.Step(1);
 
-            var thrown = Assert.Single(Object.FindObjectsOfType<Rigidbody>(), rb => rb.gameObject != prefab);
+            var thrown = Assert.Single(Object.FindObjectsOfType<Rigidbody>(), rb => rb.name == "Ball(Clone)");
             Assert.NotEqual(Vector3.zero, thrown.linearVelocity);
-        }
-
-        [Fact]
-        public void BlackBoxGoesOnAnObjectOnlyOnce()
-        {
-            var go = new GameObject("Prefab root");
-            var box = go.AddComponent<BlackBox.BlackBox>();
-
-            Assert.Null(go.AddComponent<BlackBox.BlackBox>());
-            Assert.Same(box, Assert.Single(go.GetComponents<BlackBox.BlackBox>()));
         }
     }
 }

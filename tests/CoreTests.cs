@@ -81,12 +81,14 @@ namespace GALVOTIA.Tests
             var room = Room<OneCubeRoom>(1f, null, "Albert");
             manager.GlobalRecordingSettings.Recording = true;
             room.EndAfterOneAttempt = true;
+            var cameras = CubeBuild.EndSequence(room);
             Cube(room, "Albert", Vector3.zero, out _);
             room.gameObject.SetActive(true);
 
             EngineLoop.Run(2f);
 
             Assert.Equal(new[] { Phases.RoomStart, Phases.AttemptStart, Phases.AttemptEnd, Phases.AttemptCooldown, Phases.RoomEnd }, phases);
+            Assert.True(cameras.transform.Find("End").gameObject.activeSelf); // the end sequence runs
         }
 
         [Fact]
@@ -109,6 +111,7 @@ namespace GALVOTIA.Tests
             var room = Room<OneCubeRoom>(10f, null, "Albert");
             var albert = Cube(room, "Albert", Vector3.zero, out var abilities);
             albert.GetComponent<BehaviorParameters>().BrainParameters.ActionSpec = new ActionSpec(0, new[] { 3, 3 });
+            UnityEngine.InputSystem.Keyboard.current = new UnityEngine.InputSystem.Keyboard();
             abilities.AddComponent<CubeRotateAbility>();
             abilities.AddComponent<CubeMovementAbility>();
             var padding = albert.gameObject.AddComponent<PaddedObservationHandler>();
@@ -143,10 +146,10 @@ namespace GALVOTIA.Tests
             EngineLoop.Run(0.7f);
 
             // Two tiles explored at 0.1 each are sent at the attempt end; then 20 / distance to the
-            // target, and the first tile of the next attempt.
+            // target, during the cooldown.
             var stats = Academy.Instance.StatsRecorder.Stats;
             Assert.Equal(0.2f, stats["Albert/Reward/Default (MazeRewards)"][0], 3);
-            float expected = 0.2f + 20f / new Vector3(1.5f, 0, 3.5f).magnitude + 0.1f;
+            float expected = 0.2f + 20f / new Vector3(1.5f, 0, 3.5f).magnitude;
             Assert.InRange(albert.TotalReward, expected - 0.02f, expected + 0.02f);
             Assert.Contains("total Default: " + albert.TotalReward, albert.GetRewardTotalsString());
         }

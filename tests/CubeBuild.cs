@@ -1,6 +1,8 @@
 using System;
 using System.Reflection;
 using GALVOTIA.Agent;
+using GALVOTIA.Scene;
+using GALVOTIA.Scene.Helpers;
 using GALVOTIA.Utils.Scene;
 using TMPro;
 using Unity.MLAgents.Policies;
@@ -140,6 +142,17 @@ namespace GALVOTIA.Tests
             ball.AddComponent<Rigidbody>();
             ball.AddComponent<SphereCollider>().radius = 0.25f;
             return ball;
+        }
+
+        /// <summary>What a recording room holds for its end: the default end sequencer, its floor and its start and end cameras.</summary>
+        public static RoomCameraHelper EndSequence(RoomController room)
+        {
+            room.gameObject.AddComponent<DefaultRoomEndSequencer>();
+            Child("Floor", room.transform, Vector3.zero).AddComponent<FloorOpener>();
+            var cameras = Child("Cameras", room.transform, Vector3.zero).AddComponent<RoomCameraHelper>();
+            Set(cameras, "roomStartCameraContainer", Child("Start", cameras.transform, Vector3.zero));
+            Set(cameras, "roomEndCameraContainer", Child("End", cameras.transform, Vector3.zero));
+            return cameras;
         }
 
         public static TMP_Text Text(Transform parent) => Child("Text", parent, Vector3.zero).AddComponent<TextMeshProUGUI>();

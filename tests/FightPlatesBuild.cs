@@ -74,7 +74,7 @@ namespace GALVOTIA.Tests
                 limbGo.AddComponent<ConfigurableJoint>();
                 var limb = limbGo.AddComponent<HumanoidLimb>();
                 limb.IsMainLimb = true;
-                limb.LimbType = limbNames[i].StartsWith("Foot") ? LimbType.Foot : limbNames[i] == "Chest" ? LimbType.Body : limb.LimbType;
+                limb.LimbType = limbNames[i].StartsWith("Foot") ? LimbType.Foot : limbNames[i] == "Chest" ? LimbType.Body : limbNames[i] == "Head" ? LimbType.Head : limb.LimbType;
                 bodies.Add(rb);
                 previous = rb;
             }

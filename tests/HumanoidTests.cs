@@ -276,7 +276,7 @@ namespace GALVOTIA.Tests
             Assert.Equal(rig.Limbs[0].name + "(Clone)", copy.name);
 
             // With its only agent dead the fight ends, and the next attempt start clears the copies.
-            EngineLoop.Step(2);
+            EngineLoop.Run(0.6f);
             Assert.Equal(Phases.AttemptStart, agent.roomController.PhaseController.CurrentPhase);
             Assert.Equal(0, container.childCount);
         }
@@ -461,6 +461,7 @@ namespace GALVOTIA.Tests
             footL.Joint.targetRotation = Quaternion.Euler(5, 0, 0);
 
             // In name order Chest takes none and Foot_L needs three.
+            ExpectError("Action array mismatch");
             agent.GetComponentInChildren<HumanoidJointController>().ActivateContinuous(new float[2] { 1f, 1f });
 
             Assert.Equal(Quaternion.Euler(5, 0, 0), footL.Joint.targetRotation);

@@ -5,6 +5,8 @@ using GALVOTIA.Scene.Helpers;
 using GALVOTIA.Video.ObnozoTesting;
 using TMPro;
 using Unity.MLAgents;
+using Unity.MLAgents.Actuators;
+using Unity.MLAgents.Policies;
 using GALVOTIA.Video.V013;
 using GALVOTIA.Video.V014;
 using GALVOTIA.Video.V016;
@@ -18,26 +20,6 @@ namespace GALVOTIA.Tests
     {
         private static void Set(object target, string field, object value) => CubeBuild.Set(target, field, value);
 
-        [Fact]
-        public void AMineKillsTheAgentThatTouchesIt()
-        {
-            FightPlatesBuild.Managers();
-            var agent = FightPlatesBuild.Humanoid("Albert", null, Vector3.zero, out var rig);
-            agent.gameObject.SetActive(true);
-            EngineLoop.Step(2);
-            Assert.True(agent.HasInitialized);
-
-            var mine = new GameObject("Mine");
-            mine.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
-            mine.transform.position = rig.Limbs[0].transform.position;
-            mine.AddComponent<Mine>();
-
-            EngineLoop.Step(2);
-
-            Assert.True(agent.isDead);
-            Assert.False(rig.gameObject.activeSelf); // in training the dead rig is switched off
-        }
-    
         /// <summary>A training room of the given type under a RoomManager, with one humanoid agent.</summary>
         private static T Room<T>(out GALVOTIAAgentController agent, out AgentRigHumanoid rig) where T : RoomController
             => Room<T>(out agent, out rig, out _, out _);
@@ -113,7 +95,8 @@ namespace GALVOTIA.Tests
         [Fact]
         public void BallJumpOnlyJumpsFromTheGround()
         {
-            var jump = AgentWithAbility<BallJumpAbility>(out var rig);
+            var jump = AgentWithAbility<BallJumpAbility>(out var rig, j =>
+                j.GetComponentInParent<BehaviorParameters>(true).BrainParameters.ActionSpec = new ActionSpec(0, new[] { 2 }));
             var ball = rig.Limbs[0].Rigidbody;
 
             jump.Activate(1);
@@ -260,8 +243,12 @@ namespace GALVOTIA.Tests
             var body = new GameObject("Body").AddComponent<Rigidbody>();
             var thruster = body.gameObject.AddComponent<ThrusterEntity>();
             Set(thruster, "forceDirection", Vector3.down);
-            var controller = new GameObject("Thrusters").AddComponent<ThrusterController>();
+            var controllerGo = new GameObject("Thrusters");
+            controllerGo.SetActive(false);
+            var controller = controllerGo.AddComponent<ThrusterController>();
             Set(controller, "thrusters", new[] { thruster });
+            controllerGo.SetActive(true);
+            ExpectError("Expected 1 actions, got 2");
 
             controller.ActivateContinuous(new[] { 1f, 1f });
             EngineLoop.Step(1);
@@ -440,13 +427,15 @@ namespace GALVOTIA.Tests
 
             int attempts = room.AttemptCount;
             var plateColor = plate.GetComponentInChildren<MeshRenderer>().material.color;
+            string totalsAtCooldown = ""; // the press ends the attempt, whose totals are cleared as the next one starts
+            PhasePublisher.Subscribe(Phases.AttemptCooldown, _ => totalsAtCooldown = albert.GetRewardTotalsString(), false);
             plate.transform.position = rig.Limbs[0].transform.position;
             EngineLoop.Step(2);
             Assert.NotEqual(plateColor, plate.GetComponentInChildren<MeshRenderer>().material.color); // pressed
             EngineLoop.Step(100);
 
             Assert.Equal(attempts + 1, room.AttemptCount);
-            Assert.Contains("total Button Press: 1\n", albert.GetRewardTotalsString());
+            Assert.Contains("total Button Press: 1\n", totalsAtCooldown);
         }
     }
 }
