@@ -309,6 +309,7 @@ namespace GALVOTIA.Tests
             EngineLoop.Step(5);
             var targetHandler = albert.GetHandlerOfType<TargetHandler>();
             Near(Vector3.forward, targetHandler.TargetDirectionVector);
+            Assert.Equal(0f, albert.GetCumulativeReward(movement), 3); // seeded at the first attempt start: standing still pays nothing
 
             // One unit toward the target: MovementReward pays 2 per unit, MovementHandler heads forward.
             float before = albert.GetCumulativeReward(movement);
@@ -325,6 +326,12 @@ namespace GALVOTIA.Tests
             // 5 units left at 60 s over the first 10 units, plus 2 s to turn: 32 s, from the first attempt on.
             Assert.Equal(32f, CubeBuild.Get<float>(room, "timerTimeRemaining"), 2);
             Assert.False(room.Targets[0].isHit);
+
+            // After a respawn the first step measures from the spawn: standing still pays nothing.
+            room.Helper.ResetAttempt();
+            while (room.CurrentPhase != Phases.AttemptStart) EngineLoop.Step();
+            EngineLoop.Step(1);
+            Assert.Equal(0f, albert.GetCumulativeReward(movement), 3);
         }
 
         [Fact]
@@ -363,6 +370,10 @@ namespace GALVOTIA.Tests
             EngineLoop.Run(0.5f);
             Assert.Equal(0.2f, albert.GetTotalRewardValue(maze, "Default"), 4);
             Assert.True(albert.GetHandlerOfType<MazeHandler>().tilesExplored.ContainsKey(new Vector2Int(2, -1)));
+
+            // A target hit in the first attempt pays the maze's 10.
+            roomGo.GetComponent<OneCubeRoom>().AgentEventPublish(new TargetEventData(1f, 0, "Albert"));
+            Assert.Equal(10.2f, albert.GetCumulativeReward(), 3);
         }
 
         [Fact]
@@ -463,6 +474,14 @@ namespace GALVOTIA.Tests
             albert.transform.position -= Vector3.forward;
             EngineLoop.Step(1);
             Assert.Equal(1.5f, albert.GetCumulativeReward(diveReward) - before, 3);
+
+            // The attempt ends in the air; the next one starts on the ground with no dive, so walking pays nothing.
+            room.Helper.ResetAttempt();
+            while (room.CurrentPhase != Phases.AttemptStart) EngineLoop.Step();
+            albert.transform.position += Vector3.forward * 2;
+            EngineLoop.Step(1);
+            Assert.False(dive.IsDiving);
+            Assert.Equal(0f, albert.GetCumulativeReward(diveReward), 3);
         }
 
         [Fact]

@@ -284,6 +284,8 @@ namespace GALVOTIA.Agent.Humanoid
             orientationObject = new GameObject("Orientation Obj");
             orientationObject.transform.parent = gameObject.transform;
             orientationObject.transform.parent = transform.transform;
+            // Placed at once, so the main transform is on the body before the first physics step.
+            CalculateOrientationObjTransform();
 
             humanoidExplodeController = GetComponent<HumanoidExplodeController>();
             // The explode controller is initialized only in recording sessions. ExplodeAllLimbs
@@ -424,6 +426,8 @@ namespace GALVOTIA.Agent.Humanoid
             // This runs after activation. The limbs are children, so they move and yaw with the
             // root. Only the Y component of the spawn rotation is used.
             transform.SetPositionAndRotation(spawnData.SpawnPosition, Quaternion.Euler(0, spawnData.SpawnRotation.y, 0));
+            // The main transform follows at once, so the next attempt starts from the spawn.
+            CalculateOrientationObjTransform();
         }
         
         public void ValidateLimbs()

@@ -105,7 +105,7 @@ namespace GALVOTIA.Scene.Helpers
             if (resetImmediately)
                 FinishCooldown();
             else
-                Timing.RunCoroutine(_AttemptCooldown());
+                Timing.RunCoroutine(_AttemptCooldown(), Segment.FixedUpdate);
         }
 
         #endregion
@@ -114,11 +114,12 @@ namespace GALVOTIA.Scene.Helpers
 
         private void RaisePhase(Phases phase)
         {
+            CurrentPhase = phase;
+            PhasePublisher.RaiseEvent(phase, new RoomEventArgs(phase, Room));
+            // The agents' attempts begin once the room has set the attempt up (targets, resets).
             if (phase == Phases.AttemptStart)
                 foreach (var agent in Room.Agents)
                     agent.BeginAttempt();
-            CurrentPhase = phase;
-            PhasePublisher.RaiseEvent(phase, new RoomEventArgs(phase, Room));
         }
 
         /// <summary>
