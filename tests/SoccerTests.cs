@@ -3,6 +3,8 @@ using GALVOTIA.Agent;
 using GALVOTIA.Agent.Abilities;
 using GALVOTIA.Video.V009;
 using Unity.MLAgents;
+using Unity.MLAgents.Actuators;
+using Unity.MLAgents.Policies;
 using Unity.MLAgents.Sensors;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -53,9 +55,9 @@ namespace GALVOTIA.Tests
             EngineLoop.Step(10);
         }
 
-        private SoccerGoal Goal(string name, GALVOTIAAgentInfo team, GALVOTIAAgentInfo defending)
+        private SoccerGoal Goal(string name, GALVOTIAAgentInfo team, GALVOTIAAgentInfo defending, Transform field = null)
         {
-            var go = Child(name, room.transform, Vector3.zero);
+            var go = Child(name, field ?? room.transform, Vector3.zero);
             go.AddComponent<Rigidbody>().isKinematic = true;
             var goal = go.AddComponent<SoccerGoal>();
             Set(goal, "Team", team);
@@ -100,7 +102,7 @@ namespace GALVOTIA.Tests
         /// <summary>
         /// What a soccer cube carries: the soccer and team handlers, a grounded detector and a kick
         /// trigger on the rig, and the move, rotate, dash, kick (with its three values) and
-        /// communicate abilities.
+        /// communicate abilities, with the behaviour's action spec in their order.
         /// </summary>
         private static void Soccer(GALVOTIAAgentController agent, GameObject abilities)
         {
@@ -124,6 +126,8 @@ namespace GALVOTIA.Tests
                 Child("Kick " + type, abilities.transform, Vector3.zero).AddComponent<KickValues>().type = type;
             var communicate = abilities.AddComponent<SoccerCommunicate>();
             communicate.communicationColliderGameObject = Child("Communication", rig, Vector3.zero);
+            // Discrete: move 2, rotate 3, dash 4, kick 2, communicate 2; continuous: the three kick values.
+            agent.GetComponent<BehaviorParameters>().BrainParameters.ActionSpec = new ActionSpec(3, new[] { 2, 3, 4, 2, 2 });
         }
 
         private void BuildEquippedField(RewardProfile profile = null)
@@ -258,8 +262,8 @@ namespace GALVOTIA.Tests
         [Fact]
         public void BallCountsPassesAndStealsIntoTheRoomsTracker()
         {
-            BuildField();
-            var second = Cube(albertInfo, room.transform, new Vector3(0, 0, 8), out _);
+            GALVOTIAAgentController second = null; // a second Albert on the field from the start
+            BuildField((agent, _) => second ??= Cube(albertInfo, room.transform, new Vector3(0, 0, 8), out _));
             ball.OnReset();
             room.soccerEnvironmentCustomDataTracker.ResetCustomData();
 
@@ -384,7 +388,13 @@ namespace GALVOTIA.Tests
             Set(room, "room2Camera", room2Camera);
             room.transitionStackedCamera = new GameObject("Stacked Camera").AddComponent<Camera>();
             room.room2Ceiling = new GameObject("Room 2 Ceiling");
-            room.secondRoom = new GameObject("Room 2").AddComponent<SoccerRoom>();
+            // Room two is a field of its own, with its goals.
+            var room2 = new GameObject("Room 2");
+            room2.SetActive(false);
+            room.secondRoom = room2.AddComponent<SoccerRoom>();
+            Goal("Room 2 Albert Goal", albertInfo, kaiInfo, room2.transform);
+            Goal("Room 2 Kai Goal", kaiInfo, albertInfo, room2.transform);
+            room2.SetActive(true);
             room.timeToWaitToMoveCamera = 0.5f;
             room.timeInDarkness = 0.5f;
             room.lightTurnOnDuration = 0.5f;
@@ -465,10 +475,14 @@ namespace GALVOTIA.Tests
             move.Activate(CubeMovementSoccer.NONE);
             Assert.Equal(0f, rb.linearVelocity.magnitude, 2);
 
-            // Off the ground the last grounded value is repeated, whatever is asked.
-            move.Activate(CubeMovementSoccer.FORWARD);
+            // Off the ground the last grounded value is repeated, whatever is asked: Albert holds
+            // his forward key (his own action each step) until he leaves the ground, then lets go.
+            Keyboard.current.wKey.SetPressed(true);
+            EngineLoop.Step(1);
             rb.position += Vector3.up * 5;
             albert.Rig.transform.position = rb.position;
+            EngineLoop.Step(1);
+            Keyboard.current.wKey.SetPressed(false);
             EngineLoop.Step(1);
             Assert.False(albert.isGrounded);
             move.Activate(CubeMovementSoccer.NONE);
@@ -508,6 +522,7 @@ namespace GALVOTIA.Tests
                 mover = abilities.AddComponent<MoveTargetAbility>();
                 mover.objectToMove = target;
                 mover.axis = MoveTargetAbility.Axis.X;
+                agent.GetComponent<BehaviorParameters>().BrainParameters.ActionSpec = new ActionSpec(0, new[] { 3 });
                 Child("Canvas", abilities.transform, Vector3.one).AddComponent<Canvas>();
             });
 

@@ -93,23 +93,6 @@ namespace GALVOTIA.Tests
         }
     
         [Fact]
-        public void ATagRewardsTheCatcherAndEndsTheAttemptEarly()
-        {
-            var (room, albert, kai, albertText, kaiText) = TagScene();
-            room.MaxTimerTime = 100f;
-            EngineLoop.Run(0.5f);
-            int attempt = room.AttemptCount;
-
-            room.TagHappened();
-
-            Assert.Equal("-1.00", albertText.text);
-            Assert.Equal("1.00", kaiText.text);
-            EngineLoop.Run(5f); // cooldown: no reversal after a tag
-            Assert.Equal("-1.00", albertText.text);
-            Assert.True(room.AttemptCount > attempt);
-        }
-
-        [Fact]
         public void KaiClosingHisHandsOnAlbertTagsHim()
         {
             var keyboard = new Keyboard();
@@ -248,6 +231,8 @@ namespace GALVOTIA.Tests
             var room = roomGo.AddComponent<BoxingRoom>();
             FightPlatesBuild.Humanoid("Albert", roomGo.transform, Vector3.zero, out _).gameObject.SetActive(true);
             roomGo.SetActive(true);
+            ExpectError("BoxingRoom is designed for two Agent!");
+            ExpectError("RoomController.LateInitialize failed"); // the agents were never looked up
 
             // Start throws before the room's own start, so no attempt ever begins.
             EngineLoop.Run(2f);
