@@ -73,6 +73,9 @@ namespace GALVOTIA.Tests
             hand.AddComponent<BoxCollider>().isTrigger = true;
             hand.AddComponent<AgentInteractionTrigger>();
             hand.AddComponent<DodgeballGrabAndThrowAbility>();
+            // Discrete: movement 3, grab & throw 3.
+            agent.GetComponent<Unity.MLAgents.Policies.BehaviorParameters>().BrainParameters.ActionSpec =
+                new Unity.MLAgents.Actuators.ActionSpec(0, new[] { 3, 3 });
             return agent;
         }
 
@@ -241,7 +244,8 @@ namespace GALVOTIA.Tests
         [Fact]
         public void RollingVisualTurnsTheModelTowardsWhereTheBallRolls()
         {
-            var ballGo = new GameObject("Ball");
+            BuildCourt(); // the ball rolls in a room, whose phases it follows
+            var ballGo = Child("Rolling Ball", room.transform, Vector3.zero); // no collider: touches nothing
             var rb = ballGo.AddComponent<Rigidbody>();
             var model = Child("Model", ballGo.transform, Vector3.zero);
             Set(ballGo.AddComponent<RollingBehavior>(), "soccerBallModel", model.transform);
@@ -254,7 +258,8 @@ namespace GALVOTIA.Tests
             Assert.Equal(0f, model.transform.up.z, 3);
 
             // Without its model the behaviour turns itself off.
-            var bare = new GameObject("Bare").AddComponent<RollingBehavior>();
+            ExpectError("RollingBehavior: Soccer Ball Model is not assigned.");
+            var bare = Child("Bare", room.transform, Vector3.zero).AddComponent<RollingBehavior>();
             EngineLoop.Step(1);
             Assert.False(bare.enabled);
         }
