@@ -97,6 +97,32 @@ namespace GALVOTIA.Tests
             Assert.Equal(0f, rb.linearVelocity.z, 3);
             Assert.Equal(albert.turnSpeed * Time.fixedDeltaTime, rb.angularVelocity.y, 3);
             Assert.InRange(rb.transform.eulerAngles.y, 30f, 90f);
+
+            // Respawned on the same floor for the next attempt, the cube is still grounded and walks.
+            keyboard.dKey.SetPressed(false);
+            room.Helper.ResetAttempt();
+            while (room.CurrentPhase != Phases.AttemptStart) EngineLoop.Step();
+            keyboard.wKey.SetPressed(true);
+            EngineLoop.Step(5);
+            Assert.Equal(albert.moveSpeed, new Vector3(rb.linearVelocity.x, 0, rb.linearVelocity.z).magnitude, 3);
+        }
+
+        // Job 1: an ability with no key keeps its slot, so the movement key lands in the movement slot.
+        [Fact]
+        public void AnAbilityWithoutAKeyKeepsItsHeuristicSlot()
+        {
+            BuildRoom((rig, abilities) =>
+            {
+                abilities.AddComponent<LongJump>();
+                abilities.AddComponent<CubeMovementAbility>();
+            }, new[] { 2, 3 });
+
+            keyboard.wKey.SetPressed(true);
+            EngineLoop.Step(5);
+
+            Assert.Equal(0, albert.LastActions.DiscreteActions[0]);
+            Assert.Equal(1, albert.LastActions.DiscreteActions[1]);
+            Assert.Equal(albert.moveSpeed, rb.linearVelocity.z, 3);
         }
 
         // Job 1: the dodgeball turn, driven by the policy's action.

@@ -152,6 +152,10 @@ namespace GALVOTIA.Tests
             float expected = 0.2f + 20f / new Vector3(1.5f, 0, 3.5f).magnitude;
             Assert.InRange(albert.TotalReward, expected - 0.02f, expected + 0.02f);
             Assert.Contains("total Default: " + albert.TotalReward, albert.GetRewardTotalsString());
+
+            // The second attempt's stat holds that attempt's own rewards only: its one tile.
+            EngineLoop.Run(1.4f);
+            Assert.Equal(0.1f, stats["Albert/Reward/Default (MazeRewards)"][1], 3);
         }
 
         [Fact]
