@@ -82,7 +82,11 @@ namespace GALVOTIA.Tests
         [Fact]
         public void ALethalBallKillsItsTargetEndsTheAttemptAndUpdatesTheWinPercentages()
         {
-            BuildCourt();
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile.rewardModules.Add(ScriptableObject.CreateInstance<DodgeballRewards>());
+            BuildCourt(profile);
+            string albertTotals = "";
+            PhasePublisher.Subscribe(Phases.AttemptCooldown, _ => albertTotals = albert.GetRewardTotalsString(), false);
             var grabbable = ball.GetComponent<Grabbable>();
             grabbable.Grab(albert);
             grabbable.Release();
@@ -90,6 +94,9 @@ namespace GALVOTIA.Tests
 
             ball.transform.position = kai.transform.position;
             EngineLoop.Step(2);
+
+            // The hit that ended the attempt is paid to Albert at its end: 1 + 2 x 0.1.
+            Assert.Contains("total Hit Reward: 1.2", albertTotals);
 
             // Kai died, so the attempt ended with Albert the winner (and the next one began).
             Assert.Equal("100%", albertWins.text);
