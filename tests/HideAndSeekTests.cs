@@ -5,6 +5,8 @@ using GALVOTIA.Agent;
 using GALVOTIA.Agent.Abilities;
 using GALVOTIA.Video.V010;
 using TMPro;
+using Unity.MLAgents.Actuators;
+using Unity.MLAgents.Policies;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
@@ -133,13 +135,20 @@ namespace GALVOTIA.Tests
             Assert.True(kai.isDead);
         }
 
-        /// <summary>What each V010 agent carries: movement and grab, its handlers and its noise module.</summary>
+        /// <summary>
+        /// What each V010 agent carries: movement and grab (its action spec and the interaction trigger in
+        /// front that grabbing reads), its handlers and its noise module.
+        /// </summary>
         private static void Equip(GALVOTIAAgentController agent, GameObject abilities)
         {
             abilities.AddComponent<CubeMovementAbility>();
             abilities.AddComponent<GrabAbility>();
+            agent.GetComponent<BehaviorParameters>().BrainParameters.ActionSpec = new ActionSpec(0, new[] { 3, 2 });
             agent.gameObject.AddComponent<HideAndSeekHandler>();
             var rig = agent.GetComponentInChildren<AgentRigSimple>(true).transform;
+            var front = CubeBuild.Child("Interaction Trigger", rig, new Vector3(0, 0, 0.75f));
+            front.AddComponent<BoxCollider>().isTrigger = true;
+            front.AddComponent<AgentInteractionTrigger>();
             if (agent.AgentName == "Kai")
             {
                 agent.gameObject.AddComponent<SeekerHandler>();
@@ -201,6 +210,7 @@ namespace GALVOTIA.Tests
             {
                 Equip(agent, abilities);
                 abilities.AddComponent<JumpAbility>();
+                agent.GetComponent<BehaviorParameters>().BrainParameters.ActionSpec = new ActionSpec(0, new[] { 3, 2, 2 });
             }, rewards);
             EngineLoop.Run(1.2f); // the seeker's cone opens after its pause
             var albert = hiders[0];
@@ -285,7 +295,8 @@ namespace GALVOTIA.Tests
         [Fact]
         public void TheDetectorNamesTheLoudestAndTheQuietestAgent()
         {
-            FightPlatesBuild.Managers();
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            FightPlatesBuild.Managers(false, null, ("Albert", profile), ("Bailey", profile), ("Kai", profile));
             var albert = FightPlatesBuild.Humanoid("Albert", null, Vector3.zero, out _);
             var bailey = FightPlatesBuild.Humanoid("Bailey", null, Vector3.right * 5, out _);
             var kai = FightPlatesBuild.Humanoid("Kai", null, Vector3.right * -5, out _);
@@ -312,6 +323,7 @@ namespace GALVOTIA.Tests
         public void FreezeLocksTheGrabbedObjectForTheTeamAndItsShadowFollows()
         {
             FightPlatesBuild.Managers();
+            Keyboard.current = new Keyboard(); // the grab and freeze heuristics read it
             new GameObject("Sounds").AddComponent<SoundProfile>();
             var roomGo = new GameObject("Room");
             roomGo.SetActive(false);
@@ -375,8 +387,13 @@ namespace GALVOTIA.Tests
             Assert.Equal(0.51f, shadow.transform.position.y, 2);
         }
 
+        /// <summary>Grab and freeze, with their action spec and the interaction trigger grabbing reads.</summary>
         private static GrabAbility Abilities(GALVOTIAAgentController agent, out FreezeAbility freeze)
         {
+            agent.GetComponent<BehaviorParameters>().BrainParameters.ActionSpec = new ActionSpec(0, new[] { 2, 3 });
+            var hand = CubeBuild.Child("Interaction Trigger", agent.GetComponentInChildren<GALVOTIA.Agent.Humanoid.AgentRigHumanoid>(true).transform, Vector3.zero);
+            hand.AddComponent<BoxCollider>().isTrigger = true;
+            hand.AddComponent<AgentInteractionTrigger>();
             var abilities = agent.GetComponentInChildren<AgentAbilityController>(true).transform;
             var grabGo = new GameObject("Grab");
             grabGo.transform.SetParent(abilities, false);
