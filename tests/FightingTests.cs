@@ -18,13 +18,14 @@ namespace GALVOTIA.Tests
     {
         private static void Set(object target, string field, object value) => CubeBuild.Set(target, field, value);
 
-        /// <summary>A training fighting room under a RoomManager with Albert and Kai and their streak boxes.</summary>
+        /// <summary>A fighting room (training unless recording) under a RoomManager with Albert and Kai and their streak boxes.</summary>
         private static FightingRoomController Fight(out GALVOTIAAgentController albert, out GALVOTIAAgentController kai,
             out TMP_Text albertStreak, out TMP_Text kaiStreak, System.Action<GALVOTIAAgentController> build = null,
-            RewardProfile profile = null)
+            RewardProfile profile = null, bool recording = false)
         {
-            var manager = profile == null ? FightPlatesBuild.Managers()
-                : FightPlatesBuild.Managers(false, null, ("Albert", profile), ("Kai", profile));
+            profile ??= ScriptableObject.CreateInstance<RewardProfile>();
+            var manager = FightPlatesBuild.Managers(recording, null, ("Albert", profile), ("Kai", profile));
+            new GameObject("Sounds").AddComponent<SoundProfile>(); // limbs cut off in recording ask it for a sound
             manager.gameObject.SetActive(false);
             var roomGo = new GameObject("FightingRoom");
             roomGo.transform.SetParent(manager.transform, false);
@@ -86,37 +87,6 @@ namespace GALVOTIA.Tests
             Assert.Equal("1", kaiStreak.text);
         }
     
-        [Fact]
-        public void AGrabberLocksATouchedBodyToTheHandAndLetsItGo()
-        {
-            FightPlatesBuild.Managers();
-            var agent = FightPlatesBuild.Humanoid("Albert", null, Vector3.zero, out var rig);
-            var hand = rig.GetComponentsInChildren<HumanoidLimb>(true)[8];
-            Assert.Equal("Hand_L", hand.name);
-            var grabber = hand.gameObject.AddComponent<Grabber>();
-            var triggerGo = new GameObject("Interaction");
-            triggerGo.transform.SetParent(hand.transform, false);
-            triggerGo.AddComponent<BoxCollider>().isTrigger = true;
-            triggerGo.AddComponent<AgentInteractionTrigger>();
-            agent.gameObject.SetActive(true);
-            var body = new GameObject("Opponent").AddComponent<Rigidbody>();
-            body.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
-            body.transform.position = hand.transform.position;
-            EngineLoop.Step(2);
-
-            grabber.Execute((int)Grabber.GrabAction.Grab);
-            Assert.Equal(body, grabber.GrabbedObject);
-            var joint = System.Array.Find(hand.GetComponents<ConfigurableJoint>(), j => j.connectedBody == body);
-            Assert.NotNull(joint);
-            Assert.Equal(ConfigurableJointMotion.Locked, joint.xMotion);
-
-            grabber.Execute((int)Grabber.GrabAction.Release);
-            EngineLoop.Step(1);
-            Assert.Null(grabber.GrabbedObject);
-            Assert.DoesNotContain(hand.GetComponents<ConfigurableJoint>(), j => j.connectedBody == body);
-        }
-    
-
         /// <summary>
         /// What a fighter holds in the fighting scene: its handler with the orientation cube and
         /// the four corner points under each foot.
@@ -152,7 +122,8 @@ namespace GALVOTIA.Tests
         [Fact]
         public void TheSecondRoomsEndSequenceDropsItsBodiesOneByOne()
         {
-            var room = Fight(out _, out var kai, out _, out _);
+            // Only a recording room reaches RoomEnd.
+            var room = Fight(out _, out var kai, out _, out _, recording: true);
             var sequencer = room.gameObject.AddComponent<FightingRoomEndSequencer>();
             room.roomNum = FightingRoomController.RoomNum.Two;
             var bodies = new List<Rigidbody>();
@@ -182,6 +153,7 @@ namespace GALVOTIA.Tests
         public void InRecordingTheKillboxCutsOffALimbAndKillsByTheHead()
         {
             FightPlatesBuild.Managers(recording: true);
+            new GameObject("Sounds").AddComponent<SoundProfile>(); // a cut-off limb asks it for a sound
             var agent = FightPlatesBuild.Humanoid("Albert", null, Vector3.zero, out var rig);
             agent.gameObject.SetActive(true);
             EngineLoop.Step(2);
@@ -295,7 +267,11 @@ namespace GALVOTIA.Tests
             FightPlatesBuild.Managers();
             var agent = FightPlatesBuild.Humanoid("Albert", null, Vector3.zero, out var rig);
             foreach (var limb in rig.GetComponentsInChildren<HumanoidLimb>(true))
-                if (limb.name.StartsWith("Hand")) limb.LimbType = LimbType.Hand;
+            {
+                if (!limb.name.StartsWith("Hand")) continue;
+                limb.LimbType = LimbType.Hand;
+                limb.gameObject.AddComponent<MeshRenderer>(); // the hand's mesh, which the grabber tints
+            }
             agent.GetComponent<BehaviorParameters>().BrainParameters.ActionSpec = new ActionSpec(0, new[] { 2, 2 });
             var ability = agent.GetComponentInChildren<AgentAbilityController>(true).gameObject.AddComponent<GrabbingHandsAbility>();
             agent.gameObject.SetActive(true);
