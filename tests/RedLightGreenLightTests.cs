@@ -20,12 +20,17 @@ namespace GALVOTIA.Tests
         {
             profile ??= ScriptableObject.CreateInstance<RewardProfile>();
             var manager = FightPlatesBuild.Managers(recording, null, ("Albert", profile), ("Bailey", profile));
+            new GameObject("Sounds").AddComponent<SoundProfile>(); // agents killed while recording lose limbs with a sound
             var roomGo = new GameObject("SquidRoom");
             roomGo.SetActive(false);
             roomGo.transform.SetParent(manager.transform, false);
             var room = roomGo.AddComponent<v015RoomController>();
             room.MaxTimerTime = 100;
-            var detectorPrefab = new GameObject("DetectorPrefab");
+            // The detector prefab is an asset outside the scene: it never runs itself; the room gives each agent a clone.
+            var assets = new GameObject("Assets");
+            assets.SetActive(false);
+            var detectorPrefab = CubeBuild.Child("MovementThresholdDetector", assets.transform, Vector3.zero);
+            detectorPrefab.AddComponent<MovementThresholdDetector>();
             Set(room, "MovementThresholdDetectorPrefab", detectorPrefab);
 
             var dollGo = new GameObject("Doll");
@@ -59,9 +64,6 @@ namespace GALVOTIA.Tests
         {
             var agent = FightPlatesBuild.Humanoid(name, room, at, out var rig);
             foreach (var t in rig.GetComponentsInChildren<Transform>(true)) t.gameObject.layer = layer;
-            var detectorGo = new GameObject("MovementThresholdDetector");
-            detectorGo.transform.SetParent(agent.transform, false);
-            detectorGo.AddComponent<MovementThresholdDetector>();
             equip?.Invoke(agent);
             agent.gameObject.SetActive(true);
             return agent;
