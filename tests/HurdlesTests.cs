@@ -198,7 +198,7 @@ namespace GALVOTIA.Tests
         [Fact]
         public void TheManagerFindsTheNextRowAheadAndPassesTheRandomSwitchOn()
         {
-            var course = new GameObject("Course");
+            var course = CubeBuild.Child("Course", Room(false, out _, out _).transform, Vector3.zero); // the rows follow their room's phases
             course.SetActive(false);
             var manager = Course(course, out var rows);
             course.SetActive(true);
