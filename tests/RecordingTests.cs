@@ -305,11 +305,12 @@ namespace GALVOTIA.Tests
             s = BuildRecordingScene(record: false);
             rig = (AgentRigSimple)s.Agent.Rig;
             s.Crate.gameObject.name = "Renamed crate";
+            ExpectError("looking for object with name 'Crate' but couldn't find it");
             EngineLoop.Step(10);
             var crateStart = s.Crate.transform.position;
             Set(s.Replay, "fileToPlay", file);
             s.Replay.StartReplay();
-            EngineLoop.Step(15);
+            EngineLoop.Step(20); // the whole attempt: ten still steps, then ten moving
 
             Assert.Equal(crateStart, s.Crate.transform.position);
             Assert.Empty(s.Crate.GetComponent<TransformReplayableEntity>().GetReplayData());
@@ -324,6 +325,7 @@ namespace GALVOTIA.Tests
             var rig = (AgentRigSimple)s.Agent.Rig;
 
             Set(s.Replay, "fileToPlay", Path.Combine(replaysFolder, "none.json"));
+            ExpectError("Failed to load replay data from");
             s.Replay.StartReplay();
             rig.Rb.linearVelocity = Vector3.right;
             EngineLoop.Step(10);
