@@ -44,6 +44,8 @@ namespace GALVOTIA.Tests
             var albert = Cube(room, "Albert", new Vector3(3, 0, 0), out _);
             room.gameObject.SetActive(true);
 
+            EngineLoop.Step(1);
+            Assert.Equal(new[] { Phases.RoomStart, Phases.AttemptStart }, phases); // from the first frame
             EngineLoop.Run(3.2f);
 
             Assert.True(albert.HasInitialized);
