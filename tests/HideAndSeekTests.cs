@@ -133,6 +133,22 @@ namespace GALVOTIA.Tests
             Assert.True(kai.isDead);
         }
 
+        [Fact]
+        public void CalvinsStreakWinsTheGameForCalvin()
+        {
+            var room = Round(out var hiders, out _);
+            EngineLoop.Step(5);
+            for (int i = 0; i < 2; i++) // Albert and Bailey caught, Calvin survives the time twice
+            {
+                hiders[0].KillAgent();
+                hiders[1].KillAgent();
+                EngineLoop.Run(3.6f);
+            }
+            Assert.True(CubeBuild.Get<bool>(room, "gameOver"));
+            Assert.False(hiders[2].isDead); // crowned, not killed as a loser
+            Assert.Equal(0, CubeBuild.Get<int>(room, "baileyWins"));
+        }
+
         /// <summary>What each V010 agent carries: movement and grab, its handlers and its noise module.</summary>
         private static void Equip(GALVOTIAAgentController agent, GameObject abilities)
         {
@@ -218,6 +234,29 @@ namespace GALVOTIA.Tests
             jump.Activate(1);
             EngineLoop.Step(2);
             Assert.Contains("total Jumped: -4\n", albert.GetRewardTotalsString(rewards[0]));
+        }
+
+        [Fact]
+        public void TheConeDoesNotSpotAHiderBehindAWallByItsGrabTrigger()
+        {
+            var rewards = new[] { Reward("ALBERT"), Reward("BAILEY"), Reward("CALVIN"), Reward("SEEKER") };
+            var room = Round(out var hiders, out var kai, (agent, abilities) =>
+            {
+                Equip(agent, abilities);
+                agent.GetComponent<Unity.MLAgents.Policies.BehaviorParameters>().BrainParameters.ActionSpec = new Unity.MLAgents.Actuators.ActionSpec(0, new[] { 3, 2 });
+                var grab = CubeBuild.Child("Grab", agent.GetComponentInChildren<AgentRigSimple>(true).transform, Vector3.forward);
+                grab.AddComponent<BoxCollider>().isTrigger = true;
+                grab.AddComponent<AgentInteractionTrigger>();
+            }, rewards);
+            EngineLoop.Run(1.2f);
+            var albert = hiders[0];
+            // Albert, facing Kai, is pressed behind a wall past the end of Kai's cone; only his grab trigger reaches into it.
+            albert.Rig.transform.SetPositionAndRotation(kai.Rig.transform.position + Vector3.forward * 6.8f, Quaternion.Euler(0, 180, 0));
+            var wall = CubeBuild.Child("Wall", room.transform, Vector3.zero);
+            wall.transform.position = kai.Rig.transform.position + Vector3.forward * 6.2f;
+            wall.AddComponent<BoxCollider>().size = new Vector3(3, 3, 0.2f);
+            EngineLoop.Step(4);
+            Assert.DoesNotContain("Spotted", albert.GetRewardTotalsString(rewards[0]));
         }
 
         [Fact]

@@ -149,12 +149,9 @@ namespace GALVOTIA.Video.V010 {
             baileyWinsImage.DOFillAmount((float)baileyWins / (float)winsToWinGame, 0.25f);
 
 
-            // hiders[1] is checked against Calvin's count and hiders[2] against Bailey's, while
-            // UpdateWinCountsAndUI maps hiders[1] to Bailey; the order of hiderInfos sets which
-            // agent each count belongs to.
             CheckIfGameWinner(hiders[0], albertWins);
-            CheckIfGameWinner(hiders[1], calvinWins);
-            CheckIfGameWinner(hiders[2], baileyWins);
+            CheckIfGameWinner(hiders[1], baileyWins);
+            CheckIfGameWinner(hiders[2], calvinWins);
             CheckIfGameWinner(seekers[0], kaiWins);
 
 

@@ -25,7 +25,7 @@ namespace GALVOTIA.Video.V010
         private void OnTriggerStay(Collider other)
         {
             var hider = other.GetComponentInParent<GALVOTIAAgentController>();
-            if (hider == null || hider == seeker || hider.isDead) return;
+            if (other.isTrigger || hider == null || hider == seeker || hider.isDead) return;
             if (room == null || room.hiders == null || !room.hiders.Contains(hider)) return;
 
             if (IsInPlainSight(other.transform.position, hider.transform))
@@ -42,6 +42,7 @@ namespace GALVOTIA.Video.V010
         {
             Vector3 toTarget = targetPosition - transform.position;
             int count = Physics.RaycastNonAlloc(transform.position, toTarget, hits, toTarget.magnitude, ~0, QueryTriggerInteraction.Ignore);
+            System.Array.Sort(hits, 0, count, System.Collections.Generic.Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance)));
             for (int i = 0; i < count; i++)
             {
                 Transform hit = hits[i].collider.transform;

@@ -33,6 +33,7 @@ namespace GALVOTIA.Video.V010
             Vector3 from = followObject.position;
             float groundY = transform.position.y;
             int count = Physics.RaycastNonAlloc(from, Vector3.down, hits, maxDistance, ~0, QueryTriggerInteraction.Ignore);
+            System.Array.Sort(hits, 0, count, System.Collections.Generic.Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance)));
             for (int i = 0; i < count; i++)
             {
                 // Skips the followed object and this shadow; the nearest other surface is the floor.

@@ -42,7 +42,8 @@ namespace GALVOTIA.Video.V010
         {
             Vector3 toTarget = target.position - from;
             int count = Physics.RaycastNonAlloc(from, toTarget, hits, toTarget.magnitude, layerMask, QueryTriggerInteraction.Ignore);
-            // Hits come nearest first, so the first one not on this agent decides.
+            System.Array.Sort(hits, 0, count, System.Collections.Generic.Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance)));
+            // Sorted nearest first (Unity returns them in no set order), so the first one not on this agent decides.
             for (int i = 0; i < count; i++)
             {
                 Transform hit = hits[i].collider.transform;
