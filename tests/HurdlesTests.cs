@@ -136,6 +136,22 @@ namespace GALVOTIA.Tests
             Assert.Equal(0f, albert.TotalReward - before, 4);
         }
 
+        [Fact]
+        public void PastTheLastRowTheRunnerObservesNoRowAhead()
+        {
+            Room(false, out var albert, out _, (r, a) =>
+            {
+                Runner(r, a);
+                if (r.HurdleManager == null) Course(r.gameObject, out _);
+            });
+            EngineLoop.Run(1f);
+            albert.Rig.transform.position += Vector3.right * 15; // limbs average x = 18, past the row at 15
+            EngineLoop.Step(1);
+            var obs = albert.LastObservations.Observations;
+            Assert.Equal(20f, obs[0]);
+            Assert.Equal(new[] { 1f, 0f, 0f }, new[] { obs[1], obs[2], obs[3] });
+        }
+
         // Job 4
         [Fact]
         public void TheCopycatRigTakesTheTargetLimbsDriveTargets()

@@ -118,15 +118,18 @@ namespace GALVOTIA.Video.V011
             var room = Agent.roomController as HurdlesRoomController;
             if (room == null) return;
             var hurdleManager = room.HurdleManager;
-            // Without a hurdle manager, these defaults are observed: 20 units away, easy
-            // difficulty.
+            // Without a hurdle manager or a row ahead, these defaults are observed: 20 units away,
+            // easy difficulty.
             var distanceToNextHurdle = 20f;
             var difficulty = HurdleRowData.HurdleDifficulty.Easy;
             if (hurdleManager != null)
             {
                 (HurdleRowData hurdle, float distance) = hurdleManager.GetHurdleRowTransform(rig.AvgPosition);
-                distanceToNextHurdle = distance;
-                difficulty = hurdle.difficulty;
+                if (hurdle != null)
+                {
+                    distanceToNextHurdle = distance;
+                    difficulty = hurdle.difficulty;
+                }
             }
             sensor.AddObservation(distanceToNextHurdle);
             int n = System.Enum.GetValues(typeof(HurdleRowData.HurdleDifficulty)).Length;
