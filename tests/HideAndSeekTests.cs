@@ -22,7 +22,7 @@ namespace GALVOTIA.Tests
         /// (Albert, Bailey, Calvin) and the seeker Kai, whose rig has eyes and a vision cone, the
         /// barrier, the win panels, and the given reward modules for every agent.
         /// </summary>
-        private static HideAndSeekRoom Round(out GALVOTIAAgentController[] hiders, out GALVOTIAAgentController kai,
+        internal static HideAndSeekRoom Round(out GALVOTIAAgentController[] hiders, out GALVOTIAAgentController kai,
             System.Action<GALVOTIAAgentController, GameObject> equip = null, params RewardModule[] modules)
         {
             string[] names = { "Albert", "Bailey", "Calvin", "Kai" };

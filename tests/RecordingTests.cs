@@ -5,6 +5,7 @@ using GALVOTIA.Agent;
 using GALVOTIA.Agent.Abilities;
 using GALVOTIA.Recording.Replay;
 using GALVOTIA.Recording.Replay.Types;
+using GALVOTIA.Video.V010;
 using TMPro;
 using Unity.MLAgents.Actuators;
 using Unity.MLAgents.Policies;
@@ -332,6 +333,60 @@ namespace GALVOTIA.Tests
             Assert.False(rig.Rb.isKinematic);
             Assert.True(rig.transform.position.x > 0.1f);  // its own physics moves it
             Assert.Empty(SavedFiles());
+        }
+
+        /// <summary>
+        /// A hide-and-seek round (as HideAndSeekTests builds it) in a recording session, with a
+        /// freezable box and a replay manager that records or replays.
+        /// </summary>
+        private FreezableObject HideAndSeekBox(bool record, out HideAndSeekRoom room, out GALVOTIAAgentController albert, out ReplayManager replay)
+        {
+            room = HideAndSeekTests.Round(out var hiders, out _);
+            albert = hiders[0];
+            RoomManager.Instance.GlobalRecordingSettings.Recording = true;
+            var frozenMesh = new GameObject("FrozenMesh");
+            frozenMesh.AddComponent<MeshFilter>();
+            frozenMesh.AddComponent<MeshRenderer>();
+            new GameObject("ForceField").transform.SetParent(frozenMesh.transform, false);
+            room.frozenMeshPrefab = frozenMesh;
+            room.lockSpritePrefab = new GameObject("Lock");
+            room.lockSpritePrefab.AddComponent<MeshRenderer>();
+            var box = CubeBuild.Child("Box", room.transform, new Vector3(0, 0.5f, 4));
+            box.AddComponent<MeshFilter>();
+            box.AddComponent<BoxCollider>();
+            box.AddComponent<Rigidbody>();
+            var freezable = box.AddComponent<FreezableObject>();
+            box.AddComponent<FreezableReplayableEntity>();
+            replay = CubeBuild.Child("ReplayManager", RoomManager.Instance.transform, Vector3.zero).AddComponent<ReplayManager>();
+            Set(replay, "debugtext", replay.gameObject.AddComponent<TextMeshProUGUI>());
+            Set(replay, "isRecording", record);
+            Set(replay, "config_replaysFolder", replaysFolder);
+            return freezable;
+        }
+
+        [Fact]
+        public void AFreezeReplayedFromItsFileInANewSceneFreezesAndUnfreezesTheBox()
+        {
+            var box = HideAndSeekBox(true, out var room, out var albert, out var replay);
+            EngineLoop.Run(0.5f);
+            box.Freeze(albert);
+            EngineLoop.Step(25);
+            box.Unfreeze();
+            EngineLoop.Step(5);
+            room.Helper.ResetAttempt(true);
+            var file = Assert.Single(SavedFiles());
+
+            EngineLoop.Reset();                     // a later session replays the file
+            ClearPhaseSubscribers();
+            box = HideAndSeekBox(false, out _, out _, out replay);
+            EngineLoop.Step(10);
+            Set(replay, "fileToPlay", file);
+            replay.StartReplay();
+            EngineLoop.Step(30);
+            Assert.True(box.IsFrozen);
+            EngineLoop.Step(30);
+            Assert.False(box.IsFrozen);
+            Assert.False(box.GetComponent<Rigidbody>().isKinematic);
         }
 
         /// <summary>Counts the collisions its body has with other bodies.</summary>

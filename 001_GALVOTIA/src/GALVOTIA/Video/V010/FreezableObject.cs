@@ -60,9 +60,9 @@ namespace GALVOTIA.Video.V010
 
             // Lock
             lockObject.SetActive(true);
-            // Kai's lock takes Kai's own agent colour; every other agent's lock uses
-            // agentLockColor.
-            lockMesh.material.SetColor("BaseColor", LastAgentToFreeze.AgentInfo.AgentName == "Kai" ? (Color)LastAgentToFreeze.AgentInfo.AgentColor : agentLockColor);
+            // Kai's lock takes Kai's own agent colour; every other agent's lock, and a replayed
+            // freeze whose agent is gone, uses agentLockColor.
+            lockMesh.material.SetColor("BaseColor", LastAgentToFreeze != null && LastAgentToFreeze.AgentInfo.AgentName == "Kai" ? (Color)LastAgentToFreeze.AgentInfo.AgentColor : agentLockColor);
 
             // Effect
             forceFieldObject.SetActive(true);
