@@ -274,6 +274,53 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
+        public void TheFirstAttemptRunsOnTheTimeOfItsStage()
+        {
+            var room = Room(out _, out _, out _); // armed with the scene's 100 s; stage 11 gives 20
+            EngineLoop.Run(1f);
+            Assert.Equal(20f, room.MaxTimerTime);
+            Assert.InRange(room.timerTimeRemaining, 18.9f, 19.1f);
+        }
+
+        [Fact]
+        public void WhileTheDollTurnsTheAgentsSeeTheTurnCountDownToRed()
+        {
+            Room(out var doll, out var albert, out _, equip: Handler, profile: SquidRewards());
+            for (int steps = 0; !doll.isDeadly && steps < 500; steps++) EngineLoop.Step(1);
+            Assert.True(doll.isDeadly);
+            Assert.InRange(albert.LastObservations.Observations[13], 0.001f, 0.1f); // seen in the last step of the turn
+        }
+
+        [Fact]
+        public void TheOverlayWaitsUntilTheRoomHasInitialisedItsAgents()
+        {
+            var room = Room(out _, out _, out _, equip: Handler, profile: SquidRewards());
+            var overlay = new GameObject("AIDevDebug");
+            overlay.SetActive(false);
+            overlay.AddComponent<v015AIDevDebug>().roomController = room;
+            var text = overlay.AddComponent<TMPro.TextMeshProUGUI>();
+            Set(overlay.AddComponent<v015ObservationDebug>(), "AgentObservations", true);
+            overlay.SetActive(true);
+            for (EngineLoop.Step(1); !room.HasInitialized; EngineLoop.Step(1)) Assert.True(string.IsNullOrEmpty(text.text));
+            EngineLoop.Step(1);
+            Assert.Contains("Time Until Deadly", text.text);
+        }
+
+        [Fact]
+        public void TheCameraFollowsTheMainLimbOfTheLeader()
+        {
+            var room = Room(out _, out var albert, out _);
+            var cam = new GameObject("Camera").AddComponent<SimpleCameraFollow>();
+            Set(cam, "room", room);
+            Set(cam, "followSpeed", 50f); // reaches its target within a frame
+            EngineLoop.Run(1f);
+            var hips = albert.Rig.transform.Find("Hips");
+            hips.position += Vector3.right * 4;
+            EngineLoop.Step(1);
+            Assert.Equal(hips.position.x, cam.transform.position.x, 3);
+        }
+
+        [Fact]
         public void TheTrackerSumsRewardsByNameAndListsTheBiggestFirst()
         {
             var tracker = new GALVOTIA.Video.V012.v015TotalRewardsTracker();

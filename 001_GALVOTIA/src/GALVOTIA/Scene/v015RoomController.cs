@@ -35,7 +35,8 @@ namespace GALVOTIA.Scene
         }
         /// <summary>
         /// The stage overrides the episode time, so stages 11 and 12 get 20 and 100 seconds
-        /// whatever value the caller passes.
+        /// whatever value the caller passes; the timer, armed by the room before the attempt
+        /// starts, is re-armed with it.
         /// </summary>
         private void SetCurriculumLearning(float detectionThreshold, float episodeTime=100)
         {
@@ -47,6 +48,7 @@ namespace GALVOTIA.Scene
             {
                 MaxTimerTime = 100;
             }
+            timerTimeRemaining = MaxTimerTime;
             DollController.minInitialWaitTime = 2;
             DollController.maxInitialWaitTime = 4f;
             DollController.detectionThreshold = detectionThreshold;

@@ -145,14 +145,18 @@ namespace GALVOTIA.Video.V015
             {  
                 float safeDuration = Random.Range(minSafeDuration, maxSafeDuration);
 
-                // Set a random safe duration before the sweep starts
-                TimeUntilDeadly = safeDuration;
                 TimeUntilSafe = -1f;
                 
-                // 1) Turn around by 180 degrees over rotateDuration
+                // 1) Turn around by 180 degrees over rotateDuration, counting the turn down to the sweep
                 float endAngle = transform.eulerAngles.y + 180f;
                 float elapsed = 0f;
-                yield return transform.DORotate(new Vector3(0f, endAngle, 0f), rotateDuration).WaitForCompletion();
+                var turn = transform.DORotate(new Vector3(0f, endAngle, 0f), rotateDuration);
+                while (turn.IsActive())
+                {
+                    TimeUntilDeadly = rotateDuration - elapsed;
+                    elapsed += Time.deltaTime;
+                    yield return null;
+                }
                 
 
                 // Now the doll is considered "deadly" after turning around.

@@ -51,7 +51,7 @@ namespace GALVOTIA.Video.V015
 
         private static float LeadX(GALVOTIAAgentController agent)
         {
-            return agent.Rig is AgentRigHumanoid humanoid ? humanoid.MainTransform.position.x : agent.Rig.transform.position.x;
+            return agent.Rig is AgentRigHumanoid humanoid ? humanoid.GetMainLimbs()[0].transform.position.x : agent.Rig.transform.position.x;
         }
 
         /// <summary>

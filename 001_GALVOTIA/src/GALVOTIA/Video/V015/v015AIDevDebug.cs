@@ -82,8 +82,8 @@ namespace GALVOTIA.Video.V015
 
         private void Update()
         {
-            // Nothing to show until the room has agents.
-            if (specificRoomController == null || specificRoomController.Agents == null || specificRoomController.Agents.Count == 0) return;
+            // Nothing to show until the room has initialised its agents.
+            if (specificRoomController == null || !specificRoomController.HasInitialized || specificRoomController.Agents == null || specificRoomController.Agents.Count == 0) return;
 
             if (observationDebug) observationDebug.UpdateDebugText(agentIndex, showObservationDebug);
             if (rewardsDebug) rewardsDebug.UpdateDebugText(agentIndex, showRewardsDebug);
