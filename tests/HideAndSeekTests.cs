@@ -250,14 +250,7 @@ namespace GALVOTIA.Tests
         public void TheConeDoesNotSpotAHiderBehindAWallByItsGrabTrigger()
         {
             var rewards = new[] { Reward("ALBERT"), Reward("BAILEY"), Reward("CALVIN"), Reward("SEEKER") };
-            var room = Round(out var hiders, out var kai, (agent, abilities) =>
-            {
-                Equip(agent, abilities);
-                agent.GetComponent<Unity.MLAgents.Policies.BehaviorParameters>().BrainParameters.ActionSpec = new Unity.MLAgents.Actuators.ActionSpec(0, new[] { 3, 2 });
-                var grab = CubeBuild.Child("Grab", agent.GetComponentInChildren<AgentRigSimple>(true).transform, Vector3.forward);
-                grab.AddComponent<BoxCollider>().isTrigger = true;
-                grab.AddComponent<AgentInteractionTrigger>();
-            }, rewards);
+            var room = Round(out var hiders, out var kai, Equip, rewards);
             EngineLoop.Run(1.2f);
             var albert = hiders[0];
             // Albert, facing Kai, is pressed behind a wall past the end of Kai's cone; only his grab trigger reaches into it.
