@@ -254,9 +254,9 @@ namespace GALVOTIA.Tests
             EngineLoop.Run(1.2f);
             var albert = hiders[0];
             // Albert, facing Kai, is pressed behind a wall past the end of Kai's cone; only his grab trigger reaches into it.
-            albert.Rig.transform.SetPositionAndRotation(kai.Rig.transform.position + Vector3.forward * 6.8f, Quaternion.Euler(0, 180, 0));
+            albert.Rig.transform.SetPositionAndRotation(kai.Rig.transform.position + Vector3.forward * 6.55f, Quaternion.Euler(0, 180, 0));
             var wall = CubeBuild.Child("Wall", room.transform, Vector3.zero);
-            wall.transform.position = kai.Rig.transform.position + Vector3.forward * 6.2f;
+            wall.transform.position = kai.Rig.transform.position + Vector3.forward * 5.95f;
             wall.AddComponent<BoxCollider>().size = new Vector3(3, 3, 0.2f);
             EngineLoop.Step(4);
             Assert.DoesNotContain("Spotted", albert.GetRewardTotalsString(rewards[0]));
