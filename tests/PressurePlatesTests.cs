@@ -153,6 +153,24 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
+        public void WheelFeetOnTheDefaultAxisSpinEachFootByItsOwnAction()
+        {
+            var wheels = AgentWithAbility<WheelFeetAbility>(out var rig, w =>
+            {
+                w.GetComponentInParent<GALVOTIAAgentController>(true).Randomized = true; // random actions in [-1, 1]
+                foreach (var limb in w.GetComponentInParent<GALVOTIAAgentController>(true).GetComponentsInChildren<HumanoidLimb>(true))
+                    if (limb.LimbType == LimbType.Foot) limb.DisableLimbFromJointControllerControl = true;
+            });
+            EngineLoop.Step(2);
+
+            var left = rig.Limbs[14].GetComponent<WheelFoot>().Joint;
+            var right = rig.Limbs[15].GetComponent<WheelFoot>().Joint;
+            Assert.Equal(50000f, left.angularXDrive.positionSpring);
+            Assert.NotEqual(0f, left.targetAngularVelocity.z); // X spins about the joint's z, as the switch sets it
+            Assert.NotEqual(left.targetAngularVelocity.z, right.targetAngularVelocity.z);
+        }
+
+        [Fact]
         public void ThrustersPushAgainstTheirDirectionByTheMappedAction()
         {
             var body = new GameObject("Body").AddComponent<Rigidbody>();
@@ -224,6 +242,9 @@ namespace GALVOTIA.Tests
             EngineLoop.Run(5.5f);
             Assert.Equal(albert, bomb.AgentCurrentlyAttachedTo.agent);
             Assert.False(albert.isDead);
+            albert.transform.position += Vector3.forward; // the bomb rides on its holder, which has no attach point
+            EngineLoop.Step(1);
+            Assert.Equal(albert.GetComponentInChildren<BombAgentHandler>().transform.position, bomb.transform.position);
 
             EngineLoop.Run(2f);
             Assert.False(albert.isDead);

@@ -70,8 +70,6 @@ namespace GALVOTIA.Video.V013
             {
                 if (exposedLimb == null || exposedLimb.Limb == null) { continue; }
 
-                // For the X axis only the angular X drive is set and no action is read, so the
-                // per-foot index does not advance.
                 if(axisToSpinOn == Axis.X)
                 {
                     exposedLimb.Joint.angularXDrive = new JointDrive
@@ -89,35 +87,30 @@ namespace GALVOTIA.Video.V013
                         positionDamper = positionDamper,
                         maximumForce = maximumForce
                     };
-
-                    // With the multiplier at 10, an action of 0.5 gives a target angular velocity
-                    // of 5.
-                    float value = continuousValues[valuesIndex++] * allStrengthMultiplier;
-
-                    switch (axisToSpinOn)
-                    {
-                        // Inside this branch the axis is always Y or Z, so the X case is never
-                        // reached here.
-                        case Axis.X:
-                            exposedLimb.Joint.targetAngularVelocity = new Vector3(0, 0, value);
-                            break;
-                        case Axis.Y:
-                            exposedLimb.Joint.targetAngularVelocity = new Vector3(0, value, 0);
-                            break;
-                        case Axis.Z:
-                            exposedLimb.Joint.targetAngularVelocity = new Vector3(value, 0, 0);
-                            break;
-                    }
                 }
 
+                // With the multiplier at 10, an action of 0.5 gives a target angular velocity
+                // of 5.
+                float value = continuousValues[valuesIndex++] * allStrengthMultiplier;
 
-                // This runs inside the loop, so the mismatch check happens after every foot rather
-                // than once at the end.
-                if (valuesIndex != continuousValues.Length)
+                switch (axisToSpinOn)
                 {
-                    Debug.LogError("Action array has " + continuousValues.Length + " values, " +
-                                   "but only used " + valuesIndex + ". Check rig configuration!");
+                    case Axis.X:
+                        exposedLimb.Joint.targetAngularVelocity = new Vector3(0, 0, value);
+                        break;
+                    case Axis.Y:
+                        exposedLimb.Joint.targetAngularVelocity = new Vector3(0, value, 0);
+                        break;
+                    case Axis.Z:
+                        exposedLimb.Joint.targetAngularVelocity = new Vector3(value, 0, 0);
+                        break;
                 }
+            }
+
+            if (valuesIndex != continuousValues.Length)
+            {
+                Debug.LogError("Action array has " + continuousValues.Length + " values, " +
+                               "but only used " + valuesIndex + ". Check rig configuration!");
             }
         }
 

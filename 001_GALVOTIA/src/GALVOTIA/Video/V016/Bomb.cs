@@ -106,10 +106,8 @@ public class Bomb : MonoBehaviour
         timeAttachedToAgent+= Time.fixedDeltaTime;
         if(AgentCurrentlyAttachedTo)
         {
-            // Reads bombAttachPoint directly, so a handler without one would fail here even though
-            // GetBombAttachPoint falls back to its own transform.
-            transform.SetPositionAndRotation(AgentCurrentlyAttachedTo.bombAttachPoint.position,
-                                             AgentCurrentlyAttachedTo.bombAttachPoint.rotation);
+            transform.SetPositionAndRotation(AgentCurrentlyAttachedTo.GetBombAttachPoint().position,
+                                             AgentCurrentlyAttachedTo.GetBombAttachPoint().rotation);
         }
         if(SessionType.IsRecording)
         {
