@@ -182,6 +182,37 @@ namespace GALVOTIA.Tests
             Assert.False(rig.IsUpright());
         }
 
+        // Rule: a limb left out of joint control (as the wheel feet are) takes no actions, so the limbs after it keep theirs.
+        [Fact]
+        public void ALimbLeftOutOfJointControlIsNotDrivenAndTheHeadStillIs()
+        {
+            var agent = Scene(out var rig);
+            var footR = rig.transform.Find("Foot_R").GetComponent<HumanoidLimb>();
+            footR.DisableLimbFromJointControllerControl = true;
+            agent.Randomized = true;
+            Start(agent);
+
+            Assert.Equal(Quaternion.identity, footR.Joint.targetRotation);
+            Assert.NotEqual(Quaternion.identity, rig.GetLimbOfType(LimbType.Head).Joint.targetRotation);
+        }
+
+        // Job 2: the gizmo pass in play mode leaves the step's averages, which HurdlesRewards pays progress on.
+        [Fact]
+        public void DrawingGizmosInPlayModeLeavesTheStepsAverageChange()
+        {
+            var agent = Scene(out var rig);
+            Start(agent);
+            foreach (var limb in rig.Limbs) limb.Rigidbody.linearVelocity = Vector3.right; // the whole rig runs along +X
+            for (int i = 0; i < 3; i++)
+            {
+                EngineLoop.Step(1);
+                rig.DrawGizmos(); // drawn after each frame, as in the editor
+            }
+            EngineLoop.Step(1);
+
+            Assert.Equal(0.02f, rig.AvgPositionChange.x, 4);
+        }
+
         // Job 2: reset to a spawn with its random tilt.
         [Fact]
         public void ResetPutsTheRigOnItsSpawnWithABoundedTiltAndDrift()

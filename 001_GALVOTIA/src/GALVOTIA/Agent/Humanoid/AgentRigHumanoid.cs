@@ -521,8 +521,9 @@ namespace GALVOTIA.Agent.Humanoid
         /// <summary>
         /// Mean position and velocity of the limbs, their mass-weighted centre of mass, and the
         /// head's height over the first heightLayerMask hit straight below it (maxHeight and no
-        /// hit point when nothing is within maxHeight). With step false (gizmos) the previous
-        /// values are kept, so AvgPositionChange and AvgVelocityChange still span one physics step.
+        /// hit point when nothing is within maxHeight). With step false (gizmos) the averages and
+        /// their previous values are kept, so AvgPositionChange and AvgVelocityChange still span
+        /// one physics step.
         /// </summary>
         void UpdateLimbAverages(bool step = true)
         {
@@ -550,8 +551,11 @@ namespace GALVOTIA.Agent.Humanoid
                 massSum += rb.mass;
             }
 
-            AvgPosition = positionSum / limbs.Length;
-            AvgVelocity = velocitySum / limbs.Length;
+            if (step)
+            {
+                AvgPosition = positionSum / limbs.Length;
+                AvgVelocity = velocitySum / limbs.Length;
+            }
             CenterOfMass = massSum > 0f ? weightedCenterSum / massSum : AvgPosition;
 
             if (!headObject) return;

@@ -131,7 +131,7 @@ namespace GALVOTIA.Agent.Humanoid
 
             // Limbs are read in name order, so the action layout depends on limb names and must
             // match across training and inference.
-            foreach (var limb in Rig.Limbs.OrderBy(l => l.name))
+            foreach (var limb in Rig.ControllableLimbs().OrderBy(l => l.name))
             {
                 // Ragdolled or missing limbs are skipped and consume no actions, which shifts the
                 // indices of the limbs that follow.
