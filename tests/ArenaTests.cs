@@ -128,6 +128,49 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
+        public void VideoConfigManagerCollectsTheRoomTimerOfTheRoomBaseClass()
+        {
+            var room = CubeRoom(out _, out _);
+            var manager = new GameObject("Config").AddComponent<VideoConfigManager>();
+            room.gameObject.SetActive(true);
+            EngineLoop.Step(1);
+
+            var entry = Assert.Single(manager.Configs["Room"]);
+            Assert.Same(room, entry.Component);
+            Assert.Equal(30f, entry.Value);
+        }
+
+        [Fact]
+        public void WhileRecordingAnAgentEnteringAWaitingRoomsTriggerStartsIt()
+        {
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            var manager = FightPlatesBuild.Managers(true, null, ("Albert", profile), ("Kai", profile));
+            var recorded = CubeBuild.Room<OneCubeRoom>(manager);
+            var waiting = CubeBuild.Room<OneCubeRoom>(manager);
+            foreach (var (room, info) in new[] { (recorded, CubeBuild.Info("Albert")), (waiting, CubeBuild.Info("Kai")) })
+            {
+                CubeBuild.Spawn(info, room.transform, Vector3.zero);
+                CubeBuild.Cube(info, room.transform, Vector3.zero, out _, rigOnRoot: true).gameObject.layer = LayerMask.NameToLayer("Agent");
+            }
+            waiting.transform.position = new Vector3(0, 0, 20);
+            var module = CubeBuild.Child("Start Trigger", waiting.transform, Vector3.zero).AddComponent<StartRoomOnTriggerEnterModule>();
+            // Regardless: it need not wait for the recording room to end.
+            Set(module, "startRequisite", System.Enum.Parse(module.GetType().GetNestedType("StartRequisite", System.Reflection.BindingFlags.NonPublic), "Regardless"));
+            var trigger = CubeBuild.Child("Trigger", module.transform, new Vector3(0, 0, -10));
+            trigger.AddComponent<BoxCollider>().isTrigger = true;
+            trigger.AddComponent<StartRoomOnTriggerEnter>();
+            recorded.gameObject.SetActive(true);
+            waiting.gameObject.SetActive(true);
+            EngineLoop.Step(5);
+            Assert.Equal(Phases.RoomNotStarted, waiting.CurrentPhase);
+
+            trigger.transform.position = recorded.transform.position; // Albert walks into the next room
+            EngineLoop.Step(2);
+
+            Assert.Equal(Phases.AttemptStart, waiting.CurrentPhase);
+        }
+
+        [Fact]
         public void SleepingRigidbodyHoldsItsBodyUntilWoken()
         {
             var prop = new GameObject("Cone");

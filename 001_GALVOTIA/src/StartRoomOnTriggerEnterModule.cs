@@ -20,7 +20,7 @@ public class StartRoomOnTriggerEnterModule : Module
     }
 
     /// <summary>
-    /// Rooms change only outside training and while this room is in RoomStart; WhenReady also waits
+    /// Rooms change only outside training and while this room is not started; WhenReady also waits
     /// for the recording room to reach RoomEnd.
     /// </summary>
     public bool IsAllowingRoomChange()
@@ -30,7 +30,7 @@ public class StartRoomOnTriggerEnterModule : Module
             return false;
         }
         if (!roomController) roomController = GetComponentInParent<RoomController>();
-        if (roomController.PhaseController.CurrentPhase != Phases.RoomStart) return false;
+        if (roomController.PhaseController.CurrentPhase != Phases.RoomNotStarted) return false;
         if (startRequisite == StartRequisite.Regardless) return true;
         if (startRequisite == StartRequisite.WhenReady && RoomManager.Instance.CurrentRecordingRoom.PhaseController.CurrentPhase == Phases.RoomEnd) return true;
         return false;

@@ -105,7 +105,9 @@ namespace GALVOTIA.Scene
 
             foreach (MonoBehaviour component in FindObjectsOfType<MonoBehaviour>())
             {
-                FieldInfo[] fields = component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                List<FieldInfo> fields = new List<FieldInfo>();
+                for (System.Type type = component.GetType(); type != null; type = type.BaseType)
+                    fields.AddRange(type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
 
                 foreach (var field in fields)
                 {
