@@ -162,6 +162,23 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
+        public void ARoomThreeRewardModulePaysNoTicksForTheBallOnTheAgentsSide()
+        {
+            var rewards = ScriptableObject.CreateInstance<DodgeballRewards>();
+            rewards.room = DodgeballRewards.Room.ROOM_3;
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile.rewardModules.Add(rewards);
+            BuildCourt(profile);
+            ball.side = Dodgeball.Side.ALBERT;
+
+            float before = albert.GetTotalRewardValue(rewards, "Frame Ticks");
+            EngineLoop.Step(1);
+
+            Assert.Equal(1, albert.GetHandlerOfType<DodgeballHandler>().numBallsOnMySide);
+            Assert.Equal(-0.002f, albert.GetTotalRewardValue(rewards, "Frame Ticks") - before, 4); // in the air only
+        }
+
+        [Fact]
         public void GrabAndThrowPicksUpTheBallInReachAndThrowsItLethal()
         {
             BuildCourt();
@@ -194,23 +211,6 @@ namespace GALVOTIA.Tests
             throwAbility.Activate(2);
             Assert.Null(thrown.transform.parent);
             Assert.Equal(throwAbility.throwForce, Vector3.Dot(rb.linearVelocity, (Vector3.forward + Vector3.up * 0.1f).normalized), 2);
-        }
-
-        [Fact]
-        public void DodgeballHeuristicsWriteTheSliderValueIntoTheActionBuffers()
-        {
-            var go = new GameObject("Heuristics");
-            go.SetActive(false);
-            var heuristics = go.AddComponent<DodgeballHeuristics>();
-            var slider = go.AddComponent<UnityEngine.UI.Slider>();
-            Set(heuristics, "xSlider", slider);
-            Set(heuristics, "xContinuousIndex", 1);
-            go.SetActive(true);
-
-            slider.value = 0.5f;
-            var buffers = new Unity.MLAgents.Actuators.ActionBuffers(new float[2], new int[1]);
-            heuristics.ApplyHeuristics(buffers);
-            Assert.Equal(0.5f, buffers.ContinuousActions[1]);
         }
 
         [Fact]
@@ -277,11 +277,10 @@ namespace GALVOTIA.Tests
             BuildCourt();
             // Movement takes branch 0, grab & throw branch 1 (its own heuristic writes nothing).
             albert.GetComponent<Unity.MLAgents.Policies.BehaviorParameters>().BrainParameters.ActionSpec =
-                new Unity.MLAgents.Actuators.ActionSpec(1, new[] { 3, 3, 2 });
+                new Unity.MLAgents.Actuators.ActionSpec(1, new[] { 3, 3 });
             var heuristics = albert.gameObject.AddComponent<DodgeballHeuristics>();
             Set(heuristics, "xSlider", albert.gameObject.AddComponent<UnityEngine.UI.Slider>());
             Set(heuristics, "grabDiscreteIndex", 1);
-            Set(heuristics, "throwIndex", 2);
             var input = Get<HeuristicActions>(heuristics, "ha")._008Dodgeball;
             var hand = albert.GetComponentInChildren<DodgeballGrabAndThrowAbility>();
             ball.transform.position = hand.transform.position;
@@ -293,18 +292,17 @@ namespace GALVOTIA.Tests
             EngineLoop.Step(1);
             Assert.Same(ball.GetComponent<Grabbable>(), hand.grabbedObject);
 
-            input.Release.Press();
-            var buffers = new Unity.MLAgents.Actuators.ActionBuffers(new float[1], new int[3]);
+            input.Release.Press(); // tracked, written to no slot: the movement in slot 0 (throwIndex) stays
+            Keyboard.current.sKey.SetPressed(true);
+            var buffers = new Unity.MLAgents.Actuators.ActionBuffers(new float[1], new int[2]);
             albert.Heuristic(buffers);
             Assert.Equal(0.5f, buffers.ContinuousActions[0]);
+            Assert.Equal(2, buffers.DiscreteActions[0]); // backward
             Assert.Equal(1, buffers.DiscreteActions[1]);
-            Assert.Equal(1, buffers.DiscreteActions[2]);
 
             input.Grab.Release();
-            input.Release.Release();
             albert.Heuristic(buffers);
             Assert.Equal(0, buffers.DiscreteActions[1]);
-            Assert.Equal(0, buffers.DiscreteActions[2]);
         }
     }
 }

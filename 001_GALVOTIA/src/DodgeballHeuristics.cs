@@ -68,7 +68,8 @@ public class DodgeballHeuristics : CustomHeuristics
     }
 
     /// <summary>
-    /// Index fields must fall inside the agent's action spec.
+    /// Index fields must fall inside the agent's action spec; throwValue is tracked but not
+    /// written.
     /// </summary>
     public override void ApplyHeuristics(in ActionBuffers actionsOut)
     {
@@ -77,6 +78,5 @@ public class DodgeballHeuristics : CustomHeuristics
 
         var discreteActions = actionsOut.DiscreteActions;
         discreteActions[grabDiscreteIndex] = grabValue;
-        discreteActions[throwIndex] = throwValue;
     }
 }

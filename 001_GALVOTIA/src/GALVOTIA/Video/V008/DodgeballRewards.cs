@@ -67,8 +67,6 @@ namespace GALVOTIA.Video.V008
         protected override void RewardFixedUpdate(GALVOTIAAgentController a)
         {
             DodgeballHandler dodgeballHandler = a.GetHandlerOfType<DodgeballHandler>();
-            // The handler's room version is the one the observations use.
-            room = (Room)dodgeballHandler.room;
 
             // Ball-on-side pressure is skipped in ROOM_3; example: three balls on my side cost 3 ×
             // -0.001 per step, plus -0.001 if none is held.
