@@ -155,7 +155,7 @@ namespace GALVOTIA.Tests
         [Fact]
         public void WheelFeetOnTheDefaultAxisSpinEachFootByItsOwnAction()
         {
-            var wheels = AgentWithAbility<WheelFeetAbility>(out var rig, w =>
+            AgentWithAbility<WheelFeetAbility>(out var rig, w =>
             {
                 w.GetComponentInParent<GALVOTIAAgentController>(true).Randomized = true; // random actions in [-1, 1]
                 foreach (var limb in w.GetComponentInParent<GALVOTIAAgentController>(true).GetComponentsInChildren<HumanoidLimb>(true))
