@@ -161,11 +161,7 @@ namespace GALVOTIA.Tests
             thrusterGo.transform.SetParent(body.transform, false);
             var thruster = thrusterGo.AddComponent<ThrusterEntity>();
             Set(thruster, "forceDirection", Vector3.down);
-            var controllerGo = new GameObject("Thrusters");
-            controllerGo.SetActive(false);
-            var controller = controllerGo.AddComponent<ThrusterController>();
-            Set(controller, "thrusters", new[] { thruster });
-            controllerGo.SetActive(true);
+            var controller = Thrusters(thruster);
 
             controller.ActivateContinuous(new[] { 0f }); // maps to 0.5: 50 of maxForce 100
             EngineLoop.Step(1);
@@ -258,17 +254,24 @@ namespace GALVOTIA.Tests
             Assert.Equal(kai, bomb.AgentCurrentlyAttachedTo.agent);
         }
     
+        /// <summary>A thruster controller with its thrusters set in the inspector, before it wakes.</summary>
+        private static ThrusterController Thrusters(params ThrusterEntity[] thrusters)
+        {
+            var go = new GameObject("Thrusters");
+            go.SetActive(false);
+            var controller = go.AddComponent<ThrusterController>();
+            Set(controller, "thrusters", thrusters);
+            go.SetActive(true);
+            return controller;
+        }
+
         [Fact]
         public void ThrustersIgnoreAnActionArrayOfTheWrongLength()
         {
             var body = new GameObject("Body").AddComponent<Rigidbody>();
             var thruster = body.gameObject.AddComponent<ThrusterEntity>();
             Set(thruster, "forceDirection", Vector3.down);
-            var controllerGo = new GameObject("Thrusters");
-            controllerGo.SetActive(false);
-            var controller = controllerGo.AddComponent<ThrusterController>();
-            Set(controller, "thrusters", new[] { thruster });
-            controllerGo.SetActive(true);
+            var controller = Thrusters(thruster);
             ExpectError("Expected 1 actions, got 2");
 
             controller.ActivateContinuous(new[] { 1f, 1f });
