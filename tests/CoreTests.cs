@@ -161,6 +161,21 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
+        public void PrototypeOverridesWithoutAReplicatorUseThePrototypesInPlace()
+        {
+            var room = Room<OneCubeRoom>(10f, null, "Albert");
+            var albert = Cube(room, "Albert", Vector3.zero, out _);
+            CubeBuild.Set(room, "overrideAgentPrototypes", true);
+            room.AgentPrototypeDatas.Add(new AgentPrototypesData { AgentInfo = albert.AgentInfo, NumberOfAgentsToSpawn = 1 });
+            room.gameObject.SetActive(true);
+
+            EngineLoop.Run(0.1f);
+
+            Assert.Equal(new[] { albert }, room.Agents);
+            Assert.True(albert.HasInitialized);
+        }
+
+        [Fact]
         public void KilledAgentTellsItsHandlersAndTheRoomThenRespawnsAtItsSpawn()
         {
             var room = Room<AgentVsAgentRoomController>(10f, null, "Albert", "Kai");

@@ -152,6 +152,25 @@ namespace GALVOTIA.Tests
             Assert.Equal(new[] { 1f, 0f, 0f }, new[] { obs[1], obs[2], obs[3] });
         }
 
+        [Fact]
+        public void TheFirstAttemptMeasuresProgressFromTheSpawn()
+        {
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile.rewardModules.Add(ScriptableObject.CreateInstance<HurdlesRewards>());
+            var room = Room(false, out var albert, out _, (r, a) =>
+            {
+                Runner(r, a);
+                a.GetComponentInChildren<AgentRigHumanoid>(true).transform.Find("Head").GetComponent<HumanoidLimb>().LimbType = LimbType.Head;
+            }, profile);
+            room.MaxTimerTime = 10; // the room's default
+            foreach (var body in albert.Rig.GetComponentsInChildren<Rigidbody>()) body.linearVelocity = new Vector3(0.5f, 0, 0);
+            EngineLoop.Run(2f);
+
+            // From x 3 at 0.5 m/s, the head looking sideways: 0.25 a second, nothing for the way from the origin.
+            Assert.Equal(0.5f, albert.TotalReward, 1);
+            Assert.Equal(-2f, albert.GetHandlerOfType<HurdlesTestHandler>().StartingXPos, 1);
+        }
+
         // Job 4
         [Fact]
         public void TheCopycatRigTakesTheTargetLimbsDriveTargets()

@@ -412,6 +412,10 @@ public class GALVOTIAAgentController : Agent
         if (!_rewardProfile)
             _rewardProfile = RewardManager.Instance.GetRewardProfile(AgentName);
 
+        // Before its first attempt a humanoid rig has no averages yet: they are taken at the spawn.
+        if (!readyForFixedUpdate && Rig is AgentRigHumanoid humanoidRig)
+            humanoidRig.RefreshLimbAverages();
+
         DoHandleAttemptStarts();
         _rewardProfile?.RewardAttemptStart(this);
 

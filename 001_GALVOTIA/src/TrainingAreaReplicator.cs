@@ -11,7 +11,7 @@ public class TrainingAreaReplicator : MonoBehaviour
 
     /// <summary>
     /// Set in Awake; before that, or after the instance was destroyed, the scene is searched.
-    /// Null when the scene has no replicator.
+    /// A scene with no replicator runs one area: a replicator with the defaults is made for it.
     /// </summary>
     public static TrainingAreaReplicator Instance
     {
@@ -19,6 +19,8 @@ public class TrainingAreaReplicator : MonoBehaviour
         {
             if (_instance == null)
                 _instance = FindObjectOfType<TrainingAreaReplicator>();
+            if (_instance == null)
+                _instance = new GameObject(nameof(TrainingAreaReplicator)).AddComponent<TrainingAreaReplicator>();
             return _instance;
         }
     }

@@ -576,6 +576,16 @@ namespace GALVOTIA.Agent.Humanoid
             }
         }
 
+        /// <summary>
+        /// Takes the averages at the current pose, with no change from the step before, as ResetRig
+        /// does. The first attempt starts where the room put the rig, without a ResetRig.
+        /// </summary>
+        public void RefreshLimbAverages()
+        {
+            UpdateLimbAverages();
+            PrevAvgPosition = AvgPosition;
+        }
+
         public Transform MainTransform
         {
             get { return orientationObject.transform; }
