@@ -314,6 +314,32 @@ namespace GALVOTIA.Tests
 
         private static void Set(object target, string field, object value) => CubeBuild.Set(target, field, value);
 
+        // Rule: killed in training, a humanoid (no simple rig) is hidden and disabled, and its reset brings it back.
+        [Fact]
+        public void AHumanoidKilledInTrainingIsHiddenByItsExplodeControllerAndRestoredOnReset()
+        {
+            GameObject mesh = null;
+            var agent = Scene(out _, addToAgent: root =>
+            {
+                mesh = new GameObject("Mesh");
+                mesh.transform.SetParent(root.transform);
+                var explode = root.AddComponent<ExplodeController>();
+                explode.allDebris = new GameObject("Debris");
+                explode.allDebris.transform.SetParent(root.transform);
+                explode.agentPartsToHide = new System.Collections.Generic.List<GameObject> { mesh };
+            });
+            Start(agent);
+
+            agent.KillAgent();
+            Assert.True(agent.Disabled);
+            Assert.False(mesh.activeSelf);
+
+            EngineLoop.Run(0.6f);
+            Assert.False(agent.isDead);
+            Assert.False(agent.Disabled);
+            Assert.True(mesh.activeSelf);
+        }
+
         // Job 3
         [Fact]
         public void ChestHandlerObservesHeightVelocityAndPitchAndTheChestRewardsPay()

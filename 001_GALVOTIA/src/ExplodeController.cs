@@ -126,9 +126,12 @@ public class ExplodeController : Module
             }
         }
 
-        // This uses simpleRig and rb, which are set only for AgentRigSimple rigs.
-        simpleRig.Collider.enabled = false;
-        rb.isKinematic = true;
+        // simpleRig and rb are set only for AgentRigSimple rigs; other rigs keep their body.
+        if (simpleRig)
+        {
+            simpleRig.Collider.enabled = false;
+            rb.isKinematic = true;
+        }
         Agent.Helper.DisableAgent();
     }
 
@@ -165,8 +168,11 @@ public class ExplodeController : Module
             }
         }
 
-        simpleRig.Collider.enabled = true;
-        rb.isKinematic = false;
+        if (simpleRig)
+        {
+            simpleRig.Collider.enabled = true;
+            rb.isKinematic = false;
+        }
 
         // Every piece is reset here while allDebris is still active; inactive debris would be
         // skipped.
