@@ -478,10 +478,14 @@ namespace GALVOTIA.Tests
             Assert.Equal(0f, agent.GetCumulativeReward(minJoints), 5);
 
             var floor = Floor();
+            var otherFloor = Floor();
             EngineLoop.Step(1);
             Assert.Equal(CollisionType.Ground, foot.Collisions);
             Assert.Equal(CollisionType.None, rig.Hands.Single().Collisions);
             floor.transform.position = Vector3.down * 5;
+            EngineLoop.Step(1);
+            Assert.Equal(CollisionType.Ground, foot.Collisions); // still on the other floor
+            otherFloor.transform.position = Vector3.down * 5;
             EngineLoop.Step(1);
             Assert.Equal(CollisionType.None, foot.Collisions);
 

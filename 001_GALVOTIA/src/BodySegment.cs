@@ -24,6 +24,7 @@ public class BodySegment : MonoBehaviour
     #region CollisionDetection
 
     public CollisionType Collisions { get; protected set; }
+    private readonly System.Collections.Generic.List<CollisionType> touching = new System.Collections.Generic.List<CollisionType>();
 
     #endregion
 
@@ -120,9 +121,9 @@ public class BodySegment : MonoBehaviour
     {
         var rand = new System.Random();
         var tag = collision.gameObject.tag;
-        // The flags are a bitmask: leaving any object with a tag clears its bit even if another
-        // object with that tag is still touching.
+        // The flags are a bitmask: a tag's bit stays set while any object with that tag touches.
         Collisions |= CollisionTypeHelper.TagToCollisionType(tag);
+        touching.Add(CollisionTypeHelper.TagToCollisionType(tag));
 
         if (Data.isChest)
         {
@@ -171,6 +172,9 @@ public class BodySegment : MonoBehaviour
 
     private void OnCollisionExit(Collision collision)
     {
-        Collisions &= ~CollisionTypeHelper.TagToCollisionType(collision.gameObject.tag);
+        var type = CollisionTypeHelper.TagToCollisionType(collision.gameObject.tag);
+        touching.Remove(type);
+        if (!touching.Contains(type))
+            Collisions &= ~type;
     }
 }
