@@ -146,6 +146,23 @@ namespace GALVOTIA.Tests
             Assert.Equal(0.5f * driven[0].SetMaxJointForce, driven[0].Strength, 2);
         }
 
+        // Job 1: a hand hitting the ground gains fatigue by its impact, speed² x mass x 0.02.
+        [Fact]
+        public void AHandHittingTheGroundGainsFatigueFromTheImpact()
+        {
+            var agent = Scene(out var rig);
+            Start(agent);
+            Floor();
+            var hand = rig.GetLimbOfType(LimbType.Hand);
+            hand.HasLimbFatigue(out var fatigue);
+            hand.transform.position = new Vector3(-0.5f, 0.2f, 0);
+            hand.Rigidbody.linearVelocity = Vector3.down * 5;
+            var before = fatigue.Fatigue;
+            EngineLoop.Step(1);
+
+            Assert.Equal(before * 0.98f + 25 * hand.Rigidbody.mass * 0.02f, fatigue.Fatigue, 4);
+        }
+
         // Job 2: limbs found and typed, grounded and upright, averages and head height.
         [Fact]
         public void RigTypesItsLimbsAndMeasuresGroundUprightAndAverages()

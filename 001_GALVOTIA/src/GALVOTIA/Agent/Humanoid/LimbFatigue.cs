@@ -21,7 +21,7 @@ namespace GALVOTIA.Agent.Humanoid {
 		private float _fatigue;
 		public float Fatigue => _fatigue;
 
-		private float _rewardLimbHit;
+		[SerializeField] private float _rewardLimbHit = -0.02f;
 
 		private void Awake() {
 			_rb = GetComponent<Rigidbody>();
