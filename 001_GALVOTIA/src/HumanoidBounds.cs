@@ -96,8 +96,8 @@ public class HumanoidBounds : MonoBehaviour
     // Get world space bounds for different collider types
     private Bounds GetColliderWorldBounds(Collider collider)
     {
-        // Each shape is sized from its local dimensions and lossyScale; rotation is not applied,
-        // so rotated limbs give axis-aligned boxes in local orientation.
+        // Each shape is sized from its local dimensions and lossyScale; box and capsule sizes are
+        // then turned with the collider's rotation into the world axis-aligned box around them.
         if (collider is BoxCollider boxCollider)
         {
             return GetBoxColliderWorldBounds(boxCollider);
@@ -126,7 +126,7 @@ public class HumanoidBounds : MonoBehaviour
         Vector3 worldCenter = boxCollider.transform.TransformPoint(boxCollider.center);
         Vector3 worldSize = Vector3.Scale(boxCollider.size, boxCollider.transform.lossyScale);
         
-        return new Bounds(worldCenter, worldSize);
+        return new Bounds(worldCenter, RotatedSize(boxCollider.transform, worldSize));
     }
     
     private Bounds GetSphereColliderWorldBounds(SphereCollider sphereCollider)
@@ -170,7 +170,18 @@ public class HumanoidBounds : MonoBehaviour
             worldSize = new Vector3(worldRadius * 2, worldRadius * 2, worldHeight);
         }
         
-        return new Bounds(worldCenter, worldSize);
+        return new Bounds(worldCenter, RotatedSize(capsuleCollider.transform, worldSize));
+    }
+    
+    // The world size of a box of the given local size turned with the transform: each local axis
+    // adds its length along every world axis, e.g. size (0.1, 0.5, 0.1) turned 90° about Z gives
+    // (0.5, 0.1, 0.1).
+    private static Vector3 RotatedSize(Transform t, Vector3 size)
+    {
+        Vector3 x = t.right * size.x, y = t.up * size.y, z = t.forward * size.z;
+        return new Vector3(Mathf.Abs(x.x) + Mathf.Abs(y.x) + Mathf.Abs(z.x),
+                           Mathf.Abs(x.y) + Mathf.Abs(y.y) + Mathf.Abs(z.y),
+                           Mathf.Abs(x.z) + Mathf.Abs(y.z) + Mathf.Abs(z.z));
     }
     
     private Bounds GetMeshColliderWorldBounds(MeshCollider meshCollider)

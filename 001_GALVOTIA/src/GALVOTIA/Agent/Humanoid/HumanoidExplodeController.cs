@@ -52,11 +52,12 @@ public class HumanoidExplodeController : MonoBehaviour, IResettable
         explodeLayer = renderer.gameObject.layer;
         physicsMaterial = collider.material;
 
-        // Cell counts use the mesh size times local scale, but cell positions below are compared
-        // against unscaled mesh bounds, so scale changes which cells survive.
+        // Cell counts use the mesh size times local scale, and cell positions below are compared
+        // against the mesh bounds scaled the same way and centred where the explosion parent sits.
         int xDivCount = Mathf.CeilToInt(bounds.size.x * limb.transform.localScale.x / cubeSizeForGrid);
         int yDivCount = Mathf.CeilToInt(bounds.size.y * limb.transform.localScale.y / cubeSizeForGrid);
         int zDivCount = Mathf.CeilToInt(bounds.size.z * limb.transform.localScale.z / cubeSizeForGrid);
+        var gridBounds = new Bounds(Vector3.zero, Vector3.Scale(bounds.size, limb.transform.localScale));
 
         var explosionParent = new GameObject("Exploded_" + limb.name);
         explosionParent.transform.SetParent(transform);
@@ -70,8 +71,8 @@ public class HumanoidExplodeController : MonoBehaviour, IResettable
             {
                 for (int z = 0; z < zDivCount; z++)
                 {
-                    // Centers the grid on the origin, e.g. 3 cells of 0.07 give x positions -0.07,
-                    // 0, 0.07.
+                    // Centers the grid on the origin, the mesh bounds' centre where ExplodeLimb puts
+                    // the explosion parent, e.g. 3 cells of 0.07 give x positions -0.07, 0, 0.07.
                     Vector3 pos = new Vector3(
                         (x + 0.5f - xDivCount * 0.5f) * cubeSizeForGrid,
                         (y + 0.5f - yDivCount * 0.5f) * cubeSizeForGrid,
@@ -79,7 +80,7 @@ public class HumanoidExplodeController : MonoBehaviour, IResettable
                     );
                     // Only cells whose center lies inside the mesh bounds get a cube; a limb with
                     // no such cell gets an empty pool.
-                    if (bounds.Contains(pos))
+                    if (gridBounds.Contains(pos))
                     {
                         var cube = CreateExplodeCube(pos, explosionParent.transform);
                         cubeList.Add(cube);

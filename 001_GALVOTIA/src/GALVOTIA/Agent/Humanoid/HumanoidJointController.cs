@@ -133,19 +133,18 @@ namespace GALVOTIA.Agent.Humanoid
             // match across training and inference.
             foreach (var limb in Rig.ControllableLimbs().OrderBy(l => l.name))
             {
-                // Ragdolled or missing limbs are skipped and consume no actions, which shifts the
-                // indices of the limbs that follow.
-                if (limb == null || limb.limbRagdolled) continue;
+                // Missing limbs are skipped and consume no actions, as the action count leaves them out.
+                if (limb == null) continue;
 
                 // NaN marks an axis the limb does not use, so fatigue and target rotation can tell
                 // it apart from a zero action.
                 float rtSwingInput = Mathf.NaN, rtTwistInput = Mathf.NaN, rtAnyDirInput = Mathf.NaN, strengthInput = Mathf.NaN, dampeningInput = Mathf.NaN;
 
                 int degreeOfFreedomCount = limb.JointInfo.DegreesOfFreedomCount();
-                // The extra slot is the strength value; the dampening slot is not counted here, so
-                // the bounds check does not include it.
+                // The extra slots are the strength value and, when the limb uses it, the dampening
+                // value, so the bounds check includes both.
                 if (degreeOfFreedomCount != 0)
-                    degreeOfFreedomCount++;
+                    degreeOfFreedomCount += limb.useDampening ? 2 : 1;
 
                 if (continuousActionIndex + degreeOfFreedomCount> continuousValues.Length)
                 {
@@ -169,6 +168,9 @@ namespace GALVOTIA.Agent.Humanoid
 
                 if (degreeOfFreedomCount != 0 && limb.useDampening)
                     dampeningInput = continuousValues[continuousActionIndex++];
+
+                // A ragdolled limb still consumes its actions, so the limbs that follow keep their own.
+                if (limb.limbRagdolled) continue;
 
                 if(limb.HasLimbFatigue(out LimbFatigue fatigue))
                 {

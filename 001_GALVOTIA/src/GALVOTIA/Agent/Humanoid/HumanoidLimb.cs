@@ -76,7 +76,7 @@ namespace GALVOTIA.Agent.Humanoid
         private zLimbSide _zLimbSide = zLimbSide.Center;
         [SerializeField, HideInInspector]
         public LimbID LimbIDData;
-        private JointDrive cachedSlerpDrive;
+        private JointDrive cachedSlerpDrive, cachedXDrive, cachedYZDrive;
 
         #region References
 
@@ -258,9 +258,9 @@ namespace GALVOTIA.Agent.Humanoid
             if (Joint == null || Joint.connectedBody == null)
                 return Quaternion.identity;
 
-            // Passes Euler angles in degrees as a direction vector, so the result is not the angle
-            // between the two bodies. GetJointAngleDegrees gives the angle in degrees.
-            return Quaternion.FromToRotation(Joint.axis, Joint.connectedBody.transform.rotation.eulerAngles);
+            // This limb's rotation relative to the connected body. GetJointAngleDegrees gives its
+            // angle in degrees.
+            return Quaternion.Inverse(Joint.connectedBody.transform.rotation) * transform.rotation;
         }
 
         public void Initialize()
@@ -346,14 +346,19 @@ namespace GALVOTIA.Agent.Humanoid
             if (!hasCachedDrive)
             {
                 cachedSlerpDrive = Joint.slerpDrive;
+                cachedXDrive = Joint.angularXDrive;
+                cachedYZDrive = Joint.angularYZDrive;
                 hasCachedDrive = true;
             }
 
+            // Every rotation drive is zeroed, since the joint's mode reads either the slerp drive
+            // or the X and YZ drives.
             JointDrive drive = Joint.slerpDrive;
             drive.positionSpring = 0f;
             drive.positionDamper = 0f;
             drive.maximumForce = 0f;
             Joint.slerpDrive = drive;
+            Joint.angularXDrive = Joint.angularYZDrive = drive;
             limbRagdolled = true;
         }
 
@@ -363,6 +368,8 @@ namespace GALVOTIA.Agent.Humanoid
             // restore.
             if (!hasCachedDrive) return;
             Joint.slerpDrive = cachedSlerpDrive;
+            Joint.angularXDrive = cachedXDrive;
+            Joint.angularYZDrive = cachedYZDrive;
             limbRagdolled = false;
         }
 
@@ -410,15 +417,16 @@ namespace GALVOTIA.Agent.Humanoid
             HumanoidLimb[] connectedLimbs = GetConnectedLimbsDown();
 
             // Children only get IsDismembered, not IsSelfDismembered. That makes their drives go
-            // limp while their own joints stay attached, and their own ReattachLimb call returns
-            // early for them.
+            // limp while their own joints stay attached, and their own ReattachLimb call only
+            // clears that flag for them.
             foreach (HumanoidLimb limb in connectedLimbs) limb.IsDismembered = true;
         }
 
         public void ReattachLimb()
         {
             // Only a limb that was itself detached is rejoined. Descendants marked through a
-            // parent keep IsDismembered set here.
+            // parent only lose IsDismembered here.
+            IsDismembered = false;
             if (!IsSelfDismembered) return;
 
             // Restores each axis from the motion captured when JointInfo was first created. This
@@ -431,7 +439,6 @@ namespace GALVOTIA.Agent.Humanoid
             Joint.angularZMotion = JointInfo.InitialMotionData.UsesZAngularMotion;
 
             Joint.enableCollision = false;
-            IsDismembered = false;
             IsSelfDismembered = false;
         }
 
@@ -554,10 +561,9 @@ namespace GALVOTIA.Agent.Humanoid
             float lerpX = x;
             if (float.IsNaN(x))
             {
-              // A NaN axis is replaced by the current target Euler angle in degrees, yet it is
-              // still used as a lerp factor below, so Mathf.Lerp clamps it to [0, 1] and any angle
-              // of 1 degree or more drives that axis to its high limit.
-              x = Joint.targetRotation.eulerAngles.x;
+              // A NaN axis is replaced by the lerp factor of the current target Euler angle
+              // between the limits below, so that axis keeps its current rotation.
+              x = Mathf.InverseLerp(Joint.lowAngularXLimit.limit, Joint.highAngularXLimit.limit, Mathf.DeltaAngle(0f, Joint.targetRotation.eulerAngles.x));
             }
             else
             {
@@ -568,7 +574,7 @@ namespace GALVOTIA.Agent.Humanoid
             }
             if (float.IsNaN(y))
             {
-              y = Joint.targetRotation.eulerAngles.y;
+              y = Mathf.InverseLerp(-Joint.angularYLimit.limit, Joint.angularYLimit.limit, Mathf.DeltaAngle(0f, Joint.targetRotation.eulerAngles.y));
             }
             else
             {
@@ -576,7 +582,7 @@ namespace GALVOTIA.Agent.Humanoid
             }
             if (float.IsNaN(z))
             {
-              z = Joint.targetRotation.eulerAngles.z;
+              z = Mathf.InverseLerp(-Joint.angularZLimit.limit, Joint.angularZLimit.limit, Mathf.DeltaAngle(0f, Joint.targetRotation.eulerAngles.z));
             }
             else
             {
