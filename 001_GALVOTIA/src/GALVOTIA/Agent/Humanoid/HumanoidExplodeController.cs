@@ -78,7 +78,7 @@ public class HumanoidExplodeController : MonoBehaviour, IResettable
                         (y + 0.5f - yDivCount * 0.5f) * cubeSizeForGrid,
                         (z + 0.5f - zDivCount * 0.5f) * cubeSizeForGrid
                     );
-                    // Only cells whose center lies inside the mesh bounds get a cube; a limb with
+                    // Only cells whose center lies inside the scaled mesh bounds get a cube; a limb with
                     // no such cell gets an empty pool.
                     if (gridBounds.Contains(pos))
                     {
