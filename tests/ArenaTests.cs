@@ -383,7 +383,7 @@ namespace GALVOTIA.Tests
             var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             camera.cullingMask = ~0;
             var culling = new GameObject("Culling").AddComponent<CameraCullingController>();
-            int layer = LayerMask.NameToLayer("Walls InvisibleToCam2");
+            int layer = LayerMask.NameToLayer("Walls Invisible ToCam2");
 
             EngineLoop.Step(1);
             Assert.Equal(~(1 << layer), camera.cullingMask);

@@ -431,5 +431,18 @@ namespace GALVOTIA.Tests
             EngineLoop.Step(1);
             Assert.Contains("Kai 0's Observations", observations.GetComponent<TextMeshProUGUI>().text);
         }
+
+        [Fact]
+        public void TheFootLateralMusclesPushSidewaysToTheSagittalOnes()
+        {
+            Fight(out var albert, out _, out _, out _, Fighter);
+            EngineLoop.Step(2);
+            var handler = albert.GetHandlerOfType<FightingHandler>();
+            Vector3 Push(FightingHandler.Muscle m) =>
+                FightingHandler.GetDirectionVector(m.LimbToApplyReactionForce.transform, m.RelativeDirection);
+
+            Assert.Equal(0f, Vector3.Dot(Push(handler.Left_Foot_LateralMuscle), Push(handler.Left_Foot_SagittalMuscle)), 3);
+            Assert.Equal(0f, Vector3.Dot(Push(handler.Right_Foot_LateralMuscle), Push(handler.Right_Foot_SagittalMuscle)), 3);
+        }
     }
 }

@@ -25,6 +25,7 @@ public class AdvancedYoyoMove : MonoBehaviour
     public bool useLocalPosition = false;
 
     private Tween moveTween;
+    private Tween moveTween2;
 
     public void Awake()
     {
@@ -41,6 +42,7 @@ public class AdvancedYoyoMove : MonoBehaviour
             return;
 
         moveTween?.Kill(false);
+        moveTween2?.Kill(false);
 
         // Captured once, so the getter below always reports the starting axis value rather than
         // the live position.
@@ -96,10 +98,10 @@ public class AdvancedYoyoMove : MonoBehaviour
         float wrappedDelay2 = Mathf.Repeat(delay2, doubleDur2);
         yTween.Goto(wrappedDelay2, true);
 
-        // Joining puts both loops in parallel under one handle so a single Kill stops both.
-        moveTween = DOTween.Sequence()
-            .Append(xTween)
-            .Join(yTween);
+        // Each loop keeps its own handle: a sequence would turn its nested tweens' infinite loops
+        // into one loop and drop their Goto offsets.
+        moveTween = xTween;
+        moveTween2 = yTween;
     }
 
     private float GetAxis(Vector3 vec, Axis axis)

@@ -36,7 +36,7 @@ public class CameraCullingController : MonoBehaviour
         {
             // Layer names must match the project's layer settings exactly; an unknown name adds no
             // bits and hides nothing.
-            int wallsInvisibleMasktwo = LayerMask.GetMask("Walls InvisibleToCam2");
+            int wallsInvisibleMasktwo = LayerMask.GetMask("Walls Invisible ToCam2");
             mainCamera.cullingMask = mainCamera.cullingMask & ~wallsInvisibleMasktwo;
         }
     }

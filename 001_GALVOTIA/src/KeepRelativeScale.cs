@@ -76,27 +76,15 @@ public class KeepRelativeScale : MonoBehaviour
             return;
         }
 
-        // We need to cancel out parent rotation. Build rotation matrix only (no scale/translation)
-        Matrix4x4 parentRotationMatrix = Matrix4x4.TRS(
-            Vector3.zero,
-            transform.parent.rotation,
-            Vector3.one
-        );
-
-        // Transform targetWorldScale into parent's local rotated space
-        Matrix4x4 inverseParentRotation = parentRotationMatrix.inverse;
-        // Rotating a scale vector can flip signs. For example, a parent turned 90° about Y maps
-        // world (2,1,1) to roughly (-1,1,2) in local axes.
-        Vector3 rotatedScale = inverseParentRotation.MultiplyVector(targetWorldScale);
-
-        // Get parent's lossy scale
+        // Get parent's lossy scale. A scale is no direction: it runs along the object's own axes,
+        // which the parent's rotation turns with them, so only the parent's scale is cancelled.
         Vector3 parentLossyScale = transform.parent.lossyScale;
 
         // Make sure we don't divide by zero
         Vector3 localScale = new Vector3(
-            Mathf.Abs(parentLossyScale.x) > float.Epsilon ? rotatedScale.x / parentLossyScale.x : 1f,
-            Mathf.Abs(parentLossyScale.y) > float.Epsilon ? rotatedScale.y / parentLossyScale.y : 1f,
-            Mathf.Abs(parentLossyScale.z) > float.Epsilon ? rotatedScale.z / parentLossyScale.z : 1f
+            Mathf.Abs(parentLossyScale.x) > float.Epsilon ? targetWorldScale.x / parentLossyScale.x : 1f,
+            Mathf.Abs(parentLossyScale.y) > float.Epsilon ? targetWorldScale.y / parentLossyScale.y : 1f,
+            Mathf.Abs(parentLossyScale.z) > float.Epsilon ? targetWorldScale.z / parentLossyScale.z : 1f
         );
 
         transform.localScale = localScale;

@@ -56,7 +56,7 @@ public class PendulumMove : MonoBehaviour
         // Horizontal (sine)
         pos = SetAxis(pos, horizontalAxis, GetAxis(initialPosition, horizontalAxis) + Mathf.Sin(phase) * depth);
         // Vertical (downward only, cosine)
-        pos = SetAxis(pos, verticalAxis, GetAxis(initialPosition, verticalAxis) - Mathf.Cos(phase) * height);
+        pos = SetAxis(pos, verticalAxis, GetAxis(initialPosition, verticalAxis) - Mathf.Abs(Mathf.Cos(phase)) * height);
 
         if (useLocalPosition)
             transform.localPosition = pos;

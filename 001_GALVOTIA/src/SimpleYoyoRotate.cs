@@ -36,7 +36,7 @@ public class SimpleYoyoRotate : MonoBehaviour
         Vector3 toEuler = AxisVector(maxVal);
 
         // Fast mode takes the shortest path, so a span over 180 degrees rotates the other way.
-        rotationTween = transform.DORotate(toEuler, duration, RotateMode.Fast)
+        rotationTween = transform.DOLocalRotate(toEuler, duration, RotateMode.Fast)
             .From(fromEuler)
             .SetEase(easeType)
             .SetLoops(-1, LoopType.Yoyo);
@@ -49,7 +49,7 @@ public class SimpleYoyoRotate : MonoBehaviour
 
     private Vector3 AxisVector(float value)
     {
-        // Local Euler angles are read but the result goes to DORotate, which sets world rotation.
+        // Local Euler angles, as DOLocalRotate sets the local rotation.
         Vector3 current = transform.localEulerAngles;
         switch (axis)
         {

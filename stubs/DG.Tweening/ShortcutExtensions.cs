@@ -1,4 +1,4 @@
-// Stand-in for DOTween's shortcut extension methods (DOMove, DORotate, DOScale, DOColor, DOFade, DOFillAmount, DOAnchorPos, DOKill) on Unity objects.
+// Stand-in for DOTween's shortcut extension methods (DOMove, DORotate, DOLocalRotate, DOScale, DOColor, DOFade, DOFillAmount, DOAnchorPos, DOKill) on Unity objects.
 using DG.Tweening.Core;
 using UnityEngine;
 using UnityEngine.UI;
@@ -58,6 +58,13 @@ namespace DG.Tweening
         public static TweenerCore<Vector3> DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
         {
             var t = V3(target, () => target.rotation.eulerAngles, v => target.rotation = Quaternion.Euler(v), endValue, duration);
+            t.adjustEnd = ShortestEuler;
+            return t;
+        }
+
+        public static TweenerCore<Vector3> DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+        {
+            var t = V3(target, () => target.localRotation.eulerAngles, v => target.localRotation = Quaternion.Euler(v), endValue, duration);
             t.adjustEnd = ShortestEuler;
             return t;
         }

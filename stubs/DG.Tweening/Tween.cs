@@ -261,6 +261,7 @@ namespace DG.Tweening
         {
             if (t == null || !active || t.sequenceParent != null) return this;
             t.sequenceParent = this;
+            if (t.loops < 0) t.loops = 1; // as in DOTween: no infinite loops inside a sequence
             items.Add(new KeyValuePair<Tween, float>(t, at));
             lastInsertAt = at;
             return this;

@@ -71,7 +71,7 @@ namespace UnityEngine
         private static readonly string[] Names =
         {
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "Agent", "Agent Debris",
-            "Agent (No Agent Collisions)", "Ground", "Walls", "Obstacles", "Walls InvisibleToCam2",
+            "Agent (No Agent Collisions)", "Ground", "Walls", "Obstacles", "Walls Invisible ToCam2",
         };
 
         public int value;

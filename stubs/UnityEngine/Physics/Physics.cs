@@ -80,8 +80,8 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
             Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
 
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction) =>
-            Cast(origin, direction, 0f, Mathf.Infinity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal, false).ToArray();
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
+            Cast(origin, direction, 0f, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal, false).ToArray();
 
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction) =>
             Fill(Cast(origin, direction, 0f, maxDistance, layerMask, queryTriggerInteraction, false), results);

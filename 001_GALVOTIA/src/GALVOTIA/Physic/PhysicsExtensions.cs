@@ -16,7 +16,7 @@ namespace GALVOTIA.Physic
         public static bool RaycastInstance(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, LayerMask layerMask, int instanceID, GameObject self = null)
         {
             // Sort hits by nearest distance
-            if (CompareInstanceFromHitsArray(Physics.RaycastAll(origin, direction), out RaycastHit rayHit, layerMask, instanceID, self))
+            if (CompareInstanceFromHitsArray(Physics.RaycastAll(origin, direction, Mathf.Infinity, layerMask), out RaycastHit rayHit, layerMask, instanceID, self))
             {
                 hitInfo = rayHit;
                 return true;
@@ -28,7 +28,7 @@ namespace GALVOTIA.Physic
         public static bool SphereCastInstance(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, LayerMask layerMask, int instanceID, GameObject self = null)
         {
             // Sort hits by nearest distance
-            if (CompareInstanceFromHitsArray(Physics.SphereCastAll(origin, radius, direction, maxDistance), out RaycastHit rayHit, layerMask, instanceID, self))
+            if (CompareInstanceFromHitsArray(Physics.SphereCastAll(origin, radius, direction, maxDistance, layerMask), out RaycastHit rayHit, layerMask, instanceID, self))
             {
                 hitInfo = rayHit;
                 return true;

@@ -222,7 +222,7 @@ namespace GALVOTIA.Games.AgentSimulator
             while (grabPoint != null && Input.GetMouseButton(0))
             {
                 Ray ray = cam.ScreenPointToRay(Input.mousePosition);
-                Plane objPlane = new Plane(Vector3.up, grabPoint.transform.position.y);
+                Plane objPlane = new Plane(Vector3.up, -grabPoint.transform.position.y);
                 if (objPlane.Raycast(ray, out float distance))
                 {
                     Vector3 worldPosition = ray.GetPoint(distance);

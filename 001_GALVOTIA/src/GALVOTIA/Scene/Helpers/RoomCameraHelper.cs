@@ -21,6 +21,12 @@ namespace GALVOTIA.Scene.Helpers
         private float boostLengthInSec = 5f;
 
         /// <summary>
+        /// True while a boost runs, so a second boost does not take the boosted priorities as the
+        /// ones to restore.
+        /// </summary>
+        private bool isBoosting;
+
+        /// <summary>
         /// Enables or disables the room default start camera.
         /// </summary>
         public void EnableStartCameras(bool status = true, bool shouldBoostPriority = false, int boostAmount = 20)
@@ -29,7 +35,7 @@ namespace GALVOTIA.Scene.Helpers
             
             // A boost lifts the start cameras for a while so they win over other virtual cameras,
             // then hands control back.
-            if (shouldBoostPriority)
+            if (shouldBoostPriority && !isBoosting)
             {
                 var cams = roomStartCameraContainer.GetComponentsInChildren<CinemachineVirtualCamera>().ToArray();
                 Timing.RunCoroutine(_BoostPriority(cams, boostAmount));
@@ -43,6 +49,7 @@ namespace GALVOTIA.Scene.Helpers
         private IEnumerator<float> _BoostPriority(CinemachineVirtualCamera[] cameras, int amount)
         {
             List<int> initialPriorities = new List<int>();
+            isBoosting = true;
             
             for (int i = 0; i < cameras.Length; i++)
             {
@@ -56,6 +63,7 @@ namespace GALVOTIA.Scene.Helpers
             {
                 cameras[i].Priority = initialPriorities[i];
             }
+            isBoosting = false;
         }
 
         /// <summary>
@@ -90,7 +98,9 @@ namespace GALVOTIA.Scene.Helpers
             {
                 targets.Add(new CinemachineTargetGroup.Target
                 {
-                    target = agent.transform
+                    target = agent.transform,
+                    weight = 1f,
+                    radius = 1f
                 });
             }
             

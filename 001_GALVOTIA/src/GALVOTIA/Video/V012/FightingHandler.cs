@@ -765,11 +765,11 @@ namespace GALVOTIA.Video.V012
 				Muscles.Add(Right_Foot_VerticalMuscle);
 
 				Left_Foot_LateralMuscle = new Muscle("Left_Foot_LateralMuscle", -200, 200,
-					Left_Foot, Left_LowerLeg, RelativeDirection.Forward);
+					Left_Foot, Left_LowerLeg, RelativeDirection.Right);
 				Muscles.Add(Left_Foot_LateralMuscle);
 
 				Right_Foot_LateralMuscle = new Muscle("Right_Foot_LateralMuscle", -200, 200,
-					Right_Foot, Right_LowerLeg, RelativeDirection.Forward);
+					Right_Foot, Right_LowerLeg, RelativeDirection.Right);
 				Muscles.Add(Right_Foot_LateralMuscle);
 			}
 
