@@ -24,7 +24,7 @@ namespace GALVOTIA.Tests
         /// and an Albert and a Kai cube (rig on the root) with the dodgeball handler, movement and
         /// a grab-and-throw hand in front.
         /// </summary>
-        private void BuildCourt(RewardProfile profile = null, bool teamHandlers = false)
+        private void BuildCourt(RewardProfile profile = null, bool teamHandlers = false, bool secondKai = false)
         {
             Keyboard.current = new Keyboard();
             room = TeamRoom<DodgeballRoom>(profile);
@@ -39,6 +39,8 @@ namespace GALVOTIA.Tests
             Spawn(kaiInfo, room.transform, new Vector3(3, 0.5f, 0));
             albert = Equip(Cube(albertInfo, room.transform, Vector3.zero, out var a, true), a);
             kai = Equip(Cube(kaiInfo, room.transform, Vector3.zero, out var k, true), k);
+            if (secondKai)
+                Equip(Cube(kaiInfo, room.transform, Vector3.zero, out var k2, true), k2).gameObject.AddComponent<KaiHandler>();
             if (teamHandlers)
             {
                 albert.gameObject.AddComponent<AlbertHandler>();
@@ -189,6 +191,39 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
+        public void ASubRewardTheKnownModuleHasNotReportedReadsTheDefault()
+        {
+            var rewards = ScriptableObject.CreateInstance<DodgeballRewards>();
+            rewards.room = DodgeballRewards.Room.ROOM_3;
+            var profile = ScriptableObject.CreateInstance<RewardProfile>();
+            profile.rewardModules.Add(rewards);
+            BuildCourt(profile);
+            EngineLoop.Step(1);
+
+            Assert.NotEqual(5f, albert.GetTotalRewardValue(rewards, "Frame Ticks", 5f));
+            Assert.Equal(5f, albert.GetTotalRewardValue(rewards, "No Such Reward", 5f));
+        }
+
+        [Fact]
+        public void ADeadHolderDropsTheBallOnceAndLeavesItToItsNextHolder()
+        {
+            BuildCourt();
+            var hand = albert.GetComponentInChildren<DodgeballGrabAndThrowAbility>();
+            ball.transform.position = hand.transform.position;
+            EngineLoop.Step(1);
+            hand.Activate(1);
+
+            albert.isDead = true;
+            EngineLoop.Step(1);
+
+            var grabbable = ball.GetComponent<Grabbable>();
+            Assert.True(grabbable.Grab(kai));
+            EngineLoop.Step(1);
+            Assert.True(grabbable.isGrabbed);
+            Assert.True(ball.isLethal);
+        }
+
+        [Fact]
         public void GrabAndThrowPicksUpTheBallInReachAndThrowsItLethal()
         {
             BuildCourt();
@@ -246,6 +281,18 @@ namespace GALVOTIA.Tests
             albert.isDead = true;
             kaiHandler.HandleObservation(new ObsData());
             Assert.Equal(9999f, kaiHandler.AlbertDistance);
+        }
+
+        [Fact]
+        public void AlbertObservesEachOfTwoKais()
+        {
+            BuildCourt(teamHandlers: true, secondKai: true);
+            var albertHandler = albert.GetHandlerOfType<AlbertHandler>();
+            albertHandler.HandleObservation(new ObsData());
+
+            var sensor = new VectorSensor();
+            albertHandler.AddObservation(sensor);
+            Assert.Equal(12, sensor.Observations.Count); // room one: six values a Kai
         }
 
         [Fact]

@@ -604,9 +604,7 @@ public class GALVOTIAAgentController : Agent
         if (!totalRewardReports.ContainsKey(rewardType))
             return defaultValue;
 
-        // The default applies only to a missing module; an unknown rewardName in a known module
-        // throws KeyNotFoundException.
-        return totalRewardReports[rewardType].RewardDict[rewardName];
+        return totalRewardReports[rewardType].RewardDict.TryGetValue(rewardName, out var value) ? value : defaultValue;
     }
 
 

@@ -192,6 +192,7 @@ namespace GALVOTIA.Agent.Abilities {
                 if (dodgeball != null) dodgeball.SetLethal(false);
                 
                 DestroyConfigurableJoint();
+                grabbedObject = null;
             }
         }
 

@@ -75,17 +75,16 @@ namespace GALVOTIA.Video.V008
             {
                 if (dodgeballHandler.room != DodgeballHandler.Room.ROOM_3)
                 {
-                    // A single Kai gives four values; otherwise exactly three Kais are indexed,
-                    // and fewer than three would throw.
+                    // A single Kai gives four values; otherwise the closest Kais, at most three,
+                    // each give theirs.
                     if (AllKaiData.Length == 1)
                     {
                         ClosestKaiData[0].AddObservation(sensor);
                     }
                     else
                     {
-                        ClosestKaiData[0].AddObservation(sensor);
-                        ClosestKaiData[1].AddObservation(sensor);
-                        ClosestKaiData[2].AddObservation(sensor);
+                        foreach (var kaiData in ClosestKaiData)
+                            kaiData.AddObservation(sensor);
                     }
                 }
             }
