@@ -1,9 +1,13 @@
 using System;
+using System.Reflection;
 using GALVOTIA.Agent;
 using GALVOTIA.Agent.Abilities;
 using GALVOTIA.Agent.Cube;
+using GALVOTIA.Agent.Humanoid;
 using GALVOTIA.Examples;
 using GALVOTIA.Modules;
+using GALVOTIA.Video.V009;
+using GALVOTIA.Video.V013;
 using Unity.MLAgents.Actuators;
 using Unity.MLAgents.Policies;
 using UnityEngine;
@@ -562,6 +566,77 @@ namespace GALVOTIA.Tests
             {
                 Application.isEditor = false;
             }
+        }
+
+        // Error path: a file of the training folder whose name ends in no number is no model.
+        [Fact]
+        public void MimicLearningPassesOverAFileWithoutAModelNumber()
+        {
+            var folder = "MimicTest_" + Guid.NewGuid().ToString("N");
+            var modelFolder = System.IO.Path.Combine(albertScenePath(), folder, "Albert");
+            System.IO.Directory.CreateDirectory(modelFolder);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(modelFolder, "Albert-3.onnx"), "");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(modelFolder, "notes.txt"), "");
+            Application.isEditor = true;
+            try
+            {
+                BuildRoom((rig, abilities) =>
+                {
+                    manager.GlobalMimicLearningSettings.EnableMimicLearning = true;
+                    manager.GlobalMimicLearningSettings.TrainingFolder = folder;
+                    albert.GetComponent<BehaviorParameters>().BehaviorName = "Albert";
+                }, new int[0]);
+                Assert.Equal("Albert-3", albert.BehaviorParameters.Model.name);
+            }
+            finally
+            {
+                Application.isEditor = false;
+                System.IO.Directory.Delete(System.IO.Path.Combine(albertScenePath(), folder), true);
+            }
+        }
+
+        // Rule: an ability turned off leaves the shared heuristic keys to the others.
+        [Fact]
+        public void DisablingOneAbilityLeavesTheSharedKeysToTheOthers()
+        {
+            MoveTargetAbility onX = null;
+            GameObject target = null;
+            BuildRoom((rig, abilities) =>
+            {
+                target = Child("Target", room.transform, Vector3.zero);
+                Child("Canvas", abilities.transform, Vector3.zero).AddComponent<Canvas>();
+                foreach (var axis in new[] { MoveTargetAbility.Axis.X, MoveTargetAbility.Axis.Z })
+                {
+                    var move = abilities.AddComponent<MoveTargetAbility>();
+                    move.objectToMove = target;
+                    move.axis = axis;
+                    onX ??= move;
+                }
+            }, new[] { 3, 3 });
+
+            onX.enabled = false;
+            var keys = (HeuristicActions)typeof(AgentAbility).GetField("ha", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            keys.Simple.Up.Press();
+            EngineLoop.Step(1);
+            Assert.Equal(0.25f, target.transform.position.z, 3);
+        }
+
+        // Job: wheel feet spun on Z drive each foot about the joint's z.
+        [Fact]
+        public void WheelFeetOnTheZAxisSpinEachFootAboutZ()
+        {
+            FightPlatesBuild.Managers();
+            var agent = FightPlatesBuild.Humanoid("Albert", null, Vector3.zero, out var rig);
+            var wheels = agent.GetComponentInChildren<AgentAbilityController>(true).gameObject.AddComponent<WheelFeetAbility>();
+            Set(wheels, "axisToSpinOn", Enum.Parse(wheels.GetType().GetNestedType("Axis", BindingFlags.NonPublic), "Z"));
+            foreach (var limb in agent.GetComponentsInChildren<HumanoidLimb>(true))
+                if (limb.LimbType == LimbType.Foot) limb.DisableLimbFromJointControllerControl = true;
+            agent.gameObject.SetActive(true);
+            EngineLoop.Step(1);
+
+            wheels.ActivateContinuous(new[] { 0.5f, -1f }); // Foot_L, Foot_R; strength 10
+            Assert.Equal(new Vector3(0, 0, 5), rig.Limbs[14].GetComponent<WheelFoot>().Joint.targetAngularVelocity);
+            Assert.Equal(new Vector3(0, 0, -10), rig.Limbs[15].GetComponent<WheelFoot>().Joint.targetAngularVelocity);
         }
 
         /// <summary>The folder of the active scene, where mimic learning looks for its training folder.</summary>

@@ -90,7 +90,8 @@ namespace GALVOTIA.Agent
             {
                 modelNums.Add(GetNumberFromFilePath(file));
             }
-            modelNums = modelNums.Distinct().ToList();
+            // A file whose name does not end in digits (-1) is no model.
+            modelNums = modelNums.Distinct().Where(n => n >= 0).ToList();
             modelNums.Sort();
             foreach (int modelNum in modelNums)
             {
@@ -119,7 +120,7 @@ namespace GALVOTIA.Agent
                 }
             }
 
-            return int.Parse(fileName.Substring(lastNumberStart+1));
+            return int.TryParse(fileName.Substring(lastNumberStart+1), out var number) ? number : -1;
         }
 
         public void UpdateAttempt()

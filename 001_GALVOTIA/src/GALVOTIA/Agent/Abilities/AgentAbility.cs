@@ -24,6 +24,10 @@ namespace GALVOTIA.Agent.Abilities
         /// Static, so one input action set is shared by every ability instance.
         /// </summary>
         protected static HeuristicActions ha;
+        /// <summary>
+        /// The enabled abilities sharing ha; the last one to disable turns the actions off.
+        /// </summary>
+        private static int haUsers;
         #region Data
         private GALVOTIAAgentController _agent;
         protected AbilityMediator AbilityMediator;
@@ -76,11 +80,17 @@ namespace GALVOTIA.Agent.Abilities
             }
         }
 
+        protected virtual void OnEnable()
+        {
+            haUsers++;
+            ha?.Enable();
+        }
+
         protected virtual void OnDisable()
         {
             if (Agent != null && Agent.OnAgentReset != null)
                 Agent.OnAgentReset -= OnAgentReset;
-            ha.Disable();
+            if (--haUsers == 0) ha.Disable();
         }
         
         

@@ -102,7 +102,7 @@ namespace GALVOTIA.Video.V013
                         exposedLimb.Joint.targetAngularVelocity = new Vector3(0, value, 0);
                         break;
                     case Axis.Z:
-                        exposedLimb.Joint.targetAngularVelocity = new Vector3(value, 0, 0);
+                        exposedLimb.Joint.targetAngularVelocity = new Vector3(0, 0, value);
                         break;
                 }
             }
