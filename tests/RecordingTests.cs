@@ -57,7 +57,7 @@ namespace GALVOTIA.Tests
         /// entity, a ball with a rigidbody entity, a lamp with an active-state entity and a score
         /// text with a text entity), a RewardManager, and a ReplayManager set to record.
         /// </summary>
-        private Scene BuildRecordingScene(bool record = true)
+        private Scene BuildRecordingScene(bool record = true, System.Action<Scene> hold = null)
         {
             var s = new Scene();
             Keyboard.current = new Keyboard();
@@ -121,6 +121,7 @@ namespace GALVOTIA.Tests
             Set(s.Replay, "debugtext", replayGo.AddComponent<TextMeshProUGUI>());
             Set(s.Replay, "isRecording", record);
             Set(s.Replay, "config_replaysFolder", replaysFolder);
+            hold?.Invoke(s);
 
             managers.SetActive(true);
             return s;
@@ -128,6 +129,18 @@ namespace GALVOTIA.Tests
 
         private string[] SavedFiles() =>
             Directory.Exists(replaysFolder) ? Directory.GetFiles(replaysFolder, "*.json", SearchOption.AllDirectories) : new string[0];
+
+        // Error path: recording starts as the scene wakes, before the cube's own entity is initialized.
+        [Fact]
+        public void RecordingOnPlayPassesOverAnAgentEntityNotYetInitialized()
+        {
+            var s = BuildRecordingScene(false, sc =>
+            {
+                sc.Agent.gameObject.AddComponent<AgentSimpleReplayableEntity>();
+                Set(sc.Replay, "recordOnPlay", true);
+            });
+            Assert.True(CubeBuild.Get<bool>(s.Replay, "isRecording"));
+        }
 
         [Fact]
         public void RecordingSavesEveryEntityOfTheAttemptAsJson()

@@ -98,8 +98,8 @@ namespace GALVOTIA.Recording.Replay.Types
         public override void StopReplay()
         {
             base.StopReplay();
-            // Unlike the humanoid entity, this assumes agent and the Rigidbody exist. It runs from
-            // StartRecording on every registered entity.
+            // StopReplay can run before Initialize has set agent, for example from StartRecording.
+            if (!agent) return;
             var rb = agent.Rig.GetComponent<Rigidbody>();
             rb.isKinematic = false;
             rb.useGravity = true;
