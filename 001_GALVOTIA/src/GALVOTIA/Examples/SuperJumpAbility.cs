@@ -17,8 +17,7 @@ namespace GALVOTIA.Examples
         );
         
         /// <summary>
-        /// Values 1 and 2 run HandleResult twice, once inside the check and once after it, while an
-        /// agent that is not grounded is given 0.
+        /// Values 1 and 2 are handled only while grounded; an agent that is not grounded is given 0.
         /// </summary>
         protected override void OnDiscreteActivate(int value)
         {
@@ -33,7 +32,6 @@ namespace GALVOTIA.Examples
                 {
                     // set results to the provided decision
                     result = value;
-                    HandleResult(result);
                 }
             }
 

@@ -197,9 +197,8 @@ namespace GALVOTIA.Video.V008
                     if (IsGoingFast())
                     {
                         soundProfile.ballKillAgent.Play();
+                        soundProfile.ballKillAgentFastAdditive.Play();
                     }
-                    
-                    soundProfile.ballKillAgentFastAdditive.Play();
                 }
             }
         }

@@ -143,7 +143,8 @@ namespace GALVOTIA.Video.V009
                     break;
                 default:
                     // Unknown values return before the cooldown is stamped, so 0 never starts a
-                    // cooldown.
+                    // cooldown; the trail turned on above goes off again unless a dash runs.
+                    if (agentDashTrail && !IsInDash) agentDashTrail.SetActive(false);
                     return;
             }
 
