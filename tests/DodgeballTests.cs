@@ -292,7 +292,7 @@ namespace GALVOTIA.Tests
 
             var sensor = new VectorSensor();
             albertHandler.AddObservation(sensor);
-            Assert.Equal(12, sensor.Observations.Count); // room one: six values a Kai
+            Assert.Equal(18, sensor.Observations.Count); // room one: six values for each of three Kais, the third empty
         }
 
         [Fact]

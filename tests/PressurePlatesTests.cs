@@ -149,8 +149,8 @@ namespace GALVOTIA.Tests
             var left = rig.Limbs[14].GetComponent<WheelFoot>().Joint;
             var right = rig.Limbs[15].GetComponent<WheelFoot>().Joint;
             Assert.Equal(50000f, left.angularXDrive.positionSpring);
-            Assert.NotEqual(0f, left.targetAngularVelocity.z); // X spins about the joint's z, as the switch sets it
-            Assert.NotEqual(left.targetAngularVelocity.z, right.targetAngularVelocity.z);
+            Assert.NotEqual(0f, left.targetAngularVelocity.x); // X spins about the joint's x, the axis its drive turns
+            Assert.NotEqual(left.targetAngularVelocity.x, right.targetAngularVelocity.x);
         }
 
         [Fact]

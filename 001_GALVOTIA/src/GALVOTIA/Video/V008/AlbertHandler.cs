@@ -75,8 +75,9 @@ namespace GALVOTIA.Video.V008
             {
                 if (dodgeballHandler.room != DodgeballHandler.Room.ROOM_3)
                 {
-                    // A single Kai gives four values; otherwise the closest Kais, at most three,
-                    // each give theirs.
+                    // A single Kai gives its values; otherwise the closest Kais, at most three,
+                    // each give theirs, and fewer than three are padded with empty Kais to keep a
+                    // fixed length.
                     if (AllKaiData.Length == 1)
                     {
                         ClosestKaiData[0].AddObservation(sensor);
@@ -85,6 +86,8 @@ namespace GALVOTIA.Video.V008
                     {
                         foreach (var kaiData in ClosestKaiData)
                             kaiData.AddObservation(sensor);
+                        for (int i = ClosestKaiData.Length; i < 3; i++)
+                            new KaiData().AddObservation(sensor);
                     }
                 }
             }

@@ -96,7 +96,7 @@ namespace GALVOTIA.Video.V013
                 switch (axisToSpinOn)
                 {
                     case Axis.X:
-                        exposedLimb.Joint.targetAngularVelocity = new Vector3(0, 0, value);
+                        exposedLimb.Joint.targetAngularVelocity = new Vector3(value, 0, 0);
                         break;
                     case Axis.Y:
                         exposedLimb.Joint.targetAngularVelocity = new Vector3(0, value, 0);
