@@ -299,6 +299,46 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
+        public void DynamicFloorStopsRaisingOnceEveryHeightIsAtItsCap()
+        {
+            Sounds();
+            var room = CubeRoom(out _, out _);
+            room.MaxTimerTime = 0.5f;
+            var floor = CubeBuild.Child("Floor", room.transform, new Vector3(0, -5, 0));
+            var popup = floor.AddComponent<FloorPopupController>();
+            popup.spawnedObjectsContainer = floor;
+            Set(popup, "isDynamic", true);
+            Set(popup, "OnWhichAttemptToStartRaising", 1);
+            Set(popup, "numOfIndividualPanelsToRaise", 2);
+            Set(popup, "numOfTilesInLine", 2);
+            Set(popup, "shouldAnimateFloor", true);
+            Set(popup, "timeToRaiseMultiplier", 0.5f);
+            var heightType = typeof(FloorPopupController).GetNestedType("PanelHeights", System.Reflection.BindingFlags.NonPublic);
+            var heights = System.Array.CreateInstance(heightType, 2); // one panel each at 1 and 2
+            heights.SetValue(System.Activator.CreateInstance(heightType, 1f, 1), 0);
+            heights.SetValue(System.Activator.CreateInstance(heightType, 2f, 1), 1);
+            Set(popup, "heights", heights);
+            var panels = Enumerable.Range(0, 4).Select(i =>
+            {
+                var panel = CubeBuild.Child("Panel", floor.transform, new Vector3(i * 0.5f, 0, 0)).AddComponent<FloorPopupPanel>();
+                panel.Raisable = true;
+                return panel;
+            }).ToArray();
+            room.gameObject.SetActive(true);
+
+            bool raised = System.Threading.Tasks.Task.Run(() =>
+            {
+                while (room.CurrentPhase != Phases.AttemptCooldown) EngineLoop.Step();
+                room.MaxTimerTime = 30;
+                while (room.CurrentPhase != Phases.AttemptStart) EngineLoop.Step();
+            }).Wait(10000);
+            Assert.True(raised, "the raise never ended");
+            EngineLoop.Run(1.5f);
+
+            Assert.Equal(new[] { 0f, 0f, 1f, 2f }, panels.Select(p => p.transform.localPosition.y).OrderBy(y => y));
+        }
+
+        [Fact]
         public void WindShooterFiresPooledProjectilesUpAndReturnsThemAfterTheirLifetime()
         {
             var prefab = new GameObject("WindPlane");

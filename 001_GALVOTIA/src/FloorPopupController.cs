@@ -104,8 +104,9 @@ public class FloorPopupController : MonoBehaviourGizmos, IAttemptNumberListener
         foreach (var panel in this.ChoosePanelsToRaise())
         {
             PanelHeights chosenHeight;
-            // Retries until a height under its cap is found; if every height is at its cap this
-            // never ends.
+            // Once every height is at its cap no more panels are raised; otherwise this retries
+            // until a height under its cap is found.
+            if (this.heights.All(h => this.heightUsage[h.amount] >= h.maxInstances)) break;
             do
             {
                 var i = Random.Range(0, this.heights.Length);
@@ -297,6 +298,8 @@ public class FloorPopupController : MonoBehaviourGizmos, IAttemptNumberListener
 
         for (int i = 0; i < this.numOfTilesInLine; i++)
         {
+            // The line ends once every height is at its cap.
+            if (this.heights.All(h => this.heightUsage[h.amount] >= h.maxInstances)) return;
             PanelHeights randomHeight = this.GetRandomAvailableHeight();
             var time = this.timeToRaiseMultiplier;
             if (!this.shouldAnimateFloor) time = 0;
@@ -382,7 +385,8 @@ public class FloorPopupController : MonoBehaviourGizmos, IAttemptNumberListener
     }
 
     /// <summary>
-    /// Shares the cap rule of CheckAndRaisePanels and never returns if every height is capped.
+    /// Shares the cap rule of CheckAndRaisePanels; its caller first checks that some height is
+    /// under its cap.
     /// </summary>
     private PanelHeights GetRandomAvailableHeight()
     {
