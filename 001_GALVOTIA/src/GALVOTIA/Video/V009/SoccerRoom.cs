@@ -162,11 +162,11 @@ namespace GALVOTIA.Video.V009
             // neither group nor list.
             foreach (var agent in Agents)
             {
-                // A null agent is only logged here, so the AgentName read below would still throw
-                // for it.
+                // A null agent is logged and skipped, so it joins neither group.
                 if (agent == null)
                 {
                     Debug.Log($"Agent is null in the RoomController", this.gameObject);
+                    continue;
                 }
 
                 if (agent.AgentName == "Albert")
