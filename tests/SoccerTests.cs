@@ -260,6 +260,21 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
+        public void CommunicateActsWithNoKeyboardAsInAHeadlessBuild()
+        {
+            Keyboard.current = null;
+            BuildField((agent, abilities) =>
+            {
+                abilities.AddComponent<SoccerCommunicate>().communicationColliderGameObject = Child("Communication", agent.transform, Vector3.zero);
+                agent.GetComponent<BehaviorParameters>().BrainParameters.ActionSpec = new ActionSpec(0, new[] { 2 });
+            });
+            var communicate = albert.GetComponentInChildren<SoccerCommunicate>();
+            communicate.Activate(0);
+            EngineLoop.Step(2);
+            Assert.True(communicate.communicationColliderGameObject.activeSelf);
+        }
+
+        [Fact]
         public void BallCountsPassesAndStealsIntoTheRoomsTracker()
         {
             GALVOTIAAgentController second = null; // a second Albert on the field from the start

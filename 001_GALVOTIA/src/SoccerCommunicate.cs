@@ -18,8 +18,9 @@ public class SoccerCommunicate : AgentAbility, IResettable
 
     private void Update()
     {
-        // The P key triggers the hide branch directly, bypassing the policy.
-        if (Keyboard.current.pKey.wasPressedThisFrame)
+        // The P key triggers the hide branch directly, bypassing the policy; with no keyboard
+        // (a headless build) there is nothing to read.
+        if (Keyboard.current != null && Keyboard.current.pKey.wasPressedThisFrame)
         {
             OnDiscreteActivate(1);
         }
