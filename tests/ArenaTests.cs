@@ -248,6 +248,24 @@ namespace GALVOTIA.Tests
             Assert.Equal(Phases.RoomEnd, room.CurrentPhase);
         }
 
+        private class CountingStartSequencer : RoomStartSequencer
+        {
+            public int Runs;
+            protected override System.Collections.Generic.IEnumerator<float> _DoStartRoom() { Runs++; yield break; }
+        }
+
+        [Fact]
+        public void ARecordingRoomRunsItsStartSequenceWhenItStarts()
+        {
+            var room = CubeRoom(out _, out _, recording: true);
+            var sequencer = room.gameObject.AddComponent<CountingStartSequencer>();
+            room.gameObject.SetActive(true);
+            EngineLoop.Step(5);
+
+            Assert.Equal(Phases.AttemptStart, room.CurrentPhase);
+            Assert.Equal(1, sequencer.Runs);
+        }
+
         [Fact]
         public void APlateWithoutEndRoomOnPressOnlyRaisesItsEvents()
         {

@@ -23,8 +23,8 @@ namespace GALVOTIA.Scene
         // Creates a coroutine to begin the start sequence
         public void StartRoomSequence ()
         {
-            // This returns unless the room reports it is ending, and in training it never runs.
-            if (!room.Helper.IsRoomEnding()) return;
+            // This returns if the room reports it is ending, and in training it never runs.
+            if (room.Helper.IsRoomEnding()) return;
             if (SessionType.IsTraining) return;
             Timing.RunCoroutine(_DoStartRoom());
         }
