@@ -469,6 +469,7 @@ namespace GALVOTIA.Tests
             Assert.Equal(new Vector3(1, 2, 3), first.transform.position);
             Assert.True(first.activeInHierarchy && second.activeInHierarchy);
             Assert.Null(pooler.GetPooledGameObject());
+            Assert.Null(pooler.GetAndMoveGameObject(Vector3.zero, Quaternion.identity));
             pooler.DisableObjectsInPool();
             Assert.Same(first, pooler.GetPooledGameObject());
             Assert.True(bullet.activeSelf);

@@ -87,9 +87,10 @@ namespace GALVOTIA.Tools
 
         public GameObject GetAndMoveGameObject(Vector3 position, Quaternion rotation)
         {
-            // Assumes a free copy exists. The move happens before activation, so OnEnable sees the
-            // new position.
+            // With no free copy (expansion off) it returns null. The move happens before
+            // activation, so OnEnable sees the new position.
             var pooledGameObject = GetPooledGameObject();
+            if (pooledGameObject == null) return null;
             pooledGameObject.transform.position = position;
             pooledGameObject.transform.rotation = rotation;
             pooledGameObject.SetActive(true);
