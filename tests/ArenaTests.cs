@@ -267,6 +267,49 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
+        public void APlateDisabledAndEnabledAgainStillResetsAtAttemptEnd()
+        {
+            var room = CubeRoom(out _, out _);
+            room.MaxTimerTime = 1;
+            var plate = Plate(room.transform, endRoomOnPress: false);
+            plate.transform.position = new Vector3(10, 0, 0);
+            int deactivated = 0;
+            plate.onPressurePlateDeactivated.AddListener(() => deactivated++);
+            room.gameObject.SetActive(true);
+            EngineLoop.Step(2);
+            plate.gameObject.SetActive(false);
+            plate.gameObject.SetActive(true);
+
+            plate.transform.position = Vector3.zero;
+            EngineLoop.Step(2);
+            Assert.True(plate.IsPressed());
+            while (room.CurrentPhase != Phases.AttemptCooldown) EngineLoop.Step();
+
+            Assert.Equal(1, deactivated);
+        }
+
+        [Fact]
+        public void AnotherBodyLeavingThePlateLeavesItPressedUnderTheAgent()
+        {
+            var room = CubeRoom(out _, out _);
+            var plate = Plate(room.transform, endRoomOnPress: false);
+            int deactivated = 0;
+            plate.onPressurePlateDeactivated.AddListener(() => deactivated++);
+            room.gameObject.SetActive(true);
+            EngineLoop.Step(2);
+            var crate = CubeBuild.Child("Crate", room.transform, Vector3.zero);
+            crate.AddComponent<BoxCollider>();
+            crate.AddComponent<Rigidbody>().isKinematic = true;
+            EngineLoop.Step(2);
+
+            crate.transform.position = new Vector3(10, 0, 0);
+            EngineLoop.Step(2);
+
+            Assert.True(plate.IsPressed());
+            Assert.Equal(0, deactivated);
+        }
+
+        [Fact]
         public void APlateWithoutEndRoomOnPressOnlyRaisesItsEvents()
         {
             var room = CubeRoom(out _, out _);

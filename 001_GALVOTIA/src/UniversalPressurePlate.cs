@@ -23,11 +23,12 @@ public class UniversalPressurePlate : MonoBehaviour
 	private Renderer plateRenderer;
 	public Animator pressurePlateAnimator;
 	private bool isPressed;
+	private Collider presser;
 
-	void Awake()
+	void OnEnable()
 	{
-		// Subscribed in Awake and removed in OnDisable, so after a disable and re-enable the plate
-		// no longer resets at attempt end.
+		// Subscribed in OnEnable and removed in OnDisable, so a re-enabled plate still resets at
+		// attempt end.
 		PhasePublisher.Subscribe(Phases.AttemptEnd, AttemptEndHandler, true);
 	}
 
@@ -82,6 +83,7 @@ public class UniversalPressurePlate : MonoBehaviour
 		if (!other.isTrigger && !isPressed && !tagsToIgnore.Contains(other.tag) && other.GetComponent<GALVOTIAAgentController>() != null) // Use !isTrigger to only detect non-trigger collisions
 		{
 			isPressed = true;
+			presser = other;
 
 			InvokeActivatedEvents();
 			if (endRoomOnPress)
@@ -112,9 +114,8 @@ public class UniversalPressurePlate : MonoBehaviour
 		{
 			return;
 		}
-		// Unlike pressing, release does not check for an agent, so any non-ignored solid collider
-		// leaving turns the plate off.
-		if (!other.isTrigger && isPressed && !tagsToIgnore.Contains(other.tag)) // Use !isTrigger to only detect non-trigger collisions
+		// Only the collider that pressed the plate turns it off by leaving.
+		if (!other.isTrigger && isPressed && !tagsToIgnore.Contains(other.tag) && other == presser) // Use !isTrigger to only detect non-trigger collisions
 		{
 			isPressed = false;
 			InvokeDeactivatedEvents();
