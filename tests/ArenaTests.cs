@@ -106,6 +106,16 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
+        public void StatisticsOfABenchmarkWhoseNameHoldsMsReadItsRuns()
+        {
+            Benchmark.StartTimer("Items");
+            EngineLoop.Step(3);
+            Benchmark.StopTimer("Items", false);
+
+            Assert.Equal(3, Benchmark.GetAverage("Items").frames);
+        }
+
+        [Fact]
         public void StoppingATimerThatNeverStartedGivesZero()
         {
             var result = Benchmark.StopTimer("never", false);

@@ -552,13 +552,13 @@ namespace GALVOTIA.Dev
                 {
                     // Extract the millisecond and frame values from the history entry
                     // Format: [BENCHMARK] Name: XXms (XXs) - XXX frames - XXF FPS
-                    int msIndex = entry.IndexOf("ms");
+                    int msIndex = entry.IndexOf("ms", entry.IndexOf(":"));
                     if (msIndex > 0)
                     {
                         int colonIndex = entry.IndexOf(":");
                         // The milliseconds are the text between the first colon and the first
-                        // "ms". They are parsed with the current culture, just as they were
-                        // formatted.
+                        // "ms" after it. They are parsed with the current culture, just as they
+                        // were formatted.
                         if (colonIndex > 0 && float.TryParse(entry.Substring(colonIndex + 1, msIndex - colonIndex - 1).Trim(), out float ms))
                         {
                             // Try to extract frames
