@@ -137,6 +137,26 @@ namespace GALVOTIA.Tests
             Assert.Same(resetter, entry.Component);
         }
 
+        private class SharedSetting : MonoBehaviour
+        {
+            [VideoConfig("Shared", true)] public int level;
+        }
+
+        [Fact]
+        public void VideoConfigManagerTracksEveryComponentOfAGlobalSettingAtTheFirstValue()
+        {
+            var first = new GameObject("First").AddComponent<SharedSetting>();
+            first.level = 3;
+            var second = new GameObject("Second").AddComponent<SharedSetting>();
+            second.level = 7;
+            var manager = new GameObject("Config").AddComponent<VideoConfigManager>();
+            EngineLoop.Step(1);
+
+            Assert.Equal(new Object[] { first, second }, manager.Configs["Shared"].Select(c => c.Component));
+            Assert.Equal(3, first.level);
+            Assert.Equal(3, second.level);
+        }
+
         [Fact]
         public void VideoConfigManagerCollectsTheRoomTimerOfTheRoomBaseClass()
         {

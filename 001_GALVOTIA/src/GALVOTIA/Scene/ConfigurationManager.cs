@@ -63,8 +63,8 @@ namespace GALVOTIA.Scene
         public Dictionary<string, List<VideoConfigData>> Configs => _configs;
 
         /// <summary>
-        /// A group holds at most one global entry: a second global entry updates the first one's
-        /// field instead of being added.
+        /// A later global entry of a group takes the first global entry's value and is tracked
+        /// beside it.
         /// </summary>
         public void RegisterConfig(string groupName, VideoConfigData configData, bool globalConfig)
         {
@@ -78,10 +78,8 @@ namespace GALVOTIA.Scene
                 VideoConfigData globalData = _configs[groupName].FirstOrDefault(c => c.GlobalConfig);
                 if (globalData != null)
                 {
-                    // Only the first global field is written; the component of the later entry is
-                    // never registered.
-                    globalData.UpdateValue(configData.Value);
-                    return;
+                    // The later component's field takes the first one's value.
+                    configData.UpdateValue(globalData.Value);
                 }
             }
 
