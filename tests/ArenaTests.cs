@@ -390,7 +390,7 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
-        public void DynamicFloorStopsRaisingOnceEveryHeightIsAtItsCap()
+        public async System.Threading.Tasks.Task DynamicFloorStopsRaisingOnceEveryHeightIsAtItsCap()
         {
             Sounds();
             var room = CubeRoom(out _, out _);
@@ -417,13 +417,13 @@ namespace GALVOTIA.Tests
             }).ToArray();
             room.gameObject.SetActive(true);
 
-            bool raised = System.Threading.Tasks.Task.Run(() =>
+            var raise = System.Threading.Tasks.Task.Run(() =>
             {
                 while (room.CurrentPhase != Phases.AttemptCooldown) EngineLoop.Step();
                 room.MaxTimerTime = 30;
                 while (room.CurrentPhase != Phases.AttemptStart) EngineLoop.Step();
-            }).Wait(10000);
-            Assert.True(raised, "the raise never ended");
+            });
+            Assert.Same(raise, await System.Threading.Tasks.Task.WhenAny(raise, System.Threading.Tasks.Task.Delay(10000))); // the raise ends
             EngineLoop.Run(1.5f);
 
             Assert.Equal(new[] { 0f, 0f, 1f, 2f }, panels.Select(p => p.transform.localPosition.y).OrderBy(y => y));
@@ -451,6 +451,33 @@ namespace GALVOTIA.Tests
             Assert.True(shot.transform.position.y > 2f);
             EngineLoop.Run(0.5f);
             Assert.False(shot.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AWindShooterTurnedOffAndOnReturnsItsShotAndShootsAgain()
+        {
+            var prefab = new GameObject("WindPlane");
+            prefab.AddComponent<Rigidbody>();
+            var pool = new GameObject("Pool").AddComponent<WindPoolingSystem>();
+            pool.windPlanePrefab = prefab;
+            pool.poolSize = 2;
+            prefab.SetActive(false);
+            var shooter = new GameObject("Shooter").AddComponent<WindProjectileShooter>();
+            shooter.projectileLifetime = 0.5f;
+            EngineLoop.Step(1);
+            shooter.StartShooting();
+            EngineLoop.Run(1.1f);
+            var shot = Assert.Single(Object.FindObjectsOfType<Rigidbody>(), rb => rb.gameObject != prefab);
+
+            shooter.gameObject.SetActive(false);
+            EngineLoop.Step(1);
+            shooter.gameObject.SetActive(true);
+            EngineLoop.Run(0.5f);
+            Assert.False(shot.gameObject.activeSelf);
+            shooter.StartShooting();
+            EngineLoop.Run(1.1f);
+
+            Assert.Single(Object.FindObjectsOfType<Rigidbody>(), rb => rb.gameObject != prefab);
         }
 
         [Fact]

@@ -34,6 +34,12 @@ public class WindProjectileShooter : MonoBehaviour
         }
     }
 
+    private void OnDisable()
+    {
+        // Disabling stops this object's coroutines, so shooting has to be started again.
+        isShooting = false;
+    }
+
     public void StartShooting()
     {
         if (!isShooting)
@@ -93,9 +99,9 @@ public class WindProjectileShooter : MonoBehaviour
         {
             projectileRigidbody.linearVelocity = transform.up * projectileSpeed;
         }
-        // The lifetime coroutine runs on this shooter. Disabling the shooter stops it, and the
-        // projectile is then never returned.
-        StartCoroutine(DestroyAfterDelay(projectile, projectileLifetime));
+        // The lifetime coroutine runs on the pool, so disabling the shooter does not keep the
+        // projectile from being returned.
+        poolingSystem.StartCoroutine(DestroyAfterDelay(projectile, projectileLifetime));
     }
 
     private IEnumerator DestroyAfterDelay(GameObject obj, float delay)
