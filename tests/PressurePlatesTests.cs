@@ -340,6 +340,29 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
+        public void AnInwardRangeSavedWithTheRoomMovesTheSidesInwards()
+        {
+            Transform left = null;
+            Room<V013RoomController>(out _, out _, out _, out _, roomGo =>
+            {
+                var saved = new GameObject("Sides");
+                saved.SetActive(false);
+                var side = new GameObject("Left");
+                side.transform.SetParent(saved.transform, false);
+                side.transform.position = new Vector3(-2, 0, 0);
+                var modifiers = saved.AddComponent<Room1TrainingModifiers>();
+                Set(modifiers, "leftObject", side);
+                Set(modifiers, "maxInnerAmount", 1f);
+                var loaded = Object.Instantiate(saved, roomGo.transform); // as the scene loads it
+                loaded.SetActive(true);
+                left = loaded.transform.Find("Left");
+            });
+            EngineLoop.Step(20);
+
+            Assert.InRange(left.position.x, -1.999f, -1f);
+        }
+
+        [Fact]
         public void InRecordingTheV014RoomExplodesItsAgentsOnItsAttemptAndRunsItsEndCameras()
         {
             GameObject startCams = null, endCams = null;

@@ -8,7 +8,7 @@ namespace GALVOTIA.Video.V013
         [SerializeField] GameObject rightObject;
         
         [Tooltip("How many units to move inwards")]
-        float maxInnerAmount = 0;
+        [SerializeField] float maxInnerAmount = 0;
         [Tooltip("How many units to move outwards")]
         public float maxOuterAmount = 0;
         
