@@ -455,7 +455,7 @@ namespace GALVOTIA.Tests
             var canvas = Child("Canvas", decal.transform, Vector3.zero).AddComponent<Canvas>();
             Set(decal.AddComponent<ProjectDecalOntoFloor>(), "canvas", canvas);
             EngineLoop.Step(1);
-            Assert.Equal(ground.transform.position, canvas.transform.position);
+            Assert.Equal(new Vector3(3, -0.5f, 2), canvas.transform.position); // on the ground's top, below the decal
         }
 
         [Fact]
