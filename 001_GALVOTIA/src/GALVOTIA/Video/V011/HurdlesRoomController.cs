@@ -91,9 +91,8 @@ namespace GALVOTIA.Video.V011
             GALVOTIAAgentController     agent   = GetAgentInLead();
             HurdlesTestHandler test = agent?.GetHandlerOfType<HurdlesTestHandler>();
             // One-time check in the 4 to 4.5 s window: less than 0.9 units past the start mark
-            // resets. StartingXPos sits 5 units behind the start, so this compares against that
-            // offset.
-            if (test != null && TimeElapsed > 4f && TimeElapsed<4.5f && (agent.Rig as AgentRigHumanoid).AvgPosition.x - test.StartingXPos < .9f)
+            // resets. StartingXPos sits 5 units behind the start, so the 5 is added back.
+            if (test != null && TimeElapsed > 4f && TimeElapsed<4.5f && (agent.Rig as AgentRigHumanoid).AvgPosition.x - (test.StartingXPos + 5f) < .9f)
             {
                 Helper.ResetAttempt();
             }
