@@ -106,6 +106,16 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
+        public void StatisticsOfABenchmarkWhoseNameHoldsMsReadItsRuns()
+        {
+            Benchmark.StartTimer("Items");
+            EngineLoop.Step(3);
+            Benchmark.StopTimer("Items", false);
+
+            Assert.Equal(3, Benchmark.GetAverage("Items").frames);
+        }
+
+        [Fact]
         public void StoppingATimerThatNeverStartedGivesZero()
         {
             var result = Benchmark.StopTimer("never", false);
@@ -125,6 +135,26 @@ namespace GALVOTIA.Tests
             var entry = Assert.Single(manager.Configs["AI"]);
             Assert.Equal("shouldRandomizeSidelineObjects", entry.FieldName);
             Assert.Same(resetter, entry.Component);
+        }
+
+        private class SharedSetting : MonoBehaviour
+        {
+            [VideoConfig("Shared", true)] public int level;
+        }
+
+        [Fact]
+        public void VideoConfigManagerTracksEveryComponentOfAGlobalSettingAtTheFirstValue()
+        {
+            var first = new GameObject("First").AddComponent<SharedSetting>();
+            first.level = 3;
+            var second = new GameObject("Second").AddComponent<SharedSetting>();
+            second.level = 7;
+            var manager = new GameObject("Config").AddComponent<VideoConfigManager>();
+            EngineLoop.Step(1);
+
+            Assert.Equal(new Object[] { first, second }, manager.Configs["Shared"].Select(c => c.Component));
+            Assert.Equal(3, first.level);
+            Assert.Equal(3, second.level);
         }
 
         [Fact]
@@ -248,6 +278,67 @@ namespace GALVOTIA.Tests
             Assert.Equal(Phases.RoomEnd, room.CurrentPhase);
         }
 
+        private class CountingStartSequencer : RoomStartSequencer
+        {
+            public int Runs;
+            protected override System.Collections.Generic.IEnumerator<float> _DoStartRoom() { Runs++; yield break; }
+        }
+
+        [Fact]
+        public void ARecordingRoomRunsItsStartSequenceWhenItStarts()
+        {
+            var room = CubeRoom(out _, out _, recording: true);
+            var sequencer = room.gameObject.AddComponent<CountingStartSequencer>();
+            room.gameObject.SetActive(true);
+            EngineLoop.Step(5);
+
+            Assert.Equal(Phases.AttemptStart, room.CurrentPhase);
+            Assert.Equal(1, sequencer.Runs);
+        }
+
+        [Fact]
+        public void APlateDisabledAndEnabledAgainStillResetsAtAttemptEnd()
+        {
+            var room = CubeRoom(out _, out _);
+            room.MaxTimerTime = 1;
+            var plate = Plate(room.transform, endRoomOnPress: false);
+            plate.transform.position = new Vector3(10, 0, 0);
+            int deactivated = 0;
+            plate.onPressurePlateDeactivated.AddListener(() => deactivated++);
+            room.gameObject.SetActive(true);
+            EngineLoop.Step(2);
+            plate.gameObject.SetActive(false);
+            plate.gameObject.SetActive(true);
+
+            plate.transform.position = Vector3.zero;
+            EngineLoop.Step(2);
+            Assert.True(plate.IsPressed());
+            while (room.CurrentPhase != Phases.AttemptCooldown) EngineLoop.Step();
+
+            Assert.Equal(1, deactivated);
+        }
+
+        [Fact]
+        public void AnotherBodyLeavingThePlateLeavesItPressedUnderTheAgent()
+        {
+            var room = CubeRoom(out _, out _);
+            var plate = Plate(room.transform, endRoomOnPress: false);
+            int deactivated = 0;
+            plate.onPressurePlateDeactivated.AddListener(() => deactivated++);
+            room.gameObject.SetActive(true);
+            EngineLoop.Step(2);
+            var crate = CubeBuild.Child("Crate", room.transform, Vector3.zero);
+            crate.AddComponent<BoxCollider>();
+            crate.AddComponent<Rigidbody>().isKinematic = true;
+            EngineLoop.Step(2);
+
+            crate.transform.position = new Vector3(10, 0, 0);
+            EngineLoop.Step(2);
+
+            Assert.True(plate.IsPressed());
+            Assert.Equal(0, deactivated);
+        }
+
         [Fact]
         public void APlateWithoutEndRoomOnPressOnlyRaisesItsEvents()
         {
@@ -299,6 +390,46 @@ namespace GALVOTIA.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task DynamicFloorStopsRaisingOnceEveryHeightIsAtItsCap()
+        {
+            Sounds();
+            var room = CubeRoom(out _, out _);
+            room.MaxTimerTime = 0.5f;
+            var floor = CubeBuild.Child("Floor", room.transform, new Vector3(0, -5, 0));
+            var popup = floor.AddComponent<FloorPopupController>();
+            popup.spawnedObjectsContainer = floor;
+            Set(popup, "isDynamic", true);
+            Set(popup, "OnWhichAttemptToStartRaising", 1);
+            Set(popup, "numOfIndividualPanelsToRaise", 2);
+            Set(popup, "numOfTilesInLine", 2);
+            Set(popup, "shouldAnimateFloor", true);
+            Set(popup, "timeToRaiseMultiplier", 0.5f);
+            var heightType = typeof(FloorPopupController).GetNestedType("PanelHeights", System.Reflection.BindingFlags.NonPublic);
+            var heights = System.Array.CreateInstance(heightType, 2); // one panel each at 1 and 2
+            heights.SetValue(System.Activator.CreateInstance(heightType, 1f, 1), 0);
+            heights.SetValue(System.Activator.CreateInstance(heightType, 2f, 1), 1);
+            Set(popup, "heights", heights);
+            var panels = Enumerable.Range(0, 4).Select(i =>
+            {
+                var panel = CubeBuild.Child("Panel", floor.transform, new Vector3(i * 0.5f, 0, 0)).AddComponent<FloorPopupPanel>();
+                panel.Raisable = true;
+                return panel;
+            }).ToArray();
+            room.gameObject.SetActive(true);
+
+            var raise = System.Threading.Tasks.Task.Run(() =>
+            {
+                while (room.CurrentPhase != Phases.AttemptCooldown) EngineLoop.Step();
+                room.MaxTimerTime = 30;
+                while (room.CurrentPhase != Phases.AttemptStart) EngineLoop.Step();
+            });
+            Assert.Same(raise, await System.Threading.Tasks.Task.WhenAny(raise, System.Threading.Tasks.Task.Delay(10000))); // the raise ends
+            EngineLoop.Run(1.5f);
+
+            Assert.Equal(new[] { 0f, 0f, 1f, 2f }, panels.Select(p => p.transform.localPosition.y).OrderBy(y => y));
+        }
+
+        [Fact]
         public void WindShooterFiresPooledProjectilesUpAndReturnsThemAfterTheirLifetime()
         {
             var prefab = new GameObject("WindPlane");
@@ -320,6 +451,33 @@ namespace GALVOTIA.Tests
             Assert.True(shot.transform.position.y > 2f);
             EngineLoop.Run(0.5f);
             Assert.False(shot.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AWindShooterTurnedOffAndOnReturnsItsShotAndShootsAgain()
+        {
+            var prefab = new GameObject("WindPlane");
+            prefab.AddComponent<Rigidbody>();
+            var pool = new GameObject("Pool").AddComponent<WindPoolingSystem>();
+            pool.windPlanePrefab = prefab;
+            pool.poolSize = 2;
+            prefab.SetActive(false);
+            var shooter = new GameObject("Shooter").AddComponent<WindProjectileShooter>();
+            shooter.projectileLifetime = 0.5f;
+            EngineLoop.Step(1);
+            shooter.StartShooting();
+            EngineLoop.Run(1.1f);
+            var shot = Assert.Single(Object.FindObjectsOfType<Rigidbody>(), rb => rb.gameObject != prefab);
+
+            shooter.gameObject.SetActive(false);
+            EngineLoop.Step(1);
+            shooter.gameObject.SetActive(true);
+            EngineLoop.Run(0.5f);
+            Assert.False(shot.gameObject.activeSelf);
+            shooter.StartShooting();
+            EngineLoop.Run(1.1f);
+
+            Assert.Single(Object.FindObjectsOfType<Rigidbody>(), rb => rb.gameObject != prefab);
         }
 
         [Fact]
@@ -411,6 +569,7 @@ namespace GALVOTIA.Tests
             Assert.Equal(new Vector3(1, 2, 3), first.transform.position);
             Assert.True(first.activeInHierarchy && second.activeInHierarchy);
             Assert.Null(pooler.GetPooledGameObject());
+            Assert.Null(pooler.GetAndMoveGameObject(Vector3.zero, Quaternion.identity));
             pooler.DisableObjectsInPool();
             Assert.Same(first, pooler.GetPooledGameObject());
             Assert.True(bullet.activeSelf);
