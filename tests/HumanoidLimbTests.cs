@@ -10,69 +10,12 @@ namespace GALVOTIA.Tests
     /// <summary>Humanoid limbs: their drives, joint angles and dismemberment, the joint controller's actions, bounds and debris.</summary>
     public class HumanoidLimbTests : SceneTest
     {
-        /// <summary>
-        /// A RoomManager with a OneCubeRoom holding one humanoid agent: a Chest (Body) whose joint has
-        /// no connected body, and a Head, a Hand_L and a Foot_L joined to it, each limited about X
-        /// (-30..60) and Y (±20), and a HumanoidJointController. Started: the agent has initialized.
-        /// </summary>
+        /// <summary>The humanoid scene of <see cref="HumanoidTests"/>, started: the agent has initialized.</summary>
         private static GALVOTIAAgentController Started(out AgentRigHumanoid rig, bool recording = false, Action<AgentRigHumanoid> addToRig = null)
         {
-            var managers = new GameObject("RoomManager");
-            managers.SetActive(false);
-            managers.AddComponent<RoomManager>().GlobalRecordingSettings.Recording = recording;
-            var rewards = new GameObject("RewardManager");
-            rewards.transform.SetParent(managers.transform);
-            rewards.AddComponent<RewardManager>().rewardProfiles.Add(new RewardManager.AgentRewardProfile
-                { agentName = "Humanoid", rewardProfile = ScriptableObject.CreateInstance<RewardProfile>() });
-            var room = new GameObject("Room");
-            room.transform.SetParent(managers.transform);
-            room.AddComponent<OneCubeRoom>();
-
-            var root = new GameObject("Humanoid");
-            root.transform.SetParent(room.transform);
-            root.AddComponent<BehaviorParameters>();
-            var agent = root.AddComponent<GALVOTIAAgentController>();
-            agent.AgentInfo = ScriptableObject.CreateInstance<GALVOTIAAgentInfo>();
-            agent.AgentInfo.AgentName = "Humanoid";
-            agent.AgentInfo.RigType = RigType.Humanoid;
-            var rigGo = new GameObject("Rig");
-            rigGo.transform.SetParent(root.transform);
-            rig = rigGo.AddComponent<AgentRigHumanoid>();
-            rig.forwardSpawnAngleX = rig.backwardSpawnAngleX = rig.halfAngleY = rig.maxSpawnVelocity = 0f;
-            var chest = Limb(rigGo.transform, "Chest", LimbType.Body, new Vector3(0, 1.2f, 0), null);
-            Limb(rigGo.transform, "Head", LimbType.Head, new Vector3(0, 1.6f, 0), chest);
-            Limb(rigGo.transform, "Hand_L", LimbType.Hand, new Vector3(-0.5f, 1.2f, 0), chest);
-            Limb(rigGo.transform, "Foot_L", LimbType.Foot, new Vector3(-0.2f, 0.1f, 0), chest);
-            var abilities = new GameObject("Abilities");
-            abilities.transform.SetParent(root.transform);
-            abilities.AddComponent<AgentAbilityController>();
-            abilities.AddComponent<HumanoidJointController>();
-            addToRig?.Invoke(rig);
-
-            managers.SetActive(true);
-            EngineLoop.Step(3);
-            Assert.True(agent.HasInitialized);
+            var agent = HumanoidTests.Scene(out rig, recording, root => addToRig?.Invoke(root.GetComponentInChildren<AgentRigHumanoid>(true)));
+            HumanoidTests.Start(agent);
             return agent;
-        }
-
-        private static Rigidbody Limb(Transform rig, string name, LimbType type, Vector3 position, Rigidbody parent)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(rig);
-            go.transform.localPosition = position;
-            var rb = go.AddComponent<Rigidbody>();
-            go.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
-            var joint = go.AddComponent<ConfigurableJoint>();
-            joint.connectedBody = parent;
-            joint.xMotion = joint.yMotion = joint.zMotion = joint.angularZMotion = ConfigurableJointMotion.Locked;
-            joint.angularXMotion = joint.angularYMotion = ConfigurableJointMotion.Limited;
-            joint.lowAngularXLimit = new SoftJointLimit { limit = -30 };
-            joint.highAngularXLimit = new SoftJointLimit { limit = 60 };
-            joint.angularYLimit = new SoftJointLimit { limit = 20 };
-            var limb = go.AddComponent<HumanoidLimb>();
-            limb.LimbType = type;
-            limb.IsMainLimb = type == LimbType.Body || type == LimbType.Head;
-            return rb;
         }
 
         private static HumanoidLimb Get(AgentRigHumanoid rig, string name) => rig.transform.Find(name).GetComponent<HumanoidLimb>();
@@ -84,8 +27,8 @@ namespace GALVOTIA.Tests
             var agent = Started(out var rig);
             Get(rig, "Foot_L").RagdollLimb();
 
-            // In name order Chest takes none, Foot_L, Hand_L and Head three each: Head's swing is slot 6.
-            agent.GetComponentInChildren<HumanoidJointController>().ActivateContinuous(new float[] { 0, 0, 0, 0, 0, 0, 1, 0, 0 });
+            // In name order Chest takes none, Foot_L, Foot_R, Hand_L and Head three each: Head's swing is slot 9.
+            agent.GetComponentInChildren<HumanoidJointController>().ActivateContinuous(new float[] { 0, 0, 0, 0, 0, 0, 0, 0, 0, 1, 0, 0 });
 
             Assert.Equal(60f, Get(rig, "Head").Joint.targetRotation.eulerAngles.x, 2);
         }

@@ -20,7 +20,7 @@ namespace GALVOTIA.Tests
         /// limited about X (-30..60) and Y (±20), with LimbFatigue, and a HumanoidJointController.
         /// The spawn tilt and speed are zero. Nothing is awake until Start.
         /// </summary>
-        private static GALVOTIAAgentController Scene(out AgentRigHumanoid rig, bool recording = false,
+        internal static GALVOTIAAgentController Scene(out AgentRigHumanoid rig, bool recording = false,
             Action<GameObject> addToAgent = null, params RewardModule[] modules) =>
             Scene<OneCubeRoom>(out rig, recording, addToAgent, modules);
 
@@ -99,7 +99,7 @@ namespace GALVOTIA.Tests
             return floor;
         }
 
-        private static void Start(GALVOTIAAgentController agent)
+        internal static void Start(GALVOTIAAgentController agent)
         {
             agent.transform.root.gameObject.SetActive(true);
             EngineLoop.Step(3);
