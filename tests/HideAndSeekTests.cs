@@ -151,6 +151,34 @@ namespace GALVOTIA.Tests
             Assert.Equal(0, CubeBuild.Get<int>(room, "baileyWins"));
         }
 
+        [Fact]
+        public void TwoStreaksReachingTheTargetTogetherCrownTheFirstHiderOnly()
+        {
+            var room = Round(out var hiders, out _);
+            EngineLoop.Step(5);
+            for (int i = 0; i < 2; i++) // Calvin caught, Albert and Bailey survive the time twice
+            {
+                hiders[2].KillAgent();
+                EngineLoop.Run(3.6f);
+            }
+            Assert.Same(hiders[0], CubeBuild.Get<GALVOTIAAgentController>(room, "winningAgent"));
+            Assert.False(hiders[0].isDead);
+            Assert.True(hiders[1].isDead);
+        }
+
+        [Fact]
+        public void AHiderCaughtOnceThenSurvivingIsTimedForTheWholeAttempt()
+        {
+            var room = Round(out var hiders, out _);
+            EngineLoop.Step(5);
+            hiders[1].KillAgent(); // Bailey caught at once
+            EngineLoop.Run(3.6f);
+            hiders[0].KillAgent(); // then the only one to outlast the second attempt
+            hiders[2].KillAgent();
+            EngineLoop.Run(3.2f);
+            Assert.Equal(3f, CubeBuild.Get<float[]>(room, "agentSurviveTime")[1], 1);
+        }
+
         /// <summary>
         /// What each V010 agent carries: movement and grab (its action spec and the interaction trigger in
         /// front that grabbing reads), its handlers and its noise module.
@@ -198,7 +226,7 @@ namespace GALVOTIA.Tests
             Assert.Equal(1f, obs[31]); // a clear ray to Kai
 
             var seen = kai.LastObservations.Observations;
-            Assert.Equal(9 + 3, seen.Count);
+            Assert.Equal(9 + 3 + 4, seen.Count); // room state, who is caught, the loudest hider's bearing and distance
             Assert.Equal(new[] { 0f, 0f, 1f }, new[] { seen[9], seen[10], seen[11] }); // Albert, Calvin alive; Bailey caught
 
             // A wall between them blocks the ray.
@@ -207,6 +235,18 @@ namespace GALVOTIA.Tests
             EngineLoop.Step(1);
             Assert.Equal(0f, albert.LastObservations.Observations[31]);
             Assert.False(albert.GetHandlerOfType<HiderHandler>().bools[0]);
+        }
+
+        [Fact]
+        public void TheSeekerHearsTheBearingAndDistanceOfTheLoudestHider()
+        {
+            Round(out var hiders, out var kai, Equip);
+            EngineLoop.Run(1.2f);
+            var albert = hiders[0].Rig.transform;
+            albert.position = kai.Rig.transform.position - Vector3.forward * 4; // straight behind Kai
+            EngineLoop.Step(1); // Albert's jump makes him the loudest
+            var seen = kai.LastObservations.Observations;
+            Assert.Equal(new[] { 0f, 0f, -1f, 4f }, new[] { seen[12], seen[13], seen[14], seen[15] });
         }
 
         private static HideAndSeekReward Reward(string role)
@@ -237,6 +277,8 @@ namespace GALVOTIA.Tests
             Assert.Contains("total Spotted: -4\n", albert.GetRewardTotalsString(rewards[0]));
             Assert.Contains("total Spotted: 4\n", kai.GetRewardTotalsString(rewards[3]));
             Assert.DoesNotContain("Spotted", hiders[1].GetRewardTotalsString(rewards[1]));
+            for (int i = 0; i < 3; i++) // each hider sees Kai along its clear ray: detected, penalised
+                Assert.Contains("total Visual Detection Penalty: -", hiders[i].GetRewardTotalsString(rewards[i]));
 
             // A jump is paid once, on the step after it.
             var jump = albert.GetComponentInChildren<JumpAbility>();

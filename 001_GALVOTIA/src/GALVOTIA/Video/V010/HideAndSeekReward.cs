@@ -226,7 +226,7 @@ namespace GALVOTIA.Video.V010
                 // this tick's rewards.
                 if (hiderHandler.bools is not null && hiderHandler.bools.Count(b => b) >= hiderHandler.bools.Length / 2f)
                 {
-                    AddReward(agentController, -.2f * rewardForExisting * Time.fixedDeltaTime, "Visual Detection Penalty");
+                    AddReward(agentController, .2f * rewardForExisting * Time.fixedDeltaTime, "Visual Detection Penalty");
                     return;
                 }
             }
@@ -247,7 +247,7 @@ namespace GALVOTIA.Video.V010
 
                 if (hiderHandler.bools is not null && hiderHandler.bools.Count(b => b) >= hiderHandler.bools.Length / 2f)
                 {
-                    AddReward(agentController, -.2f * rewardForExisting * Time.fixedDeltaTime, "Visual Detection Penalty");
+                    AddReward(agentController, .2f * rewardForExisting * Time.fixedDeltaTime, "Visual Detection Penalty");
                     return;
                 }
             }
@@ -267,7 +267,7 @@ namespace GALVOTIA.Video.V010
                 
                 if (hiderHandler.bools is not null && hiderHandler.bools.Count(b => b) >= hiderHandler.bools.Length / 2f)
                 {
-                    AddReward(agentController, -.2f * rewardForExisting * Time.fixedDeltaTime, "Visual Detection Penalty");
+                    AddReward(agentController, .2f * rewardForExisting * Time.fixedDeltaTime, "Visual Detection Penalty");
                 }
             }
         }

@@ -167,6 +167,11 @@ namespace GALVOTIA.Video.V010 {
                 }
             }
 
+            // A survivor's time is the whole attempt, set here as AgentKilledHandler sets the
+            // caught ones'.
+            for (int i = 0; i < hiders.Length; i++)
+                if (!hiders[i].isDead) agentSurviveTime[i] = MaxTimerTime - timerTimeRemaining;
+
             if (RoomManager.Instance.IsRecording)
             {
                 UIGridRenderer.Instance.UpdateLineValuesInAnimator(AttemptCount, agentSurviveTime);
@@ -191,8 +196,8 @@ namespace GALVOTIA.Video.V010 {
 
         private void CheckIfGameWinner(GALVOTIAAgentController agent, int agentWins) {
             // Equality, not greater-or-equal: the game ends only on the attempt that reaches the
-            // target exactly.
-            if (agentWins == winsToWinGame) {
+            // target exactly; of two streaks reaching it together, the first checked wins.
+            if (agentWins == winsToWinGame && !gameOver) {
                 UpdateWinCountsAndUI(agent);
                 GameOver();
                 HandleWinningAgent(agent);

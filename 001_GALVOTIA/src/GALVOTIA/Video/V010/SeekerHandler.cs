@@ -97,18 +97,21 @@ namespace GALVOTIA.Video.V010
 
             }
 
-            // With no loudest agent the direction stays Vector3.zero.
+            // With no loudest agent the direction stays Vector3.zero and the distance 0.
             var loudestAgent = movementDetector.GetLoudestAgent();
             Vector3 directionToLoudestAgent = Vector3.zero;
+            float distanceToLoudestAgent = 0f;
             if (loudestAgent != null)
             {
                 Transform aT = this.Agent.Rig.transform;
                 Transform sT = loudestAgent.Rig.transform;
 
                 directionToLoudestAgent = aT.InverseTransformPoint(sT.position).normalized;
-                float distanceToLoudestAgent = Mathf.Clamp(Vector3.Distance(aT.position, sT.position), 0f, GALVOTIA.Video.V009.SoccerHandler.ObservationClampDistance);
+                distanceToLoudestAgent = Mathf.Clamp(Vector3.Distance(aT.position, sT.position), 0f, GALVOTIA.Video.V009.SoccerHandler.ObservationClampDistance);
 
             }
+            sensor.AddObservation(directionToLoudestAgent);
+            sensor.AddObservation(distanceToLoudestAgent);
 
         }
 
