@@ -204,6 +204,67 @@ namespace GALVOTIA.Tests
             Assert.Equal(-5f, floor.transform.position.y, 2);
         }
 
+        [Fact]
+        public void AnEndSequenceWithOneAgentLeftSkipsTheLasersAndOpensTheFloor()
+        {
+            var room = Room(out var doll, out var albert, out _, recording: true);
+            FinishLine(room, doll);
+            var sequencer = room.gameObject.AddComponent<v015RoomEndSequencer>();
+            var cam = new GameObject("Camera").AddComponent<SimpleCameraFollow>();
+            Set(cam, "room", room);
+            var floor = new GameObject("Floor").AddComponent<FloorOpener>();
+            Set(floor, "moveAmount", new Vector3(0, -5, 0));
+            Set(sequencer, "opener", floor);
+            Set(sequencer, "simpleCameraFollow", cam);
+            Set(sequencer, "_dollController", doll);
+            EngineLoop.Run(1f);
+            Cross(albert, 6f); // Albert finishes and leaves the room's agents
+            EngineLoop.Step(3);
+
+            room.DebugEndRoomNow();
+            EngineLoop.Run(15f);
+            Assert.Equal(-5f, floor.transform.position.y, 2);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheDollIsDeadlyForTheSweepTimeItCountsDown(bool recording)
+        {
+            Room(out var doll, out _, out _, recording);
+            for (int steps = 0; !doll.isDeadly && steps < 500; steps++) EngineLoop.Step(1);
+            float safeIn = doll.TimeUntilSafe; // 1.5 to 4.5 s
+            int frames = 0;
+            for (; doll.isDeadly && frames < 1000; frames++) EngineLoop.Step(1);
+            Assert.InRange(frames * Time.fixedDeltaTime, safeIn - 0.05f, safeIn + 0.05f);
+        }
+
+        [Fact]
+        public void TheRecordingSweepLooksWhereTheDollTurnedAndPassesOverAWall()
+        {
+            Room(out var doll, out _, out _, recording: true);
+            Set(doll, "layerMask", (LayerMask)LayerMask.GetMask("Agent", "Walls")); // walls block its sight
+            var wall = new GameObject("Wall");
+            wall.layer = LayerMask.NameToLayer("Walls");
+            wall.transform.position = doll.transform.position - Vector3.forward * 3; // before the turned doll
+            wall.AddComponent<BoxCollider>().size = new Vector3(4, 4, 0.2f);
+            for (int steps = 0; !doll.isDeadly && steps < 500; steps++) EngineLoop.Step(1);
+            Assert.Equal(-1f, doll.transform.forward.z, 3); // turned round, not snapped back
+            EngineLoop.Run(5f); // the sweep runs over the wall
+            Assert.False(doll.isDeadly);
+        }
+
+        [Fact]
+        public void AfterAnAttemptTheDollStandsAsItStarted()
+        {
+            Room(out var doll, out var albert, out var bailey);
+            EngineLoop.Run(1f); // still waiting to turn
+            albert.KillAgent();
+            bailey.KillAgent();
+            EngineLoop.Run(1f); // the cooldown, then the reset
+            Assert.Equal(1f, doll.transform.forward.z, 3);
+        }
+
         private static RewardProfile SquidRewards()
         {
             var profile = ScriptableObject.CreateInstance<RewardProfile>();

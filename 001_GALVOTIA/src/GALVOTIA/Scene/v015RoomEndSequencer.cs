@@ -47,61 +47,64 @@ namespace GALVOTIA.Scene
             
             yield return Timing.WaitForSeconds(3);
 
-            // The sequence needs at least two agents in the list, since indexes 0 and 1 are read
-            // directly.
-            var agent0Head = controller.Agents[0].GetComponentInChildren<AgentRigHumanoid>().headObject;
-            var agent1Head = controller.Agents[1].GetComponentInChildren<AgentRigHumanoid>().headObject;
-            if (agent0Head == null)
+            // Finishers leave the list while recording, so the first two agents are lasered only
+            // when two are left; indexes 0 and 1 are read directly.
+            if (controller.Agents.Count > 1)
             {
-                Debug.LogError("Agent0 is null!");
-            }
-            if (agent1Head == null)
-            {
-                Debug.LogError("Agent1 is null!");
-            }
-
-            // These checks only log, and the lines after them still use both lasers and heads.
-            if (finaleLasers[0] == null)
-            {
-                Debug.LogError("Laser0 is null!");
-            }
-            if (finaleLasers[1] == null)
-            {
-                Debug.LogError("Laser1 is null!");
-            }
-            finaleLasers[0].SetActive(true);
-            finaleLasers[1].SetActive(true);
-            Instantiate(sparklerEffect, agent0Head.transform);
-            Instantiate(sparklerEffect, agent1Head.transform);
-
-            float timer = 0;
-            // For about one second the lasers follow the heads every frame, offset by
-            // yOffsetLaser.
-            while (timer < 1)
-            {
-                Debug.DrawLine(agent0Head.transform.position, agent0Head.transform.position + Vector3.up * 5, Color.red, 0.1f);
-                Debug.DrawLine(finaleLasers[0].transform.position, finaleLasers[0].transform.position + Vector3.up * 5, Color.blue, 0.1f);
-                
-                finaleLasers[0].transform.position = agent0Head.transform.position + yOffsetLaser;
-                finaleLasers[1].transform.position = agent1Head.transform.position + yOffsetLaser;
-
-                if (Time.frameCount % 10 == 0)
+                var agent0Head = controller.Agents[0].GetComponentInChildren<AgentRigHumanoid>().headObject;
+                var agent1Head = controller.Agents[1].GetComponentInChildren<AgentRigHumanoid>().headObject;
+                if (agent0Head == null)
                 {
-                    Debug.Log($"Agent0: {agent0Head.transform.position} | Laser0: {finaleLasers[0].transform.position}");
+                    Debug.LogError("Agent0 is null!");
                 }
+                if (agent1Head == null)
+                {
+                    Debug.LogError("Agent1 is null!");
+                }
+
+                // These checks only log, and the lines after them still use both lasers and heads.
+                if (finaleLasers[0] == null)
+                {
+                    Debug.LogError("Laser0 is null!");
+                }
+                if (finaleLasers[1] == null)
+                {
+                    Debug.LogError("Laser1 is null!");
+                }
+                finaleLasers[0].SetActive(true);
+                finaleLasers[1].SetActive(true);
+                Instantiate(sparklerEffect, agent0Head.transform);
+                Instantiate(sparklerEffect, agent1Head.transform);
+
+                float timer = 0;
+                // For about one second the lasers follow the heads every frame, offset by
+                // yOffsetLaser.
+                while (timer < 1)
+                {
+                    Debug.DrawLine(agent0Head.transform.position, agent0Head.transform.position + Vector3.up * 5, Color.red, 0.1f);
+                    Debug.DrawLine(finaleLasers[0].transform.position, finaleLasers[0].transform.position + Vector3.up * 5, Color.blue, 0.1f);
                 
-                timer += Timing.DeltaTime;
-                yield return Timing.WaitForOneFrame;
-            }
-            finaleLasers[0].SetActive(false);
-            finaleLasers[1].SetActive(false);
+                    finaleLasers[0].transform.position = agent0Head.transform.position + yOffsetLaser;
+                    finaleLasers[1].transform.position = agent1Head.transform.position + yOffsetLaser;
+
+                    if (Time.frameCount % 10 == 0)
+                    {
+                        Debug.Log($"Agent0: {agent0Head.transform.position} | Laser0: {finaleLasers[0].transform.position}");
+                    }
+                
+                    timer += Timing.DeltaTime;
+                    yield return Timing.WaitForOneFrame;
+                }
+                finaleLasers[0].SetActive(false);
+                finaleLasers[1].SetActive(false);
             
-            // Agents are disabled before they are killed, and only the first two are killed, but
-            // every agent gets the dead material.
-            controller.Agents[0].DebugDisabled();
-            controller.Agents[1].DebugDisabled();
-            controller.Agents[0].KillAgent();
-            controller.Agents[1].KillAgent();
+                // Agents are disabled before they are killed, and only the first two are killed, but
+                // every agent gets the dead material.
+                controller.Agents[0].DebugDisabled();
+                controller.Agents[1].DebugDisabled();
+                controller.Agents[0].KillAgent();
+                controller.Agents[1].KillAgent();
+            }
             for (int i = 0; i < controller.Agents.Count; i++)
             {
                 var limbs = controller.Agents[i].gameObject.GetComponentsInChildren<HumanoidLimb>();

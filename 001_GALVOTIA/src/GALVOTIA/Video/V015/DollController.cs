@@ -224,8 +224,8 @@ namespace GALVOTIA.Video.V015
         {
             float thisSweepDuration = sweepDuration;
             float elapsed = 0f;
-            // The sweep has a fixed number of checks: with steps 480 and 3 s, one check every 6.25
-            // ms, so the scan rate does not depend on duration.
+            // A check every duration / steps is asked for, but a wait lasts at least a frame: with
+            // steps 480 and 3 s, one check a frame instead of one every 6.25 ms.
             float interval = thisSweepDuration / steps;
             
             float sphereRadius = 0.2f;
@@ -297,8 +297,8 @@ namespace GALVOTIA.Video.V015
                         Draw.ingame.Line(origin, limbPos, Color.cyan);
                     }
                 }
-                // Increase elapsed time and wait 
-                elapsed += interval;
+                // Increase elapsed time and wait: a wait lasts at least a frame
+                elapsed += Mathf.Max(interval, Time.deltaTime);
                 yield return new WaitForSeconds(interval);
             }
             TimeUntilSafe = -1f;
@@ -311,9 +311,9 @@ namespace GALVOTIA.Video.V015
                 yield return null;
             }
 
-            // localRotation.y is a quaternion component, so this branch runs whenever the doll is
-            // rotated at all about y.
-            if (transform.localRotation.y < 0f || transform.localRotation.y > 0f)
+            // localRotation.y is a quaternion component, within -1 and 1, so as in the safe pause
+            // this guard keeps the turn the doll has just made.
+            if (transform.localRotation.y < -180f || transform.localRotation.y > 180f)
             {
                 transform.localRotation = new Quaternion(0f, 0f, 0f, 0f);
             }
@@ -327,6 +327,7 @@ namespace GALVOTIA.Video.V015
             laserVis.transform.position = origin;
             // Start the main sweep loop.
             float thisSweepDuration = sweepDuration;
+            float sweepStart = Time.time;
             // Runs steps + 1 iterations, from startAngle to endAngle inclusive.
             for (int i = 0; i <= steps; i++)
             {
@@ -352,9 +353,11 @@ namespace GALVOTIA.Video.V015
                         // Check for an AgentController on the hit object.
                         GALVOTIAAgentController controller = hit.collider.GetComponentInParent<GALVOTIAAgentController>();
 
-                        // Any collider hit on the mask must belong to an agent that has a movement
-                        // detector.
-                        if (controller.GetComponentInChildren<MovementThresholdDetector>().DetectionLevel > detectionThreshold)
+                        MovementThresholdDetector agentMovementDetector = controller ? controller.GetComponentInChildren<MovementThresholdDetector>() : null;
+
+                        // As in training, a collider of no agent or of an agent without a movement
+                        // detector is passed over.
+                        if (agentMovementDetector != null && agentMovementDetector.DetectionLevel > detectionThreshold)
                         {
                             // The laser fires once, at the agent's first fatal hit.
                             if (blast && !controller.isDead) blast.FireAt(hit.collider.transform);
@@ -365,8 +368,10 @@ namespace GALVOTIA.Video.V015
 
                 // Counts down evenly: at step i, the part of the sweep duration still to go.
                 TimeUntilSafe = thisSweepDuration - (thisSweepDuration * ((float)i / steps));
-                // Each step takes an equal share of the sweep duration.
-                yield return new WaitForSeconds(thisSweepDuration / steps);
+                // Each step takes an equal share of the sweep duration; a wait lasts at least a
+                // frame, so the steps already due run in the same frame.
+                if (Time.time - sweepStart < thisSweepDuration * (i + 1) / steps)
+                    yield return new WaitForSeconds(thisSweepDuration / steps);
             }
             TimeUntilSafe = -1f;
             laserVis.SetActive(false);
@@ -386,7 +391,7 @@ namespace GALVOTIA.Video.V015
             laserVis.SetActive(false);
             StopCoroutine(_turnCoroutine);
             transform.rotation = startRotation;
-            if (transform.localRotation.y < -180f || transform.localRotation.y > -180f)
+            if (transform.localRotation.y < -180f || transform.localRotation.y > 180f)
             {
                 transform.localRotation = new Quaternion(0f, -180f, 0f, 0f);
             }
