@@ -42,8 +42,8 @@ public class Bomb : MonoBehaviour
 
     public bool IsAbleToBeTransferred()
     {
-        // Counts time since the last reset of timeAttachedToAgent; with the default 0.5 s, a bomb
-        // cannot pass on again within half a second of being checked.
+        // Counts time since the last attach; with the default 0.5 s, a bomb cannot pass on again
+        // within half a second of being attached.
         return timeAttachedToAgent > TimeToTransfer;
     }
 
@@ -63,6 +63,7 @@ public class Bomb : MonoBehaviour
     
     public void AttachToAgent(BombAgentHandler agent)
     {
+        timeAttachedToAgent = 0;
         Transform bombAttachPoint = agent.GetBombAttachPoint();
         
         Vector3 targetPosition = bombAttachPoint.position;
@@ -102,7 +103,7 @@ public class Bomb : MonoBehaviour
 
     private void FixedUpdate()
     {
-        // This timer keeps growing and is never set back by a new attachment in the shown code.
+        // This timer keeps growing until the next attach sets it back to zero.
         timeAttachedToAgent+= Time.fixedDeltaTime;
         if(AgentCurrentlyAttachedTo)
         {

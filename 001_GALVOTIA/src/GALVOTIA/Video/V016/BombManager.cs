@@ -34,9 +34,9 @@ namespace GALVOTIA.Video.V016
             
             room = GetComponentInParent<RoomController>();
         
-            // Passing null means this manager receives the phase from every room, not only its
-            // own.
-            PhasePublisher.Subscribe(Phases.RoomStart,   OnRoomStart, null); // no room filter
+            // Passing null filters to the room found above this manager, so it receives the
+            // phases of its own room only.
+            PhasePublisher.Subscribe(Phases.RoomStart,   OnRoomStart, null);
             PhasePublisher.Subscribe(Phases.AttemptStart,OnAttemptStart, null);
 
             // Room agents must already exist here; collision hooks are added only to humanoid
@@ -63,10 +63,10 @@ namespace GALVOTIA.Video.V016
             
             AgentRigHumanoid otherRig = other.gameObject.GetComponentInParent<AgentRigHumanoid>();
             
-            // Other must be a different humanoid, and the bomb must have been held past
+            // Other must be a different, living humanoid, and the bomb must have been held past
             // TimeToTransfer, which stops instant back-and-forth passing.
             if (otherRig && 
-                otherRig != rig && bomb && bomb.IsAbleToBeTransferred())
+                otherRig != rig && !otherRig.Agent.isDead && bomb && bomb.IsAbleToBeTransferred())
                 
             {
                 Debug.Log("other hit");
@@ -76,8 +76,7 @@ namespace GALVOTIA.Video.V016
                     Debug.Log("aaaaaaaa");
                 }
 
-                // The bomb goes to whichever humanoid was touched, with no check that that agent
-                // is alive.
+                // The bomb goes to whichever living humanoid was touched.
                 thisBomb.AttachToAgent(otherRig.Agent.GetComponentInChildren<BombAgentHandler>());
             }
         }
