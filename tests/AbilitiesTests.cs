@@ -3,11 +3,9 @@ using System.Reflection;
 using GALVOTIA.Agent;
 using GALVOTIA.Agent.Abilities;
 using GALVOTIA.Agent.Cube;
-using GALVOTIA.Agent.Humanoid;
 using GALVOTIA.Examples;
 using GALVOTIA.Modules;
 using GALVOTIA.Video.V009;
-using GALVOTIA.Video.V013;
 using Unity.MLAgents.Actuators;
 using Unity.MLAgents.Policies;
 using UnityEngine;
@@ -619,24 +617,6 @@ namespace GALVOTIA.Tests
             keys.Simple.Up.Press();
             EngineLoop.Step(1);
             Assert.Equal(0.25f, target.transform.position.z, 3);
-        }
-
-        // Job: wheel feet spun on Z drive each foot about the joint's z.
-        [Fact]
-        public void WheelFeetOnTheZAxisSpinEachFootAboutZ()
-        {
-            FightPlatesBuild.Managers();
-            var agent = FightPlatesBuild.Humanoid("Albert", null, Vector3.zero, out var rig);
-            var wheels = agent.GetComponentInChildren<AgentAbilityController>(true).gameObject.AddComponent<WheelFeetAbility>();
-            Set(wheels, "axisToSpinOn", Enum.Parse(wheels.GetType().GetNestedType("Axis", BindingFlags.NonPublic), "Z"));
-            foreach (var limb in agent.GetComponentsInChildren<HumanoidLimb>(true))
-                if (limb.LimbType == LimbType.Foot) limb.DisableLimbFromJointControllerControl = true;
-            agent.gameObject.SetActive(true);
-            EngineLoop.Step(1);
-
-            wheels.ActivateContinuous(new[] { 0.5f, -1f }); // Foot_L, Foot_R; strength 10
-            Assert.Equal(new Vector3(0, 0, 5), rig.Limbs[14].GetComponent<WheelFoot>().Joint.targetAngularVelocity);
-            Assert.Equal(new Vector3(0, 0, -10), rig.Limbs[15].GetComponent<WheelFoot>().Joint.targetAngularVelocity);
         }
 
         /// <summary>The folder of the active scene, where mimic learning looks for its training folder.</summary>

@@ -356,8 +356,8 @@ namespace GALVOTIA.Tests
             Assert.Equal(0, room.AttemptCount);
         }
 
-        [Fact]
-        public void DynamicFloorRaisesItsPanelsFromTheConfiguredAttempt()
+        /// <summary>A dynamic floor of four panels under a cube room with a 0.5 s timer, raising two panels from attempt 1; started.</summary>
+        private OneCubeRoom DynamicFloor(out FloorPopupPanel[] panels, System.Action<FloorPopupController> configure)
         {
             Sounds();
             var room = CubeRoom(out _, out _);
@@ -368,16 +368,23 @@ namespace GALVOTIA.Tests
             Set(popup, "isDynamic", true);
             Set(popup, "OnWhichAttemptToStartRaising", 1);
             Set(popup, "numOfIndividualPanelsToRaise", 2);
-            Set(popup, "howManyLinesToRaise", 0);
             Set(popup, "shouldAnimateFloor", true);
             Set(popup, "timeToRaiseMultiplier", 0.5f);
-            var panels = Enumerable.Range(0, 4).Select(i =>
+            configure(popup);
+            panels = Enumerable.Range(0, 4).Select(i =>
             {
                 var panel = CubeBuild.Child("Panel", floor.transform, new Vector3(i * 0.5f, 0, 0)).AddComponent<FloorPopupPanel>();
                 panel.Raisable = true;
                 return panel;
             }).ToArray();
             room.gameObject.SetActive(true);
+            return room;
+        }
+
+        [Fact]
+        public void DynamicFloorRaisesItsPanelsFromTheConfiguredAttempt()
+        {
+            var room = DynamicFloor(out var panels, popup => Set(popup, "howManyLinesToRaise", 0));
 
             while (room.CurrentPhase != Phases.AttemptCooldown) EngineLoop.Step();
             Assert.All(panels, p => Assert.Equal(0f, p.transform.localPosition.y));
@@ -392,30 +399,15 @@ namespace GALVOTIA.Tests
         [Fact]
         public async System.Threading.Tasks.Task DynamicFloorStopsRaisingOnceEveryHeightIsAtItsCap()
         {
-            Sounds();
-            var room = CubeRoom(out _, out _);
-            room.MaxTimerTime = 0.5f;
-            var floor = CubeBuild.Child("Floor", room.transform, new Vector3(0, -5, 0));
-            var popup = floor.AddComponent<FloorPopupController>();
-            popup.spawnedObjectsContainer = floor;
-            Set(popup, "isDynamic", true);
-            Set(popup, "OnWhichAttemptToStartRaising", 1);
-            Set(popup, "numOfIndividualPanelsToRaise", 2);
-            Set(popup, "numOfTilesInLine", 2);
-            Set(popup, "shouldAnimateFloor", true);
-            Set(popup, "timeToRaiseMultiplier", 0.5f);
-            var heightType = typeof(FloorPopupController).GetNestedType("PanelHeights", System.Reflection.BindingFlags.NonPublic);
-            var heights = System.Array.CreateInstance(heightType, 2); // one panel each at 1 and 2
-            heights.SetValue(System.Activator.CreateInstance(heightType, 1f, 1), 0);
-            heights.SetValue(System.Activator.CreateInstance(heightType, 2f, 1), 1);
-            Set(popup, "heights", heights);
-            var panels = Enumerable.Range(0, 4).Select(i =>
+            var room = DynamicFloor(out var panels, popup =>
             {
-                var panel = CubeBuild.Child("Panel", floor.transform, new Vector3(i * 0.5f, 0, 0)).AddComponent<FloorPopupPanel>();
-                panel.Raisable = true;
-                return panel;
-            }).ToArray();
-            room.gameObject.SetActive(true);
+                Set(popup, "numOfTilesInLine", 2);
+                var heightType = typeof(FloorPopupController).GetNestedType("PanelHeights", System.Reflection.BindingFlags.NonPublic);
+                var heights = System.Array.CreateInstance(heightType, 2); // one panel each at 1 and 2
+                heights.SetValue(System.Activator.CreateInstance(heightType, 1f, 1), 0);
+                heights.SetValue(System.Activator.CreateInstance(heightType, 2f, 1), 1);
+                Set(popup, "heights", heights);
+            });
 
             var raise = System.Threading.Tasks.Task.Run(() =>
             {

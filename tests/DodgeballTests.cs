@@ -188,20 +188,7 @@ namespace GALVOTIA.Tests
 
             Assert.Equal(1, albert.GetHandlerOfType<DodgeballHandler>().numBallsOnMySide);
             Assert.Equal(-0.002f, albert.GetTotalRewardValue(rewards, "Frame Ticks") - before, 4); // in the air only
-        }
-
-        [Fact]
-        public void ASubRewardTheKnownModuleHasNotReportedReadsTheDefault()
-        {
-            var rewards = ScriptableObject.CreateInstance<DodgeballRewards>();
-            rewards.room = DodgeballRewards.Room.ROOM_3;
-            var profile = ScriptableObject.CreateInstance<RewardProfile>();
-            profile.rewardModules.Add(rewards);
-            BuildCourt(profile);
-            EngineLoop.Step(1);
-
-            Assert.NotEqual(5f, albert.GetTotalRewardValue(rewards, "Frame Ticks", 5f));
-            Assert.Equal(5f, albert.GetTotalRewardValue(rewards, "No Such Reward", 5f));
+            Assert.Equal(5f, albert.GetTotalRewardValue(rewards, "No Such Reward", 5f)); // a name the module has not reported reads the default
         }
 
         [Fact]

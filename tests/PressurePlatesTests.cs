@@ -133,6 +133,12 @@ namespace GALVOTIA.Tests
             Assert.Equal(new Vector3(0, 5, 0), left.Joint.targetAngularVelocity);
             Assert.Equal(new Vector3(0, -10, 0), right.Joint.targetAngularVelocity);
             Assert.Equal(50000f, left.Joint.angularYZDrive.positionSpring);
+
+            // On Z each foot spins about the joint's z.
+            Set(wheels, "axisToSpinOn", System.Enum.Parse(wheels.GetType().GetNestedType("Axis", BindingFlags.NonPublic), "Z"));
+            wheels.ActivateContinuous(new[] { 0.5f, -1f });
+            Assert.Equal(new Vector3(0, 0, 5), left.Joint.targetAngularVelocity);
+            Assert.Equal(new Vector3(0, 0, -10), right.Joint.targetAngularVelocity);
         }
 
         [Fact]
