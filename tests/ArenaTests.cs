@@ -421,16 +421,22 @@ namespace GALVOTIA.Tests
             Assert.Equal(new[] { 0f, 0f, 1f, 2f }, panels.Select(p => p.transform.localPosition.y).OrderBy(y => y));
         }
 
-        [Fact]
-        public void WindShooterFiresPooledProjectilesUpAndReturnsThemAfterTheirLifetime()
+        /// <summary>A wind shooter whose pool holds two copies of an inactive prefab with a body.</summary>
+        private static WindProjectileShooter WindShooter(out GameObject prefab)
         {
-            var prefab = new GameObject("WindPlane");
+            prefab = new GameObject("WindPlane");
             prefab.AddComponent<Rigidbody>();
             var pool = new GameObject("Pool").AddComponent<WindPoolingSystem>();
             pool.windPlanePrefab = prefab;
             pool.poolSize = 2;
             prefab.SetActive(false);
-            var shooter = new GameObject("Shooter").AddComponent<WindProjectileShooter>();
+            return new GameObject("Shooter").AddComponent<WindProjectileShooter>();
+        }
+
+        [Fact]
+        public void WindShooterFiresPooledProjectilesUpAndReturnsThemAfterTheirLifetime()
+        {
+            var shooter = WindShooter(out var prefab);
             shooter.transform.position = new Vector3(0, 1, 0);
             shooter.projectileLifetime = 0.5f;
             EngineLoop.Step(1);
@@ -448,13 +454,7 @@ namespace GALVOTIA.Tests
         [Fact]
         public void AWindShooterTurnedOffAndOnReturnsItsShotAndShootsAgain()
         {
-            var prefab = new GameObject("WindPlane");
-            prefab.AddComponent<Rigidbody>();
-            var pool = new GameObject("Pool").AddComponent<WindPoolingSystem>();
-            pool.windPlanePrefab = prefab;
-            pool.poolSize = 2;
-            prefab.SetActive(false);
-            var shooter = new GameObject("Shooter").AddComponent<WindProjectileShooter>();
+            var shooter = WindShooter(out var prefab);
             shooter.projectileLifetime = 0.5f;
             EngineLoop.Step(1);
             shooter.StartShooting();
