@@ -379,9 +379,9 @@ public abstract class RoomController : MonoBehaviour
     {
         // Spawn data comes from SpawnChoosers that exist before agents are assigned, including
         // inactive ones.
-        foreach (var explodeActivation in GetComponentsInChildren<SpawnChooser>(true))
+        foreach (var spawnChooser in GetComponentsInChildren<SpawnChooser>(true))
         {
-            spawnPointDatas.Add(new AgentSpawnData(explodeActivation));
+            spawnPointDatas.Add(new AgentSpawnData(spawnChooser));
         }
         yield return Timing.WaitUntilDone(Timing.RunCoroutine(_AssignAgents()));
         yield return Timing.WaitUntilDone(Timing.RunCoroutine(_InitializeAgents()));
