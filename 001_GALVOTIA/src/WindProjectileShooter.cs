@@ -57,7 +57,7 @@ public class WindProjectileShooter : MonoBehaviour
             isShooting = false;
             if (shootingCoroutine != null)
             {
-                // StopCoroutine does not stop pending DestroyAfterDelay coroutines, so projectiles
+                // StopCoroutine does not stop pending ReturnToPoolAfterDelay coroutines, so projectiles
                 // already in flight are still returned on time.
                 StopCoroutine(shootingCoroutine);
             }
@@ -101,10 +101,10 @@ public class WindProjectileShooter : MonoBehaviour
         }
         // The lifetime coroutine runs on the pool, so disabling the shooter does not keep the
         // projectile from being returned.
-        poolingSystem.StartCoroutine(DestroyAfterDelay(projectile, projectileLifetime));
+        poolingSystem.StartCoroutine(ReturnToPoolAfterDelay(projectile, projectileLifetime));
     }
 
-    private IEnumerator DestroyAfterDelay(GameObject obj, float delay)
+    private IEnumerator ReturnToPoolAfterDelay(GameObject obj, float delay)
     {
         yield return new WaitForSeconds(delay);
         poolingSystem.ReturnObjectToPool(obj);
