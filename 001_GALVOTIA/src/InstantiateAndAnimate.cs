@@ -66,7 +66,7 @@ public class InstantiateAndAnimate : MonoBehaviour, IResettable
     {
         // Ceiling hides at once while the ground hides after instantiationDelay, so the trophy
         // falls through.
-        StartCoroutine(InstantiateAndActivateAfterDelay());
+        StartCoroutine(HideTrophyGroundAfterDelay());
 
         if (Ceiling != null)
         {
@@ -76,7 +76,7 @@ public class InstantiateAndAnimate : MonoBehaviour, IResettable
 
     public void DropNamelessTrophy()
     {
-        StartCoroutine(InstantiateAndActivateAfterDelay());
+        StartCoroutine(HideTrophyGroundAfterDelay());
 
         // Name objects are used without null checks, unlike Ceiling and TrophyGround.
         AlbertName.SetActive(false);
@@ -90,7 +90,7 @@ public class InstantiateAndAnimate : MonoBehaviour, IResettable
 
     public void DropKaiTrophy()
     {
-        StartCoroutine(InstantiateAndActivateAfterDelay());
+        StartCoroutine(HideTrophyGroundAfterDelay());
 
         AlbertName.SetActive(false);
         KaiName.SetActive(true);
@@ -103,7 +103,7 @@ public class InstantiateAndAnimate : MonoBehaviour, IResettable
 
     public void DropAlbertTrophy()
     {
-        StartCoroutine(InstantiateAndActivateAfterDelay());
+        StartCoroutine(HideTrophyGroundAfterDelay());
 
         AlbertName.SetActive(true);
         KaiName.SetActive(false);
@@ -115,7 +115,7 @@ public class InstantiateAndAnimate : MonoBehaviour, IResettable
     }
 
     // Coroutine to wait for the delay and then hide the trophy ground
-    private IEnumerator InstantiateAndActivateAfterDelay()
+    private IEnumerator HideTrophyGroundAfterDelay()
     {
         // Wait for the specified delay
         yield return new WaitForSeconds(instantiationDelay);
