@@ -34,7 +34,7 @@ public class PendulumMove : MonoBehaviour
         transform.position = initialPosition;
         // A 0→π sweep is half a swing. Yoyo looping makes it go back again, so one full
         // there-and-back takes duration. For example, duration 2 gives 1 s each way.
-        float fullCycleDuration = duration/2f;
+        float oneWayDuration = duration/2f;
 
         // The phase starts at 0, where sin is 0 and cos is 1, so the prop begins at the centre,
         // height below the start point.
@@ -42,7 +42,7 @@ public class PendulumMove : MonoBehaviour
             () => 0f,
             SetPendulumPhase, 
             Mathf.PI,
-            fullCycleDuration
+            oneWayDuration
         )
         .SetEase(Ease.InOutSine)
         .SetLoops(-1, LoopType.Yoyo);
