@@ -89,17 +89,17 @@ public class TagRoom : RoomController
         {
             // Agents named "Kai" are catchers; every other name counts as a runner and is the one
             // caught, so a tag scores the catcher up and the runner down, as the group rewards do.
-            var TR = agent.GetHandlerOfType<TagRewardHandler>();
+            var tagRewardHandler = agent.GetHandlerOfType<TagRewardHandler>();
             if (agent.AgentName == "Kai")
             {
-                TR.curRewards++;
+                tagRewardHandler.curRewards++;
             }
             else
             {
                 agent.PlayRandomSoundEffect("hand");
                 if(RoomManager.Instance.GlobalRecordingSettings.Recording)
                     agent.KillAgent();
-                TR.curRewards--;
+                tagRewardHandler.curRewards--;
             }
             agent.addingRewards = false;
         }
@@ -129,8 +129,8 @@ public class TagRoom : RoomController
 
         foreach (var agent in Agents)
         {
-            var TR = agent.GetHandlerOfType<TagRewardHandler>();
-            if(TR == null)
+            var tagRewardHandler = agent.GetHandlerOfType<TagRewardHandler>();
+            if(tagRewardHandler == null)
             {
                 Debug.LogError($"No tag reward handler found on agent {agent.AgentName}. Are there warnings in the validator?", agent.gameObject);
             }
@@ -138,11 +138,11 @@ public class TagRoom : RoomController
             {
                 agent.PlayRandomSoundEffect("hand");
                 agent.KillAgent();
-                TR.curRewards--;
+                tagRewardHandler.curRewards--;
             }
             else
             {
-                TR.curRewards++;
+                tagRewardHandler.curRewards++;
             }
         }
 
@@ -158,16 +158,16 @@ public class TagRoom : RoomController
 
         foreach (var agent in Agents)
         {
-            var a = agent.GetHandlerOfType<TagRewardHandler>();
+            var tagRewardHandler = agent.GetHandlerOfType<TagRewardHandler>();
             
             if (agent.AgentName == "Kai")
             {
-                totalKai += a.curRewards;
+                totalKai += tagRewardHandler.curRewards;
                 numOfKai++;
             }
             else
             {
-                totalAlbert += a.curRewards;
+                totalAlbert += tagRewardHandler.curRewards;
                 numOfAlberts++;
             }
         }
