@@ -186,15 +186,15 @@ public class TagCatcherHandler : AgentHandler
             sensor.AddObservation(runner.isGrounded);
             sensor.AddObservation(runnerVisible);
             sensor.AddObservation(catcherDotProduct);
-            if(runner.Abilities.TryGetAbility<GrabAbility>(out GrabAbility aAbility))
+            if(runner.Abilities.TryGetAbility<GrabAbility>(out GrabAbility runnerGrab))
             {
-                sensor.AddObservation(aAbility.IsClosingHands);
+                sensor.AddObservation(runnerGrab.IsClosingHands);
             }
         }
         sensor.AddObservation(Agent.transform.localPosition);
-        if(Agent.Abilities.TryGetAbility<GrabAbility>(out GrabAbility bAbility))
+        if(Agent.Abilities.TryGetAbility<GrabAbility>(out GrabAbility catcherGrab))
         {
-            sensor.AddObservation(bAbility.IsClosingHands);
+            sensor.AddObservation(catcherGrab.IsClosingHands);
         }
         sensor.AddObservation(Agent.isGrounded);
     }
