@@ -281,10 +281,10 @@ public abstract class RoomController : MonoBehaviour
         if (SessionType.IsRecording && args.RoomController != this)
         {
             ResetRoom();
-            var resetables = GetComponentsInChildren<IResettable>();
-            foreach (var resetable in resetables)
+            var resettables = GetComponentsInChildren<IResettable>();
+            foreach (var resettable in resettables)
             {
-                resetable.OnReset();
+                resettable.OnReset();
             }
             DeleteOldAgents();
 
