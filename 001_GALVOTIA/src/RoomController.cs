@@ -716,7 +716,7 @@ public abstract class RoomController : MonoBehaviour
     public virtual bool CheckIfAttemptOver()
     {
         // An attempt ends when one team remains or when no agent is alive.
-        if (Helper.IsOneTeamLeft(out string reason) || Helper.GetAliveAgents().Length == 0) { return true; }
+        if (Helper.IsOneTeamLeft(out _) || Helper.GetAliveAgents().Length == 0) { return true; }
         return false;
 	}
 
