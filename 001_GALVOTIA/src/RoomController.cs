@@ -425,9 +425,8 @@ public abstract class RoomController : MonoBehaviour
         // not picked up again.
         var includeInactive = false;
         // Find objects under this RoomController
-        var potentialAgents = new List<GALVOTIAAgentController>();
         agents = new(); 
-        potentialAgents = (GetComponentsInChildren<GALVOTIAAgentController>(includeInactive)).ToList();
+        var potentialAgents = GetComponentsInChildren<GALVOTIAAgentController>(includeInactive).ToList();
 
         if (potentialAgents.Count == 0)
         {
@@ -445,8 +444,8 @@ public abstract class RoomController : MonoBehaviour
                     // With ghost visualization the agent list is replaced by the ghost entities
                     // that carry an agent controller.
                     agents = entities
-                        .Where((GhostVisualizationEntity entity) => entity.GetComponent<GALVOTIAAgentController>()) // Check if the agent exists
-                        .Select<GhostVisualizationEntity, GALVOTIAAgentController>(e => e.GetComponent<GALVOTIAAgentController>()).ToList();
+                        .Where(entity => entity.GetComponent<GALVOTIAAgentController>()) // Check if the agent exists
+                        .Select(e => e.GetComponent<GALVOTIAAgentController>()).ToList();
                 })));
             }
             else
@@ -522,9 +521,8 @@ public abstract class RoomController : MonoBehaviour
         if (!instantiateNewAgent)
         {
             agent.InitializeRecordingComponents();
-            var agentToAssign = agent;
-            agentToAssign.gameObject.SetActive(true);
-            agents.Add(agentToAssign);
+            agent.gameObject.SetActive(true);
+            agents.Add(agent);
         }
 
         if (instantiateNewAgent)
