@@ -329,17 +329,15 @@ public class SquidGameHandler : AgentHandler, IResettable
     private void UpdateObservationData()
     {
         Vector3 CubeForward = orientationCube.transform.forward;
-        Vector3 Cube_Goal = CubeForward;
-        
-        Vector3 CubeAvgVelocity = rig.AvgVelocity;
+        Vector3 avgVelocity = rig.AvgVelocity;
         
         //Update all the easy to update observations
         remainingTime = roomController.timerTimeRemaining / roomController.MaxTimerTime;
         
         // Distance between unit vectors runs 0 (moving toward the goal) to 2 (moving away); a zero
         // average velocity normalizes to zero, giving 1.
-        DifferenceBetweenAvgAndGoalMovementDirection = Vector3.Distance(CubeAvgVelocity.normalized, Cube_Goal.normalized);
-        AverageLimbVelocityInCubeWorldSpace = orientationCube.transform.InverseTransformDirection(CubeAvgVelocity);
+        DifferenceBetweenAvgAndGoalMovementDirection = Vector3.Distance(avgVelocity.normalized, CubeForward.normalized);
+        AverageLimbVelocityInCubeWorldSpace = orientationCube.transform.InverseTransformDirection(avgVelocity);
         
         RotationDeltaBetweenMainLimbAndCubeForward = Quaternion.FromToRotation(MainLimb.transform.forward, CubeForward);
         DistanceToTargetPosition = Mathf.Abs(MainLimb.transform.position.x - GetTargetPosition().x);
