@@ -98,8 +98,7 @@ public class SquidGameRewards : RewardModule
             return;
         }
 
-        float t = detectionLevel;
-        float inverseT = 1.0f - (t / redLightDetectionLevelCutOff);
+        float inverseT = 1.0f - (detectionLevel / redLightDetectionLevelCutOff);
         
         float reward = rewardForNoMovementDuringGreenLight * inverseT;
         AddReward(agentController, reward, "No Movement During Green Light", "rewardForNoMovementDuringGreenLight");
@@ -119,10 +118,9 @@ public class SquidGameRewards : RewardModule
             return;
         }
 
-        float t = detectionLevel;
         // Squared falloff keeps most of the reward for near-total stillness: detection 0.1 gives
         // (0.5)^2 = 0.25.
-        float inverseT = 1.0f - (t / 0.2f);
+        float inverseT = 1.0f - (detectionLevel / 0.2f);
         
         float reward = rewardForNoMovementDuringRedLight * Mathf.Pow(inverseT, 2f);
         AddReward(agentController, reward, "No Movement During Red Light", "rewardForNoMovementDuringRedLight");
