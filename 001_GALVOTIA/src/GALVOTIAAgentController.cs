@@ -466,9 +466,6 @@ public class GALVOTIAAgentController : Agent
         if (RewardManager.Instance.BypassRewardsForDebug)
             return;
 
-        // humanRig is not used further in this method.
-        var humanRig = Rig as AgentRigHumanoid;
-
         var obsData = new ObsData();
 
         // Handlers fill the shared ObsData first; the vector observations are added afterwards in
@@ -491,7 +488,7 @@ public class GALVOTIAAgentController : Agent
         // next one.
         AgentSignalHandler.ResetSignals();
         // During replay the recorded motion drives the agent and model actions are dropped.
-        if (!!agentReplayableEntity && agentReplayableEntity.IsReplaying())
+        if (agentReplayableEntity && agentReplayableEntity.IsReplaying())
             return;
 
         // Actions arriving before initialization finishes, while disabled, after death or while
@@ -1051,7 +1048,7 @@ public class GALVOTIAAgentController : Agent
 
     #endregion
     
-    #region RewardControllication
+    #region Reward Profile
     private RewardProfile _rewardProfile;
     [IncludeMyAttributes]
     private class GroupAgent : System.Attribute
