@@ -202,7 +202,7 @@ public class HumanoidBounds : MonoBehaviour
     }
     
     // Get squared distance from point to bounds
-    public float DistanceToBounds(Vector3 point)
+    public float SqrDistanceToBounds(Vector3 point)
     {
         return TotalBounds.SqrDistance(point);
     }
