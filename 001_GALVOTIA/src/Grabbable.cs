@@ -22,7 +22,7 @@ public class Grabbable : MonoBehaviour
     /// <summary>
     /// The connected mass scale the grab joint uses for this object.
     /// </summary>
-    public float AdjustedConnectedMass => connectedMassScale;
+    public float ConnectedMassScale => connectedMassScale;
 
     public bool isGrabbed { get; private set; }
 

@@ -122,7 +122,7 @@ namespace GALVOTIA.Agent.Abilities {
             grabJoint.connectedAnchor = Vector3.zero;
 
             // Scales the ball's mass as the joint sees it, using the ball's own value.
-            grabJoint.connectedMassScale = other.AdjustedConnectedMass;
+            grabJoint.connectedMassScale = other.ConnectedMassScale;
 
             // Maintains stability of the joint
             grabJoint.projectionMode = JointProjectionMode.PositionAndRotation;

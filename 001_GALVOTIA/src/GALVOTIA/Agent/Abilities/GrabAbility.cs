@@ -111,7 +111,7 @@ namespace GALVOTIA.Agent.Abilities
             grabJoint.anchor = new Vector3(grabJoint.anchor.x, grabJoint.anchor.y, grabJoint.anchor.z + .013f);
 
             // Adjust mass scales to make the joint firmer
-            grabJoint.connectedMassScale = other.AdjustedConnectedMass;
+            grabJoint.connectedMassScale = other.ConnectedMassScale;
         }
 
 
