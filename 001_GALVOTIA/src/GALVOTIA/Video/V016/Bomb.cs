@@ -126,7 +126,7 @@ public class Bomb : MonoBehaviour
             {
                 // Goes from 1 at the blinking threshold to 0 at zero, so red fades to black; e.g.
                 // 1 s left with a 2 s threshold gives 0.5.
-                float blinkingProgress = Mathf.Clamp01(Mathf.Clamp01(timeLeft / timeLeftToStartBlinkingAt));
+                float blinkingProgress = Mathf.Clamp01(timeLeft / timeLeftToStartBlinkingAt);
                 
                 Color blinkingColor = new Color(blinkingProgress, 0, 0);
                 meshRenderer.material.color = blinkingColor;
@@ -146,10 +146,9 @@ public class Bomb : MonoBehaviour
             {
                 // Interpolate the blinking interval so it gradually speeds up as the bomb approaches 0 seconds
                 float t = 1 - (timeLeft / timeLeftToStartBlinkingAt); // t goes from 0 (at start of blinking) to 1 (near bomb explosion)
-                float interval = blinkingMinInterval;
                 // Interval shrinks from the max to the min; with defaults, 1 s left gives t = 0.5
                 // and an interval of 0.3 s.
-                float currentBlinkInterval = Mathf.Lerp(blinkingMaxInterval, interval, t);
+                float currentBlinkInterval = Mathf.Lerp(blinkingMaxInterval, blinkingMinInterval, t);
 
                 // Use a sine wave to control the intensity for a smooth blink
                 float intensity = Mathf.Sin((Time.time / currentBlinkInterval) * Mathf.PI); 

@@ -70,14 +70,8 @@ namespace GALVOTIA.Video.V016
                 
             {
                 Debug.Log("other hit");
-                Bomb thisBomb = bomb;
-                if (thisBomb == null)
-                {
-                    Debug.Log("aaaaaaaa");
-                }
-
                 // The bomb goes to whichever living humanoid was touched.
-                thisBomb.AttachToAgent(otherRig.Agent.GetComponentInChildren<BombAgentHandler>());
+                bomb.AttachToAgent(otherRig.Agent.GetComponentInChildren<BombAgentHandler>());
             }
         }
 
