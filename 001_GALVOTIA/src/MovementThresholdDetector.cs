@@ -72,7 +72,7 @@ public class MovementThresholdDetector : MonoBehaviour, GALVOTIA.Scene.IResettab
 
         public void Compute()
         {
-            bool neboRaj = false;
+            bool movementDetected = false;
             // The whole check, including decay, is skipped until timeBetweenEachDetection has
             // passed since the last detected movement; lastDetectionTime is updated only on
             // movement.
@@ -87,12 +87,12 @@ public class MovementThresholdDetector : MonoBehaviour, GALVOTIA.Scene.IResettab
                     // stops at the first such limb.
                     if (Vector3.Distance(limb.transform.position, previousPos) > d.minErrorThreshold)
                     {
-                        neboRaj = true;
+                        movementDetected = true;
                         break;
                     }
                 }
 
-                if (neboRaj)
+                if (movementDetected)
                 {
                     OnNoiseMade();
                     d.lastDetectionTime = Time.time;
