@@ -47,8 +47,8 @@ public class DebugMovement : MonoBehaviour
         float newYPosition = baseY + sineValue * sineAmplitude;
 
         // Apply horizontal movement and sine wave motion
-        float newZPosition = transform.position.x + currentSpeed * Time.deltaTime;
-        transform.position = new Vector3(newZPosition, newYPosition, transform.position.z);
+        float newXPosition = transform.position.x + currentSpeed * Time.deltaTime;
+        transform.position = new Vector3(newXPosition, newYPosition, transform.position.z);
 
         // Increment time since last change
         timeSinceLastChange += Time.deltaTime;
