@@ -35,8 +35,8 @@ public class DebrisScript : MonoBehaviour
                 System.Random rand = new System.Random();
                 // Next's upper bound is exclusive: a 1 in 19 chance of a sound, then one of three
                 // clips from Next(1, 4).
-                int oportunityAudio = rand.Next(1, 20);
-                if (oportunityAudio == 1)
+                int soundChanceRoll = rand.Next(1, 20);
+                if (soundChanceRoll == 1)
                 {
                     int randomAudioIndex = rand.Next(1, 4);
                     if (randomAudioIndex == 1)
