@@ -24,8 +24,7 @@ namespace GALVOTIA.Agent.Abilities
         {
             // lastValue holds the previous action and is compared with the new one to detect a
             // change.
-            int valueSign = Mathf.RoundToInt(lastValue);
-            var agentValue = value;
+            int previousValue = Mathf.RoundToInt(lastValue);
 
 
             if (Agent.isGrounded is false)
@@ -42,7 +41,7 @@ namespace GALVOTIA.Agent.Abilities
 
             // The extra foot sounds play only for an active agent named "Albert" and only when
             // audio recording is on.
-            if (agentValue != valueSign && name == "Albert" && RoomManager.Instance.GlobalRecordingSettings.UseAudio && this.Agent.AgentName == "Albert" && this.Agent.isActiveAndEnabled)
+            if (value != previousValue && name == "Albert" && RoomManager.Instance.GlobalRecordingSettings.UseAudio && this.Agent.AgentName == "Albert" && this.Agent.isActiveAndEnabled)
             {
                 // Next(1, 4) returns 1, 2 or 3, so each foot sound has an equal chance.
                 var randomSound = new System.Random().Next(1, 4);
@@ -60,13 +59,13 @@ namespace GALVOTIA.Agent.Abilities
                 }
             }
 
-            if (agentValue != valueSign && agentValue != 0)
+            if (value != previousValue && value != NONE)
             {
                 this.Agent.PlayRandomSoundEffect("walk");
             }
 
-            Execute(agentValue);
-            lastValue = agentValue;
+            Execute(value);
+            lastValue = value;
         }
 
 

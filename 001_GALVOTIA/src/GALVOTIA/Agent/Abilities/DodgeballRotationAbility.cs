@@ -14,13 +14,13 @@ namespace GALVOTIA.Agent.Abilities {
 
         protected override void OnDiscreteActivate(int value) {
             // Previous action, used to detect a change before playing sounds.
-            var lastPlayedSoundEffect = Mathf.RoundToInt(this.lastValue);
+            var previousValue = Mathf.RoundToInt(this.lastValue);
 
             // Airborne agents skip everything, including updating lastValue, so yaw spin carries
             // through a jump.
             if (!Agent.isGrounded) return;
 
-            if (value != lastPlayedSoundEffect && name == "Albert" && RoomManager.Instance.GlobalRecordingSettings.UseAudio) {
+            if (value != previousValue && name == "Albert" && RoomManager.Instance.GlobalRecordingSettings.UseAudio) {
                 if (Agent.AgentName == "Albert" && Agent.isActiveAndEnabled) {
                     System.Random random = new System.Random();
                     var randomAudio = random.Next(1, 4);
@@ -37,7 +37,7 @@ namespace GALVOTIA.Agent.Abilities {
             }
             
             // The walk sound plays only on a change into a turning action.
-            if (value != lastPlayedSoundEffect && value != 0) {
+            if (value != previousValue && value != 0) {
                 Agent.PlayRandomSoundEffect("walk");
             }
 
