@@ -393,13 +393,13 @@ namespace GALVOTIA.Agent.Humanoid
 
             // Random.Range with int arguments excludes the upper bound, so only 0 or 1 are drawn
             // and the case 2 branch is never taken.
-            int soundFag = UnityEngine.Random.Range(0, 2);
+            int soundIndex = UnityEngine.Random.Range(0, 2);
 
             // When no pop-off source is set, this returns before the children are marked, so
             // descendants stay undismembered.
             if (!SoundProfile.Instance.limbPopOff) return;
 
-            switch (soundFag)
+            switch (soundIndex)
             {
                 case 0:
                     SoundProfile.Instance.limbPopOff.PlayOneShot(SoundProfile.Instance.handHit1.clip);
