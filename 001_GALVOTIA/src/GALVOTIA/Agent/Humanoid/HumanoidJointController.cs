@@ -140,20 +140,20 @@ namespace GALVOTIA.Agent.Humanoid
                 // it apart from a zero action.
                 float rtSwingInput = Mathf.NaN, rtTwistInput = Mathf.NaN, rtAnyDirInput = Mathf.NaN, strengthInput = Mathf.NaN, dampeningInput = Mathf.NaN;
 
-                int degreeOfFreedomCount = limb.JointInfo.DegreesOfFreedomCount();
+                int limbActionCount = limb.JointInfo.DegreesOfFreedomCount();
                 // The extra slots are the strength value and, when the limb uses it, the dampening
                 // value, so the bounds check includes both.
-                if (degreeOfFreedomCount != 0)
-                    degreeOfFreedomCount += limb.useDampening ? 2 : 1;
+                if (limbActionCount != 0)
+                    limbActionCount += limb.useDampening ? 2 : 1;
 
-                if (continuousActionIndex + degreeOfFreedomCount> continuousValues.Length)
+                if (continuousActionIndex + limbActionCount> continuousValues.Length)
                 {
-                    Debug.LogError($"Action array mismatch! Limb {limb.name} requires {degreeOfFreedomCount} actions, " +
+                    Debug.LogError($"Action array mismatch! Limb {limb.name} requires {limbActionCount} actions, " +
                                    $"but only {continuousValues.Length - continuousActionIndex} remaining", limb.gameObject);
                     return;
                 }
 
-                if (degreeOfFreedomCount != 0)
+                if (limbActionCount != 0)
                 {
                     if (limb.JointInfo.UsesXAngularMotion)
                         rtSwingInput = continuousValues[continuousActionIndex++];
@@ -162,11 +162,11 @@ namespace GALVOTIA.Agent.Humanoid
                     if (limb.JointInfo.UsesZAngularMotion)
                         rtAnyDirInput = continuousValues[continuousActionIndex++];
 
-                    if (degreeOfFreedomCount != 0)
+                    if (limbActionCount != 0)
                         strengthInput = continuousValues[continuousActionIndex++];
                 }
 
-                if (degreeOfFreedomCount != 0 && limb.useDampening)
+                if (limbActionCount != 0 && limb.useDampening)
                     dampeningInput = continuousValues[continuousActionIndex++];
 
                 // A ragdolled limb still consumes its actions, so the limbs that follow keep their own.
@@ -189,7 +189,7 @@ namespace GALVOTIA.Agent.Humanoid
                     limb.SetJointStrength(0, 0, 0, 0);
                 }
 
-                else if (degreeOfFreedomCount == 0)
+                else if (limbActionCount == 0)
                 {
                     ConfigureLimbWithNoDoF(limb);
                 }
