@@ -447,7 +447,7 @@ public class ArenaFloorSwitcher : MonoBehaviour
         }
 
         wallColorTweenSequence = DOTween.Sequence();
-        var targetColor = GetStageMaterial(stage);
+        var targetColor = GetStageColor(stage);
 
         for (var i = 0; i < wallMaterials.Count; i++)
         {
@@ -492,7 +492,7 @@ public class ArenaFloorSwitcher : MonoBehaviour
     /// <summary>
     /// Any stage outside 1 to 3, including 0, falls back to stage00Color.
     /// </summary>
-    private Color GetStageMaterial(int stage)
+    private Color GetStageColor(int stage)
     {
         switch (stage)
         {
