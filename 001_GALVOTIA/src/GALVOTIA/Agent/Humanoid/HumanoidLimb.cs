@@ -556,9 +556,9 @@ namespace GALVOTIA.Agent.Humanoid
         public void SetJointTargetRotation(float x = float.NaN, float y = float.NaN, float z = float.NaN)
         {
             // Handle NaN inputs by falling back to current rotation.
-            float lerpZ = z;
-            float lerpY = y;
-            float lerpX = x;
+            float inputZ = z;
+            float inputY = y;
+            float inputX = x;
             if (float.IsNaN(x))
             {
               // A NaN axis is replaced by the lerp factor of the current target Euler angle
@@ -600,15 +600,15 @@ namespace GALVOTIA.Agent.Humanoid
             if (Debug_LimbActivation)
             {
                 // Weighted sum: sum of absolute values multiplied by toggles.
-                float absX = debug_LimbActivation_X && !float.IsNaN(lerpX) ? Mathf.Abs(lerpX) : 0f;
-                float absY = debug_LimbActivation_Y && !float.IsNaN(lerpY) ? Mathf.Abs(lerpY) : 0f;
-                float absZ = debug_LimbActivation_Z && !float.IsNaN(lerpZ) ? Mathf.Abs(lerpZ) : 0f;
+                float absX = debug_LimbActivation_X && !float.IsNaN(inputX) ? Mathf.Abs(inputX) : 0f;
+                float absY = debug_LimbActivation_Y && !float.IsNaN(inputY) ? Mathf.Abs(inputY) : 0f;
+                float absZ = debug_LimbActivation_Z && !float.IsNaN(inputZ) ? Mathf.Abs(inputZ) : 0f;
                 float weightedSum = absX + absY + absZ;
 
                 // Maximum possible weighted sum: 3 (if a dimension is enabled, its max absolute value is 1).
-                float maxWeightedSum = (debug_LimbActivation_X && !float.IsNaN(lerpX) ? 1 : 0) +
-                                       (debug_LimbActivation_Y && !float.IsNaN(lerpY) ? 1 : 0) +
-                                       (debug_LimbActivation_Z && !float.IsNaN(lerpZ) ? 1 : 0);
+                float maxWeightedSum = (debug_LimbActivation_X && !float.IsNaN(inputX) ? 1 : 0) +
+                                       (debug_LimbActivation_Y && !float.IsNaN(inputY) ? 1 : 0) +
+                                       (debug_LimbActivation_Z && !float.IsNaN(inputZ) ? 1 : 0);
 
                 DoDebug_LimbActivationInPlaymode(weightedSum, maxWeightedSum);
             }
