@@ -461,9 +461,7 @@ namespace GALVOTIA.Agent.Humanoid
         private void HandleLimbSound(Collision other)
         {
             //ignores collision sound between limbs of the same rig
-            bool check = _rig.Limbs.Contains(other.transform.GetComponent<HumanoidLimb>());
-
-            if (check) return;
+            if (_rig.Limbs.Contains(other.transform.GetComponent<HumanoidLimb>())) return;
 
             switch (LimbType)
             {
@@ -706,12 +704,12 @@ namespace GALVOTIA.Agent.Humanoid
 
         public float GetVerticalGroundDistance(out RaycastHit hit)
         {
-            bool spherecastFromLimbNonAlloc = SpherecastFromLimbNonAlloc(-transform.up, out hit, 10f, 0.1f);
+            bool hasHit = SpherecastFromLimbNonAlloc(-transform.up, out hit, 10f, 0.1f);
 
             // Only a hit on a collider tagged "ground" counts. Because the buffer holds one hit, a
             // closer non-ground hit makes this return -1 even when ground lies further below.
             // GetDistanceFromGroundBelow avoids this by scanning all hits.
-            if (spherecastFromLimbNonAlloc && hit.collider != null && hit.collider.CompareTag("ground"))
+            if (hasHit && hit.collider != null && hit.collider.CompareTag("ground"))
             {
                 GALVOTIADraw.Spherecast(transform.position, -transform.up, 10f, 0.1f, hit);
                 return hit.distance;
