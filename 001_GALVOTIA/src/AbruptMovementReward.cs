@@ -10,7 +10,7 @@ public class AbruptMovementReward : RewardModule
 
     protected override void RewardObservation(GALVOTIAAgentController a)
     {
-        var ChestHandler = a.GetHandlerOfType<ChestHandler>();
-        AddReward(a, ChestHandler.ChestVelocityDifference * rewardAbruptMovement);
+        var chestHandler = a.GetHandlerOfType<ChestHandler>();
+        AddReward(a, chestHandler.ChestVelocityDifference * rewardAbruptMovement);
     }
 }

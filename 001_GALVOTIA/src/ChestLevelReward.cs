@@ -10,9 +10,9 @@ public class ChestLevelReward : RewardModule
 
     protected override void RewardFixedUpdate(GALVOTIAAgentController a)
     {
-        ChestHandler ChestHandler = a.GetHandlerOfType<ChestHandler>();
+        ChestHandler chestHandler = a.GetHandlerOfType<ChestHandler>();
         // The error is divided by 10, so 20 degrees off with -0.01 gives -0.02 per step.
-        float reward = rewardChestLevel * (Mathf.Abs(ChestHandler.ChestRotation[0] - ChestHandler.GoalChestXRot) / 10);
+        float reward = rewardChestLevel * (Mathf.Abs(chestHandler.ChestRotation[0] - chestHandler.GoalChestXRot) / 10);
         AddReward(a, reward);
     }
 }
