@@ -27,16 +27,16 @@ public class BoxingRoom : RoomController
     {
         base.OnEnable();
         // Each attempt end updates the scoreboard and then the display.
-        PhasePublisher.Subscribe(Phases.AttemptEnd, OnRoomReset);
+        PhasePublisher.Subscribe(Phases.AttemptEnd, OnAttemptEnd);
     }
 
     protected override void OnDisable()
     {
         base.OnDisable();
-        PhasePublisher.Unsubscribe(Phases.AttemptEnd, OnRoomReset);
+        PhasePublisher.Unsubscribe(Phases.AttemptEnd, OnAttemptEnd);
     }
 
-    private void OnRoomReset(RoomEventArgs args)
+    private void OnAttemptEnd(RoomEventArgs args)
     {
         AssignWinner();
         UpdateWinRateDisplay();
