@@ -20,7 +20,7 @@ public class ApplyInvertShaderOnCollision : MonoBehaviour
 
     private void Awake()
     {
-        PhasePublisher.Subscribe(Phases.AttemptStart, ResetButton, null);
+        PhasePublisher.Subscribe(Phases.AttemptStart, ResetShader, null);
     }
     void Start()
     {
@@ -56,7 +56,7 @@ public class ApplyInvertShaderOnCollision : MonoBehaviour
         }
     }
 
-    void ResetButton()
+    void ResetShader()
     {
         if (isTakeReset)
         {
