@@ -41,7 +41,7 @@ namespace GALVOTIA.Examples
 
         protected override void OnContinuousActivate(float value)
         {
-            ThrowDoesNotSupportContinuousError();
+            LogDoesNotSupportContinuousError();
         }
 
         protected override void Execute(float value)

@@ -117,12 +117,12 @@ namespace GALVOTIA.Agent.Abilities
             this.AbilityMediator = abilityMediator;
         }
 
-        protected void ThrowDoesNotSupportContinuousError()
+        protected void LogDoesNotSupportContinuousError()
         {
             Debug.LogError("This ability does not support continuous values.",gameObject);
         }
         
-        protected void ThrowDoesNotSupportDiscreteError()
+        protected void LogDoesNotSupportDiscreteError()
         {
             Debug.LogError("This ability does not support discrete values.",gameObject);
         }
@@ -158,12 +158,12 @@ namespace GALVOTIA.Agent.Abilities
         /// </summary>
         protected virtual void OnDiscreteActivate(int value)
         {
-            ThrowDoesNotSupportDiscreteError();
+            LogDoesNotSupportDiscreteError();
         }
         
         protected virtual void OnContinuousActivate(float value)
         {
-            ThrowDoesNotSupportContinuousError();
+            LogDoesNotSupportContinuousError();
         }
         
         /// <summary>
