@@ -21,8 +21,8 @@ namespace GALVOTIA.Agent {
                 childCollisionListener.OnParentCollisionEnter(other);
             }
 
-            foreach (ICollisionRelayAncestor childCollisionListener in GetComponentsInParent<ICollisionRelayAncestor>()) {
-                childCollisionListener.OnChildCollisionEnter(other);
+            foreach (ICollisionRelayAncestor collisionRelayAncestor in GetComponentsInParent<ICollisionRelayAncestor>()) {
+                collisionRelayAncestor.OnChildCollisionEnter(other);
             }
         }
 
@@ -31,8 +31,8 @@ namespace GALVOTIA.Agent {
                 childCollisionListener.OnParentCollisionExit(other);
             }
 
-            foreach (ICollisionRelayAncestor childCollisionListener in GetComponentsInParent<ICollisionRelayAncestor>()) {
-                childCollisionListener.OnChildCollisionExit(other);
+            foreach (ICollisionRelayAncestor collisionRelayAncestor in GetComponentsInParent<ICollisionRelayAncestor>()) {
+                collisionRelayAncestor.OnChildCollisionExit(other);
             }
         }
 
