@@ -262,7 +262,7 @@ namespace GALVOTIA.Agent.Humanoid
             // Feet and main limbs are cached here. Grounding and orientation read only these
             // arrays afterwards.
             _feetLimbs = Limbs.Where(limb => limb.LimbType == LimbType.Foot).ToArray();
-            mainLimbs = Limbs.Where(limbs => limbs.IsMainLimb).ToArray();
+            mainLimbs = Limbs.Where(limb => limb.IsMainLimb).ToArray();
             mainLimbGameObjects = mainLimbs.Select(l => l.gameObject).ToArray();
             
             foreach (var rigLimb in Limbs)
@@ -282,8 +282,7 @@ namespace GALVOTIA.Agent.Humanoid
             }
             
             orientationObject = new GameObject("Orientation Obj");
-            orientationObject.transform.parent = gameObject.transform;
-            orientationObject.transform.parent = transform.transform;
+            orientationObject.transform.parent = transform;
             // Placed at once, so the main transform is on the body before the first physics step.
             CalculateOrientationObjTransform();
 
@@ -369,17 +368,17 @@ namespace GALVOTIA.Agent.Humanoid
             float rotationAngleY = Random.Range(-halfAngleY, halfAngleY);
 
             // Create the random force rotation quaternion
-            var randRotation = Quaternion.AngleAxis(rotationAngleY, transform.up); 
-            var randRotation2 = Quaternion.AngleAxis(forwardAngleX, transform.right);
+            var yawRotation = Quaternion.AngleAxis(rotationAngleY, transform.up); 
+            var tiltRotation = Quaternion.AngleAxis(forwardAngleX, transform.right);
 
             // The product applies the X-axis tilt first and the Y-axis turn second. Both axes are
             // the root's current up and right, taken before the root is re-posed at the spawn
             // rotation.
-            var combinedQuaternion = randRotation * randRotation2;
+            var combinedQuaternion = yawRotation * tiltRotation;
 
             // This is the world-space pivot for the random tilt. It is the root position plus the
             // offset captured in Awake, which is zero when rotateAboutAtSpawn was unset.
-            var modifyPoint = transform.position + cachedRotateAboutPosition;
+            var pivotPoint = transform.position + cachedRotateAboutPosition;
             foreach (var posPair in cachedRigidbodyLocalPositions)
             {
                 var rb = posPair.rigidbody;
@@ -398,13 +397,13 @@ namespace GALVOTIA.Agent.Humanoid
                 // Each body's offset from the pivot is rotated, not its position. For example,
                 // with a pivot at (0,0,0), a body at (0,1,0) and a 90° X tilt, the body moves to
                 // (0,0,1).
-                var adjustedPosition = (rb.transform.position - modifyPoint);
+                var adjustedPosition = (rb.transform.position - pivotPoint);
                 
                 adjustedPosition = combinedQuaternion * adjustedPosition;
                 
                 // The body's orientation gets the same rotation, so the whole rig turns rigidly
                 // about the pivot.
-                rb.transform.SetPositionAndRotation(modifyPoint + adjustedPosition,
+                rb.transform.SetPositionAndRotation(pivotPoint + adjustedPosition,
                     combinedQuaternion * rb.transform.rotation);
                 
                 rb.angularVelocity = Vector3.zero;
@@ -499,9 +498,9 @@ namespace GALVOTIA.Agent.Humanoid
         /// </summary>
         void UpdateGroundedState()
         {
-            foreach (var feet in _feetLimbs)
+            foreach (var foot in _feetLimbs)
             {
-                if (feet.IsGrounded)
+                if (foot.IsGrounded)
                 {
                     _isGrounded = true;
                     return;
