@@ -102,9 +102,9 @@ public abstract class FallFromSkyController : MonoBehaviour
             yield return Timing.WaitForSeconds(cooldownAfterInSeconds);
 
             // Destroy all objects we spawned
-            foreach (GameObject gameObject in spawnedObjects)
+            foreach (GameObject spawnedObject in spawnedObjects)
             {
-                Destroy(gameObject.gameObject);
+                Destroy(spawnedObject);
             }
 
             // Reset the room
@@ -122,10 +122,10 @@ public abstract class FallFromSkyController : MonoBehaviour
     {
         // Clones are parented under this controller, so they move and are destroyed with it.
         GameObject spawnedProto = Instantiate(proto, thrower.gameObject.transform.position, Quaternion.identity, transform);
-        spawnedProto.gameObject.name = spawnedProto.gameObject.name + " | (Fall From Sky Clone)";
+        spawnedProto.name = spawnedProto.name + " | (Fall From Sky Clone)";
         // The prototype was deactivated by PrepareObjectsToThrow, so the clone must be activated
         // by hand.
-        spawnedProto.gameObject.SetActive(true);
+        spawnedProto.SetActive(true);
 
         if (spawnedProto.TryGetComponent<GALVOTIAAgentController>(out var controller))
         {
