@@ -95,8 +95,8 @@ namespace GALVOTIA.Agent
             modelNums.Sort();
             foreach (int modelNum in modelNums)
             {
-                string model = trainingFolderPath+'/'+agent.BehaviorParameters.BehaviorName+"-"+ modelNum.ToString()+".onnx";
-                sortedModelList.Add(model);
+                string modelPath = trainingFolderPath+'/'+agent.BehaviorParameters.BehaviorName+"-"+ modelNum.ToString()+".onnx";
+                sortedModelList.Add(modelPath);
             }
         }
 
