@@ -9,16 +9,16 @@ public class BoxingReward : RewardModule
 
     protected override void RewardFixedUpdate(GALVOTIAAgentController a)
     {
-        ChestHandler op_ch = a.GetHandlerOfType<BoxingHandler>().Opponent.GetHandlerOfType<ChestHandler>();
-        ChestHandler ch = a.GetHandlerOfType<ChestHandler>();
+        ChestHandler opponentChest = a.GetHandlerOfType<BoxingHandler>().Opponent.GetHandlerOfType<ChestHandler>();
+        ChestHandler chest = a.GetHandlerOfType<ChestHandler>();
 
         // Standing beats a fallen opponent; otherwise being stable beats one on the ground. At
         // most one tick per step.
-        if (ch.IsStanding && !op_ch.IsStanding)
+        if (chest.IsStanding && !opponentChest.IsStanding)
         {
             AddReward(a, rewardTickWin);
         }
-        else if (ch.IsStable && !op_ch.IsStable)
+        else if (chest.IsStable && !opponentChest.IsStable)
         {
             AddReward(a, rewardTickWin);
         }
