@@ -38,12 +38,12 @@ public class BotFollowAgent : MonoBehaviour
         );
         rb.MovePosition(new Vector3(newPos.x, transform.position.y, newPos.z));
 
-        Vector3 directionToChaser = agentToFollow.Rig.transform.position - transform.position;
-        directionToChaser.y = 0f;
+        Vector3 directionToTarget = agentToFollow.Rig.transform.position - transform.position;
+        directionToTarget.y = 0f;
 
         // When the bot sits directly on the target the flattened direction is zero and
         // LookRotation has nothing to face.
-        Quaternion targetRotation = Quaternion.LookRotation(directionToChaser);
+        Quaternion targetRotation = Quaternion.LookRotation(directionToTarget);
 
         float smoothYAngle = Mathf.MoveTowardsAngle(
             transform.eulerAngles.y,
