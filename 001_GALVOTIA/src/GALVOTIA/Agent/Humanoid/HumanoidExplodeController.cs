@@ -162,11 +162,11 @@ public class HumanoidExplodeController : MonoBehaviour, IResettable
                     var scaledForce = explosionForce * 0.001f;
                     var dirFromCenter = localPos.normalized;
                     var distance = localPos.magnitude;
-                    var upScale = scaledForce * (1 - distance / explosionRadius);
+                    var forceScale = scaledForce * (1 - distance / explosionRadius);
                     // VelocityChange ignores the tiny cube mass, so every cube gets the same speed
                     // for the same distance.
-                    cubeRb.AddForce(dirFromCenter * upScale + Vector3.up * upScale * 0.5f, ForceMode.VelocityChange);
-                    cubeRb.AddTorque(Random.insideUnitSphere * upScale * 0.1f, ForceMode.VelocityChange);
+                    cubeRb.AddForce(dirFromCenter * forceScale + Vector3.up * forceScale * 0.5f, ForceMode.VelocityChange);
+                    cubeRb.AddTorque(Random.insideUnitSphere * forceScale * 0.1f, ForceMode.VelocityChange);
                 }
             }
         }
