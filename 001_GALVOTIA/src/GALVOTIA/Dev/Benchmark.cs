@@ -495,14 +495,14 @@ namespace GALVOTIA.Dev
                 return;
             }
 
-            var stats = GetAverage();
+            var average = GetAverage();
             var min = GetMinimum();
             var max = GetMaximum();
             int count = Instance._completedTimers.Count;
 
             Debug.Log("[BENCHMARK] === STATISTICS ===");
             Debug.Log($"[BENCHMARK] Total benchmarks: {count}");
-            Debug.Log($"[BENCHMARK] Average: {stats.milliseconds:F2}ms ({stats.GetSeconds():F4}s) - {stats.frames} frames - {stats.GetFPS():F1} FPS");
+            Debug.Log($"[BENCHMARK] Average: {average.milliseconds:F2}ms ({average.GetSeconds():F4}s) - {average.frames} frames - {average.GetFPS():F1} FPS");
             Debug.Log($"[BENCHMARK] Minimum: {min.milliseconds:F2}ms ({min.GetSeconds():F4}s) - {min.frames} frames - {min.GetFPS():F1} FPS");
             Debug.Log($"[BENCHMARK] Maximum: {max.milliseconds:F2}ms ({max.GetSeconds():F4}s) - {max.frames} frames - {max.GetFPS():F1} FPS");
             Debug.Log("[BENCHMARK] ==================");
@@ -521,14 +521,14 @@ namespace GALVOTIA.Dev
                 return;
             }
 
-            var stats = GetAverage(benchmarkName);
+            var average = GetAverage(benchmarkName);
             var min = GetMinimum(benchmarkName);
             var max = GetMaximum(benchmarkName);
             int count = results.Count;
 
             Debug.Log($"[BENCHMARK] === STATISTICS FOR '{benchmarkName}' ===");
             Debug.Log($"[BENCHMARK] Total runs: {count}");
-            Debug.Log($"[BENCHMARK] Average: {stats.milliseconds:F2}ms ({stats.GetSeconds():F4}s) - {stats.frames} frames - {stats.GetFPS():F1} FPS");
+            Debug.Log($"[BENCHMARK] Average: {average.milliseconds:F2}ms ({average.GetSeconds():F4}s) - {average.frames} frames - {average.GetFPS():F1} FPS");
             Debug.Log($"[BENCHMARK] Minimum: {min.milliseconds:F2}ms ({min.GetSeconds():F4}s) - {min.frames} frames - {min.GetFPS():F1} FPS");
             Debug.Log($"[BENCHMARK] Maximum: {max.milliseconds:F2}ms ({max.GetSeconds():F4}s) - {max.frames} frames - {max.GetFPS():F1} FPS");
             Debug.Log("[BENCHMARK] ======================================");
