@@ -158,10 +158,9 @@ public class AgentAbilityMultiTest : AgentAbilityMulti
     
     private void ApplyJumpForce(float force)
     {
-        Vector3 upDirection = Vector3.up.normalized;
         // An impulse changes velocity at once, scaled by mass, and applies no matter whether the
         // agent is grounded.
-        rb.AddForce(upDirection * force, ForceMode.Impulse);
+        rb.AddForce(Vector3.up * force, ForceMode.Impulse);
     }
     
     private void MoveCharacter(float directionMultiplier)

@@ -337,7 +337,7 @@ public class ArenaFloorSwitcher : MonoBehaviour
                 }
 
                 // Lerp camera by stage
-                camera.gameObject.transform.DOMove(cameraPos[targetStage], colorLerpDuration).SetEase(Ease.InOutCubic);
+                camera.transform.DOMove(cameraPos[targetStage], colorLerpDuration).SetEase(Ease.InOutCubic);
 
                 yield return Timing.WaitForSeconds(duration);
             }

@@ -102,7 +102,7 @@ public class BodySegmentData
 
         seg.MyRigidbody.linearVelocity = Vector3.zero;
         seg.MyRigidbody.angularVelocity = Vector3.zero;
-        if (seg.Data.IsRandomized == true)
+        if (seg.Data.IsRandomized)
         {
             seg.transform.localRotation = Quaternion.Euler(0, UnityEngine.Random.Range(-30, 30), 0);
         }

@@ -154,10 +154,7 @@ namespace GALVOTIA.Agent.Abilities {
 
                 // Bonus follows the ball's current direction of travel; a ball at rest normalizes
                 // to zero and gets no bonus.
-                var desiredVelocity = ballLinearVelocity.normalized * adjustedMagnitude;
-                var desiredForce = desiredVelocity;
-
-                return desiredForce;
+                return ballLinearVelocity.normalized * adjustedMagnitude;
             }
 
             // The joint is torn down before the impulses so it does not resist them.

@@ -80,8 +80,7 @@ namespace GALVOTIA.Agent.Abilities
 
             // The object may refuse the grab, and in that case no joint is made and grabbedObject
             // stays unchanged.
-            var e = other.Grab(Agent);
-            if (!e)
+            if (!other.Grab(Agent))
                 return;
             
             grabbedObject = other;

@@ -38,7 +38,7 @@ namespace GALVOTIA.Agent.Humanoid
         /// </summary>
         private int GetContinuousActionCountBasedOnLimbs()
         {
-            if (Rig == null && Rig == null) return 0;
+            if (Rig == null) return 0;
 
             Rig.ValidateLimbs();
 
