@@ -167,7 +167,7 @@ namespace GALVOTIA.Agent.Abilities
                     break;
             }
 
-            if (value != 0f)
+            if (value != NONE)
             {
                 // Deal with slope variance
                 RaycastHit slopeHit;

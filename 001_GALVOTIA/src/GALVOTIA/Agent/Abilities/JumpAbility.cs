@@ -22,7 +22,7 @@ namespace GALVOTIA.Agent.Abilities
         {
             if (Agent.isGrounded && value == JUMP)
             {
-                Execute(1f);
+                Execute(JUMP);
             }
         }
 
