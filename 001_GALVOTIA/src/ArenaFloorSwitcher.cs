@@ -23,7 +23,7 @@ public class ArenaFloorSwitcher : MonoBehaviour
     public GameObject camera;
 
     public List<GameObject> platforms;
-    public List<GameObject> circles; // New list for circles
+    public List<GameObject> circles; // List for circles
 
     // spawn Areas per stage
     public List<GameObject> albertSpawnAreas;
@@ -60,8 +60,8 @@ public class ArenaFloorSwitcher : MonoBehaviour
 
     private List<Vector3> initialScales;
     private bool isTransitioning = false;
-    private List<bool> circleInitialized; // New list for circle initialization flags
-    private List<Vector3> initialCircleScales; // New list for initial circle scales
+    private List<bool> circleInitialized; // Circle initialization flags
+    private List<Vector3> initialCircleScales; // Initial circle scales
     private Sequence wallColorTweenSequence; // Tween for wall color transition
     private List<Color> initialTiledColors; // Store initial _TiledTextureColor values
 
@@ -71,7 +71,7 @@ public class ArenaFloorSwitcher : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        InitializePlatforms(); // New method for platform initialization
+        InitializePlatforms();
         foreach (var wall in walls)
         {
             MeshRenderer meshRenderer = wall.GetComponent<MeshRenderer>();
