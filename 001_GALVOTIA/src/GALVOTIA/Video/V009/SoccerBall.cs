@@ -71,19 +71,19 @@ namespace GALVOTIA.Video.V009
         private Rigidbody rb;
 
         public Vector3 lastPosition;
-        private float _distanceTravledSinceLastIntercepted;
+        private float _distanceTraveledSinceLastIntercepted;
 
         //tracker for CustomDataRecorder
         private float distanceTraveledSinceLastIntercepted
         {
-            get => _distanceTravledSinceLastIntercepted;
+            get => _distanceTraveledSinceLastIntercepted;
             set
             {
-                _distanceTravledSinceLastIntercepted = value;
+                _distanceTraveledSinceLastIntercepted = value;
                 if (soccerEnvironmentCustomDataTracker != null)
                 {
                     soccerEnvironmentCustomDataTracker.SoccerDistanceTraveledSinceLastIntercepted =
-                        _distanceTravledSinceLastIntercepted;
+                        _distanceTraveledSinceLastIntercepted;
                 }
             }
         }
