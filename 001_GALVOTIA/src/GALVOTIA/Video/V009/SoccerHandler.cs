@@ -214,7 +214,7 @@ namespace GALVOTIA.Video.V009
             currentPosition = Agent.Rig.transform.position;
             
             lastDistanceToBall = currentDistanceToBall;
-            currentDistanceToBall = Vector3.Distance(Agent.Rig.transform.position, soccerBallData.ballTranform.position);
+            currentDistanceToBall = Vector3.Distance(Agent.Rig.transform.position, soccerBallData.ballTransform.position);
             
             //update observations data
             UpdateData();
@@ -273,8 +273,8 @@ namespace GALVOTIA.Video.V009
             kickForceDirection = Agent.Rig.transform.InverseTransformVector(kickAbility.GetKickForceDirection());
 
             Vector3 kickDir = kickAbility.GetKickForceDirection();
-            Vector3 BallToTargetGoal = targetGoalData.goalTranform.position - soccerBallData.ballTranform.position;
-            Vector3 BallToDefendGoal = defendGoalData.goalTranform.position - soccerBallData.ballTranform.position;
+            Vector3 BallToTargetGoal = targetGoalData.goalTransform.position - soccerBallData.ballTransform.position;
+            Vector3 BallToDefendGoal = defendGoalData.goalTransform.position - soccerBallData.ballTransform.position;
 
             // Both vectors are flattened onto the XZ plane before the dot product, giving a value
             // in [-1, 1]. 1 means the kick points straight at the goal. A zero kick direction
@@ -444,7 +444,7 @@ namespace GALVOTIA.Video.V009
         public class SoccerBallData
         {
             public SoccerHandler soccerHandler;
-            public Transform ballTranform;
+            public Transform ballTransform;
             public Rigidbody ballRigidbody;
             public SoccerBall soccerBallScript;
             
@@ -472,7 +472,7 @@ namespace GALVOTIA.Video.V009
             public void InitializeBallData(GALVOTIAAgentController a, Transform ball)
             {
                 soccerHandler = a.GetComponentInChildren<SoccerHandler>();
-                ballTranform = ball;
+                ballTransform = ball;
                 ballRigidbody = ball.GetComponent<Rigidbody>();
                 soccerBallScript = ball.GetComponent<SoccerBall>();
                 
@@ -487,13 +487,13 @@ namespace GALVOTIA.Video.V009
                 Transform agentTransform = a.Rig.transform;
                 Vector3 agentPos = agentTransform.position; 
 
-                AgentDirectionToBall = agentTransform.InverseTransformPoint(ballTranform.position).normalized;
+                AgentDirectionToBall = agentTransform.InverseTransformPoint(ballTransform.position).normalized;
                 // The distance is clamped to 15 m, then divided by 15. For example, 7.5 m reads
                 // 0.5, and anything beyond 15 m reads 1.
-                AgentDistanceToBall = RoundObservation(Mathf.Clamp(Vector3.Distance(agentPos, ballTranform.position), 0f, ObservationClampDistance) / ObservationClampDistance);
+                AgentDistanceToBall = RoundObservation(Mathf.Clamp(Vector3.Distance(agentPos, ballTransform.position), 0f, ObservationClampDistance) / ObservationClampDistance);
 
                 Vector3 change = (soccerHandler.currentPosition - soccerHandler.lastPosition);
-                Vector3 directionFromAgentToBall = (ballTranform.position - agentPos);
+                Vector3 directionFromAgentToBall = (ballTransform.position - agentPos);
                 // The sign is negated so that closing on the ball is positive. The change is
                 // divided by moveSpeed / 60; with moveSpeed 6 that is 0.1 m, so closing 0.05 m in
                 // a tick reads 0.5.
@@ -507,7 +507,7 @@ namespace GALVOTIA.Video.V009
                 // Speed is divided by 10 with no clamp. For example, 5 m/s reads 0.5 and 15 m/s
                 // reads 1.5.
                 BallSpeed = RoundObservation(ballRigidbody.linearVelocity.magnitude / 10);
-                BallHeight = RoundObservation(agentTransform.InverseTransformPoint(ballTranform.position).y);
+                BallHeight = RoundObservation(agentTransform.InverseTransformPoint(ballTransform.position).y);
 
                 // When no agent is marked closest, the values from the previous update are kept.
                 if (soccerHandler.soccerRoom.closestAgentToBall != null)
@@ -520,12 +520,12 @@ namespace GALVOTIA.Video.V009
 
                 // Unlike the agent distance, this value is not clamped, so it exceeds 1 beyond 15
                 // m.
-                BallDistanceToTargetGoal = RoundObservation(Vector3.Distance(ballTranform.transform.position, soccerHandler.targetGoalData.goalTranform.position) / ObservationClampDistance);
-                BallDistanceToDefendGoal = RoundObservation(Vector3.Distance(ballTranform.transform.position, soccerHandler.defendGoalData.goalTranform.position) / ObservationClampDistance);
+                BallDistanceToTargetGoal = RoundObservation(Vector3.Distance(ballTransform.transform.position, soccerHandler.targetGoalData.goalTransform.position) / ObservationClampDistance);
+                BallDistanceToDefendGoal = RoundObservation(Vector3.Distance(ballTransform.transform.position, soccerHandler.defendGoalData.goalTransform.position) / ObservationClampDistance);
 
-                Vector3 agentToBallDir = (ballTranform.position - agentPos).normalized;
-                Vector3 ballToTargetGoalDir = (soccerHandler.targetGoalData.goalTranform.position - ballTranform.position).normalized;
-                Vector3 ballToDefendGoalDir = (soccerHandler.defendGoalData.goalTranform.position - ballTranform.position).normalized;
+                Vector3 agentToBallDir = (ballTransform.position - agentPos).normalized;
+                Vector3 ballToTargetGoalDir = (soccerHandler.targetGoalData.goalTransform.position - ballTransform.position).normalized;
+                Vector3 ballToDefendGoalDir = (soccerHandler.defendGoalData.goalTransform.position - ballTransform.position).normalized;
 
                 // A value of 1 means the agent stands directly behind the ball on a line to the
                 // goal.
@@ -584,7 +584,7 @@ namespace GALVOTIA.Video.V009
         public class GoalData
         {
             public SoccerHandler soccerHandler;
-            public Transform goalTranform;
+            public Transform goalTransform;
 
             public Vector3 AgentDirectionToGoal { get; private set; }
             public float AgentDistanceToGoal { get; private set; }
@@ -598,7 +598,7 @@ namespace GALVOTIA.Video.V009
                 soccerHandler = a.GetComponentInChildren<SoccerHandler>();
                 // The goal's position is taken from its scoring detection cube, not from the goal
                 // object passed in.
-                goalTranform = goal.GetComponent<SoccerGoal>().ScoredDetectionCube;
+                goalTransform = goal.GetComponent<SoccerGoal>().ScoredDetectionCube;
             }
 
             /// <summary>
@@ -610,20 +610,20 @@ namespace GALVOTIA.Video.V009
                 Transform agentTransform = a.Rig.transform;
                 Vector3 agentPos = agentTransform.position;
 
-                AgentDirectionToGoal = agentTransform.InverseTransformPoint(goalTranform.position).normalized;
+                AgentDirectionToGoal = agentTransform.InverseTransformPoint(goalTransform.position).normalized;
                 // Height is discarded, and only x and z are rounded and observed.
                 AgentDirectionToGoal = new Vector3(RoundObservation(AgentDirectionToGoal.x), 0, RoundObservation(AgentDirectionToGoal.z));
 
-                AgentDistanceToGoal = RoundObservation(Mathf.Clamp(Vector3.Distance(agentPos, goalTranform.position), 0f, ObservationClampDistance) / ObservationClampDistance);
+                AgentDistanceToGoal = RoundObservation(Mathf.Clamp(Vector3.Distance(agentPos, goalTransform.position), 0f, ObservationClampDistance) / ObservationClampDistance);
 
                 // Only the horizontal velocity is used. A ball with no horizontal motion gives a
                 // zero vector and an alignment of 0.
                 Vector2 ballMovementDir = new Vector2(soccerHandler.soccerBallData.ballRigidbody.linearVelocity.x, soccerHandler.soccerBallData.ballRigidbody.linearVelocity.z).normalized;
-                Vector2 ballToGoal = new Vector2(goalTranform.position.x - soccerHandler.soccerBallData.ballTranform.position.x, goalTranform.position.z - soccerHandler.soccerBallData.ballTranform.position.z).normalized;
+                Vector2 ballToGoal = new Vector2(goalTransform.position.x - soccerHandler.soccerBallData.ballTransform.position.x, goalTransform.position.z - soccerHandler.soccerBallData.ballTransform.position.z).normalized;
                 BallMovementAlinementWithGoal = RoundObservation(Vector2.Dot(ballMovementDir, ballToGoal));
 
                 lastBallDistanceToGoal = currentBallDistanceToGoal;
-                currentBallDistanceToGoal = Vector3.Distance(goalTranform.position, soccerHandler.soccerBallData.ballTranform.position);
+                currentBallDistanceToGoal = Vector3.Distance(goalTransform.position, soccerHandler.soccerBallData.ballTransform.position);
 
                 // Positive means the ball is approaching the goal; the change is divided by 0.10.
                 // For example, closing 0.01 m in a tick reads 0.1. On the first update the

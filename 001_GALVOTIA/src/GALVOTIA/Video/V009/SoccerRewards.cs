@@ -203,8 +203,8 @@ namespace GALVOTIA.Video.V009
             {
                 // In ROOM_4 no post reward is given while the ball is nearer the agent's own goal.
                 Vector3 ballPos = soccerRoom.SoccerBall.transform.position;
-                Vector3 ownGoalPos = soccerHandler.defendGoalData.goalTranform.position;
-                Vector3 targetGoalPos = soccerHandler.targetGoalData.goalTranform.position;
+                Vector3 ownGoalPos = soccerHandler.defendGoalData.goalTransform.position;
+                Vector3 targetGoalPos = soccerHandler.targetGoalData.goalTransform.position;
 
                 if (Vector3.Distance(ballPos, ownGoalPos) < Vector3.Distance(ballPos, targetGoalPos))
                 {
