@@ -45,9 +45,9 @@ namespace GALVOTIA.Video.V008
         {
             if (AllKaiData == null) return;
             
-            foreach (var koontoData in AllKaiData)
+            foreach (var kaiData in AllKaiData)
             {
-                koontoData.UpdateKaiData(Agent);
+                kaiData.UpdateKaiData(Agent);
             }
 
             // Closest three; dead Kais sort last because their distance is 9999.
