@@ -96,14 +96,14 @@ namespace GALVOTIA.Video.ObnozoTesting
         {
             // The main transform is turned each step to face the room center on the horizontal
             // plane, which makes cube-space values relative to that heading.
-            Vector3 directionToPressurePlate = rc.transform.position - rig.MainTransform.position;
-            directionToPressurePlate.y = 0;
+            Vector3 directionToRoomCenter = rc.transform.position - rig.MainTransform.position;
+            directionToRoomCenter.y = 0;
 
             // The small threshold avoids LookRotation of a zero vector when the agent stands at
             // the center.
-            if (directionToPressurePlate.sqrMagnitude > 0.001f)
+            if (directionToRoomCenter.sqrMagnitude > 0.001f)
             {
-                Quaternion desiredRotation = Quaternion.LookRotation(directionToPressurePlate.normalized);
+                Quaternion desiredRotation = Quaternion.LookRotation(directionToRoomCenter.normalized);
                 rig.MainTransform.rotation = desiredRotation;
             }
             
