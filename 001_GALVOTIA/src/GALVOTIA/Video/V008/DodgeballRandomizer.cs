@@ -27,16 +27,16 @@ namespace GALVOTIA.Video.V008
             // enabled.
             var random = new Random();
             
-            foreach (Dodgeball fireball in dodgeballs)
+            foreach (Dodgeball dodgeball in dodgeballs)
             {
                 // Turn off all dodgeballs
-                fireball.gameObject.SetActive(false);
+                dodgeball.gameObject.SetActive(false);
             }
 
             // Take random dodgeballs
-            foreach (Dodgeball fireball in dodgeballs.OrderBy(x => random.Next()).Take(sampleCount).ToList())
+            foreach (Dodgeball dodgeball in dodgeballs.OrderBy(x => random.Next()).Take(sampleCount).ToList())
             {
-                fireball.gameObject.SetActive(true);
+                dodgeball.gameObject.SetActive(true);
             }
         }
     }
