@@ -25,7 +25,7 @@ namespace GALVOTIA.Video.V008
         private Renderer ballRenderer;
 
         private Vector3 startingPosition;
-        private Vector3 startingPosition2;
+        private Vector3 alternateStartingPosition;
         private Quaternion startingRotation;
         private DodgeballRoom room;
         private SoundProfile soundProfile;
@@ -40,12 +40,12 @@ namespace GALVOTIA.Video.V008
 
             if (!randomizeSpawn)
             {
-                startingPosition2 = startingPosition;
+                alternateStartingPosition = startingPosition;
             }
             else
             {
                 // Alternate spawn mirrors x, so a randomized ball can start on either side.
-                startingPosition2 = new Vector3(-startingPosition.x, startingPosition.y, startingPosition.z);
+                alternateStartingPosition = new Vector3(-startingPosition.x, startingPosition.y, startingPosition.z);
             }
             
             startingRotation = transform.rotation;
@@ -90,7 +90,7 @@ namespace GALVOTIA.Video.V008
             }
             else
             {
-                transform.localPosition = startingPosition2;
+                transform.localPosition = alternateStartingPosition;
             }
 
             isLethal = false;
