@@ -55,7 +55,7 @@ namespace GALVOTIA.Recording.Replay
 
         private ReplaySessionDataSO currentReplaySession;
         /// <summary>
-        /// Relative to the working directory. SaveFolder appends "/" again, so the final path
+        /// Relative to the working directory. SaveFilePath appends "/" again, so the final path
         /// contains a doubled separator, which file APIs tolerate.
         /// </summary>
         private string config_replaysFolder = "Assets/RalbeNor/Assets/Replays/";
@@ -75,7 +75,7 @@ namespace GALVOTIA.Recording.Replay
         /// read rebuilds the name, so it must happen while the room's attempt count still matches
         /// the recording.
         /// </summary>
-        private string SaveFolder
+        private string SaveFilePath
         {
             get
             {
@@ -257,7 +257,7 @@ namespace GALVOTIA.Recording.Replay
         }
 
         /// <summary>
-        /// Saves before clearing the flags. SaveFolder still reads the current room and attempt, so
+        /// Saves before clearing the flags. SaveFilePath still reads the current room and attempt, so
         /// saving must happen before any reset changes them.
         /// </summary>
         public void Debug_StopAllAndSave()
@@ -353,8 +353,8 @@ namespace GALVOTIA.Recording.Replay
                 Debug.LogWarning("[ReplayManager] No replay objects were serialized! The asset will be empty.");
             }
             string json2 = JsonUtility.ToJson(session, true);
-            File.WriteAllText(SaveFolder, json2);
-            Debug.Log("Saved Replay (Runtime): " + SaveFolder);
+            File.WriteAllText(SaveFilePath, json2);
+            Debug.Log("Saved Replay (Runtime): " + SaveFilePath);
         }
 
         /// <summary>
