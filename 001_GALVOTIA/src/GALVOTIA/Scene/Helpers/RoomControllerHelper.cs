@@ -108,9 +108,9 @@ namespace GALVOTIA.Scene.Helpers
             foreach (var agent in Room.Agents)
             {
                 // Strip out the numbers from the agent's agent name
-                string fullAgentName = Regex.Replace(agent.AgentName, regex, "");
+                string strippedAgentName = Regex.Replace(agent.AgentName, regex, "");
                 
-                if(fullAgentName == agentName)
+                if(strippedAgentName == agentName)
                 {
                     if (!agent.isDead || includeDeadAgents)
                     {
