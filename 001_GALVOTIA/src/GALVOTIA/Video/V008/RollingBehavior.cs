@@ -89,11 +89,11 @@ namespace GALVOTIA.Video.V008
                 // Below about 0.1 m/s (squared 0.01) the model is left still.
                 if (calculatedVelocity.sqrMagnitude > 0.01f)
                 {
-                    Vector3 axis = calculatedVelocity.normalized;
+                    Vector3 moveDirection = calculatedVelocity.normalized;
                     var velMag = calculatedVelocity.magnitude;
-                    // Up crossed with the travel direction gives a horizontal axis at right angles
+                    // Up crossed with the travel direction gives a horizontal moveDirection at right angles
                     // to the motion, so the model rolls toward where it moves.
-                    Vector3 rotationAxis = Vector3.Cross(Vector3.up, axis);
+                    Vector3 rotationAxis = Vector3.Cross(Vector3.up, moveDirection);
                     // Angle in degrees, e.g. 2 m/s * 200 * 0.02 s = 8 degrees per step.
                     Quaternion deltaRotation = Quaternion.AngleAxis(velMag * rotationSpeed * Time.deltaTime, rotationAxis);
                     soccerBallModel.rotation = deltaRotation * soccerBallModel.rotation;
