@@ -113,41 +113,41 @@ namespace GALVOTIA.Scene
                 // needs at least two material slots.
                 if (controller.Agents[i].AgentName == "Red")
                 {
-                    var head = ((AgentRigHumanoid)controller.Agents[i].Rig).headObject.GetComponent<MeshRenderer>();
+                    var headRenderer = ((AgentRigHumanoid)controller.Agents[i].Rig).headObject.GetComponent<MeshRenderer>();
                     // The materials array is a copy, so it has to be assigned back for the change
                     // to show.
-                    var headMats = head.materials;
+                    var headMats = headRenderer.materials;
                     headMats[0] = deadMat;
                     headMats[1] = deadMat;
-                    head.materials = headMats;
+                    headRenderer.materials = headMats;
                 }
-                foreach (var n in limbs)
+                foreach (var limb in limbs)
                 {
-                    var mesh = n.GetComponent<MeshRenderer>();
-                    if (mesh == null)
+                    var limbRenderer = limb.GetComponent<MeshRenderer>();
+                    if (limbRenderer == null)
                     {
                         // hard coded solution for non humanoid agents
-                        foreach (Transform childTransform in n.transform)
+                        foreach (Transform childTransform in limb.transform)
                         {
                             if (childTransform.name == "Limb")
                             {
-                                mesh = childTransform.GetComponent<MeshRenderer>();
-                                var meshMat = mesh.materials;
+                                limbRenderer = childTransform.GetComponent<MeshRenderer>();
+                                var meshMat = limbRenderer.materials;
                                 meshMat[0] = deadMat;
-                                mesh.materials = meshMat;
+                                limbRenderer.materials = meshMat;
                             }
                         }
 
-                        if (mesh == null)
+                        if (limbRenderer == null)
                         {
-                            Debug.Log($"_no renderer on" + n.name + " on " + controller.Agents[i].AgentName);
+                            Debug.Log($"_no renderer on" + limb.name + " on " + controller.Agents[i].AgentName);
                             continue;
                         }
                     }else
                     {
-                        var meshMat = mesh.materials;
+                        var meshMat = limbRenderer.materials;
                         meshMat[0] = deadMat;
-                        mesh.materials = meshMat;
+                        limbRenderer.materials = meshMat;
                     }
 
                 }
