@@ -91,7 +91,7 @@ namespace GALVOTIA.Video.V008
                 {
                     Vector3 moveDirection = calculatedVelocity.normalized;
                     var velMag = calculatedVelocity.magnitude;
-                    // Up crossed with the travel direction gives a horizontal moveDirection at right angles
+                    // Up crossed with the travel direction gives a horizontal axis at right angles
                     // to the motion, so the model rolls toward where it moves.
                     Vector3 rotationAxis = Vector3.Cross(Vector3.up, moveDirection);
                     // Angle in degrees, e.g. 2 m/s * 200 * 0.02 s = 8 degrees per step.
