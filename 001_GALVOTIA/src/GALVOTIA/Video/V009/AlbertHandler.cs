@@ -90,13 +90,13 @@ namespace GALVOTIA.Video.V009
         public void FindAlberts() {            
             // The Albert list is built once and then cached, so Alberts added later are never
             // seen.
-            var temp = Agent.roomController.Helper.GetAgentsByName("Albert", true);
-            var agentCount = temp.Count;
+            var alberts = Agent.roomController.Helper.GetAgentsByName("Albert", true);
+            var agentCount = alberts.Count;
             
             AllAlbertData = new AgentData[agentCount];
 
             var index = 0;
-            foreach (var agentController in temp) {
+            foreach (var agentController in alberts) {
                 AllAlbertData[index] = new AgentData();
                 AllAlbertData[index].InitializeOtherAgentData(agentController);
                 index++;
@@ -104,13 +104,13 @@ namespace GALVOTIA.Video.V009
         }
 
         public void FindKais() {            
-            var temp = Agent.roomController.Helper.GetAgentsByName("Kai", true);
-            var agentCount = temp.Count;
+            var kais = Agent.roomController.Helper.GetAgentsByName("Kai", true);
+            var agentCount = kais.Count;
             
             AllKaiData = new AgentData[agentCount];
 
             var index = 0;
-            foreach (var agentController in temp) {
+            foreach (var agentController in kais) {
                 AllKaiData[index] = new AgentData();
                 AllKaiData[index].InitializeOtherAgentData(agentController);
                 index++;

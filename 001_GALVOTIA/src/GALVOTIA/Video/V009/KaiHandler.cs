@@ -33,13 +33,13 @@ namespace GALVOTIA.Video.V009
         /// Cached like the Albert version; agents that join later are missed.
         /// </summary>
         public void FindAlberts() {            
-            var temp = Agent.roomController.Helper.GetAgentsByName("Albert", true);
-            var agentCount = temp.Count;
+            var alberts = Agent.roomController.Helper.GetAgentsByName("Albert", true);
+            var agentCount = alberts.Count;
             
             AllAlbertData = new AlbertHandler.AgentData[agentCount];
 
             var index = 0;
-            foreach (var agentController in temp) {
+            foreach (var agentController in alberts) {
                 AllAlbertData[index] = new AlbertHandler.AgentData();
                 AllAlbertData[index].InitializeOtherAgentData(agentController);
                 index++;
@@ -47,13 +47,13 @@ namespace GALVOTIA.Video.V009
         }
 
         public void FindKais() {            
-            var temp = Agent.roomController.Helper.GetAgentsByName("Kai", true);
-            var agentCount = temp.Count;
+            var kais = Agent.roomController.Helper.GetAgentsByName("Kai", true);
+            var agentCount = kais.Count;
             
             AllKaiData = new AlbertHandler.AgentData[agentCount];
 
             var index = 0;
-            foreach (var agentController in temp) {
+            foreach (var agentController in kais) {
                 AllKaiData[index] = new AlbertHandler.AgentData();
                 AllKaiData[index].InitializeOtherAgentData(agentController);
                 index++;
