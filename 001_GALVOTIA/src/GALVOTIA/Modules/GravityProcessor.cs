@@ -29,9 +29,9 @@ namespace GALVOTIA.Modules
             // For example, -9.81 × 0.02 s adds about -0.196 m/s per step. Local gravity rotates
             // world gravity by the agent's rotation.
             if(!useLocalGravity)
-                rb.linearVelocity = rb.linearVelocity += Physics.gravity * Time.fixedDeltaTime;
+                rb.linearVelocity += Physics.gravity * Time.fixedDeltaTime;
             else
-                rb.linearVelocity = rb.linearVelocity += agent.transform.rotation * Physics.gravity * Time.fixedDeltaTime;
+                rb.linearVelocity += agent.transform.rotation * Physics.gravity * Time.fixedDeltaTime;
         }
     }
 }

@@ -114,7 +114,7 @@ namespace GALVOTIA.Tools
             GameObjectToPool.SetActive(false);
         
 
-            GameObject newGameObject = (GameObject)Instantiate(GameObjectToPool);
+            GameObject newGameObject = Instantiate(GameObjectToPool);
         
             GameObjectToPool.SetActive(active);
             // Instantiate places the copy in the active scene, so it is moved into the pooler's

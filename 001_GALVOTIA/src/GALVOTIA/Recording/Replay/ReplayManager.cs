@@ -189,7 +189,7 @@ namespace GALVOTIA.Recording.Replay
             // modes are off.
             debugtext.text = label;
             debugtext.color = color;
-            debugtext.outlineColor = (Color32)Color.black;
+            debugtext.outlineColor = Color.black;
         }
 
         private void LateUpdate()

@@ -37,7 +37,7 @@ namespace GALVOTIA.Scene.Helpers
             // then hands control back.
             if (shouldBoostPriority && !isBoosting)
             {
-                var cams = roomStartCameraContainer.GetComponentsInChildren<CinemachineVirtualCamera>().ToArray();
+                var cams = roomStartCameraContainer.GetComponentsInChildren<CinemachineVirtualCamera>();
                 Timing.RunCoroutine(_BoostPriority(cams, boostAmount));
             }
         }

@@ -96,8 +96,6 @@ namespace GALVOTIA.Recording.Replay.Types
         /// </summary>
         protected override bool ShouldRecordFrame(Frame _currentFrame)
         {
-            var currentFrame = (AgentHumanoidFrame)_currentFrame;
-            var lastFrame = (AgentHumanoidFrame)_lastFrame;
             return true;
         }
 

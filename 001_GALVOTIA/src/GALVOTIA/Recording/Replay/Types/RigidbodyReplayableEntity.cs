@@ -53,7 +53,7 @@ namespace GALVOTIA.Recording.Replay.Types
             rb.MoveRotation(frame.Rotation);
             // The applied pose becomes the comparison baseline, so later recording keeps only
             // frames that differ from it.
-            _lastFrame = (RigidbodyFrame)frame;
+            _lastFrame = frame;
         }
     }
 }
