@@ -68,9 +68,6 @@ namespace GALVOTIA.Video.V009
                 return;
             }
 
-            var grabAbility = AbilityMediator.GetAbility<GrabAbility>();
-            var isClosingHands = grabAbility ? grabAbility.IsClosingHands : false;
-
             // Snapshot of the current velocity; when no branch in Execute replaces it, the same
             // velocity is written back unchanged.
             velocity = rb.linearVelocity;

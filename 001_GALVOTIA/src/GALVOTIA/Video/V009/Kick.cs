@@ -213,8 +213,6 @@ namespace GALVOTIA.Video.V009
         /// </summary>
         public Vector3 GetKickForceDirection()
         {
-            float strength = (rawValStrength + 1) / 2;
-
             Vector3 forwardVector = Agent.Rig.transform.forward;
             Vector3 rightVector = Agent.Rig.transform.right;
 
@@ -255,7 +253,6 @@ namespace GALVOTIA.Video.V009
         {
             float3 origin = Agent.Rig.transform.position;
             var forward = Agent.Rig.transform.forward;
-            var right = Agent.Rig.transform.right;
 
             //Horizontal
 
@@ -266,12 +263,10 @@ namespace GALVOTIA.Video.V009
 
             //Vertical
 
-            float3 vOrigin = Agent.Rig.transform.position;
-            var vForward = Agent.Rig.transform.forward;
-            float3 max = vOrigin + (float3)(Quaternion.AngleAxis(kickArcRadiusMaxY, Agent.Rig.transform.right) * vForward);
-            float3 min = vOrigin + (float3)(Quaternion.AngleAxis(kickArcRadiusMinY, Agent.Rig.transform.right) * vForward);
+            float3 max = origin + (float3)(Quaternion.AngleAxis(kickArcRadiusMaxY, Agent.Rig.transform.right) * forward);
+            float3 min = origin + (float3)(Quaternion.AngleAxis(kickArcRadiusMinY, Agent.Rig.transform.right) * forward);
 
-            Draw.ingame.Arc(vOrigin, max, min);
+            Draw.ingame.Arc(origin, max, min);
 
             // Arrow length is the fraction of the full force; e.g. 50 of 100 draws 0.5 units.
             float val = Mathf.InverseLerp(0f, strengthForceMultiplier, debugKickForce.magnitude);
