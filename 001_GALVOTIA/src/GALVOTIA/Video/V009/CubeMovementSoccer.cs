@@ -76,7 +76,7 @@ namespace GALVOTIA.Video.V009
             // running.
             if (IsTippedOver)
             {
-                Execute(0);
+                Execute(NONE);
                 return;
             }
 
@@ -86,7 +86,7 @@ namespace GALVOTIA.Video.V009
             {
                 if (shouldKeepValueInAir && !HasDashed) // and shouldKeepValueInAir is true and has no air dashed
                 {
-                    if (lastMovementValue == 1)
+                    if (lastMovementValue == FORWARD)
                     {
                         var rayDist = 0.5f;
                         var rayOrigin = rb.position;
@@ -96,7 +96,7 @@ namespace GALVOTIA.Video.V009
 
                         if (wallHit)
                         {
-                            Execute(0); // If there is a wall in front keep the val to none
+                            Execute(NONE); // If there is a wall in front keep the val to none
                             return;
                         }
                         else
@@ -112,7 +112,7 @@ namespace GALVOTIA.Video.V009
                 }
                 else if (HasDashed) // if has dashed, in air, and we shouldNotKeepValue
                 {
-                    Execute(0); // Mvoe none
+                    Execute(NONE); // Mvoe none
                 }
 
                 return;
@@ -190,7 +190,7 @@ namespace GALVOTIA.Video.V009
         public void OnReset()
         {
             numMovementChanges = 0;
-            lastMovementValue = 0;
+            lastMovementValue = NONE;
         }
 
     }

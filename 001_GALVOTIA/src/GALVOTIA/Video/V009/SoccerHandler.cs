@@ -240,13 +240,13 @@ namespace GALVOTIA.Video.V009
 
             // The movement value encoding is 1 forward and 0 none. Any other value leaves both
             // flags false.
-            moveForward = moveAbility.lastMovementValue == 1;
-            moveNone = moveAbility.lastMovementValue == 0;
+            moveForward = moveAbility.lastMovementValue == CubeMovementSoccer.FORWARD;
+            moveNone = moveAbility.lastMovementValue == CubeMovementSoccer.NONE;
 
             // The rotate value encoding is 1 left, 2 right and 0 none.
-            rotateLeft = rotateAbility.lastRotateValue == 1;
-            rotateRight = rotateAbility.lastRotateValue == 2;
-            rotateNone = rotateAbility.lastRotateValue == 0;
+            rotateLeft = rotateAbility.lastRotateValue == GALVOTIA.Agent.Abilities.CubeRotateAbility.LEFT;
+            rotateRight = rotateAbility.lastRotateValue == GALVOTIA.Agent.Abilities.CubeRotateAbility.RIGHT;
+            rotateNone = rotateAbility.lastRotateValue == GALVOTIA.Agent.Abilities.CubeRotateAbility.NONE;
 
             // The cooldown is a 0..1 fraction, and exactly 0 means the dash is ready.
             canDash = dashAbility.RemainingCoolDownTime01 == 0;
