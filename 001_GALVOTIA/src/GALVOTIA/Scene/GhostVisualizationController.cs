@@ -108,11 +108,8 @@ namespace GALVOTIA.Scene
             Dictionary<int, List<GhostVisualizationEntity>> dictToIterate = new Dictionary<int, List<GhostVisualizationEntity>>(entitiesDict);
             foreach ((int key, List<GhostVisualizationEntity> ghostVisEntities) in entitiesDict)
             {
-                var currKey = key;
-                var currList = ghostVisEntities;
-
-                dictToIterate.Remove(currKey);
-                foreach (GhostVisualizationEntity mainGhostEntity in currList)
+                dictToIterate.Remove(key);
+                foreach (GhostVisualizationEntity mainGhostEntity in ghostVisEntities)
                 {
                     foreach (var otherGhostEntities in dictToIterate.Values)
                     {
@@ -135,7 +132,7 @@ namespace GALVOTIA.Scene
                 }
                 
                 // The instance is put back so later instances also ignore it.
-                dictToIterate.Add(currKey, currList);
+                dictToIterate.Add(key, ghostVisEntities);
                 
             }
         }

@@ -88,7 +88,7 @@ namespace GALVOTIA.Scene
             // transform.
             foreach (var agent in agents)
             {
-                var movementThreshold = Instantiate(MovementThresholdDetectorPrefab, agent.gameObject.transform);
+                Instantiate(MovementThresholdDetectorPrefab, agent.transform);
             }
         }
         protected override void OnPhaseAttemptEnd()

@@ -190,12 +190,10 @@ namespace GALVOTIA.Video.V008
         {
             if (Agent.IsInstanced)
             {
-                var instancedDodgeballs = dodgeballRoom.Dodgeballs
+                return dodgeballRoom.Dodgeballs
                     .Where(b => b.GetComponent<GhostVisualizationEntity>()
                         .CompareInstance(Agent.GhostEntity.InstanceID))
                     .ToList();
-
-                return instancedDodgeballs;
             }
 
             return dodgeballRoom.Dodgeballs;
