@@ -21,7 +21,7 @@ namespace GALVOTIA.Video.V009
         /// <summary>
         /// Two discrete values: NONE (0) and FORWARD (1).
         /// </summary>
-        public override AbilityInfo AbilityInfo { get; } = new AbilityInfo(global::GALVOTIA.Agent.ActionBufferType.Discrete, "Cube Movement", 2);
+        public override AbilityInfo AbilityInfo { get; } = new AbilityInfo(ActionBufferType.Discrete, "Cube Movement", 2);
         private AgentRecoverOnAllSides agentRecoverOnAllSides;
         private Dash dashAbility;
 

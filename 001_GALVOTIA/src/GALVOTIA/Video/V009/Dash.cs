@@ -45,7 +45,7 @@ namespace GALVOTIA.Video.V009
         [SerializeField]
         private GameObject agentDashTrail;
 
-        public override AbilityInfo AbilityInfo { get; } = new AbilityInfo(global::GALVOTIA.Agent.ActionBufferType.Discrete, "Dash", 4);
+        public override AbilityInfo AbilityInfo { get; } = new AbilityInfo(ActionBufferType.Discrete, "Dash", 4);
         private DashReplayableEntity dashReplayableEntity;
         /// <summary>
         /// Starting at 0 keeps the cooldown active until Time.time passes cooldownLengthInSeconds,

@@ -54,7 +54,7 @@ namespace GALVOTIA.Video.V009
                 return true;
             }
 
-            return !(lastFrame.actionValue == currentFrame.actionValue);
+            return lastFrame.actionValue != currentFrame.actionValue;
 
         }
 

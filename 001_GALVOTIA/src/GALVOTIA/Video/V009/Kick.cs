@@ -23,7 +23,7 @@ namespace GALVOTIA.Video.V009
         /// <summary>
         /// Two discrete values: NONE (0) and KICK (1).
         /// </summary>
-        public override AbilityInfo AbilityInfo { get; } = new AbilityInfo(global::GALVOTIA.Agent.ActionBufferType.Discrete, "Kick", 2);
+        public override AbilityInfo AbilityInfo { get; } = new AbilityInfo(ActionBufferType.Discrete, "Kick", 2);
         [SerializeField]
         private float strengthForceMultiplier = 100f;
 

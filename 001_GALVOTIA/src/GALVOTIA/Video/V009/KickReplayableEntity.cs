@@ -46,7 +46,7 @@ namespace GALVOTIA.Video.V009
                 return true;
             }
 
-            return !(lastFrame.actionValue == currentFrame.actionValue);
+            return lastFrame.actionValue != currentFrame.actionValue;
 
         }
 

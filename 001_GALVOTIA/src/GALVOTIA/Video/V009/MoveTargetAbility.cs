@@ -21,7 +21,7 @@ namespace GALVOTIA.Video.V009
         /// <summary>
         /// Three discrete values: 0 no move, 1 negative step, 2 positive step.
         /// </summary>
-        public override AbilityInfo AbilityInfo { get; } = new AbilityInfo(global::GALVOTIA.Agent.ActionBufferType.Discrete, "Move", 3);
+        public override AbilityInfo AbilityInfo { get; } = new AbilityInfo(ActionBufferType.Discrete, "Move", 3);
 
         private Vector3 movableInitialPosition;
         public enum Axis

@@ -2,7 +2,6 @@ using System;
 
 namespace GALVOTIA.Recording.Replay.Types
 {
-    using System;
     using UnityEngine;
 
     /// <summary>
