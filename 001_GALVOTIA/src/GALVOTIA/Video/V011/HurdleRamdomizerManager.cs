@@ -13,13 +13,13 @@ namespace GALVOTIA.Video.V011
 
         private bool _shouldRandomize;    
         /// <summary>
-        /// Finds the nearest row strictly ahead on +X. The value called a square is a plain
-        /// distance, and it stays float.MaxValue with a null row if none is ahead.
+        /// Finds the nearest row strictly ahead on +X. The distance stays float.MaxValue with a
+        /// null row if none is ahead.
         /// </summary>
         public (HurdleRowData, float) GetHurdleRowTransform(Vector3 position)
         {
             HurdleRowData closestRow = null;
-            float shortestDistanceSqr = float.MaxValue;
+            float shortestDistance = float.MaxValue;
     
             foreach (var hurdleData in hurdleDatas)
             {
@@ -27,15 +27,15 @@ namespace GALVOTIA.Video.V011
 
                 if(rowTransform.position.x <= position.x)
                     continue;
-                var distanceSqr = Vector3.Distance(position, rowTransform.position);
-                if (distanceSqr < shortestDistanceSqr)
+                var distance = Vector3.Distance(position, rowTransform.position);
+                if (distance < shortestDistance)
                 {
-                    shortestDistanceSqr = distanceSqr;
+                    shortestDistance = distance;
                     closestRow = hurdleData;
                 }
             }
 
-            return (closestRow, shortestDistanceSqr);
+            return (closestRow, shortestDistance);
         }
 
         private bool _activateBlockers;
