@@ -243,10 +243,10 @@ namespace GALVOTIA.Tests
             Assert.True(rows[1].transform.GetChild(1).gameObject.activeSelf);
             Assert.False(rows[1].transform.GetChild(0).gameObject.activeSelf);
 
-            var (next, distance) = manager.GetHurdleRowTransform(new Vector3(6, 0, 0));
+            var (next, distance) = manager.GetNextHurdleRow(new Vector3(6, 0, 0));
             Assert.Equal(HurdleRowData.HurdleDifficulty.Medium, next.difficulty);
             Assert.Equal(4f, distance, 3);
-            var (none, far) = manager.GetHurdleRowTransform(new Vector3(16, 0, 0));
+            var (none, far) = manager.GetNextHurdleRow(new Vector3(16, 0, 0));
             Assert.Null(none);
             Assert.Equal(float.MaxValue, far);
 

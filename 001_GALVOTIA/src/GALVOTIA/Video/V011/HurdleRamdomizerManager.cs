@@ -16,7 +16,7 @@ namespace GALVOTIA.Video.V011
         /// Finds the nearest row strictly ahead on +X. The distance stays float.MaxValue with a
         /// null row if none is ahead.
         /// </summary>
-        public (HurdleRowData, float) GetHurdleRowTransform(Vector3 position)
+        public (HurdleRowData, float) GetNextHurdleRow(Vector3 position)
         {
             HurdleRowData closestRow = null;
             float shortestDistance = float.MaxValue;

@@ -124,7 +124,7 @@ namespace GALVOTIA.Video.V011
             var difficulty = HurdleRowData.HurdleDifficulty.Easy;
             if (hurdleManager != null)
             {
-                (HurdleRowData hurdle, float distance) = hurdleManager.GetHurdleRowTransform(rig.AvgPosition);
+                (HurdleRowData hurdle, float distance) = hurdleManager.GetNextHurdleRow(rig.AvgPosition);
                 if (hurdle != null)
                 {
                     distanceToNextHurdle = distance;
