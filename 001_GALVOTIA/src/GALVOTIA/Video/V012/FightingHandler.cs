@@ -187,7 +187,7 @@ namespace GALVOTIA.Video.V012
 				public Vector3 LimbUpCubeUpRotationDeltaAxis;
 
 				public float LimbForwardAlignmentWithCubeForward;
-				public Quaternion LimbFowardCubeForwardRotationDelta;
+				public Quaternion LimbForwardCubeForwardRotationDelta;
 
 				public Quaternion RotationLocalToParentLimb;
 				public Quaternion TargetRotation;
@@ -234,7 +234,7 @@ namespace GALVOTIA.Video.V012
 					if (agentHandler.IsNotArm(limb))
 					{
 						LimbForwardAlignmentWithCubeForward = Vector3.Dot(limb.transform.forward, agentHandler.orientationCube.forward);
-						LimbFowardCubeForwardRotationDelta = Quaternion.FromToRotation(limb.transform.forward, agentHandler.orientationCube.forward);
+						LimbForwardCubeForwardRotationDelta = Quaternion.FromToRotation(limb.transform.forward, agentHandler.orientationCube.forward);
 					}
 
 					// The hips and the hands are excluded by name, so their joint rotation, target
@@ -290,7 +290,7 @@ namespace GALVOTIA.Video.V012
 					if (agentHandler.IsNotArm(limb))
 					{
 						sensor.AddObservation(LimbForwardAlignmentWithCubeForward);
-						sensor.AddObservation(LimbFowardCubeForwardRotationDelta);
+						sensor.AddObservation(LimbForwardCubeForwardRotationDelta);
 					}
 
 					if (limb.name != agentHandler.Hips.name && limb.name != "Hand_L" && limb.name != "Hand_R")
@@ -460,8 +460,8 @@ namespace GALVOTIA.Video.V012
 
 				// The direction is taken from the reaction limb's axes, not from the limb being
 				// moved.
-				var direectionVector = GetDirectionVector(LimbToApplyReactionForce.transform, RelativeDirection);
-				var force = direectionVector * this.Strength;
+				var directionVector = GetDirectionVector(LimbToApplyReactionForce.transform, RelativeDirection);
+				var force = directionVector * this.Strength;
 
 				if (PositionToApplyForce == null)
 				{

@@ -151,42 +151,42 @@ namespace GALVOTIA.Video.V012
         /// </summary>
         private void RewardForLimbTouchingTheGround()
         {
-            var totalRewardFromCollsion = 0f;
+            var totalRewardFromCollision = 0f;
             if (agentHandler.Head.IsGrounded)
             {
-                totalRewardFromCollsion += rewardLimbTouchingGround;
+                totalRewardFromCollision += rewardLimbTouchingGround;
             }
 
             if (agentHandler.Chest.IsGrounded)
             {
-                totalRewardFromCollsion += rewardLimbTouchingGround;
+                totalRewardFromCollision += rewardLimbTouchingGround;
             }
 
             if (agentHandler.Hips.IsGrounded)
             {
-                totalRewardFromCollsion += rewardLimbTouchingGround;
+                totalRewardFromCollision += rewardLimbTouchingGround;
             }
 
             if (agentHandler.Left_UpperLeg.IsGrounded)
             {
-                totalRewardFromCollsion += rewardLimbTouchingGround;
+                totalRewardFromCollision += rewardLimbTouchingGround;
             }
 
             if (agentHandler.Right_UpperLeg.IsGrounded)
             {
-                totalRewardFromCollsion += rewardLimbTouchingGround;
+                totalRewardFromCollision += rewardLimbTouchingGround;
             }
 
             if (agentHandler.Left_LowerLeg.IsGrounded)
             {
-                totalRewardFromCollsion += rewardLimbTouchingGround;
+                totalRewardFromCollision += rewardLimbTouchingGround;
             }
             if (agentHandler.Right_LowerLeg.IsGrounded)
             {
-                totalRewardFromCollsion += rewardLimbTouchingGround;
+                totalRewardFromCollision += rewardLimbTouchingGround;
             }
 
-            AddReward(agentController, totalRewardFromCollsion, "Limb Touching Ground", nameof(rewardLimbTouchingGround));
+            AddReward(agentController, totalRewardFromCollision, "Limb Touching Ground", nameof(rewardLimbTouchingGround));
         }
 
         private void RewardForOnlyFeetTouchingGround()
