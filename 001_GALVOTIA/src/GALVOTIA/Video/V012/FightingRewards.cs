@@ -423,7 +423,7 @@ namespace GALVOTIA.Video.V012
         /// Uses the same threshold ladder and scaling as RewardForStandingUpright, but with the
         /// stricter facing check.
         /// </summary>
-        private void RewardForStandingUprightAndFacingCenter()
+        private void RewardForStandingUprightAndFacingTarget()
         {
             var incrementAmount = 0.2f;
             for (var i = 1f; i >= 0.5f; i -= incrementAmount)
@@ -447,7 +447,7 @@ namespace GALVOTIA.Video.V012
         /// Uses the same ladder again; the default 100 outweighs every other per-step reward, so
         /// reaching this state dominates training.
         /// </summary>
-        private void RewardForStandingUprightAndFacingCenterAndNearTarget()
+        private void RewardForStandingUprightAndFacingTargetAndNearTarget()
         {
             var incrementAmount = 0.2f;
             for (var i = 1f; i >= 0.5f; i -= incrementAmount)
@@ -560,8 +560,8 @@ namespace GALVOTIA.Video.V012
             RewardForOnlyAndAllFootCornersTouchingGround();
 
             RewardForStandingUpright();
-            RewardForStandingUprightAndFacingCenter();
-            RewardForStandingUprightAndFacingCenterAndNearTarget();
+            RewardForStandingUprightAndFacingTarget();
+            RewardForStandingUprightAndFacingTargetAndNearTarget();
         }
     }
 }
