@@ -66,13 +66,13 @@ namespace GALVOTIA.Video.V013
             int valuesIndex = 0; // Tracks index used up by continuousValues
             
             // sort by name
-            foreach (WheelFoot exposedLimb in wheelFeet.OrderBy(l => l.name))
+            foreach (WheelFoot wheelFoot in wheelFeet.OrderBy(l => l.name))
             {
-                if (exposedLimb == null || exposedLimb.Limb == null) { continue; }
+                if (wheelFoot == null || wheelFoot.Limb == null) { continue; }
 
                 if(axisToSpinOn == Axis.X)
                 {
-                    exposedLimb.Joint.angularXDrive = new JointDrive
+                    wheelFoot.Joint.angularXDrive = new JointDrive
                     {
                         positionSpring = positionSpring,
                         positionDamper = positionDamper,
@@ -81,7 +81,7 @@ namespace GALVOTIA.Video.V013
                 }
                 else
                 {
-                    exposedLimb.Joint.angularYZDrive = new JointDrive
+                    wheelFoot.Joint.angularYZDrive = new JointDrive
                     {
                         positionSpring = positionSpring,
                         positionDamper = positionDamper,
@@ -96,13 +96,13 @@ namespace GALVOTIA.Video.V013
                 switch (axisToSpinOn)
                 {
                     case Axis.X:
-                        exposedLimb.Joint.targetAngularVelocity = new Vector3(value, 0, 0);
+                        wheelFoot.Joint.targetAngularVelocity = new Vector3(value, 0, 0);
                         break;
                     case Axis.Y:
-                        exposedLimb.Joint.targetAngularVelocity = new Vector3(0, value, 0);
+                        wheelFoot.Joint.targetAngularVelocity = new Vector3(0, value, 0);
                         break;
                     case Axis.Z:
-                        exposedLimb.Joint.targetAngularVelocity = new Vector3(0, 0, value);
+                        wheelFoot.Joint.targetAngularVelocity = new Vector3(0, 0, value);
                         break;
                 }
             }
