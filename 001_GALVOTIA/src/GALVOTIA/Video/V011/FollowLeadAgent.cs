@@ -35,9 +35,9 @@ namespace GALVOTIA.Video.V011
         private void ChangeFollowTarget()
         {
             _leadAgent = _hurdlesRoomController.GetAgentInLead();
-            var agent = _leadAgent.gameObject.transform;
-            _virtualCamera.Follow = agent;
-            _virtualCamera.LookAt = agent;
+            var leadTransform = _leadAgent.gameObject.transform;
+            _virtualCamera.Follow = leadTransform;
+            _virtualCamera.LookAt = leadTransform;
         }
     }
 }
