@@ -28,7 +28,7 @@ namespace GALVOTIA.Video.V010 {
                 return null;
             }
 
-            MovementLevelCalculator loudestAgent = null;
+            MovementLevelCalculator loudestCalculator = null;
             // Starting at zero means the loudest is null when every level is zero, while the
             // quietest always returns the first lowest meter.
             float highestDetectionLevel = 0f;
@@ -38,12 +38,12 @@ namespace GALVOTIA.Video.V010 {
                 if (broadcaster.DetectionLevel > highestDetectionLevel)
                 {
                     highestDetectionLevel = broadcaster.DetectionLevel;
-                    loudestAgent = broadcaster;
+                    loudestCalculator = broadcaster;
                 }
             }
 
             // The meter sits below the agent, so the controller is looked up through the parents.
-            return loudestAgent?.GetComponentInParent<GALVOTIAAgentController>();
+            return loudestCalculator?.GetComponentInParent<GALVOTIAAgentController>();
         }
 
         public GALVOTIAAgentController GetQuietestAgent()
@@ -54,7 +54,7 @@ namespace GALVOTIA.Video.V010 {
                 return null;
             }
 
-            MovementLevelCalculator quietestAgent = null;
+            MovementLevelCalculator quietestCalculator = null;
             float lowestDetectionLevel = float.MaxValue;
 
             foreach (var broadcaster in movementBroadcasters)
@@ -62,11 +62,11 @@ namespace GALVOTIA.Video.V010 {
                 if (broadcaster.DetectionLevel < lowestDetectionLevel)
                 {
                     lowestDetectionLevel = broadcaster.DetectionLevel;
-                    quietestAgent = broadcaster;
+                    quietestCalculator = broadcaster;
                 }
             }
 
-            return quietestAgent?.GetComponentInParent<GALVOTIAAgentController>();
+            return quietestCalculator?.GetComponentInParent<GALVOTIAAgentController>();
         }
 
         protected override ModuleType GetModuleType() => ModuleType.Agent;
