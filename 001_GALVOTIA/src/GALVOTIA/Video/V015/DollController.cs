@@ -148,9 +148,9 @@ namespace GALVOTIA.Video.V015
                 TimeUntilSafe = -1f;
                 
                 // 1) Turn around by 180 degrees over rotateDuration, counting the turn down to the sweep
-                float endAngle = transform.eulerAngles.y + 180f;
+                float targetYaw = transform.eulerAngles.y + 180f;
                 float elapsed = 0f;
-                var turn = transform.DORotate(new Vector3(0f, endAngle, 0f), rotateDuration);
+                var turn = transform.DORotate(new Vector3(0f, targetYaw, 0f), rotateDuration);
                 while (turn.IsActive())
                 {
                     TimeUntilDeadly = rotateDuration - elapsed;
@@ -199,9 +199,9 @@ namespace GALVOTIA.Video.V015
                     mesh.materials[1].SetFloat("_EyeState", 2f);
                 }
                 
-                endAngle = transform.eulerAngles.y + 180f; 
+                targetYaw = transform.eulerAngles.y + 180f; 
                 elapsed = 0f;
-                yield return transform.DORotate(new Vector3(0f, endAngle, 0f), rotateDuration).WaitForCompletion();
+                yield return transform.DORotate(new Vector3(0f, targetYaw, 0f), rotateDuration).WaitForCompletion();
                 
                 // elapsed was set back to 0 before this turn, so the full safe pause counts down
                 // after the doll has turned back.
