@@ -56,7 +56,7 @@ namespace GALVOTIA.Video.V009
         /// Logs any error that is found with scripts on the agent
         /// </summary>
         /// <returns></returns>
-        bool HaveNullReferenceException()
+        bool HasMissingReference()
         {
             if (agentController == null)
             {
@@ -276,7 +276,7 @@ namespace GALVOTIA.Video.V009
             UpdateAgentCachedComponent(a);
             
             //Cache components for exceptions
-            if(HaveNullReferenceException()) return;
+            if(HasMissingReference()) return;
             
             // The room's version decides the ROOM_4 goal-post rule.
             room = (Room)soccerRoom.room;
@@ -317,7 +317,7 @@ namespace GALVOTIA.Video.V009
             UpdateAgentCachedComponent(a);
             
             //Cache components for exceptions
-            if(HaveNullReferenceException()) return;
+            if(HasMissingReference()) return;
             
             //Track reward before we do .AddReward, we want to put allll rewards into the dictionary, even if its 0
             TrackAllRewards(a);

@@ -58,7 +58,7 @@ namespace GALVOTIA.Video.V010
         /// Logs and reports the first missing component so the fixed update can skip the whole
         /// step.
         /// </summary>
-        private bool HaveNullReferenceException()
+        private bool HasMissingReference()
         {
             if (agentController is null)
             {
@@ -154,7 +154,7 @@ namespace GALVOTIA.Video.V010
             // The cache is refreshed each tick so it always follows the agent passed in.
             UpdateAgentCachedComponent(a);
 
-            if (HaveNullReferenceException())
+            if (HasMissingReference())
             {
                 return;
             }
