@@ -38,27 +38,27 @@ namespace GALVOTIA.Video.V010 {
         /// A frame is kept only when the frozen state flips, so pure motion without a freeze change
         /// is not recorded.
         /// </summary>
-        protected override bool ShouldRecordFrame(Frame _currentFrame)
+        protected override bool ShouldRecordFrame(Frame current)
         {
-            var _myFrame = (FreezableFrame)_lastFrame;
-            var _frame = (FreezableFrame)_currentFrame;
+            var lastFrame = (FreezableFrame)_lastFrame;
+            var currentFrame = (FreezableFrame)current;
 
-            return _myFrame.IsFrozen != _frame.IsFrozen;
+            return lastFrame.IsFrozen != currentFrame.IsFrozen;
         }
 
         protected override void ApplyFrame(Frame f)
         {
-            var _newState = f as FreezableFrame;
+            var newState = f as FreezableFrame;
 
-            if (_newState == null) return;
+            if (newState == null) return;
 
             // Freeze or Unfreeze is called only on a real change, so replaying the same state does
             // not repeat their effects.
-            if (freezableObject.IsFrozen != _newState.IsFrozen)
+            if (freezableObject.IsFrozen != newState.IsFrozen)
             {
-                if (_newState.IsFrozen)
+                if (newState.IsFrozen)
                 {
-                    freezableObject.Freeze(_newState.LastAgentToFreeze);
+                    freezableObject.Freeze(newState.LastAgentToFreeze);
                 }
                 else
                 {
@@ -66,8 +66,8 @@ namespace GALVOTIA.Video.V010 {
                 }
             }
 
-            transform.position = _newState.Position;
-            transform.rotation = _newState.Rotation;
+            transform.position = newState.Position;
+            transform.rotation = newState.Rotation;
             // Kept as the baseline for the next ShouldRecordFrame comparison.
             _lastFrame = f;
         }
