@@ -51,23 +51,23 @@ namespace GALVOTIA.Video.V012
         #region UpdateDebugText
         private void UpdateAlbertDebugText(int index = 0)
         {
-            var albert = FightingAIDevDebug.Instance.specificRoomController.alberts;
+            var alberts = FightingAIDevDebug.Instance.specificRoomController.alberts;
 
-            if (albert.Count < index+1)
+            if (alberts.Count < index+1)
                 return;
 
             // Only stores the handler; the drawing happens later in OnDrawGizmos.
-            agentHandler = albert[index].GetComponentInChildren<FightingHandler>();
+            agentHandler = alberts[index].GetComponentInChildren<FightingHandler>();
         }
         private void UpdateKaiDebugText(int index = 0)
         {
-            var kai = FightingAIDevDebug.Instance.specificRoomController.kais;
+            var kais = FightingAIDevDebug.Instance.specificRoomController.kais;
 
-            if (kai.Count < index+1)
+            if (kais.Count < index+1)
                 return;
 
 
-            agentHandler = kai[index].GetComponentInChildren<FightingHandler>();
+            agentHandler = kais[index].GetComponentInChildren<FightingHandler>();
         }
         public void UpdateDebugText(int agentIndex = 0, bool showDebug = true)
         {

@@ -32,21 +32,21 @@ namespace GALVOTIA.Video.V012
         #region UpdateDebugText
         private void UpdateAlbertDebugText(int index = 0)
         {
-            var albert = FightingAIDevDebug.Instance.specificRoomController.alberts;
+            var alberts = FightingAIDevDebug.Instance.specificRoomController.alberts;
 
-            if (albert.Count < index+1)
+            if (alberts.Count < index+1)
                 return;
 
-            UpdateAgentDebugText("Albert", index, albert);
+            UpdateAgentDebugText("Albert", index, alberts);
         }
         private void UpdateKaiDebugText(int index = 0)
         {
-            var kai = FightingAIDevDebug.Instance.specificRoomController.kais;
+            var kais = FightingAIDevDebug.Instance.specificRoomController.kais;
 
-            if (kai.Count < index+1)
+            if (kais.Count < index+1)
                 return;
 
-            UpdateAgentDebugText("Kai", index, kai);
+            UpdateAgentDebugText("Kai", index, kais);
         }
         private void UpdateAgentDebugText(string name, int index, System.Collections.Generic.List<GALVOTIAAgentController> agents)
         {
