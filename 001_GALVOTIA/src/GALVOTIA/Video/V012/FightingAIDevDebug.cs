@@ -51,7 +51,7 @@ namespace GALVOTIA.Video.V012
         private FightingObservationDebug observationDebug;
         private FightingCustomDataDebug customDataDebug;
         private FightingRewardDebug rewardDebug;
-        private FightingOnDrawGizmosDebug OnDrawGizmosDebug;
+        private FightingOnDrawGizmosDebug onDrawGizmosDebug;
         #endregion
 
         #region Varibles For Testing Behavior Mismatch
@@ -129,7 +129,7 @@ namespace GALVOTIA.Video.V012
             customDataDebug = GetComponentInChildren<FightingCustomDataDebug>();
             rewardDebug = GetComponentInChildren<FightingRewardDebug>();
 
-            OnDrawGizmosDebug = GetComponentInChildren<FightingOnDrawGizmosDebug>();
+            onDrawGizmosDebug = GetComponentInChildren<FightingOnDrawGizmosDebug>();
         }
 
         private void Update()
@@ -145,7 +145,7 @@ namespace GALVOTIA.Video.V012
             if (observationDebug) observationDebug.UpdateDebugText(agentIndex, showObservationDebug);
             if (customDataDebug) customDataDebug.UpdateDebugText(agentIndex, showCustomDataDebug);
             if (rewardDebug) rewardDebug.UpdateDebugText(agentIndex, showRewardsDebug);
-            if (OnDrawGizmosDebug) OnDrawGizmosDebug.UpdateDebugText(agentIndex, showOnDrawGizmosDebug);
+            if (onDrawGizmosDebug) onDrawGizmosDebug.UpdateDebugText(agentIndex, showOnDrawGizmosDebug);
         }
     }
 }
