@@ -61,13 +61,13 @@ namespace GALVOTIA.Video.V012
         
         public float GetCumulativeReward()
         {
-            float cu = 0;
+            float cumulativeReward = 0;
             foreach (var item in TotalRewards)
             {
-                cu += item.Value;
+                cumulativeReward += item.Value;
             }
 
-            return cu;
+            return cumulativeReward;
         }
 
         
