@@ -853,8 +853,7 @@ namespace GALVOTIA.Video.V012
 
 			foreach (var muscle in Muscles)
 			{
-				string output2 = muscle.MuscleName + ": ";
-				output += output2 + muscle.StrengthRatio.ToString() + "\n";
+				output += muscle.MuscleName + ": " + muscle.StrengthRatio.ToString() + "\n";
 			}
 
 			output += "\n";
@@ -898,9 +897,7 @@ namespace GALVOTIA.Video.V012
 			Vector3 dir = -point.up;
 			// The ray is cast along the corner's own down direction, so it tilts with the foot.
 			// Only the Ground layer counts, within rayLength (0.05).
-			bool hit = Physics.Raycast(start, dir, rayLength, LayerMask.GetMask("Ground"));
-
-			return hit;
+			return Physics.Raycast(start, dir, rayLength, LayerMask.GetMask("Ground"));
 		}
 
 		/// <summary>
@@ -1185,7 +1182,7 @@ namespace GALVOTIA.Video.V012
 		float offsetRange = 3f;
 		private float lastOffsetResetTime;
 
-		void ResetOffSet()
+		void ResetOffset()
 		{
 			// Start and end offsets are horizontal only, each axis uniform in ±offsetRange (±3 by
 			// default).
@@ -1206,7 +1203,7 @@ namespace GALVOTIA.Video.V012
 			TrainingStage = Unity.MLAgents.Academy.Instance.EnvironmentParameters.GetWithDefault("TrainingStage", TrainingStage);
 			offsetLerpTime = Unity.MLAgents.Academy.Instance.EnvironmentParameters.GetWithDefault("offsetLerpTime", offsetLerpTime);
 			offsetEpisodeTime = Unity.MLAgents.Academy.Instance.EnvironmentParameters.GetWithDefault("offsetEpisodeTime", offsetEpisodeTime);
-			ResetOffSet();
+			ResetOffset();
 		}
 
 		void TrainingStageFixedUpdate()
@@ -1215,7 +1212,7 @@ namespace GALVOTIA.Video.V012
 			// the target keeps gliding to a new random spot.
 			if(Time.time - lastOffsetResetTime > offsetLerpTime)
 			{
-				ResetOffSet();
+				ResetOffset();
 			}
 
 			// The stage is a float compared against exact values. Any value other than 0, 1 or 2
@@ -1675,15 +1672,15 @@ namespace GALVOTIA.Video.V012
 		public bool IsUpright(float modifier = 1)
 		{
 			// used to make Kai easier to stand up since he is a lot shorter
-			float ModifiedDesiredChestHeight = DesiredChestHeight;
+			float modifiedDesiredChestHeight = DesiredChestHeight;
 			// This agent name uses a lower chest height of 0.4.
 			if(Agent.AgentName == "Kai")
 			{
-				ModifiedDesiredChestHeight = 0.4f;
+				modifiedDesiredChestHeight = 0.4f;
 			}
 
 			// A dot product of 0.95 allows about 18° of average tilt from vertical.
-			return GetChestHeight() > ModifiedDesiredChestHeight / modifier && GetAverageUpperBodyUpAlignmentWithCubeUp() > DesiredUpperBodyUpAlignmentWithCubeUp / modifier;
+			return GetChestHeight() > modifiedDesiredChestHeight / modifier && GetAverageUpperBodyUpAlignmentWithCubeUp() > DesiredUpperBodyUpAlignmentWithCubeUp / modifier;
 		}
 
 		/// <summary>
