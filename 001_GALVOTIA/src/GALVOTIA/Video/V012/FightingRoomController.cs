@@ -81,26 +81,26 @@ namespace GALVOTIA.Video.V012
 
             
             // Agents are grouped purely by name; an agent with any other name joins neither group.
-            foreach (var r in Agents)
+            foreach (var agent in Agents)
             {
                 // A null entry is only logged and is not skipped, so the name check that follows
                 // will throw on it.
-                if (r == null)
+                if (agent == null)
                 {
                     Debug.Log("Agent is null in the RoomController", this.gameObject);
                 }
 
-                if (r.AgentName == "Albert")
+                if (agent.AgentName == "Albert")
                 {
-                    albertGroup.RegisterAgent(r);
-                    alberts.Add(r);
+                    albertGroup.RegisterAgent(agent);
+                    alberts.Add(agent);
                     continue;
                 }
 
-                if (r.AgentName == "Kai")
+                if (agent.AgentName == "Kai")
                 {
-                    kaiGroup.RegisterAgent(r);
-                    kais.Add(r);
+                    kaiGroup.RegisterAgent(agent);
+                    kais.Add(agent);
                 }  
             }
 
