@@ -103,7 +103,7 @@ namespace GALVOTIA.Video.V010
 
 
             // Detection Level
-            sensor.AddObservation((float)movementLevelCalculator.DetectionLevel);
+            sensor.AddObservation(movementLevelCalculator.DetectionLevel);
 
             // The returned flags are kept in the public field so other code can read the last ray
             // results after the observation pass.
