@@ -170,10 +170,8 @@ namespace GALVOTIA.Video.V015
                 }
 
                 // Pick random durations for this deadly sweep from the specified ranges
-                float deadlyDuration = 0f;
-
                 // Choose a random sweep duration for how long the doll will stay deadly
-                deadlyDuration = Random.Range(minSweepDuration, maxSweepDuration);
+                float deadlyDuration = Random.Range(minSweepDuration, maxSweepDuration);
                 TimeUntilSafe = deadlyDuration;
                 
                 // Start new raycast coroutine with the current sweep duration
