@@ -24,7 +24,7 @@ namespace GALVOTIA.Video.V014
 
             // Each piston consumes two continuous actions, a target position and a strength, so
             // the action count is twice the joint count.
-            return new MultiAbilityInfo(null, pistonJoints.Sum(p => 2), "Humanoid Joint Controller");
+            return new MultiAbilityInfo(null, pistonJoints.Length * 2, "Humanoid Joint Controller");
         }
 
         public override void ActivateContinuous(float[] continuousValues)
