@@ -102,8 +102,8 @@ public class BodySegment : MonoBehaviour
     {
         // Velocities are expressed in the main segment's frame, so the observations do not change
         // with the body's world heading.
-        sensor.AddObservation(mainSeg.transform.InverseTransformDirection(MyRigidbody.linearVelocity)); //bc this can be local, don't have to collect its position
-        sensor.AddObservation(mainSeg.transform.InverseTransformDirection(MyRigidbody.angularVelocity));
+        sensor.AddObservation(mainSeg.InverseTransformDirection(MyRigidbody.linearVelocity)); //bc this can be local, don't have to collect its position
+        sensor.AddObservation(mainSeg.InverseTransformDirection(MyRigidbody.angularVelocity));
         // The main segment skips its own position because in its own frame it would always be the
         // origin.
         if (transform != mainSeg)

@@ -66,9 +66,9 @@ namespace GALVOTIA.Agent
         /// </summary>
         public float DistToGroundUnderFoot(Transform foot)
         {
-            if (Physics.Raycast(new Ray(foot.transform.position, Vector3.down), out RaycastHit hitObject, 5f))
+            if (Physics.Raycast(new Ray(foot.position, Vector3.down), out RaycastHit hitObject, 5f))
             {
-                return Vector3.Distance(foot.transform.position, hitObject.point);
+                return Vector3.Distance(foot.position, hitObject.point);
             }
             return -1f;
         }
@@ -80,14 +80,14 @@ namespace GALVOTIA.Agent
         /// </summary>
         public float DistToObstacleInFront(Transform foot)
         {
-            Vector3 originalFwd = -foot.transform.forward;
+            Vector3 originalFwd = -foot.forward;
             Vector3 flattenedFwd = new Vector3(originalFwd.x, 0, originalFwd.z);
             flattenedFwd.Normalize();
 
-            if (Physics.Raycast(new Ray(foot.transform.position, flattenedFwd), out RaycastHit hitObject, 5f,
+            if (Physics.Raycast(new Ray(foot.position, flattenedFwd), out RaycastHit hitObject, 5f,
                     RoomManager.Instance.obstacleLayerMask) && hitObject.transform.CompareTag("obstacle"))
             {
-                return Vector3.Distance(foot.transform.position, hitObject.point);
+                return Vector3.Distance(foot.position, hitObject.point);
             }
             return -1f;
         }

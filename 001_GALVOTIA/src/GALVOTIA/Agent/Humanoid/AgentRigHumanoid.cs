@@ -776,10 +776,10 @@ namespace GALVOTIA.Agent.Humanoid
         /// </summary>
         private float DistToObstacle(Transform foot)
         {
-            if (Physics.Raycast(new Ray(foot.transform.position, -foot.transform.forward), out var hit, 4) &&
+            if (Physics.Raycast(new Ray(foot.position, -foot.forward), out var hit, 4) &&
                 hit.transform.tag == "obstacle")
             {
-                return Vector3.Distance(foot.transform.position, hit.point);
+                return Vector3.Distance(foot.position, hit.point);
             }
 
             return -1;

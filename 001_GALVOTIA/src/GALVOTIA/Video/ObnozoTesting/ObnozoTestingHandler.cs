@@ -114,12 +114,12 @@ namespace GALVOTIA.Video.ObnozoTesting
             distanceMovedToTarget = prevDistToTarget - currentDistToTarget;
             prevDistToTarget = currentDistToTarget;
             
-            AverageLimbVelocityInCubeWorldSpace = orientationCube.transform.InverseTransformDirection((rig.AvgVelocity));
-            DistanceToTheCenterInTheCubeWorldSpace = Vector3.Distance(rc.transform.position, orientationCube.transform.position);
+            AverageLimbVelocityInCubeWorldSpace = orientationCube.InverseTransformDirection((rig.AvgVelocity));
+            DistanceToTheCenterInTheCubeWorldSpace = Vector3.Distance(rc.transform.position, orientationCube.position);
 
             // This assumes the rig has at least one head limb.
-            HeadAndCubeForwardRotationDelta = Quaternion.FromToRotation(rig.GetLimbsOfType(LimbType.Head)[0].transform.forward, orientationCube.transform.forward);
-            HipAndCubeForwardRotationDelta = Quaternion.FromToRotation(hips.transform.forward, orientationCube.transform.forward);
+            HeadAndCubeForwardRotationDelta = Quaternion.FromToRotation(rig.GetLimbsOfType(LimbType.Head)[0].transform.forward, orientationCube.forward);
+            HipAndCubeForwardRotationDelta = Quaternion.FromToRotation(hips.transform.forward, orientationCube.forward);
 
             foreach (var limbData in AllLimbData)
             {

@@ -61,13 +61,13 @@ namespace GALVOTIA.Video.V009
                 var otherRigTransform = otherAgent.Rig.transform;
                 
                 // Set Direction
-                OtherAgentDirection = thisRigTransform.transform.InverseTransformPoint(otherRigTransform.position).normalized;
+                OtherAgentDirection = thisRigTransform.InverseTransformPoint(otherRigTransform.position).normalized;
 
                 // Set Distance
-                OtherAgentDistance = Mathf.Clamp(Vector3.Distance(thisRigTransform.transform.position, otherRigTransform.position), 0, SoccerHandler.ObservationClampDistance);
+                OtherAgentDistance = Mathf.Clamp(Vector3.Distance(thisRigTransform.position, otherRigTransform.position), 0, SoccerHandler.ObservationClampDistance);
 
                 // Set forward
-                OtherAgentForwardVector = thisRigTransform.transform.InverseTransformVector(otherRigTransform.forward).normalized;
+                OtherAgentForwardVector = thisRigTransform.InverseTransformVector(otherRigTransform.forward).normalized;
             }
             
             public void AddObservation(VectorSensor sensor) {

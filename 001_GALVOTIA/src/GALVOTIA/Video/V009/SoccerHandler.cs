@@ -520,8 +520,8 @@ namespace GALVOTIA.Video.V009
 
                 // Unlike the agent distance, this value is not clamped, so it exceeds 1 beyond 15
                 // m.
-                BallDistanceToTargetGoal = RoundObservation(Vector3.Distance(ballTransform.transform.position, soccerHandler.targetGoalData.goalTransform.position) / ObservationClampDistance);
-                BallDistanceToDefendGoal = RoundObservation(Vector3.Distance(ballTransform.transform.position, soccerHandler.defendGoalData.goalTransform.position) / ObservationClampDistance);
+                BallDistanceToTargetGoal = RoundObservation(Vector3.Distance(ballTransform.position, soccerHandler.targetGoalData.goalTransform.position) / ObservationClampDistance);
+                BallDistanceToDefendGoal = RoundObservation(Vector3.Distance(ballTransform.position, soccerHandler.defendGoalData.goalTransform.position) / ObservationClampDistance);
 
                 Vector3 agentToBallDir = (ballTransform.position - agentPos).normalized;
                 Vector3 ballToTargetGoalDir = (soccerHandler.targetGoalData.goalTransform.position - ballTransform.position).normalized;
