@@ -459,10 +459,10 @@ namespace GALVOTIA.Video.V009
             { 
                 set
                 {
-                    _areYouClosestToBall = value;
+                    _agentIsClosestToBall = value;
                 }
             } //this is just so we dont assign it directly
-            private bool _areYouClosestToBall;
+            private bool _agentIsClosestToBall;
             public bool AllyTeamControlsBall { get; private set; }
             public float BallDistanceToTargetGoal { get; private set; }
             public float BallDistanceToDefendGoal { get; private set; }
