@@ -352,8 +352,8 @@ namespace GALVOTIA.Recording.Replay
             {
                 Debug.LogWarning("[ReplayManager] No replay objects were serialized! The asset will be empty.");
             }
-            string json2 = JsonUtility.ToJson(session, true);
-            File.WriteAllText(SaveFilePath, json2);
+            string sessionJson = JsonUtility.ToJson(session, true);
+            File.WriteAllText(SaveFilePath, sessionJson);
             Debug.Log("Saved Replay (Runtime): " + SaveFilePath);
         }
 
@@ -433,17 +433,17 @@ namespace GALVOTIA.Recording.Replay
         private Color Odin_GetReplayButtonColor()
         {
             Color color = GUI.color;
-            Color color2 = ((!isReplaying) ? Color.white : Color.green);
+            Color tint = ((!isReplaying) ? Color.white : Color.green);
             // Multiplying the tint twice deepens the colour while the mode is active, and leaves
             // GUI.color unchanged when it is white.
-            return color * color2 * color2;
+            return color * tint * tint;
         }
 
         private Color Odin_GetRecordButtonColor()
         {
             Color color = GUI.color;
-            Color color2 = ((!isRecording) ? Color.white : Color.red);
-            return color * color2 * color2;
+            Color tint = ((!isRecording) ? Color.white : Color.red);
+            return color * tint * tint;
         }
 
         private bool Odin_GetReplayButtonEnabled()
