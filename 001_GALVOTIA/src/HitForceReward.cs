@@ -10,11 +10,11 @@ public class HitForceReward : RewardModule
 
     protected override void RewardFixedUpdate(GALVOTIAAgentController a)
     {
-        BoxingHandler BH = a.GetHandlerOfType<BoxingHandler>();
+        BoxingHandler boxingHandler = a.GetHandlerOfType<BoxingHandler>();
         // Force 500 with 0.01 gives 0.05.
-        float reward = BH.currentHitForce * rewardHitForce / 100;
+        float reward = boxingHandler.currentHitForce * rewardHitForce / 100;
         AddReward(a, reward);
-        BH.cumulativeReward += reward;
-        BH.currentHitForce = 0;
+        boxingHandler.cumulativeReward += reward;
+        boxingHandler.currentHitForce = 0;
     }
 }

@@ -16,8 +16,8 @@ public class MovementReward : RewardModule
     #region Methods
     protected override void RewardObservation(GALVOTIAAgentController a)
     {
-        TargetHandler TH = a.GetHandlerOfType<TargetHandler>();
-        AddReward(a, TH.TargetDistanceDifference * rewardMovement);
+        TargetHandler targetHandler = a.GetHandlerOfType<TargetHandler>();
+        AddReward(a, targetHandler.TargetDistanceDifference * rewardMovement);
     }
     #endregion
 }
