@@ -38,15 +38,15 @@ namespace GALVOTIA.Video.V011
         {
             // Starting at float.MinValue lets any real position win; null comes back when no agent
             // qualifies.
-            float          lastPosition = float.MinValue;
+            float          leadPosition = float.MinValue;
             GALVOTIAAgentController agent        = null;
             foreach (GALVOTIAAgentController item in Agents)
             {
                 if (item != null && item.Rig.transform != null)
                 {
-                    if (item.Rig.transform.position.x > lastPosition)
+                    if (item.Rig.transform.position.x > leadPosition)
                     {
-                        lastPosition = item.Rig.transform.position.x;
+                        leadPosition = item.Rig.transform.position.x;
                         agent        = item;
                     }
                 }
