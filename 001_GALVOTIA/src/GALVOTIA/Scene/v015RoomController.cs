@@ -125,7 +125,7 @@ namespace GALVOTIA.Scene
         /// </summary>
         public GALVOTIAAgentController GetAgentInLead(GALVOTIAAgentController overrideAgent = null)
         {
-            GALVOTIAAgentController retVal = null;
+            GALVOTIAAgentController leader = null;
             if (overrideAgent == null)
             {
                 float highestX = float.MinValue;
@@ -145,15 +145,15 @@ namespace GALVOTIA.Scene
                     if (x > highestX)
                     {
                         highestX = x;
-                        retVal = agent;
+                        leader = agent;
                     }
                 }
             }
             else
             {
-                retVal = overrideAgent;
+                leader = overrideAgent;
             }
-            return retVal;
+            return leader;
         }
         
         public void AgentReachFinishLine(GALVOTIAAgentController agent)
