@@ -34,18 +34,18 @@ namespace GALVOTIA.Video.V009
 
         private void SetRoomController() {
         
-            SoccerRoom tempSoccerRoom = this.roomController as SoccerRoom;
+            SoccerRoom soccerRoom = this.roomController as SoccerRoom;
             // While recording, the room being recorded replaces the one set in the inspector.
             if (SessionType.IsRecording) {
-                tempSoccerRoom = RoomManager.Instance.CurrentRecordingRoom as SoccerRoom;
+                soccerRoom = RoomManager.Instance.CurrentRecordingRoom as SoccerRoom;
             }
             // Each child panel must exist, or assigning its room throws.
             this.soccerObservationDebug = GetComponentInChildren<SoccerObservationDebug>();
-            this.soccerObservationDebug.soccerRoom = tempSoccerRoom;
+            this.soccerObservationDebug.soccerRoom = soccerRoom;
             this.soccerCustomDataDebug = GetComponentInChildren<SoccerCustomDataDebug>();
-            this.soccerCustomDataDebug.soccerRoom = tempSoccerRoom;
+            this.soccerCustomDataDebug.soccerRoom = soccerRoom;
             this.soccerRewardDebug = GetComponentInChildren<SoccerRewardDebug>();
-            this.soccerRewardDebug.soccerRoom = tempSoccerRoom;
+            this.soccerRewardDebug.soccerRoom = soccerRoom;
         }
         
         private void Awake()
