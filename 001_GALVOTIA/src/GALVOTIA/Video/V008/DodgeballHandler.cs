@@ -58,12 +58,12 @@ namespace GALVOTIA.Video.V008
 
                 int num = dodgeballTransforms.Count;
                 AllDodgeballData = new DodgeballData[num];
-                int r = 0;
+                int index = 0;
                 foreach (Transform t in dodgeballTransforms)
                 {
-                    AllDodgeballData[r] = new DodgeballData();
-                    AllDodgeballData[r].InitializeBallData(a, t);
-                    r++;
+                    AllDodgeballData[index] = new DodgeballData();
+                    AllDodgeballData[index].InitializeBallData(a, t);
+                    index++;
                 }
             }
 
