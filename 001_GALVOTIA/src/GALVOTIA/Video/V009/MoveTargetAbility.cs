@@ -90,26 +90,26 @@ namespace GALVOTIA.Video.V009
                 dir = 1f;
             }
 
-            var normal = Vector3.zero;
+            var axisDirection = Vector3.zero;
 
             if (axis == Axis.X)
             {
-                normal = Vector3.right;
+                axisDirection = Vector3.right;
             }
 
             if (axis == Axis.Y)
             {
-                normal = Vector3.up;
+                axisDirection = Vector3.up;
             }
 
             if (axis == Axis.Z)
             {
-                normal = Vector3.forward;
+                axisDirection = Vector3.forward;
             }
 
             // E.g. value 2 on X moves +0.25 along world X; value 0 leaves dir at 0 and nothing
             // moves.
-            objectToMove.transform.position += normal * dir * 0.25f;
+            objectToMove.transform.position += axisDirection * dir * 0.25f;
 
             
         }
