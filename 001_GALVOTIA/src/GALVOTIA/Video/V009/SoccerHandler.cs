@@ -273,14 +273,14 @@ namespace GALVOTIA.Video.V009
             kickForceDirection = Agent.Rig.transform.InverseTransformVector(kickAbility.GetKickForceDirection());
 
             Vector3 kickDir = kickAbility.GetKickForceDirection();
-            Vector3 BallToTargetGoal = targetGoalData.goalTransform.position - soccerBallData.ballTransform.position;
-            Vector3 BallToDefendGoal = defendGoalData.goalTransform.position - soccerBallData.ballTransform.position;
+            Vector3 ballToTargetGoal = targetGoalData.goalTransform.position - soccerBallData.ballTransform.position;
+            Vector3 ballToDefendGoal = defendGoalData.goalTransform.position - soccerBallData.ballTransform.position;
 
             // Both vectors are flattened onto the XZ plane before the dot product, giving a value
             // in [-1, 1]. 1 means the kick points straight at the goal. A zero kick direction
             // normalises to zero and reads 0.
-            kickBallTargetGoalAlinement = RoundObservation(Vector3.Dot(new Vector3(kickDir.x, 0, kickDir.z).normalized, new Vector3(BallToTargetGoal.x, 0, BallToTargetGoal.z).normalized));
-            kickBallDefendGoalAlinement = RoundObservation(Vector3.Dot(new Vector3(kickDir.x, 0, kickDir.z).normalized, new Vector3(BallToDefendGoal.x, 0, BallToDefendGoal.z).normalized));
+            kickBallTargetGoalAlinement = RoundObservation(Vector3.Dot(new Vector3(kickDir.x, 0, kickDir.z).normalized, new Vector3(ballToTargetGoal.x, 0, ballToTargetGoal.z).normalized));
+            kickBallDefendGoalAlinement = RoundObservation(Vector3.Dot(new Vector3(kickDir.x, 0, kickDir.z).normalized, new Vector3(ballToDefendGoal.x, 0, ballToDefendGoal.z).normalized));
 
             //Soccer Ball Data
             soccerBallData.UpdateBallData(Agent);
