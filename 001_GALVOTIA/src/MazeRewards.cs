@@ -42,7 +42,7 @@ public class MazeRewards : RewardModule
     protected override void RewardFixedUpdate(GALVOTIAAgentController a)
     {
         // Reward exploration
-        Vector3 localPosition = a.roomController.GetComponent<Transform>().InverseTransformPoint(a.transform.position);
+        Vector3 localPosition = a.roomController.transform.InverseTransformPoint(a.transform.position);
         // Calculate grid coordinates from local position
         int x = Mathf.FloorToInt(localPosition.x);
         int z = Mathf.FloorToInt(localPosition.z);
