@@ -170,9 +170,6 @@ namespace GALVOTIA.Video.V009
                     movement = Vector3.ProjectOnPlane(movement, perpNormal).normalized;
                 }
 
-                using (Draw.WithDuration(0.5f))
-                {
-                }
                 // Vertical speed is kept from the body so gravity and jumps are not overwritten.
                 velocity = new Vector3(movement.x * Agent.moveSpeed, rb.linearVelocity.y, movement.z * Agent.moveSpeed);
             }
