@@ -12,7 +12,7 @@ public class PaddedObservationHandler : AgentHandler
     private readonly float maxObsValue;
 
     /// <summary>
-    /// Very high priority, which presumably puts the padding last.
+    /// Very high priority: handlers run in ascending priority, so the padding comes last.
     /// </summary>
     public override int GetPriority() => 999999999;
 

@@ -14,7 +14,7 @@ public class TestHumanoidRewards : RewardModule
         AgentRigHumanoid agentRig = a.Rig as AgentRigHumanoid;
         if (agentRig != null)
         {
-            // 0.866 is cos 30°, so this presumably means upright within about 30 degrees.
+            // 0.866 is cos 30°: the main limbs are upright within about 30 degrees on average.
             if (agentRig.IsUpright(0.866f))
             {
                 AddReward(a, 0.002f, "Upright");
