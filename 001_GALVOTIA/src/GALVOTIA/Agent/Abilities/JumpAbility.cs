@@ -42,7 +42,6 @@ namespace GALVOTIA.Agent.Abilities
                         // Vertical velocity is zeroed first, so every jump has the same height
                         // whether the agent was falling or rising.
                         velocity = new Vector3(velocity.x, 0f, velocity.z);
-                        var beh = Agent.GetHandlerOfType<TagRewardHandler>();
                         var soccerHandler = Agent.GetComponentInChildren<SoccerHandler>();
                         // The "jumped" signal and the soccer flag are raised before velocity
                         // changes, so listeners see the jump on this same step.
