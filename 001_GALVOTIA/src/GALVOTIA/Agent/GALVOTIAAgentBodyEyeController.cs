@@ -60,8 +60,6 @@ namespace GALVOTIA.Agent {
         }
 
         public void OnParentCollisionEnter(Collision collision) {
-            string tag = collision.gameObject.tag;
-
             bool hit = false;
 
             // Ground and other characters count as a hit without closing the eyes; only walls

@@ -22,10 +22,6 @@ namespace GALVOTIA.Agent.Abilities
         public bool IsClosingHands { get; private set; } = false;
         public override float Heuristics()
         {
-           
-            var isAlbert = Agent.AgentInfo.AgentName == "Albert";
-            var isKai = Agent.AgentInfo.AgentName == "Kai";
-
             if (Keyboard.current.fKey.isPressed)
             {
                 return GRAB;
