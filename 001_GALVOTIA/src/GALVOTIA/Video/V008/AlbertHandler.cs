@@ -132,10 +132,10 @@ namespace GALVOTIA.Video.V008
                 this.kai = kaiToInitialize;
             }
 
-            public void UpdateKaiData(GALVOTIAAgentController galvoTiaAgentController)
+            public void UpdateKaiData(GALVOTIAAgentController albert)
             {
                 // Direction is in Albert's local space and normalized, so it carries no distance.
-                KaiDirection = galvoTiaAgentController.transform.InverseTransformPoint(kai.transform.position).normalized;
+                KaiDirection = albert.transform.InverseTransformPoint(kai.transform.position).normalized;
                 KaiCanJump = kai.isGrounded;
                 KaiIsHoldingBall = kai.isHolding;
                 if (kai.isDead)
@@ -146,7 +146,7 @@ namespace GALVOTIA.Video.V008
                 {
                     // Distance is capped at 8, so every Kai at least 8 away looks the same; the -8
                     // lower bound never applies to a distance.
-                    KaiDistance = Mathf.Clamp(Vector3.Distance(galvoTiaAgentController.transform.position, kai.transform.position), -8, 8);
+                    KaiDistance = Mathf.Clamp(Vector3.Distance(albert.transform.position, kai.transform.position), -8, 8);
                 }
             }
 
